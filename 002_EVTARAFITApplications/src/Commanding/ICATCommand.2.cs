@@ -1,0 +1,8 @@
+namespace EVTARA.FIT.Applications.Commanding
+{
+    public interface ICATCommand<T> : ICATCommandBase
+    {
+        void Execute(T param);
+        void ExecuteNow(T param);
+    }
+}

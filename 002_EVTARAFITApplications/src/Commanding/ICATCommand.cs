@@ -1,0 +1,9 @@
+namespace EVTARA.FIT.Applications.Commanding
+{
+    public interface ICATCommand : ICATCommandBase
+    {
+        void Execute();
+
+        void ExecuteNow();
+    }
+}

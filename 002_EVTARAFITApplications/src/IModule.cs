@@ -1,0 +1,7 @@
+namespace EVTARA.FIT.Applications
+{
+    public interface IModule
+    {
+        void Load();
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace EVTARA.FIT.Applications
+{
+    public interface IValidateInputs
+    {
+        bool ValidateInputs();
+        event EventHandler<ValidationFailedEventArgs> ValidationFailed;
+    }
+}

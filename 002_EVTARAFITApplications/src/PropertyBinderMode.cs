@@ -1,0 +1,9 @@
+namespace EVTARA.FIT.Applications
+{
+    public enum PropertyBinderMode
+    {
+        LeftToRight,
+        RightToLeft,
+        Both
+    }
+}

@@ -1,0 +1,7 @@
+namespace EVTARA.FIT.Applications.Setup
+{
+    public interface ISetupProvider
+    {
+        void ProvideSetup(ISetupGroup setupGroup);
+    }
+}

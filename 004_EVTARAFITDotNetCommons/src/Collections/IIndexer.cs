@@ -1,0 +1,10 @@
+namespace EVTARA.FIT.DotNetCommons.Collections
+{
+	/// <summary>
+	/// interface to access an indexable collection
+	/// </summary>
+	public interface IIndexer<K,V>
+	{
+		V this[K index] {get;set;}
+	}
+}

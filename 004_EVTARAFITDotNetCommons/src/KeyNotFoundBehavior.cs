@@ -1,0 +1,8 @@
+namespace EVTARA.FIT.DotNetCommons
+{
+    public enum KeyNotFoundBehavior
+    {
+        ReturnKey,
+        ThrowException
+    }
+}

@@ -1,0 +1,6 @@
+using System.Xml;
+
+namespace EVTARA.FIT.DotNetCommons
+{
+    public delegate bool ProcessStringCallback(XmlElement e, ref string text);
+}

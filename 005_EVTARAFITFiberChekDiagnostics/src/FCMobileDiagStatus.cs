@@ -1,0 +1,10 @@
+namespace EVTARA.FIT.FiberChek.Diagnostics
+{
+    public enum FCMobileDiagStatus
+    {
+        GatheringInfo,
+        Zipping,
+        Finished,
+        Cancelled
+    }
+}

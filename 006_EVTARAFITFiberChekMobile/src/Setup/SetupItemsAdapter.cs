@@ -1,0 +1,31 @@
+using Android.App;
+using Android.Content;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+
+using EVTARA.FIT.FiberChek.Mobile.UI;
+
+namespace EVTARA.FIT.FiberChek.Mobile.Setup
+{
+	public class SetupItemsAdapter : FCMListViewAdapter<MenuItem>
+	{
+		public SetupItemsAdapter(Context c)
+		:base(c, Android.Resource.Layout.SimpleListItemActivated1, 0, null)
+		{
+			DisplayStringFunc = (mi) => mi.Text;
+		}
+
+		public override View GetView(int position, View convertView, ViewGroup parent)
+		{
+			TextView v = (TextView)base.GetView(position, convertView, parent);
+			v.SetBackgroundResource(Resource.Drawable.primary_bkgd_layerlist);
+			v.SetTextColor(Context.Resources.GetColorStateList(Resource.Drawable.primary_txtwh_blk_state_list));
+
+			MenuItem item = GetItem(position);
+			v.SetCompoundDrawablesWithIntrinsicBounds(0, 0, item.ImageResId, 0);
+
+			return v;
+		}
+	}
+}

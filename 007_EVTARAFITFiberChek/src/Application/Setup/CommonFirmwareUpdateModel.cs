@@ -1,0 +1,121 @@
+using System;
+using EVTARA.FIT.FiberChek.NEW.UI;
+using EVTARA.FIT.Applications;
+using EVTARA.FIT.Applications.Commanding;
+using EVTARA.FIT.Applications.Setup;
+using EVTARA.FIT.DotNetCommons;
+using EVTARA.FIT.Applications.Events;
+using EVTARA.FIT.Logging;
+using EVTARA.FIT.Applications.Alerting;
+using EVTARA.FIT.Communication;
+using EVTARA.FIT.Communication.Devices;
+using EVTARA.FIT.FiberChek.NEW.ViewModels;
+using EVTARA.FIT.Communication.SST;
+using Microsoft.Practices.ServiceLocation;
+
+namespace EVTARA.FIT.FiberChek.Application.Setup
+{
+    public abstract class CommonFirmwareUpdateModel : SetupGroup
+    {
+        public event Action<string> UpdateStatus;
+
+        protected CommonFirmwareUpdateModel(IEventScope eventScope, IMessageBoxService msgBoxSvc,
+            INotificationService noteSvc, ILoggerFactory loggerFactory, ConnectionType communicationType) 
+            : base((LocalizedString)"Firmware", eventScope, loggerFactory, MiscUtils.FullName(EventIDs.Window.DeviceSetupPreviewClosed), MiscUtils.FullName(EventIDs.Window.DeviceSetupClosed))
+        {
+            _curFirmwareVerProp = new ObservableProperty<Version>(this, "DeviceFirmwareVersion", NotifyPropertyChanged);
+            _updateAvailableProp = new ObservableProperty<bool>(this, "IsUpdateAvailable", NotifyPropertyChanged, null, true);
+            _updateFirmwareCmd = new CATActionCommand(this, "UpdateFirmware", UpdateFirmwareImpl,
+                                                      loggerFactory.CreateLogger("FirmwareUpdate.Command"));
+            _communicationType = communicationType;
+
+            _canUpdateFirmwarePropEval = new PropertyEvaluator<bool>(_updateAvailableProp, "Value")
+                                            {EvaluateFunction = CanUpdateFirmware};
+            _canUpdateFirmwarePropEval.AddPropertyTrigger(this, "DeviceFirmwareVersion");
+                                        
+
+            var cesPropEval = new PropertyEvaluator<bool> { EvaluateFunction = () => IsUpdateAvailable };
+            cesPropEval.AddPropertyTrigger(this, "IsUpdateAvailable");
+            _updateFirmwareCmd.ConfigureCanExecuteStrategy(cesPropEval);
+
+            _msgBoxSvc = msgBoxSvc;
+            _noteSvc = noteSvc;
+        }
+
+        protected ObservableProperty<Version> _curFirmwareVerProp;
+        protected ObservableProperty<bool> _updateAvailableProp;
+        protected ConnectionType _communicationType = ConnectionType.SST;
+
+        protected CATActionCommand _updateFirmwareCmd;
+
+        protected IMessageBoxService _msgBoxSvc;
+        protected INotificationService _noteSvc;
+        private PropertyEvaluator<bool> _canUpdateFirmwarePropEval;
+
+        /// <summary>
+        /// Local event that is intended to be called 
+        /// when the device firmware version has changed.
+        /// </summary>
+        protected virtual bool CanUpdateFirmware()
+        {
+            if (DeviceFirmwareVersion != null
+                && LatestAvailableVersion != null
+                && ConnectionType.HasFlag(ConnectionType.SST))
+            {
+                return FCProEnvironment.IsATTEdition ||
+                       DeviceFirmwareVersion <= LatestAvailableVersion;
+            }
+
+            if (LatestAvailableVersion != null && ConnectionType.HasFlag(ConnectionType.SST))
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        public Version DeviceFirmwareVersion
+        {
+            get { return _curFirmwareVerProp.Value; }
+        }
+
+        public Version LatestAvailableVersion { get; protected set; }
+
+        public ConnectionType ConnectionType
+        {
+            get { return _communicationType; }
+        }
+
+        public bool IsUpdateAvailable
+        {
+            get { return _updateAvailableProp.Value; }
+        }
+
+        public override void CommitChanges()
+        {
+        }
+
+        public ICATCommand UpdateFirmware
+        {
+            get { return _updateFirmwareCmd; }
+        }
+
+        protected abstract void UpdateFirmwareImpl();
+        public abstract void CancelUpdate();
+
+        public object UpdateResult { get; protected set; }
+
+        protected void RaiseStatusUpdate(string value)
+        {
+            if (UpdateStatus != null)
+                UpdateStatus(value);
+        }
+
+        public override void DoFinalClose(bool changesCommitted)
+        {
+            base.DoFinalClose(changesCommitted);
+            if (UpdateStatus != null)
+                UpdateStatus("Closed");
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace EVTARA.FIT.FiberChek.Application.Setup
+{
+    /// <summary>
+    /// Interface for black box that determines user password login
+    /// </summary>
+    public interface IVerifyProfilePassword
+    {
+        bool DoVerify(string passwordMD5HashBase64, string profileName);
+    }
+}

@@ -1,0 +1,7 @@
+namespace EVTARA.FIT.FiberChek.Application.StrataSync
+{
+    public interface IStrataSyncLoginView
+    {
+        LoginResult DoLogin();
+    }
+}

@@ -1,0 +1,11 @@
+namespace EVTARA.FIT.FiberChek.Application.StrataSync
+{
+    /// <summary>
+    /// REST response success or failure
+    /// </summary>
+    public enum ResponseType
+    {
+        Success,
+        Failure
+    }
+}

@@ -1,0 +1,3 @@
+namespace EVTARA.FIT.FiberChek.Application.StrataSync
+{
+}

@@ -1,0 +1,11 @@
+using EVTARA.FIT.Applications.Events;
+using System.Collections.ObjectModel;
+
+namespace EVTARA.FIT.FiberChek.Application.Workflow
+{
+    public interface IWorkflowManager<T>:IWorkflowManager where T:IWorkflow
+    {
+        ReadOnlyObservableCollection<T> AvailableWorkflows { get; }
+        T SelectedWorkflow { get; }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace EVTARA.FIT.FiberChek.Microscopes
+{
+    [Serializable]
+    public enum MicroscopeType
+    {
+        FBP = 0,
+        FBPi,
+        FV,
+        FV400XL,
+        FV200X,
+        FV80X,
+        FVi,
+        FV400XLi,
+        FV200Xi,
+        FV80Xi,
+    }
+}

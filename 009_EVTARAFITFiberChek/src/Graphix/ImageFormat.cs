@@ -1,0 +1,16 @@
+namespace EVTARA.FIT.FiberChek.Graphix
+{
+	public enum ImageFormat
+	{
+			Bmp,
+			Emf,
+			Exif,
+			Gif,
+			Icon,
+			Jpeg,
+			MemoryBmp,
+			Png,
+			Tiff,
+			Wmf
+	}
+}

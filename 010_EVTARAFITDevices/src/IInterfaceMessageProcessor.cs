@@ -1,0 +1,13 @@
+using System;
+
+using EVTARA.FIT.Communication;
+
+namespace EVTARA.FIT.Devices
+{
+    [Obsolete]
+    public interface IInterfaceMessageProcessor
+    {
+        void ProcessMessage(InterfaceMessage interfaceMsg);
+        event EventHandler<DeviceMessageEventArgs> DeviceMessageReady;
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace EVTARA.FIT.Devices
+{
+    [Obsolete]
+    public interface IInterfaceMessageReceived
+    {
+        event EventHandler<InterfaceMessageEventArgs> InterfaceMessageReceived;
+    }
+}

@@ -1,0 +1,8 @@
+namespace EVTARA.FIT.Logging
+{
+    public interface ILevel
+    {
+        int Value { get; }
+        string Name { get; }
+    }
+}

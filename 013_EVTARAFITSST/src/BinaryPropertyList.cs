@@ -1,0 +1,103 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace EVTARA.FIT.SST
+{
+	/// <summary>
+	/// Provides an array interface to a <see cref="IPropertyList"/> such that the array contains
+	/// byte[]s.  Updates through the interface result in updates to the underlying list, and vice versa.
+	/// If an item is fetched by index, if the item exists it is returned if it can be coerced to
+	/// the correct type.  If the item does not exist in the underlying list,
+	/// a new item is added with a default value to the list such that all existing items have an
+	/// lower index (which will eventually all be null or other default values), and the new default
+	/// value is returned.
+	/// </summary>
+	public class BinaryPropertyList : IList<byte[]>
+	{
+		private IPropertyList _list;
+
+		public BinaryPropertyList(IPropertyList innerList)
+		{
+			_list = innerList;
+		}
+
+		public int IndexOf(byte[] item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void Insert(int index, byte[] item)
+		{
+			_list.InsertBinary(index, item);
+		}
+
+		public void RemoveAt(int index)
+		{
+			_list.RemoveAt(index);
+		}
+
+		public byte[] this[int index]
+		{
+			get
+			{
+				return _list.GetBinary(index);
+			}
+			set
+			{
+				_list.SetBinary(index, value);
+			}
+		}
+
+		public void Add(byte[] item)
+		{
+			_list.AddBinary(item);
+		}
+
+		public void Clear()
+		{
+			_list.Clear();
+		}
+
+		public bool Contains(byte[] item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void CopyTo(byte[][] array, int arrayIndex)
+		{
+			throw new NotSupportedException();
+		}
+
+		public int Count
+		{
+			get
+			{
+				return _list.Count;
+			}
+		}
+
+		public bool IsReadOnly
+		{
+			get
+			{
+				throw new NotSupportedException();
+			}
+		}
+
+		public bool Remove(byte[] item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public IEnumerator<byte[]> GetEnumerator()
+		{
+			return new PropertyListEnumerator<byte[]>(_list);
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return new PropertyListEnumerator<byte[]>(_list);
+		}
+	}
+}

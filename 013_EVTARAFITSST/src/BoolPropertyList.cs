@@ -1,0 +1,103 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace EVTARA.FIT.SST
+{
+	/// <summary>
+	/// Provides an array interface to a <see cref="IPropertyList"/> such that the array contains
+	/// bools.  Updates through the interface result in updates to the underlying list, and vice versa.
+	/// If an item is fetched by index, if the item exists it is returned if it can be coerced to
+	/// the correct type.  If the item does not exist in the underlying list,
+	/// a new item is added with a default value to the list such that all existing items have an
+	/// lower index (which will eventually all be null or other default values), and the new default
+	/// value is returned.
+	/// </summary>
+	public class BoolPropertyList : IList<bool>
+	{
+		private IPropertyList _list;
+
+		public BoolPropertyList(IPropertyList innerList)
+		{
+			_list = innerList;
+		}
+
+		public int IndexOf(bool item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void Insert(int index, bool item)
+		{
+			_list.InsertBool(index, item);
+		}
+
+		public void RemoveAt(int index)
+		{
+			_list.RemoveAt(index);
+		}
+
+		public bool this[int index]
+		{
+			get
+			{
+				return _list.GetBool(index);
+			}
+			set
+			{
+				_list.SetBool(index, value);
+			}
+		}
+
+		public void Add(bool item)
+		{
+			_list.AddBool(item);
+		}
+
+		public void Clear()
+		{
+			_list.Clear();
+		}
+
+		public bool Contains(bool item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void CopyTo(bool[] array, int arrayIndex)
+		{
+			throw new NotSupportedException();
+		}
+
+		public int Count
+		{
+			get
+			{
+				return _list.Count;
+			}
+		}
+
+		public bool IsReadOnly
+		{
+			get
+			{
+				throw new NotSupportedException();
+			}
+		}
+
+		public bool Remove(bool item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public IEnumerator<bool> GetEnumerator()
+		{
+			return new PropertyListEnumerator<bool>(_list);
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return new PropertyListEnumerator<bool>(_list);
+		}
+	}
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace EVTARA.FIT.SST
+{
+	/// <summary>
+	/// Provides an array interface to a <see cref="IPropertyList"/> such that the array contains
+	/// doubles.  Updates through the interface result in updates to the underlying list, and vice
+	/// versa.
+	/// If an item is fetched by index, if the item exists it is returned if it can be coerced to
+	/// the correct type.  If the item does not exist in the underlying list,
+	/// a new item is added with a default value to the list such that all existing items have an
+	/// lower index (which will eventually all be null or other default values), and the new default
+	/// value is returned.
+	/// </summary>
+	public class DoublePropertyList : IList<double>
+	{
+		private IPropertyList _list;
+
+		public DoublePropertyList(IPropertyList innerList)
+		{
+			_list = innerList;
+		}
+
+		public int IndexOf(double item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void Insert(int index, double item)
+		{
+			_list.InsertDouble(index, item);
+		}
+
+		public void RemoveAt(int index)
+		{
+			_list.RemoveAt(index);
+		}
+
+		public double this[int index]
+		{
+			get
+			{
+				return _list.GetDouble(index);
+			}
+			set
+			{
+				_list.SetDouble(index, value);
+			}
+		}
+
+		public void Add(double item)
+		{
+			_list.AddDouble(item);
+		}
+
+		public void Clear()
+		{
+			_list.Clear();
+		}
+
+		public bool Contains(double item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void CopyTo(double[] array, int arrayIndex)
+		{
+			throw new NotSupportedException();
+		}
+
+		public int Count
+		{
+			get
+			{
+				return _list.Count;
+			}
+		}
+
+		public bool IsReadOnly
+		{
+			get
+			{
+				throw new NotSupportedException();
+			}
+		}
+
+		public bool Remove(double item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public IEnumerator<double> GetEnumerator()
+		{
+			return new PropertyListEnumerator<double>(_list);
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return new PropertyListEnumerator<double>(_list);
+		}
+	}
+}
