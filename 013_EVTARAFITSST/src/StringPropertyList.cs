@@ -1,0 +1,102 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+namespace EVTARA.FIT.SST
+{
+	/// <summary>
+	/// Provides an array interface to a <see cref="IPropertyList"/> such that the array contains
+	/// strings.  Updates through the interface result in updates to the underlying list, and vice versa.
+	/// If an item is fetched by index, if the item exists it is returned if it can be coerced to
+	/// the correct type.  If the item does not exist in the underlying list,
+	/// a new item is added with a default value to the list such that all existing items have an
+	/// lower index (which will eventually all be null or other default values), and the new default
+	/// value is returned.
+	/// </summary>
+	public class StringPropertyList : IList<string>
+	{
+		private IPropertyList _list;
+
+		public StringPropertyList(IPropertyList innerList)
+		{
+			_list = innerList;
+		}
+
+		public int IndexOf(string item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void Insert(int index, string item)
+		{
+			_list.InsertString(index, item);
+		}
+
+		public void RemoveAt(int index)
+		{
+			_list.RemoveAt(index);
+		}
+
+		public string this[int index]
+		{
+			get
+			{
+				return _list.GetString(index);
+			}
+			set
+			{
+				_list.SetString(index, value);
+			}
+		}
+
+		public void Add(string item)
+		{
+			_list.AddString(item);
+		}
+
+		public void Clear()
+		{
+			_list.Clear();
+		}
+
+		public bool Contains(string item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void CopyTo(string[] array, int arrayIndex)
+		{
+			throw new NotSupportedException();
+		}
+
+		public int Count
+		{
+			get
+			{
+				return _list.Count;
+			}
+		}
+
+		public bool IsReadOnly
+		{
+			get
+			{
+				throw new NotSupportedException();
+			}
+		}
+
+		public bool Remove(string item)
+		{
+			throw new NotSupportedException();
+		}
+
+		public IEnumerator<string> GetEnumerator()
+		{
+			return new PropertyListEnumerator<string>(_list);
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return new PropertyListEnumerator<string>(_list);
+		}
+	}
+}

@@ -1,0 +1,13 @@
+// Stand-in for the Android API (Mono.Android): only the members the project calls, with plain behaviour.
+namespace Android.Content
+{
+    public abstract class Context : Java.Lang.Object
+    {
+        public const string WindowService = "window";
+
+        public virtual Java.Lang.Object GetSystemService(string name)
+        {
+            return name == WindowService ? new Android.Views.WindowManager() : null;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for the Android API (Mono.Android): only the members the project calls, with plain behaviour.
+using Android.Util;
+
+namespace Android.Views
+{
+    /// <summary>The host's one display: a 1080 x 1920 phone screen.</summary>
+    public class Display : Java.Lang.Object
+    {
+        public void GetRealMetrics(DisplayMetrics outMetrics)
+        {
+            outMetrics.WidthPixels = 1080;
+            outMetrics.HeightPixels = 1920;
+            outMetrics.Density = 3f;
+            outMetrics.DensityDpi = 480;
+            outMetrics.Xdpi = 480f;
+            outMetrics.Ydpi = 480f;
+        }
+    }
+}
