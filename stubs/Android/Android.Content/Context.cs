@@ -4,9 +4,12 @@ namespace Android.Content
     public abstract class Context : Java.Lang.Object
     {
         public const string WindowService = "window";
+        public const string UsbService = "usb";
 
         public virtual Java.Lang.Object GetSystemService(string name)
         {
+            if (name == UsbService)
+                return Android.Hardware.Usb.UsbManager.Service;
             return name == WindowService ? new Android.Views.WindowManager() : null;
         }
     }
