@@ -121,7 +121,7 @@ namespace EVTARA.FIT.Analytics
                 File.WriteAllText(Path.Combine(StorageFolder ?? "", filename), value);
             }
 
-            if (_isSendEnabled && _queue.State == PauseableThreadState.Stopped)
+            if (_isSendEnabled && _queue.State == PauseableThreadState.NotStarted)
             {
                 _queue.Start();
             }

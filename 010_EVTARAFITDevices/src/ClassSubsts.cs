@@ -113,7 +113,7 @@ namespace EVTARA.FIT.Devices
 	/// Data object for messages sent to and received from the interface.
 	/// </summary>
 	[Obsolete("Use InterfaceMessage class in EVTARA.FIT.Communication project.")]
-	public class InterfaceMessage : IDisposable
+	public class InterfaceMessage : EVTARA.FIT.Communication.IMessage<string, object>, IDisposable
 	{
 		#region Construction
 
@@ -185,6 +185,22 @@ namespace EVTARA.FIT.Devices
 		/// Gets data associated with the message, if any.
 		/// </summary>
 		public object Data { get; protected set; }
+
+		/// <summary>
+		/// Gets the message identifier as the header text (see <see cref="MessageType"/>).
+		/// </summary>
+		public string Header
+		{
+			get { return MessageType as string; }
+		}
+
+		/// <summary>
+		/// Gets the message data (see <see cref="Data"/>).
+		/// </summary>
+		public object Payload
+		{
+			get { return Data; }
+		}
 
 		#region IDisposable implementation
 		

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using EVTARA.FIT.Devices;
 
 namespace EVTARA.FIT.Communication.ObjectProxies
 {

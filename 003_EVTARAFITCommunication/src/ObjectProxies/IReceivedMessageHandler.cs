@@ -1,3 +1,5 @@
+using EVTARA.FIT.Devices;
+
 namespace EVTARA.FIT.Communication.ObjectProxies
 {
     /// <summary>
