@@ -65,5 +65,78 @@ namespace EVTARA.FIT.DotNetCommons
             }
             return result;
         }
+
+        /// <summary>
+        /// Parses a number written with the invariant culture; returns the default otherwise.
+        /// </summary>
+        public static double TryParseDouble(this string value, double defaultValue = 0.0)
+        {
+            double result;
+            return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+        }
+
+        /// <summary>
+        /// Parses an integer written with the invariant culture; returns the default otherwise.
+        /// </summary>
+        public static int TryParseInt(this string value, int defaultValue = 0)
+        {
+            int result;
+            return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+        }
+
+        /// <summary>
+        /// Parses a hexadecimal integer, with or without a leading "0x"; returns the default otherwise.
+        /// </summary>
+        public static int TryParseHexInt(this string value, int defaultValue = 0)
+        {
+            if (value == null)
+                return defaultValue;
+            value = value.Trim();
+            if (value.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                value = value.Substring(2);
+            int result;
+            return int.TryParse(value, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+        }
+
+        /// <summary>
+        /// Parses a version such as "1.2"; returns null when the text is not one.
+        /// </summary>
+        public static Version TryParseVersion(string value)
+        {
+            Version result;
+            return Version.TryParse(value == null ? null : value.Trim(), out result) ? result : null;
+        }
+
+        /// <summary>
+        /// Parses the name or number of an enum member; returns the enum's default value otherwise.
+        /// </summary>
+        public static T TryParseEnum<T>(this string value, bool ignoreCase) where T : struct
+        {
+            T result;
+            return Enum.TryParse(value, ignoreCase, out result) ? result : default(T);
+        }
+
+        public static bool EqualsIgnoreCase(this string value, string other)
+        {
+            return string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Gets the value of the named attribute, or null when the element has none.
+        /// </summary>
+        public static string GetAttributeValue(this System.Xml.Linq.XElement element, string name)
+        {
+            var attribute = element.Attribute(name);
+            return attribute == null ? null : attribute.Value;
+        }
+
+        /// <summary>
+        /// Gets the value of the named child element, or the default when there is none.
+        /// </summary>
+        public static string GetElementValue(this System.Xml.Linq.XElement element, string name, string defaultValue = null)
+        {
+            var child = element.Element(name);
+            return child == null ? defaultValue : child.Value;
+        }
     }
 }
