@@ -9,7 +9,7 @@ namespace EVTARA.FIT.FiberChek.Profiles
 
     public enum UnitType
     {
-        Absolute,
+        Dataunit,
         Percentage,
     }
 }

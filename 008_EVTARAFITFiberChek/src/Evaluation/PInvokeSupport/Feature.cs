@@ -33,8 +33,8 @@ namespace EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport
                 scratchData.Y1UM = (float) scratchFeature.Y1;
                 scratchData.Y2UM = (float) scratchFeature.Y2;
                 scratchData.Polarity = (scratchFeature.ScratchType == Inspection.ScratchType.Dark)
-                                           ? ScratchType.Dark
-                                           : ScratchType.Bright;
+                                           ? ScratchType.DARK
+                                           : ScratchType.LIGHT;
             }
             else if (feature is Defect)
             {
