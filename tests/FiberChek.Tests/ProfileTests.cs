@@ -1,0 +1,65 @@
+using System.IO;
+using EVTARA.FIT.FiberChek.Microscopes;
+using EVTARA.FIT.FiberChek.Profiles;
+using EVTARA.FIT.SmartClassFiber;
+using Xunit;
+
+namespace FiberChek.Tests
+{
+    public class ProfileTests
+    {
+        // Analysis profiles are exported to and imported from .pro files.
+        [Fact]
+        public void ProfileFileKeepsZonesCriteriaAndMetadata()
+        {
+            var profile = InspectionProfile.NewDefaultProfile(MicroscopeType.FVi);
+            profile.Name = "SM UPC";
+            profile.Criteria.MaxCoreSaturationPercent = 40;
+            profile.Criteria.Zones[0].MaximumNumScratches = 0;
+            profile.Criteria.Zones[1].MaximumDefectDiameter = 5;
+            profile.Criteria.NumberOfZones = 2;
+            profile.Metadata.SortIndex[MicroscopeType.FVi] = 4;
+
+            var file = Path.GetTempFileName();
+            profile.WriteToFile(file);
+            var read = new InspectionProfile(file);
+            File.Delete(file);
+
+            Assert.Equal("SM UPC", read.Name);
+            Assert.Equal(profile.UID, read.UID);
+            Assert.Equal(40, read.Criteria.MaxCoreSaturationPercent);
+            Assert.Equal(2, read.Criteria.NumberOfZones);
+            Assert.Equal("Cladding", read.Criteria.Zones[1].Name);
+            Assert.Equal(120, read.Criteria.Zones[1].OuterDiameter);
+            Assert.Equal(0, read.Criteria.Zones[0].MaximumNumScratches);
+            Assert.Equal(5, read.Criteria.Zones[1].MaximumDefectDiameter);
+            Assert.Equal(double.MaxValue, read.Criteria.Zones[1].MaximumDirtArea);
+            Assert.Equal(profile.Criteria.Zones[1].OuterDiameterColor.ToArgb(), read.Criteria.Zones[1].OuterDiameterColor.ToArgb());
+            Assert.True(read.Metadata.IsAssociated[MicroscopeType.FVi]);
+            Assert.Equal(4, read.Metadata.SortIndex[MicroscopeType.FVi]);
+            Assert.Equal(profile.ComputeChecksum(), read.ComputeChecksum());
+        }
+
+        // An edited profile, once chosen, is sent to the microscope with its zones and limits.
+        [Fact]
+        public void EditedProfileIsSentToTheMicroscope()
+        {
+            var original = InspectionProfile.NewDefaultProfile(MicroscopeType.FVi);
+            string checksum = original.ComputeChecksum();
+
+            var edited = original.Clone(true);
+            edited.Criteria.Zones[2].MaximumDirtDiameter = 10;
+            original.CopyFrom(edited, true);
+
+            Assert.NotEqual(checksum, original.ComputeChecksum());
+            Assert.NotEqual(original.UID, original.Duplicate().UID);
+
+            SCFInspectionProfile sent;
+            original.CopyTo(out sent);
+            Assert.Equal(3, sent.Criteria.Zones.Count);
+            Assert.Equal("Contact", sent.Criteria.Zones[2].Name);
+            Assert.Equal(250, sent.Criteria.Zones[2].OuterDiameter);
+            Assert.Equal(10, sent.Criteria.Zones[2].MaximumDirtDiameter);
+        }
+    }
+}
