@@ -47,7 +47,7 @@ namespace EVTARA.FIT.FiberChek.Mobile {
     PerfMonBarUI _perfMonBarUI;
     ITabManager _tabManager;
     ITab _micTab, _opmTab, _importTab;
-    Microsoft.Practices.Unity.IUnityContainer _container;
+    Unity.IUnityContainer _container;
     IAddHandlerToken _devSetupEvtToken, _langChangeEvtToken;
     static bool _HasFirstWindowShown;
     IRaisableEvent _firstWindowShownEvent;

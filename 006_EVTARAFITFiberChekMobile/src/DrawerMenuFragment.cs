@@ -6,7 +6,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using EVTARA.FIT.FiberChek.Mobile.UI;
 

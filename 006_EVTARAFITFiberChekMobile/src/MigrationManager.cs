@@ -16,7 +16,7 @@ using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.Profiles;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using EventIDs = EVTARA.FIT.FiberChek.Application.EventIDs;
 

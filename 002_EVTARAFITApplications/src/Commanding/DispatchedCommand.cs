@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Threading;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Logging;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace EVTARA.FIT.Applications.Commanding
 {

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity.Lifetime;
 
 namespace EVTARA.FIT.Applications.Unity {
 

@@ -21,7 +21,7 @@ using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.FiberChek.Mobile.UI;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 
 using EVTARA.FIT.DotNetCommons;

@@ -16,7 +16,7 @@ using System.Linq;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
-using Microsoft.Practices.Unity;
+using Unity;
 
 
 namespace EVTARA.FIT.FiberChek.Mobile.Setup

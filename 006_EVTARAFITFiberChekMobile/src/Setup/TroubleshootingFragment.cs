@@ -15,7 +15,7 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.SmartClassFiber;
-using Microsoft.Practices.Unity;
+using Unity;
 using Environment = Android.OS.Environment;
 
 namespace EVTARA.FIT.FiberChek.Mobile.Setup

@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.DotNetCommons.Collections;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace EVTARA.FIT.FiberChek.Application
 {

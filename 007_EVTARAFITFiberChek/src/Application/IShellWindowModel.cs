@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using EVTARA.FIT.Applications.Commanding;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace EVTARA.FIT.FiberChek.Application
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Applications.Notifications;
@@ -24,7 +24,7 @@ using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.Applications.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace EVTARA.FIT.FiberChek.Application
 {

@@ -5,7 +5,7 @@ using EVTARA.FIT.FiberChek.Application.PACU;
 using EVTARA.FIT.FiberChek.Mobile.UI;
 using EVTARA.FIT.FiberChek.Mobile.Utils;
 using EVTARA.FIT.FiberChek.Mobile.Utils.ErrorDialog;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.Generic;
 using System.Linq;
 

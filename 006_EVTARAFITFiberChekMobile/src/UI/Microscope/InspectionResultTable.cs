@@ -18,7 +18,7 @@ using EVTARA.FIT.FiberChek.Services.StorageLocations;
 using EVTARA.FIT.FiberChek.StorageLocation;
 using EVTARA.FIT.FiberChek.Mobile.UI.Microscope;
 using EVTARA.FIT.FiberChek.Mobile.ViewModels.Tabs;
-using Microsoft.Practices.Unity;
+using Unity;
 using UIApp = EVTARA.FIT.FiberChek.App.UIApp;
 using Android.Preferences;
 using EVTARA.FIT.FiberChek.App;

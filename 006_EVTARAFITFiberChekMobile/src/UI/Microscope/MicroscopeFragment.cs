@@ -23,7 +23,7 @@ using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.DotNetCommons.Threading;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Linq;
 using System.ComponentModel;
 using EVTARA.FIT.FiberChek.Application.Services;

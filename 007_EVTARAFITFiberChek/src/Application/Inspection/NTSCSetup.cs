@@ -8,7 +8,7 @@ using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Properties;
-using Microsoft.Practices.Unity;
+using Unity;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Applications.Events;

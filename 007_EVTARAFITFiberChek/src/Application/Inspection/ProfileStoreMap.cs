@@ -3,7 +3,7 @@ using EVTARA.FIT.FiberChek;
 using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace EVTARA.FIT.FiberChek.Application.Inspection
 {

@@ -588,7 +588,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 	using System.Linq;
 	using FiberChek.Calibrations;
 	using Applications;
-	using Microsoft.Practices.Unity;
+	using Unity;
 
 	public class CalibrationChooser : LeftRightChooser<Calibration>, ICalibrationChooser
 	{

@@ -10,7 +10,8 @@ using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Diagnostics;
 using EVTARA.FIT.Logging;
 
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 
 namespace EVTARA.FIT.FiberChek.Application.OPM
 {

@@ -8,7 +8,7 @@ using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Logging;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace EVTARA.FIT.FiberChek.Application.ORCA {
     public class DeviceProfilesSetup : ProfilesSetupBase {

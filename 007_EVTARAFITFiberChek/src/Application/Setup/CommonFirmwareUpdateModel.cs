@@ -11,7 +11,7 @@ using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Devices;
 using EVTARA.FIT.FiberChek.NEW.ViewModels;
 using EVTARA.FIT.Communication.SST;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace EVTARA.FIT.FiberChek.Application.Setup
 {

@@ -11,7 +11,7 @@ using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.Applications.Security;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.Logging;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.Generic;
 using System.Text;
 

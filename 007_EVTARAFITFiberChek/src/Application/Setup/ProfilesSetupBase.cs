@@ -9,7 +9,7 @@ using EVTARA.FIT.Core.Validation;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
-using Microsoft.Practices.Unity;
+using Unity;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.Applications.Commanding;

@@ -5,8 +5,9 @@ using EVTARA.FIT.FiberChek.Application.OPM;
 using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.Logging;
-using Microsoft.Practices.Unity;
-using ParameterOverride = Microsoft.Practices.Unity.ParameterOverride;
+using Unity;
+using Unity.Resolution;
+using ParameterOverride = Unity.Resolution.ParameterOverride;
 
 namespace EVTARA.FIT.FiberChek.Application.Setup
 {

@@ -2,7 +2,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
 {
     using System;
         
-    using Microsoft.Practices.Unity;
+    using Unity;
     
     using EVTARA.FIT.Applications;
     using EVTARA.FIT.Applications.Events;

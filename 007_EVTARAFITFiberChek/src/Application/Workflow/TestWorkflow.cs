@@ -93,7 +93,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
         #region Construction
 
         public TestWorkflow(
-            Microsoft.Practices.Unity.IUnityContainer container,
+            Unity.IUnityContainer container,
             IMPCSelector mpcSelector,
             IUserInfoStore userInfoStore,
             INotificationService noteSvc,
