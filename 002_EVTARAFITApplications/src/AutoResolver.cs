@@ -70,7 +70,7 @@ namespace EVTARA.FIT.Applications
         {
             _name = name;
             _container = container;
-            _containerIndex = _container.GetContainerIndex();
+            _containerIndex = CATContainerExtension.GetContainerIndex(_container);
             _parent = parent;
             _registrations = new AutoAddDictionary<Type, ICollection<Type>>(() => new List<Type>());
             _lifetimeMap = new Dictionary<Type, AutoResolverLifetimeType>();
@@ -147,11 +147,11 @@ namespace EVTARA.FIT.Applications
                 var resolver = new AutoResolver(child, _name, this, _enableAutoResolve);
                 if (string.IsNullOrEmpty(_name))
                 {
-                    child.RegisterInstance<AutoResolver>(resolver, new HierarchicalLifetimeManager());
+                    child.RegisterInstance<AutoResolver>(resolver, new ContainerControlledLifetimeManager());
                 }
                 else
                 {
-                    child.RegisterInstance<AutoResolver>(_name, resolver, new HierarchicalLifetimeManager());
+                    child.RegisterInstance<AutoResolver>(_name, resolver, new ContainerControlledLifetimeManager());
                 }
             }
         }
@@ -230,7 +230,7 @@ namespace EVTARA.FIT.Applications
                     var lifetimeType = FindLifetimeType(toType);
                     if (lifetimeType != AutoResolverLifetimeType.None && !_container.IsRegistered(toType))
                     {
-                        LifetimeManager lifetimeManager = null;
+                        IInstanceLifetimeManager lifetimeManager = null;
                         if (lifetimeType == AutoResolverLifetimeType.ContainterControlled)
                         {
                             lifetimeManager = new ContainerControlledLifetimeManager();

@@ -107,7 +107,7 @@ namespace EVTARA.FIT.Applications
             if (!container.IsRegistered<WeakReferenceCollection<T>>(name))
             {
                 items = new WeakReferenceCollection<T>();
-                container.RegisterInstance(name, items, new HierarchicalLifetimeManager());
+                container.RegisterInstance(name, items, new ContainerControlledLifetimeManager());
             }
             else
             {
@@ -163,7 +163,7 @@ namespace EVTARA.FIT.Applications
 
             foreach (var manager in allInstances)
             {
-                manager.SetValue(null);
+                manager.RemoveValue();
             }
 
             return false;
@@ -205,9 +205,9 @@ namespace EVTARA.FIT.Applications
             where TInterface : class
             where THub : IInterfaceHub<TInterface>, TInterface
         {
-            container.RegisterType<IInterfaceHub<TInterface>, THub>(lifetime);
+            container.RegisterType<IInterfaceHub<TInterface>, THub>((ITypeLifetimeManager)lifetime);
             lifetime = lifetime.GetType().GetConstructor(new Type[] { }).Invoke(new object[] { }) as LifetimeManager;
-            container.RegisterType<TInterface, THub>(lifetime);
+            container.RegisterType<TInterface, THub>((ITypeLifetimeManager)lifetime);
         }
 
 
@@ -250,7 +250,7 @@ namespace EVTARA.FIT.Applications
                 var registration = container.Registrations.Where(r => r.RegisteredType == typeof(TInterface) && r.LifetimeManager != null && r.LifetimeManager.GetValue() == impl).FirstOrDefault();
                 if (registration != null)
                 {
-                    registration.LifetimeManager.SetValue(null);
+                    registration.LifetimeManager.RemoveValue();
                 }
             }
         }
@@ -259,9 +259,9 @@ namespace EVTARA.FIT.Applications
             where TInterface : class
             where TSwitch : IInterfaceSwitch<TInterface>, TInterface
         {
-            container.RegisterType<IInterfaceSwitch<TInterface>, TSwitch>(lifetime);
+            container.RegisterType<IInterfaceSwitch<TInterface>, TSwitch>((ITypeLifetimeManager)lifetime);
             lifetime = lifetime.GetType().GetConstructor(new Type[] { }).Invoke(new object[] { }) as LifetimeManager;
-            container.RegisterType<TInterface, TSwitch>(lifetime);
+            container.RegisterType<TInterface, TSwitch>((ITypeLifetimeManager)lifetime);
         }
 
         /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.Applications.Options;
 using EVTARA.FIT.Applications.Unity;
-using EVTARA.FIT.Applications.PlatformUtilities.UI;
 
 namespace EVTARA.FIT.Applications
 {

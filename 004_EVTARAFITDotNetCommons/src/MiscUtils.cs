@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 
 namespace EVTARA.FIT.DotNetCommons
 {
@@ -65,5 +66,65 @@ namespace EVTARA.FIT.DotNetCommons
             }
             return result;
         }
+
+        #region Used by 002 Applications
+
+        /// <summary>
+        /// Name of an enum value with its enclosing types, e.g. "EventIDs.Window.DeviceSetupClosed".
+        /// </summary>
+        public static string FullName(this Enum value)
+        {
+            string name = value.ToString();
+            for (Type t = value.GetType(); t != null; t = t.DeclaringType)
+                name = t.Name + "." + name;
+            return name;
+        }
+
+        /// <summary>
+        /// Name of a type with its generic arguments, e.g. "Dictionary<String, Int32>".
+        /// </summary>
+        public static string GenericFriendlyName(this Type type)
+        {
+            int tick = type.Name.IndexOf('`');
+            if (!type.IsGenericType || tick < 0)
+                return type.Name;
+            return type.Name.Substring(0, tick) + "<" + string.Join(", ", type.GetGenericArguments().Select(GenericFriendlyName)) + ">";
+        }
+
+        /// <summary>
+        /// The object's hash code, or 0 for null.
+        /// </summary>
+        public static int TryGetHashCode(this object obj)
+        {
+            return obj == null ? 0 : obj.GetHashCode();
+        }
+
+        /// <summary>
+        /// The value of the key, or the default value when the key is missing.
+        /// </summary>
+        public static TValue Get<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+        {
+            TValue value;
+            return dictionary.TryGetValue(key, out value) ? value : default(TValue);
+        }
+
+        /// <summary>
+        /// The interfaces of the type that none of its other interfaces derives from.
+        /// </summary>
+        public static IEnumerable<Type> GetMostDerivedInterfaces(this Type type)
+        {
+            var interfaces = type.GetInterfaces();
+            return interfaces.Where(i => !interfaces.Any(o => o != i && i.IsAssignableFrom(o)));
+        }
+
+        /// <summary>
+        /// The items followed by one more.
+        /// </summary>
+        public static IEnumerable<T> Add<T>(this IEnumerable<T> items, T item)
+        {
+            return items.Concat(new[] { item });
+        }
+
+        #endregion
     }
 }

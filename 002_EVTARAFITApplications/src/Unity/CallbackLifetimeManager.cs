@@ -8,7 +8,7 @@ namespace EVTARA.FIT.Applications.Unity {
     /// that allows specification of delegates to invoke when the container
     /// wishes to retrieve, store or remove a value.
     /// </summary>
-    public class CallbackLifetimeManager : LifetimeManager {
+    public class CallbackLifetimeManager : LifetimeManager, ITypeLifetimeManager, IInstanceLifetimeManager {
 
         private Func<object> _getValueFunc = null;
 
@@ -63,11 +63,11 @@ namespace EVTARA.FIT.Applications.Unity {
 		/// <returns>
 		/// The desired object, or null if no such object is currently stored.
 		/// </returns>
-		public override object GetValue() {
+		public override object GetValue( ILifetimeContainer container = null ) {
 			if( _getValueFunc != null ) {
-				return _getValueFunc();
+				return _getValueFunc() ?? NoValue;
 			}
-			return null;
+			return NoValue;
 		}
 
 		/// <summary>
@@ -77,7 +77,7 @@ namespace EVTARA.FIT.Applications.Unity {
 		/// <param name="newValue">
 		/// The object being stored.
 		/// </param>
-		public override void SetValue( object newValue ) {
+		public override void SetValue( object newValue, ILifetimeContainer container = null ) {
 			if( _setValueFunc != null ) {
 				_setValueFunc( newValue );
 			}
@@ -87,10 +87,14 @@ namespace EVTARA.FIT.Applications.Unity {
 		/// Removes the given object from the backing store. This should 
 		/// <em>not</em> call Dispose on the object.
 		/// </summary>
-		public override void RemoveValue() {
+		public override void RemoveValue( ILifetimeContainer container = null ) {
 			if( _removeValueFunc != null ) {
 				_removeValueFunc();
 			}
+		}
+
+		protected override LifetimeManager OnCreateLifetimeManager() {
+			return new CallbackLifetimeManager( _getValueFunc, _setValueFunc, _removeValueFunc );
 		}
 
     }

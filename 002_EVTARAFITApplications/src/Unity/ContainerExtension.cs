@@ -1,10 +1,13 @@
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.Logging;
-using Microsoft.Practices.ObjectBuilder2;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
-using Microsoft.Practices.Unity.ObjectBuilder;
+using Unity;
+using Unity.Builder;
+using Unity.Events;
+using Unity.Extension;
+using Unity.Lifetime;
+using Unity.Strategies;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -126,8 +129,8 @@ namespace EVTARA.FIT.Applications.Unity
 			= new Dictionary<int, int>();
 		private static int _NextContainerIndex = 0;
 		private string _name;
-		private IBuilderContext _lastBuilderContext;
-		private static Dictionary<int, Stack<IBuilderContext>> _resolveStackMap = new Dictionary<int, Stack<IBuilderContext>>();
+		private BuildUpContext _lastBuilderContext;
+		private static Dictionary<int, Stack<BuildUpContext>> _resolveStackMap = new Dictionary<int, Stack<BuildUpContext>>();
 		private bool _disposed;
 
 		/// <summary>
@@ -147,7 +150,7 @@ namespace EVTARA.FIT.Applications.Unity
 		}
 
 		private bool _isRootExtension = true;
-		private Set<IBuilderContext> _buildCompletedContexts = new Set<IBuilderContext>();
+		private Set<BuildUpContext> _buildCompletedContexts = new Set<BuildUpContext>();
 		private List<ResolveEventArgs> _pendingBuildUpCompleted = new List<ResolveEventArgs>();
 
 		/// <summary>
@@ -316,7 +319,7 @@ namespace EVTARA.FIT.Applications.Unity
 			{
 				retLifetimeObjects = context.Lifetime.OfType<LifetimeManager>()
 					.Select(ltm => ltm.GetValue())
-					.Where(o => o != null && !o.GetType().Namespace.Contains("Settings"))
+					.Where(o => o != null && o != LifetimeManager.NoValue && !o.GetType().Namespace.Contains("Settings"))
 					.Distinct();
 			}
 
@@ -354,7 +357,7 @@ namespace EVTARA.FIT.Applications.Unity
 				retObjectEnumerable = container.Registrations
 					.Where(r => r.LifetimeManager != null)
 					.Select(r => r.LifetimeManager.GetValue())
-					.Where(o => o != null && !o.GetType().Namespace.Contains("Settings"))
+					.Where(o => o != null && o != LifetimeManager.NoValue && !o.GetType().Namespace.Contains("Settings"))
 					.Distinct();
 			}
 
@@ -366,7 +369,7 @@ namespace EVTARA.FIT.Applications.Unity
 		/// </summary>
 		public static bool IsResolving(IUnityContainer container, Type t, string name)
 		{
-			Stack<IBuilderContext> stack;
+			Stack<BuildUpContext> stack;
 
 			if ((_resolveStackMap.TryGetValue(container.GetHashCode(), out stack)) && 
 				(stack.FirstOrDefault(context => context.OriginalBuildKey.Type.IsAssignableFrom(t) &&
@@ -379,28 +382,9 @@ namespace EVTARA.FIT.Applications.Unity
 		}
 
 		private static IUnityContainer ContainerFromBuilderContext(
-			IBuilderContext context)
+			BuildUpContext context)
 		{
-			IUnityContainer retContainer = null;
-
-			if (context.PersistentPolicies != null)
-			{
-				int hashCode = context.PersistentPolicies.GetHashCode();
-				if (_ContainerMap.ContainsKey(hashCode))
-				{
-					WeakReference wr = _ContainerMap[hashCode];
-					if (wr.IsAlive)
-					{
-						retContainer = wr.Target as IUnityContainer;
-					}
-					else
-					{
-						_ContainerMap.Remove(hashCode);
-					}
-				}
-			}
-
-			return retContainer;
+			return context.Container;
 		}
 
 		/// <summary>
@@ -421,7 +405,7 @@ namespace EVTARA.FIT.Applications.Unity
 			return null;
 		}
 
-		private void OnBuilderStrategyPreBuildUp(IBuilderContext context, UnityBuildStage stage)
+		private void OnBuilderStrategyPreBuildUp(BuildUpContext context, UnityBuildStage stage)
 		{
 			
 			if (stage == UnityBuildStage.Setup)
@@ -429,7 +413,6 @@ namespace EVTARA.FIT.Applications.Unity
 				var stack = GetOrCreateStack(context);
 				int depth = stack.Count;
 				stack.Push(context);
-				context.RecoveryStack.Add(new ExceptionRecoverer(this, context, depth));
 
 				var container = ContainerFromBuilderContext(context);
 				RaisePreviewResolveEvent(this, new ResolveEventArgs(context, container));
@@ -459,15 +442,15 @@ namespace EVTARA.FIT.Applications.Unity
 			}
 		}
 
-		private Stack<IBuilderContext> GetOrCreateStack(IBuilderContext context)
+		private Stack<BuildUpContext> GetOrCreateStack(BuildUpContext context)
 		{
 			var container = ContainerFromBuilderContext(context);
 			if (container != null)
 			{
-				Stack<IBuilderContext> retStack = null;
+				Stack<BuildUpContext> retStack = null;
 				if (!_resolveStackMap.ContainsKey(container.GetHashCode()))
 				{
-					retStack = new Stack<IBuilderContext>();
+					retStack = new Stack<BuildUpContext>();
 					_resolveStackMap.Add(container.GetHashCode(), retStack);
 				}
 				else
@@ -478,10 +461,10 @@ namespace EVTARA.FIT.Applications.Unity
 				return retStack;
 			}
 
-			return new Stack<IBuilderContext>();
+			return new Stack<BuildUpContext>();
 		}
 
-		void OnBuilderStrategyPostBuildUp(IBuilderContext context, UnityBuildStage stage)
+		void OnBuilderStrategyPostBuildUp(BuildUpContext context, UnityBuildStage stage)
 		{
 			if (stage == UnityBuildStage.Lifetime)
 			{
@@ -532,27 +515,27 @@ namespace EVTARA.FIT.Applications.Unity
 			}
 		}
 
-		private Stack<IBuilderContext> TryGetStack(IBuilderContext context)
+		private Stack<BuildUpContext> TryGetStack(BuildUpContext context)
 		{
 			var container = ContainerFromBuilderContext(context);
-			Stack<IBuilderContext> retStack;
+			Stack<BuildUpContext> retStack;
 
 			if (container != null)
 			{
 				if (!_resolveStackMap.TryGetValue(container.GetHashCode(), out retStack))
 				{
-					retStack = new Stack<IBuilderContext>();
+					retStack = new Stack<BuildUpContext>();
 				}
 			}
 			else
 			{
-				retStack = new Stack<IBuilderContext>();
+				retStack = new Stack<BuildUpContext>();
 			}
 
 			return retStack;
 		}
 
-		private void RecoverFromException(IBuilderContext context, int recoverToStackDepth)
+		private void RecoverFromException(BuildUpContext context, int recoverToStackDepth)
 		{
 			var stack = TryGetStack(context);
 			Console.WriteLine(">>>> Recovering from stack depth {0} to {1}", stack.Count, recoverToStackDepth);
@@ -594,7 +577,7 @@ namespace EVTARA.FIT.Applications.Unity
 			}
 		}
 
-		class CATBuilderStrategy : IBuilderStrategy
+		class CATBuilderStrategy : BuilderStrategy
 		{
 			CATContainerExtension _parent;
 			UnityBuildStage _stage;
@@ -605,28 +588,44 @@ namespace EVTARA.FIT.Applications.Unity
 				_stage = stage;
 			}
 
-			public void PreBuildUp(IBuilderContext context)
+			public override void PreBuildUp(ref BuilderContext context)
 			{
-				_parent.OnBuilderStrategyPreBuildUp(context, _stage);
+				var buildUpContext = GetBuildUpContext(ref context, _stage == UnityBuildStage.Setup);
+				_parent.OnBuilderStrategyPreBuildUp(buildUpContext, _stage);
+				if (_stage == UnityBuildStage.Lifetime)
+				{
+					// Unity 5 recovers a failed build through the context's RequiresRecovery
+					context.RequiresRecovery = new ExceptionRecoverer(_parent, buildUpContext,
+						_parent.TryGetStack(buildUpContext).Count - 1, context.RequiresRecovery);
+				}
 			}
-			public void PostBuildUp(IBuilderContext context)
+			public override void PostBuildUp(ref BuilderContext context)
 			{
-				_parent.OnBuilderStrategyPostBuildUp(context, _stage);
+				_parent.OnBuilderStrategyPostBuildUp(GetBuildUpContext(ref context, false), _stage);
 			}
-			public void PreTearDown(IBuilderContext context)
-			{ }
-			public void PostTearDown(IBuilderContext context)
-			{ }
+
+			// A new build starts at the Setup stage; the later stages go on with the build on top of the stack
+			BuildUpContext GetBuildUpContext(ref BuilderContext context, bool isNew)
+			{
+				var buildUpContext = new BuildUpContext(ref context);
+				var stack = _parent.TryGetStack(buildUpContext);
+				if (!isNew && stack.Count > 0)
+				{
+					buildUpContext = stack.Peek();
+				}
+				buildUpContext.Existing = context.Existing;
+				return buildUpContext;
+			}
 		}
 
 		class ResolveTrackingEntry
 		{
-			public ResolveTrackingEntry(IBuilderContext context)
+			public ResolveTrackingEntry(BuildUpContext context)
 			{
 				Context = context;
 			}
 
-			public IBuilderContext Context
+			public BuildUpContext Context
 			{
 				get;
 				set;
@@ -639,23 +638,45 @@ namespace EVTARA.FIT.Applications.Unity
 			}
 		}
 
-		class ExceptionRecoverer : IRequiresRecovery
+		class ExceptionRecoverer : SynchronizedLifetimeManager
 		{
 			CATContainerExtension _parent;
-			IBuilderContext _context;
+			BuildUpContext _context;
 			int _recoverToStackDepth;
+			SynchronizedLifetimeManager _innerRecovery;
 
 			public ExceptionRecoverer(CATContainerExtension parent, 
-				IBuilderContext context, int recoverToStackDepth)
+				BuildUpContext context, int recoverToStackDepth, SynchronizedLifetimeManager innerRecovery)
 			{
 				_parent = parent;
 				_context = context;
 				_recoverToStackDepth = recoverToStackDepth;
+				_innerRecovery = innerRecovery;
 			}
 
-			public void Recover()
+			// Unity 5 calls Recover(), that is TryExit(), when the build fails
+			protected override void TryExit()
 			{
+				if (_innerRecovery != null)
+				{
+					_innerRecovery.Recover();
+				}
 				_parent.RecoverFromException(_context, _recoverToStackDepth);
+			}
+
+			protected override object SynchronizedGetValue(ILifetimeContainer container)
+			{
+				return NoValue;
+			}
+
+			protected override void SynchronizedSetValue(object newValue, ILifetimeContainer container)
+			{
+				_context.Existing = newValue;
+			}
+
+			protected override LifetimeManager OnCreateLifetimeManager()
+			{
+				return new ExceptionRecoverer(_parent, _context, _recoverToStackDepth, _innerRecovery);
 			}
 		}
 	}
@@ -669,7 +690,7 @@ namespace EVTARA.FIT.Applications.Unity
 		/// Constructor.
 		/// </summary>
 		/// <param name="context">The build context for this object.</param>
-		public ResolveEventArgs(IBuilderContext context, IUnityContainer container)
+		public ResolveEventArgs(BuildUpContext context, IUnityContainer container)
 		{
 			BuilderContext = context;
 			Container = container;
@@ -678,7 +699,7 @@ namespace EVTARA.FIT.Applications.Unity
 		/// <summary>
 		/// Gets the build context of the instance being constructed.
 		/// </summary>
-		public IBuilderContext BuilderContext
+		public BuildUpContext BuilderContext
 		{
 			get;
 			private set;

@@ -13,7 +13,7 @@ namespace EVTARA.FIT.Applications.Unity
 	///		NotifyBuildCompleteLifetimeManager builds on this one and will raise an event when a singleton
 	///		is created.
 	/// </remarks>
-	public abstract class ForwardingLifetimeManager : LifetimeManager
+	public abstract class ForwardingLifetimeManager : LifetimeManager, ITypeLifetimeManager, IInstanceLifetimeManager
 	{
 		protected LifetimeManager _innerManager;
 
@@ -27,19 +27,19 @@ namespace EVTARA.FIT.Applications.Unity
 			_innerManager = innerManager;
 		}
 
-		public override object GetValue()
+		public override object GetValue(ILifetimeContainer container = null)
 		{
-			return _innerManager.GetValue();
+			return _innerManager.GetValue(container);
 		}
 
-		public override void RemoveValue()
+		public override void RemoveValue(ILifetimeContainer container = null)
 		{
-			_innerManager.RemoveValue();
+			_innerManager.RemoveValue(container);
 		}
 
-		public override void SetValue(object newValue)
+		public override void SetValue(object newValue, ILifetimeContainer container = null)
 		{
-			_innerManager.SetValue(newValue);
+			_innerManager.SetValue(newValue, container);
 		}
 	}
 
@@ -76,14 +76,19 @@ namespace EVTARA.FIT.Applications.Unity
 		/// object has been built and is being set as the singleton value.
 		/// </summary>
 		/// <param name="newValue">The object being set as the singleton.</param>
-		public override void SetValue(object newValue)
+		public override void SetValue(object newValue, ILifetimeContainer container = null)
 		{
-			base.SetValue(newValue);
+			base.SetValue(newValue, container);
 
 			if (BuildCompleted != null)
 			{
 				BuildCompleted(newValue);
 			}
+		}
+
+		protected override LifetimeManager OnCreateLifetimeManager()
+		{
+			return new NotifyBuildCompleteLifetimeManager(BuildCompleted, _innerManager.CreateLifetimePolicy());
 		}
 	}
 }

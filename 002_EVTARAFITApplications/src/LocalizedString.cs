@@ -1,0 +1,40 @@
+using System;
+using System.Text.RegularExpressions;
+
+namespace EVTARA.FIT.Applications
+{
+    /// <summary>
+    /// A text given by its key, with the arguments that fill its placeholders ("{N} Setup") in order.
+    /// </summary>
+    public class LocalizedString
+    {
+        public LocalizedString(string key, params object[] args)
+        {
+            Key = key;
+            Args = args ?? new object[0];
+        }
+
+        public string Key { get; private set; }
+
+        public object[] Args { get; private set; }
+
+        public string Value
+        {
+            get
+            {
+                int next = 0;
+                return Regex.Replace(Key, @"\{[^{}]*\}", m => next < Args.Length ? Convert.ToString(Args[next++]) : m.Value);
+            }
+        }
+
+        public static explicit operator LocalizedString(string key)
+        {
+            return new LocalizedString(key);
+        }
+
+        public override string ToString()
+        {
+            return Value;
+        }
+    }
+}
