@@ -4,6 +4,10 @@ namespace EVTARA.FIT.Applications
     {
         LeftToRight,
         RightToLeft,
-        Both
+        Both,
+        // The names the views use: the left side is the model, the right side the view
+        OneWay = LeftToRight, ModelToView = LeftToRight, OneWayToControl = LeftToRight, Push = LeftToRight, OneTime = LeftToRight,
+        OneWayToSource = RightToLeft,
+        TwoWay = Both, TwoWayImmediate = Both
     }
 }

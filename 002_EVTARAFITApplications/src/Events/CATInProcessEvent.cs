@@ -21,6 +21,10 @@ namespace EVTARA.FIT.Applications.Events
         /// </summary>
         Medium,
         /// <summary>
+        /// After the Normal subscribers such as the microscope selector.
+        /// </summary>
+        AfterMicroscopeSelector,
+        /// <summary>
         /// A normal dispatch priority.
         /// </summary>
         Normal,
@@ -31,7 +35,11 @@ namespace EVTARA.FIT.Applications.Events
         /// <summary>
         /// The highest dispatch priority.
         /// </summary>
-        High
+        High,
+        /// <summary>
+        /// Before all others.
+        /// </summary>
+        First
     };
 
     public interface IEvent
