@@ -1,10 +1,9 @@
-using System;
-using System.Text.RegularExpressions;
+using EVTARA.FIT.DotNetCommons;
 
 namespace EVTARA.FIT.Applications
 {
     /// <summary>
-    /// A text given by its key, with the arguments that fill its placeholders ("{N} Setup") in order.
+    /// A text given by its key, translated, with the arguments that fill its placeholders ("{N} Setup") in order.
     /// </summary>
     public class LocalizedString
     {
@@ -20,11 +19,7 @@ namespace EVTARA.FIT.Applications
 
         public string Value
         {
-            get
-            {
-                int next = 0;
-                return Regex.Replace(Key, @"\{[^{}]*\}", m => next < Args.Length ? Convert.ToString(Args[next++]) : m.Value);
-            }
+            get { return Key.Localize(Args); }
         }
 
         public static explicit operator LocalizedString(string key)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace EVTARA.FIT.DotNetCommons
 {
@@ -196,6 +197,34 @@ namespace EVTARA.FIT.DotNetCommons
         public static IEnumerable<T> Add<T>(this IEnumerable<T> items, T item)
         {
             return items.Concat(new[] { item });
+        }
+
+        #endregion
+
+        #region Used by the localized texts
+
+        /// <summary>
+        /// Fills the placeholders of the text with the arguments: "{0}", "{1}"... by their number, any other ("{N}", "{#}") in order.
+        /// A placeholder without an argument stays as it is.
+        /// </summary>
+        public static string FormatAux(this string format, params object[] args)
+        {
+            int next = 0;
+            return Regex.Replace(format, @"\{([^{}]*)\}", m =>
+            {
+                int index;
+                if (!int.TryParse(m.Groups[1].Value, out index))
+                    index = next++;
+                return index >= 0 && index < args.Length ? Convert.ToString(args[index]) : m.Value;
+            });
+        }
+
+        /// <summary>
+        /// The items with one more at the index.
+        /// </summary>
+        public static IEnumerable<T> Insert<T>(this IEnumerable<T> items, T item, int index)
+        {
+            return items.Take(index).Concat(new[] { item }).Concat(items.Skip(index));
         }
 
         #endregion
