@@ -79,7 +79,7 @@ namespace EVTARA.FIT.FiberChek
 				string unitType = null;
 				double value = 0;
 
-				if ( rules.MaxDefectAreaSumUnitType == DirtArea.MicrosquareMicrons ) {
+				if ( rules.MaxDefectAreaSumUnitType == UnitType.Dataunit ) {
 					unitType = "A";
 					value = rules.MaximumDefectAreaSum;
 				} else {
@@ -134,7 +134,7 @@ namespace EVTARA.FIT.FiberChek
 				string unitType = null;
 				double value = 0;
 
-				if ( rules.MaxDirtAreaSumUnitType == DirtArea.MicrosquareMicrons ) {
+				if ( rules.MaxDirtAreaSumUnitType == UnitType.Dataunit ) {
 					unitType = "A";
 					value = rules.MaximumDirtAreaSum;
 				} else {
@@ -199,7 +199,7 @@ namespace EVTARA.FIT.FiberChek
 				string unitType = null;
 				double value = 0;
 
-				if ( rules.MaxChipAreaSumUnitType == DirtArea.MicrosquareMicrons ) {
+				if ( rules.MaxChipAreaSumUnitType == UnitType.Dataunit ) {
 					unitType = "A";
 					value = rules.MaximumChipAreaSum;
 				} else {

@@ -162,6 +162,14 @@ namespace EVTARA.FIT.FiberChek.Profiles
         }
 
         /// <summary>
+        /// The fiber the profile is for, as the microscope focuses on it.
+        /// </summary>
+        public FiberInfo GetFiberInfo()
+        {
+            return new FiberInfo(FiberType, CladdingDiameter, CoreDiameter);
+        }
+
+        /// <summary>
         /// Copy under a new UID, to be saved as a new profile.
         /// </summary>
         public InspectionProfile Duplicate()
