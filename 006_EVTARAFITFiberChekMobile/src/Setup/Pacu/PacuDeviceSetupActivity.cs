@@ -1,6 +1,7 @@
 using Android.App;
 using Android.OS;
 using Android.Views;
+using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.PACU;
 using EVTARA.FIT.FiberChek.Mobile.UI;
 using EVTARA.FIT.FiberChek.Mobile.Utils;
