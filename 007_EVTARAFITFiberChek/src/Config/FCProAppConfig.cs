@@ -1,5 +1,4 @@
 using EVTARA.FIT.FiberChek.NEW.Settings;
-using EVTARA.FIT.FiberChek.Utilities;
 using System;
 using System.IO;
 using System.Xml.Linq;
