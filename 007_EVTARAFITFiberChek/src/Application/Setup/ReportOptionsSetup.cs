@@ -253,7 +253,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
         public override void CommitChanges()
         {
             _currentSettings.LinkOPMWithReport = _settings.LinkOPMWithReport;
-            _settings.CopyFrom(_currentSettings);
+            ((ITreeSettingsNode)_settings).CopyFrom((ITreeSettingsNode)_currentSettings);
 
             ApplyFieldActiveAndSort();
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Xml.Linq;
 using XmlObjectMapping.TreeSettings;
-using EVTARA.FIT.FiberChek.Microscopes.MicroscopeBase;
+using static EVTARA.FIT.FiberChek.Microscopes.MicroscopeBase;
 
 namespace EVTARA.FIT.FiberChek.NEW.Settings
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using EVTARA.FIT.FiberChek.Microscopes;
 using XmlObjectMapping.TreeSettings;
-using EVTARA.FIT.FiberChek.Collections;
 using System.Collections;
 
 namespace EVTARA.FIT.FiberChek.NEW.Settings

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Linq;
 using EVTARA.FIT.FiberChek.Microscopes;
 using XmlObjectMapping.TreeSettings;
-using EVTARA.FIT.FiberChek.Collections;
 
 namespace EVTARA.FIT.FiberChek.NEW.Settings
 {

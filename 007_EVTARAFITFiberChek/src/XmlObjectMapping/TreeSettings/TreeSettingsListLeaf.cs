@@ -37,12 +37,20 @@ namespace XmlObjectMapping.TreeSettings
             return new XElement(Name, _collection.Select(item => ValueToXElement(typeof(T).Name, item)));
         }
 
+        /// <summary>
+        /// Replaces the items with those of the element (no change is reported when they are the same).
+        /// </summary>
         public override void FromXElement(XElement xelement)
         {
-            _collection.Clear();
-            foreach (XElement item in xelement.Elements())
+            List<T> items = xelement.Elements().Select(item => (T)ValueFromXElement(item, typeof(T))).ToList();
+            if (items.SequenceEqual(_collection))
             {
-                _collection.Add((T)ValueFromXElement(item, typeof(T)));
+                return;
+            }
+            _collection.Clear();
+            foreach (T item in items)
+            {
+                _collection.Add(item);
             }
         }
     }
