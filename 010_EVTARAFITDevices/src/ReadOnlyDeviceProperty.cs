@@ -61,6 +61,19 @@ namespace EVTARA.FIT.Devices
 		public bool ValueInitialized { get; protected set; }
 
 		/// <summary>
+		/// Gets whether the device's last reply was an error (e.g. a query it does not support).
+		/// </summary>
+		public bool ReturnedError { get; private set; }
+
+		/// <summary>
+		/// Forgets that the value was received, so that the next read asks the device again.
+		/// </summary>
+		public void ClearCachedValue()
+		{
+			ValueInitialized = false;
+		}
+
+		/// <summary>
 		/// Asks the device for the value; the reply updates <see cref="Value"/> later.
 		/// </summary>
 		public void RequestValue()
@@ -96,6 +109,7 @@ namespace EVTARA.FIT.Devices
 			T value = DataOf<T>(msg);
 			_returnedValue = value;
 			ValueInitialized = true;
+			ReturnedError = msg.HasError;
 
 			if (!EqualityComparer<T>.Default.Equals(value, _oldValue))
 			{
