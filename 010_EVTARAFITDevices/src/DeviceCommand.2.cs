@@ -8,12 +8,7 @@ namespace EVTARA.FIT.Devices
 	/// </summary>
 	public class DeviceCommand<T> : DeviceMember, IDeviceCommand<T>
 	{
-		public DeviceCommand(object msgType, ISendInterfaceMessage msgSender)
-			: this(msgType, msgSender, null)
-		{
-		}
-
-		public DeviceCommand(object msgType, ISendInterfaceMessage msgSender, EventWaitHandle cancelWaitHandle)
+		public DeviceCommand(object msgType, ISendInterfaceMessage msgSender, EventWaitHandle cancelWaitHandle = null)
 			: base(msgType, msgSender, cancelWaitHandle)
 		{
 		}

@@ -9,12 +9,7 @@ namespace EVTARA.FIT.Devices
 	/// </summary>
 	public class DeviceFunction<T> : DeviceMember, IDeviceFunction<T>
 	{
-		public DeviceFunction(object msgType, ISendInterfaceMessage msgSender)
-			: this(msgType, msgSender, null)
-		{
-		}
-
-		public DeviceFunction(object msgType, ISendInterfaceMessage msgSender, EventWaitHandle cancelWaitHandle)
+		public DeviceFunction(object msgType, ISendInterfaceMessage msgSender, EventWaitHandle cancelWaitHandle = null)
 			: base(msgType, msgSender, cancelWaitHandle)
 		{
 		}

@@ -9,12 +9,7 @@ namespace EVTARA.FIT.Devices
 	/// </summary>
 	public class DeviceProperty<T> : ReadOnlyDeviceProperty<T>, IDeviceProperty<T>
 	{
-		public DeviceProperty(string name, object msgType, ISendInterfaceMessage msgSender)
-			: base(name, msgType, msgSender)
-		{
-		}
-
-		public DeviceProperty(string name, object msgType, ISendInterfaceMessage msgSender, EventWaitHandle cancelWaitHandle)
+		public DeviceProperty(string name, object msgType, ISendInterfaceMessage msgSender, EventWaitHandle cancelWaitHandle = null)
 			: base(name, msgType, msgSender, cancelWaitHandle)
 		{
 		}

@@ -27,12 +27,7 @@ namespace EVTARA.FIT.Devices
 		/// </summary>
 		protected List<Delegate> _propertyChangedHandlers = new List<Delegate>();
 
-		public ReadOnlyDeviceProperty(string name, object msgType, ISendInterfaceMessage msgSender)
-			: this(name, msgType, msgSender, null)
-		{
-		}
-
-		public ReadOnlyDeviceProperty(string name, object msgType, ISendInterfaceMessage msgSender, EventWaitHandle cancelWaitHandle)
+		public ReadOnlyDeviceProperty(string name, object msgType, ISendInterfaceMessage msgSender, EventWaitHandle cancelWaitHandle = null)
 			: this(name, msgType, msgSender, default(T), cancelWaitHandle)
 		{
 		}
