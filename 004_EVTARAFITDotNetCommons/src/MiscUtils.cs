@@ -228,5 +228,25 @@ namespace EVTARA.FIT.DotNetCommons
         }
 
         #endregion
+
+        #region Used by 014 USBPowerMeter
+
+        /// <summary>
+        /// The object's text, or null for null.
+        /// </summary>
+        public static string TryToString(this object obj)
+        {
+            return obj == null ? null : obj.ToString();
+        }
+
+        /// <summary>
+        /// Whether the value is not a number (e.g. a limit that is not set).
+        /// </summary>
+        public static bool IsNaN(double value)
+        {
+            return double.IsNaN(value);
+        }
+
+        #endregion
     }
 }

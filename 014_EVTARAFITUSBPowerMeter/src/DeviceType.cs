@@ -18,6 +18,11 @@ namespace EVTARA.FIT.USBPowerMeter
         HP3_80,
         ORCA,
         OLP87,
-        PowerChek
+        PowerChek,
+        CarolinaRefOPM,
+        ELBCP,
+        PortMaster,
+        NETAA,
+        PC_11A_Rev_C
     }
 }

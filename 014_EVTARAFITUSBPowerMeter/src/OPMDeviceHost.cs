@@ -220,7 +220,7 @@ namespace EVTARA.FIT.USBPowerMeter
             OPMFirmwareUpdater.OnDevIntReconnected();
         }
 
-        void isRefMode_PropertyChanged(object sender, PropertyChangedEventArgs<bool> args)
+        void isRefMode_PropertyChanged(object sender, Devices.PropertyChangedEventArgs<bool> args)
         {
             IsInRefMode = args.NewValue;
         }

@@ -343,7 +343,7 @@ namespace EVTARA.FIT.USBPowerMeter
                 base.RequestReadingValues();
         }
 
-        private void frozenReadingsProp_PropertyChanged(object sender, PropertyChangedEventArgs<IReadingValues> args)
+        private void frozenReadingsProp_PropertyChanged(object sender, Devices.PropertyChangedEventArgs<IReadingValues> args)
         {
             if (args.OldValue == null
                 && args.NewValue != null)

@@ -235,7 +235,7 @@ namespace EVTARA.FIT.USBPowerMeter
 
             if (refMode != _oldValue)
             {
-                PropertyChangedEventArgs<bool> args = new PropertyChangedEventArgs<bool>(Name, _oldValue, refMode);
+                Devices.PropertyChangedEventArgs<bool> args = new Devices.PropertyChangedEventArgs<bool>(Name, _oldValue, refMode);
                 foreach (Delegate handler in _propertyChangedHandlers)
                 {
                     handler.DynamicInvoke(new object[] { this, args });

@@ -1,0 +1,15 @@
+using EVTARA.FIT.Devices;
+
+namespace EVTARA.FIT.USBPowerMeter
+{
+    /// <summary>
+    /// The type of the meter, as the device reports it; until then the type the host assumes.
+    /// </summary>
+    internal class DeviceTypeProperty : ReadOnlyDeviceProperty<DeviceType>
+    {
+        public DeviceTypeProperty(DeviceType assumedType, ISendInterfaceMessage msgSender)
+            : base("DeviceType", "DeviceType", msgSender, assumedType, null)
+        {
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+
+namespace EVTARA.FIT.USBPowerMeter
+{
+    /// <summary>
+    /// A wavelength stored on the power meter, with its reference (for dB readings) and limits.
+    /// </summary>
+    public class StoredWavelength : IEquatable<StoredWavelength>
+    {
+        public int Wavelength { get; set; }
+
+        public bool IsEnabled { get; set; }
+
+        public double Reference { get; set; }
+
+        /// <summary>
+        /// The lowest passing reading; NaN when there is no limit.
+        /// </summary>
+        public double LowLimit { get; set; }
+
+        public string LowLimitUnit { get; set; }
+
+        public double HighLimit { get; set; }
+
+        public double WarningLimit { get; set; }
+
+        public StoredWavelength()
+        {
+            IsEnabled = true;
+            LowLimit = double.NaN;
+        }
+
+        public StoredWavelength(int wavelength)
+            : this()
+        {
+            Wavelength = wavelength;
+        }
+
+        public StoredWavelength Clone()
+        {
+            return (StoredWavelength)MemberwiseClone();
+        }
+
+        /// <summary>
+        /// Equality overridden to compare the wavelength and all its settings.
+        /// </summary>
+        public bool Equals(StoredWavelength other)
+        {
+            return other != null && Wavelength == other.Wavelength && IsEnabled == other.IsEnabled
+                && Reference.Equals(other.Reference) && LowLimit.Equals(other.LowLimit) && LowLimitUnit == other.LowLimitUnit
+                && HighLimit.Equals(other.HighLimit) && WarningLimit.Equals(other.WarningLimit);
+        }
+    }
+}
