@@ -279,7 +279,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
                 Logger.Trace("DeleteTips: responded - {0}, success - {1}", retVal, success);
                 foreach (StoredTip tip in storedTips)
                 {
-                    retVal = _pckDevice.AddTip(tip, ref success);
+                    retVal = _pckDevice.AddTip(tip, out success);
                     Logger.Trace("AddTip: responded - {0}, success - {1}", retVal, success);
                 }
 
