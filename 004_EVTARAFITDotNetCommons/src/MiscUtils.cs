@@ -248,5 +248,41 @@ namespace EVTARA.FIT.DotNetCommons
         }
 
         #endregion
+
+        #region Used by 012 SmartClassFiber
+
+        /// <summary>
+        /// The start of Unix time, from which the devices count their clock's seconds.
+        /// </summary>
+        public static readonly DateTime EpochTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        public static bool IsNullOrEmpty(this string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
+
+        public static long TryParseLong(this string value, long defaultValue = 0)
+        {
+            long result;
+            return long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+        }
+
+        /// <summary>
+        /// The text with each character that a file name can't hold replaced by '_'.
+        /// </summary>
+        public static string EscapeFileName(this string value)
+        {
+            return string.Concat(value.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
+        }
+
+        /// <summary>
+        /// Runs the action on the marshaller's thread without waiting for it.
+        /// </summary>
+        public static void InvokeAsync(this Threading.IThreadMarshaller marshaller, Action action)
+        {
+            marshaller.InvokeAsync((Delegate)action);
+        }
+
+        #endregion
     }
 }

@@ -158,7 +158,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
                             {
                                 for (int i = 0; i < 3; i++)
                                 {
-                                    if (dolphin.DolphinDevHost.GetFCMobileEnabled(ref fcmEnabled, 1000))
+                                    if (dolphin.DolphinDevHost.GetFCMobileEnabled(out fcmEnabled, 1000))
                                         break;
                                 }
                             }
@@ -224,7 +224,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
                     bool result = false;
                     for (int i = 0; i < 3; i++)
                     {
-                        result = orca.LogicalPCM.DolphinDevHost.GetFCMobileEnabled(ref fcmEnabled, 1000);
+                        result = orca.LogicalPCM.DolphinDevHost.GetFCMobileEnabled(out fcmEnabled, 1000);
                         if (result)
                             break;
                     }

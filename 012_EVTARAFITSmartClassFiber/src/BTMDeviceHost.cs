@@ -572,7 +572,7 @@ namespace EVTARA.FIT.SmartClassFiber
             }
         }
 
-        private void selectedCalIndex_PropertyChanged(object sender, PropertyChangedEventArgs<int> args)
+        private void selectedCalIndex_PropertyChanged(object sender, Devices.PropertyChangedEventArgs<int> args)
         {
             _lastReceivedCalIndexTime = DateTime.Now;
         }

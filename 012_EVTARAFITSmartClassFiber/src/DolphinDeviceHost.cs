@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 using EVTARA.FIT.Devices;
-using EVTARA.FIT.Imaging.VideoHandling;
-using EVTARA.FIT.Security.Cryptography;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.Imaging;
-using EVTARA.FIT.DotNetCommons.Geometry;
 
 
 namespace EVTARA.FIT.SmartClassFiber
@@ -460,7 +456,7 @@ namespace EVTARA.FIT.SmartClassFiber
         CaptureButtonPressed();
     }
 
-    void _Magnification_PropertyChanged(object sender, PropertyChangedEventArgs<ZoomLevel> args)
+    void _Magnification_PropertyChanged(object sender, Devices.PropertyChangedEventArgs<ZoomLevel> args)
     {
       if (MagnificationChanged != null)
       {
@@ -494,7 +490,7 @@ namespace EVTARA.FIT.SmartClassFiber
         FeatureMapReceived(this, new VideoImageEventArgs(featureMap));
     }
 
-    void Video_PropertyChanged(object sender, PropertyChangedEventArgs<bool> args)
+    void Video_PropertyChanged(object sender, Devices.PropertyChangedEventArgs<bool> args)
     {
         if (LiveVideoModeChanged != null)
             LiveVideoModeChanged();

@@ -3,6 +3,7 @@ namespace EVTARA.FIT.SmartClassFiber
 	using System.Collections.Generic;
 	using System.Threading;
 using EVTARA.FIT.DotNetCommons.Collections;
+using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Devices;
 
 	public class EchoCommand : DeviceCommand<string>, IInputMessageHandler

@@ -108,7 +108,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
         static FirmwareResources()
         {
-            _MyAssembly = typeof(Resources).Assembly;
+            _MyAssembly = typeof(FirmwareResources).Assembly;
         }
         #endregion
 

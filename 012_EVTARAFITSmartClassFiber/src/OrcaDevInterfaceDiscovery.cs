@@ -7,7 +7,6 @@ using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.DotNetCommons.Intune.TypeResolution;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.Logging;

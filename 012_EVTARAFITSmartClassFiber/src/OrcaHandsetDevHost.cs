@@ -1561,7 +1561,7 @@ public class OrcaHandsetDevHost : SCFDeviceHostBase, IDiscoverable
 	
 	public String GetUserInfoFieldValue(UserInfoFieldID fieldID)
 	{
-		StringMessage message = _stringMsgSynchronizer.SendAndReceive(String.Format("USERINFO {0} VALUE", (int)fieldID), 2000);
+		SCFCmdResponse message = _stringMsgSynchronizer.SendAndReceive(String.Format("USERINFO {0} VALUE", (int)fieldID), 2000);
 		return message.Response;
 	}
 	

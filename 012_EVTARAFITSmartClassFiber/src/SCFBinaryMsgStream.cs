@@ -1,7 +1,7 @@
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Adapters;
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.DotNetCommons.ExtensionMethods;
+using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Logging;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.DotNetCommons.Tasks;
 using EVTARA.FIT.DotNetCommons;
 
 namespace EVTARA.FIT.SmartClassFiber

@@ -4,7 +4,6 @@ using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Adapters;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.DotNetCommons.Tasks;
 
 using VoidTaskCompSrc = System.Threading.Tasks.TaskCompletionSource<object>;
 

@@ -4,7 +4,6 @@ using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.DotNetCommons.Tasks;
 using System.Collections.Generic;
 
 namespace EVTARA.FIT.SmartClassFiber

@@ -56,7 +56,24 @@ namespace EVTARA.FIT.SmartClassFiber
         OrcaPCM,
         OrcaBTM,
         FiberChek,
-        Sidewinder
+        Sidewinder,
+        Dolphin2,
+        Dolphin2008,
+        Dolphin7K,
+        Dolphin475,
+        P5000_I,
+        P5000_M,
+        P5000_MX,
+        P5000_MX_P,
+        P5000_FX,
+        P5000_T,
+        P5000_V,
+        P5000_Z,
+        FITETS,
+        FITETSFX,
+        VTM2,
+        Vortex2,
+        VortexRm
     }
 
     public enum OrcaConfiguration
@@ -81,7 +98,22 @@ namespace EVTARA.FIT.SmartClassFiber
         FVDi_2200,
         FVDi_2080,
         FiberChek,
-        Sidewinder
+        Sidewinder,
+        Bufeo,
+        BufeoZ,
+        Boto,
+        BotoZ,
+        Chum,
+        ChumZ,
+        Delphin,
+        DelphinZ,
+        Dorado,
+        DoradoZ,
+        FiberBTM,
+        FiberBTM2,
+        TYPE_TANTOR_OPM_BOSTON,
+        TYPE_TANTOR_SCDV,
+        NONE = Unknown
     }
 
     public static class SCFDeviceCommands
@@ -275,7 +307,12 @@ namespace EVTARA.FIT.SmartClassFiber
         ConnectionLost = 10,
         SaveFileFailure = 11,
         DeleteFileFailure = 12,
-        Unknown = 13
+        Unknown = 13,
+        Success = FirmwareSuccess,
+        StringFailure = StringsFailure,
+        WriteConnectionLost = ConnectionLost,
+        OperationFailed = Unknown,
+        NoUpgrade = 14
     }
 
     public enum FiberTracking
@@ -472,7 +509,15 @@ namespace EVTARA.FIT.SmartClassFiber
         AutoFocus_Failed = -7,
         AF_Cal_Failed = -8,
         Motor_Pwr_Err = -9,
-        Panning_Err = -10
+        Panning_Err = -10,
+        None = Success,
+        HoleNotFound = Fiber_Not_Found,
+        LowMagCentration = Centration_Exceeded,
+        HighMagFocusTooLow = Focus_Too_Low,
+        Undefined = -11,
+        PasswordRequired = -12,
+        ProductFailAccessDenied = -13,
+        SpectralTimeout = -14
     }
 
     public enum SmartFiberFileStatus
@@ -504,12 +549,16 @@ namespace EVTARA.FIT.SmartClassFiber
         FVDi_2080,
         FiberChek,
         Pacu,
-        Sidewinder
+        Sidewinder,
+        Humuhumu,
+        AGM,
+        OrcaOpmPcm
     }
 
     public enum LCDStreamState
     {
         SENDFRAMES = 0,
-        STOPFRAMES = 1
+        STOPFRAMES = 1,
+        STOPPED = STOPFRAMES
     }
 }

@@ -14,10 +14,7 @@ namespace EVTARA.FIT.SmartClassFiber
     using EVTARA.FIT.Devices;
     using EVTARA.FIT.DotNetCommons;
     using EVTARA.FIT.DotNetCommons.Collections;
-    using EVTARA.FIT.DotNetCommons.ErrorHandling;
-    using EVTARA.FIT.DotNetCommons.Extensions;
     using EVTARA.FIT.DotNetCommons.Threading;
-    using EVTARA.FIT.DotNetCommons.Xml.Serialization;
     using EVTARA.FIT.Logging;
     using EVTARA.FIT.USBPowerMeter;
 
@@ -381,10 +378,10 @@ namespace EVTARA.FIT.SmartClassFiber
                         break;
 
                     case "UploadRequest":
-                        UploadRequestInfo info = msg.Payload as UploadRequestInfo;
-                        if (info != null)
+                        UploadRequestInfo uploadInfo = msg.Payload as UploadRequestInfo;
+                        if (uploadInfo != null)
                         {
-                            command2Send += String.Format(" {0} {1}", info.Size, info.Offset);
+                            command2Send += String.Format(" {0} {1}", uploadInfo.Size, uploadInfo.Offset);
                         }
                         break;
 
@@ -1021,8 +1018,8 @@ namespace EVTARA.FIT.SmartClassFiber
                     HardwareID[] usbIDs = new HardwareID[2];
                     if (responseParts.Length >= 2)
                     {
-                        HardwareID.TryParse(responseParts[0], ref usbIDs[0]);
-                        HardwareID.TryParse(responseParts[1], ref usbIDs[1]);
+                        HardwareID.TryParse(responseParts[0], out usbIDs[0]);
+                        HardwareID.TryParse(responseParts[1], out usbIDs[1]);
                     }
                     return new InterfaceMessage("USBStatus", usbIDs);
                 case "BATTERY":

@@ -3,15 +3,11 @@ using System;
 using Android.Util;
 #elif __IOS__
 #endif
-using DotNetCommons;
 using EVTARA.FIT.Communication;
-using EVTARA.FIT.Communication.IOStreams;
 using EVTARA.FIT.Communication.ObjectProxies;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.FiberChek.Microscopes;
-using EVTARA.FIT.Graphix;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.Microscopes;
 using EVTARA.FIT.USBPowerMeter;
 #if __ANDROID__
 using SmartClassFiber.Resources;

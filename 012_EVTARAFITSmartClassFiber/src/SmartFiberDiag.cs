@@ -1,6 +1,5 @@
 using System;
 
-using EVTARA.FIT.SCFBinaryMessage;
 
 
 namespace EVTARA.FIT.SmartClassFiber

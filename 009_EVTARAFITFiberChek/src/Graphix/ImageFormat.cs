@@ -11,6 +11,9 @@ namespace EVTARA.FIT.FiberChek.Graphix
 			MemoryBmp,
 			Png,
 			Tiff,
-			Wmf
+			Wmf,
+			BMP = Bmp,
+			JPG = Jpeg,
+			PNG = Png
 	}
 }
