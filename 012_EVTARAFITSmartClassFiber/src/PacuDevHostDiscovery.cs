@@ -23,7 +23,7 @@ namespace EVTARA.FIT.SmartClassFiber
 			: base(d => (string)d.ConnectionPathID)
 		{
 			_msgStreamDisco = msgStreamDisco;
-			_ipAddressWatcher = ipAddressWatcher;
+			_ipAddressWatcher = ipAddressWatcher ?? new WifiIPAddressWatcher();
 			this.PortsReceiveBufferSize = portsRxBufferSize;
 			this.PortsUseDedicatedReadThread = portsUseDedicatedReadThread;
 
