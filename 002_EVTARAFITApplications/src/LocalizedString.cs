@@ -27,7 +27,7 @@ namespace EVTARA.FIT.Applications
             }
         }
 
-        public static explicit operator LocalizedString(string key)
+        public static implicit operator LocalizedString(string key)
         {
             return new LocalizedString(key);
         }
