@@ -5,6 +5,7 @@ using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek;
 using EVTARA.FIT.FiberChek.Application;
+using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.Logging;
 using Xunit;
 
@@ -17,7 +18,9 @@ namespace FiberChek.Tests
         public void LanguageChangeTranslatesTextsAndRaisesLanguageChanged()
         {
             var scope = new DictionaryEventScope(new NullLoggerFactory());
-            var manager = new LocalizationManager(scope);
+            var settings = new FCMobileSettings();
+            var manager = new LocalizationManager(scope, settings);
+            manager.UseSystemCulture = false;
             var english = manager.AvailableCultures.Single(c => c.Name == "en");
             manager.TrySetSelectedCulture(english);
             CultureInfo changedTo = null;
@@ -28,6 +31,8 @@ namespace FiberChek.Tests
                 Assert.True(manager.TrySetSelectedCulture(manager.AvailableCultures.Single(c => c.Name == "de")));
                 Assert.Equal("de", changedTo.Name);
                 Assert.Equal("Nein", "No".Localize());
+                Assert.Equal("de", settings.Culture);
+                Assert.Equal("de", new LocalizationManager(scope, settings).SelectedCulture.Name);
                 Assert.Equal("Copy of P1", new LocalizedString("Calibration Editor/Copy of {N}", "P1").Value);
                 Assert.False(manager.TrySetSelectedCulture(new CultureInfo("nl")));
             }
