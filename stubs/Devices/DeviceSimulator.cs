@@ -1,0 +1,60 @@
+// Stand-in for a device on this machine: the bytes a device takes in and the bytes it sends back, nothing more.
+namespace EVTARA.FIT.Stubs.Devices
+{
+    using System;
+    using System.Collections.Concurrent;
+
+    /// <summary>
+    /// A simulated device: the host writes bytes in with Write and takes the device's bytes out with Read.
+    /// </summary>
+    public abstract class DeviceSimulator : IDisposable
+    {
+        private readonly BlockingCollection<byte[]> _output = new BlockingCollection<byte[]>();
+
+        /// <summary>
+        /// Lock held while the device handles its input or sends on its own (video, timers).
+        /// </summary>
+        protected readonly object SyncRoot = new object();
+
+        /// <summary>
+        /// Hands bytes from the host to the device.
+        /// </summary>
+        public void Write(byte[] data)
+        {
+            lock (SyncRoot)
+            {
+                OnInput(data);
+            }
+        }
+
+        /// <summary>
+        /// Takes the next block of bytes the device sent, or null when none came within the timeout.
+        /// </summary>
+        public byte[] Read(int timeoutMS)
+        {
+            byte[] data;
+            return _output.TryTake(out data, timeoutMS) ? data : null;
+        }
+
+        /// <summary>
+        /// Called when the host goes away: what the device sent and nobody read is dropped.
+        /// </summary>
+        public virtual void Disconnected()
+        {
+            byte[] data;
+            while (_output.TryTake(out data)) { }
+        }
+
+        public virtual void Dispose()
+        {
+            Disconnected();
+        }
+
+        protected void Output(byte[] data)
+        {
+            _output.Add(data);
+        }
+
+        protected abstract void OnInput(byte[] data);
+    }
+}
