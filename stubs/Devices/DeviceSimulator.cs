@@ -10,6 +10,8 @@ namespace EVTARA.FIT.Stubs.Devices
     public abstract class DeviceSimulator : IDisposable
     {
         private readonly BlockingCollection<byte[]> _output = new BlockingCollection<byte[]>();
+        private byte[] _pending;
+        private int _pendingOffset;
 
         /// <summary>
         /// Lock held while the device handles its input or sends on its own (video, timers).
@@ -37,12 +39,38 @@ namespace EVTARA.FIT.Stubs.Devices
         }
 
         /// <summary>
+        /// Reads the device's bytes into a buffer, as a USB bulk transfer does: a block longer than count is handed
+        /// out over several reads. Returns the number of bytes read, 0 when none came within the timeout.
+        /// </summary>
+        public int Read(byte[] buffer, int offset, int count, int timeoutMS)
+        {
+            lock (_output)
+            {
+                if (_pending == null)
+                {
+                    _pending = Read(timeoutMS);
+                    _pendingOffset = 0;
+                    if (_pending == null) return 0;
+                }
+                int length = Math.Min(count, _pending.Length - _pendingOffset);
+                Array.Copy(_pending, _pendingOffset, buffer, offset, length);
+                _pendingOffset += length;
+                if (_pendingOffset == _pending.Length) _pending = null;
+                return length;
+            }
+        }
+
+        /// <summary>
         /// Called when the host goes away: what the device sent and nobody read is dropped.
         /// </summary>
         public virtual void Disconnected()
         {
-            byte[] data;
-            while (_output.TryTake(out data)) { }
+            lock (_output)
+            {
+                byte[] data;
+                while (_output.TryTake(out data)) { }
+                _pending = null;
+            }
         }
 
         public virtual void Dispose()
