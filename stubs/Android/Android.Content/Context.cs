@@ -9,5 +9,17 @@ namespace Android.Content
         {
             return name == WindowService ? new Android.Views.WindowManager() : null;
         }
+
+        public const string InputMethodService = "input_method";
+        public const string LocationService = "location";
+
+        public abstract Android.Content.Res.Resources Resources { get; }
+        public abstract Android.Content.PM.PackageManager PackageManager { get; }
+        public abstract string PackageName { get; }
+        public abstract Java.IO.File FilesDir { get; }
+        public abstract Java.IO.File GetExternalFilesDir(string type);
+        public abstract ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode);
+        public abstract Context CreatePackageContext(string packageName, PackageContextFlags flags);
+        public abstract void StartActivity(Intent intent);
     }
 }

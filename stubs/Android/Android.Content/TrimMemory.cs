@@ -1,0 +1,8 @@
+// Stand-in for the Android API (Mono.Android): only the members the project calls, with plain behaviour.
+namespace Android.Content
+{
+    public enum TrimMemory
+    {
+        UiHidden = 20,
+    }
+}

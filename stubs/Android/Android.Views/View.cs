@@ -1,0 +1,176 @@
+// Stand-in for the Android API (Mono.Android): only the members the project calls, with plain behaviour.
+using System;
+using Android.Content;
+using Android.Util;
+
+namespace Android.Views
+{
+    /// <summary>
+    /// A view: keeps its state (id, visibility, enabled, focus, frame) and, when the host taps it (PerformClick), calls its
+    /// click listener: the Click handlers or the IOnClickListener, whichever was set last. Drawing does nothing.
+    /// </summary>
+    public class View : Java.Lang.Object
+    {
+        private ViewStates _visibility = ViewStates.Visible;
+        private EventHandler _click;
+        private IOnClickListener _listener;
+
+        public View(Context context)
+        {
+            Context = context;
+            Enabled = true;
+        }
+
+        public View(Context context, IAttributeSet attrs) : this(context)
+        {
+            var xml = attrs as XmlAttributeSet;
+            if (xml == null)
+                return;
+            if (xml["id"] != null)
+                Id = Android.Content.Res.Resources.GetIdentifier(xml["id"]);
+            if (xml["visibility"] != null)
+                Visibility = (ViewStates)Enum.Parse(typeof(ViewStates), xml["visibility"], true);
+            Enabled = xml["enabled"] != "false";
+        }
+
+        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs)
+        {
+        }
+
+        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context, attrs)
+        {
+        }
+
+        public event EventHandler Click
+        {
+            add
+            {
+                _click += value;
+                _listener = null;
+            }
+            remove { _click -= value; }
+        }
+
+        public void SetOnClickListener(IOnClickListener l)
+        {
+            _listener = l;
+            _click = null;
+        }
+
+        public Context Context { get; private set; }
+
+        public virtual int Id { get; set; }
+
+        public virtual ViewStates Visibility
+        {
+            get { return _visibility; }
+            set { _visibility = value; }
+        }
+
+        public virtual bool Enabled { get; set; }
+
+        public IViewParent Parent { get; internal set; }
+
+        public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
+
+        public int Left { get; private set; }
+
+        public int Top { get; private set; }
+
+        public int Right { get; private set; }
+
+        public int Bottom { get; private set; }
+
+        public int Width { get { return Right - Left; } }
+
+        public int Height { get { return Bottom - Top; } }
+
+        /// <summary>The host's tap.</summary>
+        public virtual bool PerformClick()
+        {
+            if (!Enabled)
+                return false;
+            if (_listener != null)
+                _listener.OnClick(this);
+            else if (_click != null)
+                _click(this, EventArgs.Empty);
+            else
+                return false;
+            return true;
+        }
+
+        public bool IsFocused { get; private set; }
+
+        /// <summary>Takes the focus from the other views of its window (the host gives it to the view it types in).</summary>
+        public bool RequestFocus()
+        {
+            View root = this;
+            while (root.Parent is View)
+                root = (View)root.Parent;
+            var focused = root.FindFocus();
+            if (focused != null)
+                focused.IsFocused = false;
+            IsFocused = true;
+            return true;
+        }
+
+        public void ClearFocus()
+        {
+            IsFocused = false;
+        }
+
+        public View FindFocus()
+        {
+            return FindViewTraversal(v => v.IsFocused);
+        }
+
+        public Android.OS.IBinder WindowToken { get { return null; } }
+
+        public View FindViewById(int id)
+        {
+            return FindViewTraversal(v => v.Id == id);
+        }
+
+        public T FindViewById<T>(int id) where T : View
+        {
+            return (T)FindViewById(id);
+        }
+
+        internal virtual View FindViewTraversal(Predicate<View> match)
+        {
+            return match(this) ? this : null;
+        }
+
+        public static View Inflate(Context context, int resource, ViewGroup root)
+        {
+            return LayoutInflater.From(context).Inflate(resource, root);
+        }
+
+        public void Layout(int l, int t, int r, int b)
+        {
+            bool changed = l != Left || t != Top || r != Right || b != Bottom;
+            Left = l;
+            Top = t;
+            Right = r;
+            Bottom = b;
+            OnLayout(changed, l, t, r, b);
+        }
+
+        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom)
+        {
+        }
+
+        public void Invalidate()
+        {
+        }
+
+        public void RequestLayout()
+        {
+        }
+
+        public interface IOnClickListener : Android.Runtime.IJavaObject
+        {
+            void OnClick(View v);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Android API (Mono.Android): only the members the project calls, with plain behaviour.
+namespace Android.Widget
+{
+    public enum ScrollState
+    {
+        Idle = 0,
+        TouchScroll = 1,
+        Fling = 2,
+    }
+}
