@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
+using Android.Runtime;
 using Android.Views;
 
 namespace Android.App
@@ -23,6 +24,8 @@ namespace Android.App
 
         public Intent Intent { get; set; }
 
+        public string Title { get; set; }
+
         public Application Application { get { return Application.Current; } }
 
         public FragmentManager FragmentManager { get; private set; }
@@ -32,6 +35,8 @@ namespace Android.App
         public MenuInflater MenuInflater { get { return new MenuInflater(this); } }
 
         public Window Window { get; private set; }
+
+        public IWindowManager WindowManager { get { return GetSystemService(WindowService).JavaCast<IWindowManager>(); } }
 
         public ScreenOrientation RequestedOrientation { get; set; }
 

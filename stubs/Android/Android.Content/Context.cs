@@ -21,5 +21,6 @@ namespace Android.Content
         public abstract ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode);
         public abstract Context CreatePackageContext(string packageName, PackageContextFlags flags);
         public abstract void StartActivity(Intent intent);
+        public abstract System.IO.Stream OpenFileInput(string name);
     }
 }

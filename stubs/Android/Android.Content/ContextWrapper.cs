@@ -47,7 +47,12 @@ namespace Android.Content
             throw new PackageManager.NameNotFoundException(packageName);
         }
 
-        public override void StartActivity(Intent intent)
+        public override Stream OpenFileInput(string name)
+    {
+        return File.OpenRead(Path.Combine(FilesDir.AbsolutePath, name));
+    }
+
+    public override void StartActivity(Intent intent)
         {
             Android.App.ActivityThread.StartActivity(intent);
         }

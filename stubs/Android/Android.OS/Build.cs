@@ -8,6 +8,10 @@ namespace Android.OS
 
         public static string Model { get { return System.Environment.MachineName; } }
 
+        public static string Product { get { return System.Environment.MachineName; } }
+
+        public static string Fingerprint { get { return Manufacturer + "/" + Product + ":" + VERSION.Release; } }
+
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt { get { return BuildVersionCodes.P; } }

@@ -6,11 +6,14 @@ namespace Android.Views
     /// <summary>The host's one display: a 1080 x 1920 phone screen.</summary>
     public class Display : Java.Lang.Object
     {
+        public SurfaceOrientation Rotation { get { return SurfaceOrientation.Rotation0; } }
+
         public void GetRealMetrics(DisplayMetrics outMetrics)
         {
             outMetrics.WidthPixels = 1080;
             outMetrics.HeightPixels = 1920;
             outMetrics.Density = 3f;
+            outMetrics.ScaledDensity = 3f;
             outMetrics.DensityDpi = 480;
             outMetrics.Xdpi = 480f;
             outMetrics.Ydpi = 480f;

@@ -32,6 +32,13 @@ namespace Android.Views
             return new LayoutInflater(context);
         }
 
+        public static LayoutInflater FromContext(Context context)
+        {
+            return From(context);
+        }
+
+        public Context Context { get { return _context; } }
+
         public View Inflate(int resource, ViewGroup root)
         {
             return Inflate(resource, root, root != null);

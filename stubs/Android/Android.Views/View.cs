@@ -69,6 +69,19 @@ namespace Android.Views
 
         public virtual bool Enabled { get; set; }
 
+        public virtual bool Activated { get; set; }
+
+        public virtual bool Pressed { get; set; }
+
+        public Java.Lang.Object Tag { get; set; }
+
+        public Android.Graphics.Drawables.Drawable Background { get; set; }
+
+        public void SetBackgroundResource(int resid)
+        {
+            Background = Context.Resources.GetDrawable(resid);
+        }
+
         public IViewParent Parent { get; internal set; }
 
         public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
@@ -84,6 +97,26 @@ namespace Android.Views
         public int Width { get { return Right - Left; } }
 
         public int Height { get { return Bottom - Top; } }
+
+        public float GetX()
+        {
+            return Left;
+        }
+
+        public float GetY()
+        {
+            return Top;
+        }
+
+        public int MeasuredWidth { get; private set; }
+
+        public int MeasuredHeight { get; private set; }
+
+        public void Measure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            MeasuredWidth = MeasureSpec.GetSize(widthMeasureSpec);
+            MeasuredHeight = MeasureSpec.GetSize(heightMeasureSpec);
+        }
 
         /// <summary>The host's tap.</summary>
         public virtual bool PerformClick()
@@ -149,14 +182,28 @@ namespace Android.Views
         public void Layout(int l, int t, int r, int b)
         {
             bool changed = l != Left || t != Top || r != Right || b != Bottom;
+            var old = new LayoutChangeEventArgs(l, t, r, b, Left, Top, Right, Bottom);
             Left = l;
             Top = t;
             Right = r;
             Bottom = b;
             OnLayout(changed, l, t, r, b);
+            if (changed && LayoutChange != null)
+                LayoutChange(this, old);
         }
 
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom)
+        {
+        }
+
+        public event EventHandler<LayoutChangeEventArgs> LayoutChange;
+
+        protected virtual Android.OS.IParcelable OnSaveInstanceState()
+        {
+            return BaseSavedState.EmptyState;
+        }
+
+        protected virtual void OnRestoreInstanceState(Android.OS.IParcelable state)
         {
         }
 
@@ -166,6 +213,58 @@ namespace Android.Views
 
         public void RequestLayout()
         {
+        }
+
+        public class LayoutChangeEventArgs : EventArgs
+        {
+            public LayoutChangeEventArgs(int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom)
+            {
+                Left = left;
+                Top = top;
+                Right = right;
+                Bottom = bottom;
+                OldLeft = oldLeft;
+                OldTop = oldTop;
+                OldRight = oldRight;
+                OldBottom = oldBottom;
+            }
+
+            public int Left { get; private set; }
+
+            public int Top { get; private set; }
+
+            public int Right { get; private set; }
+
+            public int Bottom { get; private set; }
+
+            public int OldLeft { get; private set; }
+
+            public int OldTop { get; private set; }
+
+            public int OldRight { get; private set; }
+
+            public int OldBottom { get; private set; }
+        }
+
+        /// <summary>A view's saved state, kept with the state of its base class.</summary>
+        public class BaseSavedState : Java.Lang.Object, Android.OS.IParcelable
+        {
+            internal static readonly BaseSavedState EmptyState = new BaseSavedState((Android.OS.IParcelable)null);
+
+            public BaseSavedState(Android.OS.IParcelable superState)
+            {
+                SuperState = superState;
+            }
+
+            public BaseSavedState(Android.OS.Parcel source)
+            {
+            }
+
+            public Android.OS.IParcelable SuperState { get; private set; }
+
+            public virtual void WriteToParcel(Android.OS.Parcel dest, Android.OS.ParcelableWriteFlags flags)
+            {
+            }
         }
 
         public interface IOnClickListener : Android.Runtime.IJavaObject

@@ -47,6 +47,11 @@ namespace Android.Views
             AddView(child);
         }
 
+        public void UpdateViewLayout(View view, LayoutParams @params)
+        {
+            view.LayoutParameters = @params;
+        }
+
         public virtual void RemoveView(View view)
         {
             if (_children.Remove(view))
@@ -88,6 +93,10 @@ namespace Android.Views
                 Height = height;
             }
 
+            public LayoutParams(LayoutParams source) : this(source.Width, source.Height)
+            {
+            }
+
             public int Width { get; set; }
 
             public int Height { get; set; }
@@ -96,6 +105,10 @@ namespace Android.Views
         public class MarginLayoutParams : LayoutParams
         {
             public MarginLayoutParams(int width, int height) : base(width, height)
+            {
+            }
+
+            public MarginLayoutParams(LayoutParams source) : base(source)
             {
             }
 

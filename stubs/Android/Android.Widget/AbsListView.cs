@@ -23,6 +23,8 @@ namespace Android.Widget
 
         public ChoiceMode ChoiceMode { get; set; }
 
+        public Android.Graphics.Drawables.Drawable Selector { get; set; }
+
         public int CheckedItemPosition
         {
             get { return ChoiceMode == ChoiceMode.Single && _checked.Size() > 0 ? _checked.KeyAt(0) : -1; }
@@ -78,7 +80,7 @@ namespace Android.Widget
 
         public new class LayoutParams : ViewGroup.LayoutParams
         {
-            public LayoutParams(int w, int h) : base(w, h)
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source)
             {
             }
         }

@@ -28,6 +28,20 @@ namespace Android.Widget
             ImageResource = resId;
         }
 
+        public Drawable Drawable { get; private set; }
+
+        public int ImageLevel { get; private set; }
+
+        public void SetImageDrawable(Drawable drawable)
+        {
+            Drawable = drawable;
+        }
+
+        public void SetImageLevel(int level)
+        {
+            ImageLevel = level;
+        }
+
         public void SetImageBitmap(Bitmap bm)
         {
             ImageBitmap = bm;

@@ -15,7 +15,7 @@ namespace Android.Widget
         {
         }
 
-        public TableLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        public void SetColumnShrinkable(int columnIndex, bool isShrinkable)
         {
         }
     }

@@ -69,6 +69,22 @@ namespace Android.Widget
 
         public string Hint { get; set; }
 
+        public Typeface Typeface { get; private set; } = Typeface.Default;
+
+        public TypefaceStyle TypefaceStyle { get; private set; }
+
+        public float TextSize { get; set; }
+
+        public void SetTypeface(Typeface tf, TypefaceStyle style)
+        {
+            Typeface = tf;
+            TypefaceStyle = style;
+        }
+
+        public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom)
+        {
+        }
+
         public void SetFilters(IInputFilter[] filters)
         {
             _filters = filters;

@@ -13,5 +13,9 @@ namespace Android.Widget
         public ToggleButton(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
+
+        public string TextOn { get; set; }
+
+        public string TextOff { get; set; }
     }
 }

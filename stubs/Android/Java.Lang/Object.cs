@@ -8,7 +8,12 @@ namespace Java.Lang
     {
         public IntPtr Handle { get; protected set; }
 
-        public virtual void Dispose()
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+
+        protected virtual void Dispose(bool disposing)
         {
         }
     }
