@@ -29,8 +29,6 @@ namespace Android.App
 
         public string Tag { get; internal set; }
 
-        public bool IsAdded { get { return Activity != null; } }
-
         public void StartActivity(Intent intent)
         {
             Activity.StartActivity(intent);

@@ -27,11 +27,16 @@ namespace Android.App
 
         public FragmentTransaction Replace(int containerViewId, Fragment fragment)
         {
+            return Replace(containerViewId, fragment, null);
+        }
+
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag)
+        {
             _do.Add(() =>
             {
                 var removed = _manager.InContainer(containerViewId).ToList();
                 removed.ForEach(_manager.Remove);
-                _manager.Add(fragment, containerViewId, null);
+                _manager.Add(fragment, containerViewId, tag);
                 _undo.Insert(0, () =>
                 {
                     _manager.Remove(fragment);
