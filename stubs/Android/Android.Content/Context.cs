@@ -12,5 +12,18 @@ namespace Android.Content
                 return Android.Hardware.Usb.UsbManager.Service;
             return name == WindowService ? new Android.Views.WindowManager() : null;
         }
+
+        public const string InputMethodService = "input_method";
+        public const string LocationService = "location";
+
+        public abstract Android.Content.Res.Resources Resources { get; }
+        public abstract Android.Content.PM.PackageManager PackageManager { get; }
+        public abstract string PackageName { get; }
+        public abstract Java.IO.File FilesDir { get; }
+        public abstract Java.IO.File GetExternalFilesDir(string type);
+        public abstract ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode);
+        public abstract Context CreatePackageContext(string packageName, PackageContextFlags flags);
+        public abstract void StartActivity(Intent intent);
+        public abstract System.IO.Stream OpenFileInput(string name);
     }
 }
