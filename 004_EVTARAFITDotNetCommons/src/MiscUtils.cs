@@ -228,5 +228,17 @@ namespace EVTARA.FIT.DotNetCommons
         }
 
         #endregion
+
+        #region Used by StrataSync and the setup views
+
+        /// <summary>
+        /// The value's text, or null when there is no value.
+        /// </summary>
+        public static string TryToString(this object value)
+        {
+            return value != null ? value.ToString() : null;
+        }
+
+        #endregion
     }
 }

@@ -5,11 +5,14 @@ namespace Android.Content
     {
         public const string WindowService = "window";
         public const string UsbService = "usb";
+        public const string LocationService = "location";
 
         public virtual Java.Lang.Object GetSystemService(string name)
         {
             if (name == UsbService)
                 return Android.Hardware.Usb.UsbManager.Service;
+            if (name == LocationService)
+                return Android.Locations.LocationManager.Service;
             return name == WindowService ? new Android.Views.WindowManager() : null;
         }
     }

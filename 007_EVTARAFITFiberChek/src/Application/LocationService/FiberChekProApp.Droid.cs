@@ -271,7 +271,7 @@ namespace EVTARA.FIT.FiberChek.Application.LocationService
 		
         public Location LastKnownLocation { get; private set; }
         
-        public event EventHandler<Location> LocationChanged;
+        public event EventHandler45<Location> LocationChanged;
         
         public void Start()
         {

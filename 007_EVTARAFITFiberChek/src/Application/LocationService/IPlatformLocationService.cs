@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 
 namespace EVTARA.FIT.FiberChek.Application.LocationService

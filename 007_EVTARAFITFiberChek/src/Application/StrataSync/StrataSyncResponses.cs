@@ -96,6 +96,16 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
 
 		public static string ClientID { get; set; }
 
+		/// <summary>
+		/// The state the login passes to the server and checks on the way back
+		/// </summary>
+		public static string State { get { return Constants.LoginState; } }
+
+		/// <summary>
+		/// Where the server sends the browser, with the access token, once the user has logged in
+		/// </summary>
+		public static string CallbackUrl { get { return Constants.LoginRedirectUrl; } }
+
 		public static string BaseUrl
 		{
 			get { return _BaseUrl; }
