@@ -1,0 +1,130 @@
+using EVTARA.FIT.FiberChek.Application.LocationService;
+using EVTARA.FIT.FiberChek.Application.StrataSync;
+using EVTARA.FIT.Stubs.Servers;
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Web;
+using Xunit;
+
+namespace FiberChek.Tests
+{
+    public class StrataSyncTests
+    {
+        // The login as SSLoginDialog makes it: the server redirects to the callback URL with the token in the fragment.
+        static string Login()
+        {
+            var request = (HttpWebRequest)WebRequest.Create(string.Format("{0}/oauth/authorize?response_type=token&client_id={1}&state={2}&redirect_uri={3}",
+                StrataSyncConfig.BaseUrl, StrataSyncConfig.ClientID, StrataSyncConfig.State, StrataSyncConfig.CallbackUrl));
+            request.AllowAutoRedirect = false;
+            using (var response = (HttpWebResponse)request.GetResponse())
+            {
+                string location = response.Headers["Location"];
+                Assert.StartsWith(StrataSyncConfig.CallbackUrl, location);
+                var fragment = HttpUtility.ParseQueryString(location.Substring(location.IndexOf('#') + 1));
+                Assert.Equal(StrataSyncConfig.State, fragment.Get("state"));
+                return fragment.Get("access_token");
+            }
+        }
+
+        static string ClosedPortUrl()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return "http://127.0.0.1:" + port;
+        }
+
+        // Sync of one report: login token, the device's asset added, the report uploaded and kept by the server.
+        // (StrataSyncManager2 waits for 008's UserInfo and report parsers; this goes through its StrataSyncAPI calls.)
+        [Fact]
+        public void SyncUploadsAReportToANewAsset()
+        {
+            string storage = Path.Combine(Path.GetTempPath(), "StrataSyncTests" + Guid.NewGuid().ToString("N"));
+            using (var server = new StrataSyncServer(0, storage))
+            {
+                StrataSyncConfig.BaseUrl = server.BaseUrl;
+                StrataSyncAPI.Configure();
+                string token = Login();
+                Assert.True(StrataSyncAPI.ValidateAccessToken(token));
+                Assert.Equal("TECH-001", StrataSyncAPI.GetLoggedInUser(token).SingleResult.TechId);
+
+                Assert.Null(StrataSyncAPI.GetAsset(token, "FCM_1234").SingleResult);
+                var info = new AssetInfo { AssetType = "FiberChek", Model = "P5000i", SerialNo = "1234", UniqueId = "FCM_1234", TechId = "TECH-001" };
+                var added = StrataSyncAPI.AddAsset(token, info);
+                Assert.Equal(HttpStatusCode.OK, added.StatusCode);
+                Assert.Equal(added.SingleResult.Id, StrataSyncAPI.GetAsset(token, "FCM_1234").SingleResult.Id);
+                Assert.Equal(HttpStatusCode.BadRequest, StrataSyncAPI.AddAsset(token, info).StatusCode);
+                Assert.True(StrataSyncAPI.UpdateAsset(token, added.SingleResult, added.SingleResult.Id).StatusCode.IsOK());
+
+                string report = Path.Combine(storage, "Report_0001.html");
+                File.WriteAllText(report, "<html><body>PASS</body></html>");
+                var metadata = new ArtifactMetadata { Name = "Report_0001.html", FileType = FileTypes.InspectionReport, MimeType = MimeTypes.Html, Result = "PASS" };
+                var uploaded = StrataSyncAPI.UploadSingleArtifact(token, added.SingleResult.Id, metadata, report);
+                Assert.Equal(HttpStatusCode.OK, uploaded.StatusCode);
+                Assert.Equal(FileTypes.InspectionReport, uploaded.SingleResult.FileType);
+                Assert.Equal(File.ReadAllBytes(report), File.ReadAllBytes(Path.Combine(storage, added.SingleResult.Id.ToString(), "Report_0001.html")));
+                Assert.Equal(HttpStatusCode.Conflict, StrataSyncAPI.UploadSingleArtifact(token, added.SingleResult.Id, metadata, report).StatusCode);
+            }
+        }
+
+        [Fact]
+        public void LogoutEndsTheTokenAndAnUnreachableServerFailsTheCheck()
+        {
+            using (var server = new StrataSyncServer(0, Path.Combine(Path.GetTempPath(), "StrataSyncTests")))
+            {
+                StrataSyncConfig.BaseUrl = server.BaseUrl;
+                StrataSyncAPI.Configure();
+                string token = Login();
+                Assert.False(StrataSyncAPI.ValidateAccessToken("not-a-token"));
+                Assert.True(StrataSyncAPI.ValidateServerConnection().StatusCode.IsOK());
+                Assert.True(StrataSyncAPI.LogoutUser(token).StatusCode.IsOK());
+                Assert.False(StrataSyncAPI.ValidateAccessToken(token));
+            }
+            StrataSyncConfig.BaseUrl = ClosedPortUrl();
+            StrataSyncAPI.Configure();
+            Assert.False(StrataSyncAPI.ValidateServerConnection(2000).StatusCode.IsOK());
+        }
+
+        // The user-info page's address: the device's location (from the Android location service) looked up on the server.
+        [Fact]
+        public void AddressOfTheDeviceLocation()
+        {
+            using (var server = new AddressLookupServer(0))
+            {
+                AddressInfoAPI.BaseUrl = AddressInfoAPI.ChinaBaseUrl = server.BaseUrl;
+                new Android.App.Application();
+                var platform = new DroidLocationService();
+                var service = new LocationService(platform);
+                service.Pause();
+                service.Resume();
+                Assert.Null(service.LastKnownLocation);
+
+                var manager = (Android.Locations.LocationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.LocationService);
+                manager.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider,
+                    new Android.Locations.Location("gps") { Latitude = 48.8584, Longitude = 2.2945, Accuracy = 5, Time = 1700000000000 });
+                Assert.Equal(48.8584, service.LastKnownLocation.Latitude);
+                Assert.Equal("5 Avenue Anatole France, 75007 Paris, France", service.GetAddress(service.LastKnownLocation, 5000));
+                service.Pause();
+            }
+        }
+
+        // A failed look-up gives no address; inside China the China server is asked when the other fails.
+        [Fact]
+        public void FailedLookupGivesNoAddressAndChinaFallsBackToItsServer()
+        {
+            using (var server = new AddressLookupServer(0))
+            {
+                AddressInfoAPI.BaseUrl = AddressInfoAPI.ChinaBaseUrl = server.BaseUrl;
+                var service = new LocationService(null);
+                Assert.Null(service.GetAddress(new Location(0, 0, 0, 10, DateTime.Now), 5000));
+
+                AddressInfoAPI.BaseUrl = ClosedPortUrl();
+                Assert.Null(service.GetAddress(new Location(48.8584, 2.2945, 0, 10, DateTime.Now), 5000));
+                Assert.Equal("Dongcheng, Beijing, China 100010", service.GetAddress(new Location(39.9042, 116.4074, 0, 10, DateTime.Now), 5000));
+            }
+        }
+    }
+}
