@@ -5,16 +5,18 @@ namespace Android.Content
     {
         public const string WindowService = "window";
         public const string UsbService = "usb";
+        public const string LocationService = "location";
 
         public virtual Java.Lang.Object GetSystemService(string name)
         {
             if (name == UsbService)
                 return Android.Hardware.Usb.UsbManager.Service;
+            if (name == LocationService)
+                return Android.Locations.LocationManager.Service;
             return name == WindowService ? new Android.Views.WindowManager() : null;
         }
 
         public const string InputMethodService = "input_method";
-        public const string LocationService = "location";
 
         public abstract Android.Content.Res.Resources Resources { get; }
         public abstract Android.Content.PM.PackageManager PackageManager { get; }

@@ -63,8 +63,6 @@ namespace Android.Content
             {
                 case InputMethodService:
                     return Android.Views.InputMethods.InputMethodManager.Instance;
-                case LocationService:
-                    return Android.Locations.LocationManager.Instance;
                 default:
                     return base.GetSystemService(name);
             }

@@ -5,6 +5,6 @@ namespace Android.Locations
     {
         NoRequirement = 0,
         Fine = 1,
-        Coarse = 2,
+        Coarse = 2
     }
 }

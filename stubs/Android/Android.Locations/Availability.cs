@@ -5,6 +5,6 @@ namespace Android.Locations
     {
         OutOfService = 0,
         TemporarilyUnavailable = 1,
-        Available = 2,
+        Available = 2
     }
 }

@@ -6,6 +6,6 @@ namespace Android.Locations
         NoRequirement = 0,
         Low = 1,
         Medium = 2,
-        High = 3,
+        High = 3
     }
 }
