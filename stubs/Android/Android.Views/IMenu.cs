@@ -5,6 +5,10 @@ namespace Android.Views
     {
         IMenuItem FindItem(int id);
 
+        IMenuItem GetItem(int index);
+
+        int Size();
+
         /// <summary>Selects the item with the id, as a tap on it does.</summary>
         bool PerformIdentifierAction(int id, int flags);
     }

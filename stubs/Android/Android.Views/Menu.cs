@@ -21,6 +21,16 @@ namespace Android.Views
             return Items.FirstOrDefault(i => i.ItemId == id);
         }
 
+        public IMenuItem GetItem(int index)
+        {
+            return Items[index];
+        }
+
+        public int Size()
+        {
+            return Items.Count;
+        }
+
         public bool PerformIdentifierAction(int id, int flags)
         {
             var item = FindItem(id);
