@@ -50,7 +50,7 @@ namespace Android.OS
                         if (looper._quit)
                             return;
                         var wait = looper._queue.Count == 0 ? Timeout.InfiniteTimeSpan : looper._queue[0].Key - DateTime.Now;
-                        if (wait <= TimeSpan.Zero)
+                        if (looper._queue.Count > 0 && wait <= TimeSpan.Zero)
                             break;
                         Monitor.Wait(looper._queue, wait);
                     }
