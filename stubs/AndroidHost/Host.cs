@@ -170,6 +170,11 @@ namespace AndroidHost
             if (words.Length == 0)
                 return;
             Console.WriteLine("> " + line.Trim());
+            if (Top == null && words[0] != "quit")
+            {
+                Console.WriteLine("No screen is showing yet.");
+                return;
+            }
             View view = null;
             int row = 0;
             if (words[0] == "tap" || words[0] == "type" || words[0] == "item")
