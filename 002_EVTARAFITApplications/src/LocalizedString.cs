@@ -22,7 +22,7 @@ namespace EVTARA.FIT.Applications
             get { return Key.Localize(Args); }
         }
 
-        public static explicit operator LocalizedString(string key)
+        public static implicit operator LocalizedString(string key)
         {
             return new LocalizedString(key);
         }

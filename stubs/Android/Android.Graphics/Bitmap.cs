@@ -36,6 +36,8 @@ namespace Android.Graphics
 
         public int Height { get; private set; }
 
+        public bool IsRecycled { get; private set; }
+
         public int RowBytes
         {
             get { return Width * (_config == Config.Alpha8 ? 1 : 4); }
@@ -63,12 +65,20 @@ namespace Android.Graphics
 
         public static Bitmap CreateBitmap(int[] colors, int offset, int stride, int width, int height, Config config)
         {
-            int[] pixels = new int[width * height];
-            for (int y = 0; y < height; y++)
-            {
-                Array.Copy(colors, offset + y * stride, pixels, y * width, width);
-            }
-            return new Bitmap(width, height, config, pixels);
+            var bitmap = CreateBitmap(width, height, config);
+            bitmap.SetPixels(colors, offset, stride, 0, 0, width, height);
+            return bitmap;
+        }
+
+        public int GetPixel(int x, int y)
+        {
+            return _pixels[y * Width + x];
+        }
+
+        public void SetPixels(int[] pixels, int offset, int stride, int x, int y, int width, int height)
+        {
+            for (int row = 0; row < height; row++)
+                Array.Copy(pixels, offset + row * stride, _pixels, (y + row) * Width + x, width);
         }
 
         /// <summary>Scales by taking the nearest source pixel.</summary>
@@ -147,6 +157,7 @@ namespace Android.Graphics
         public void Recycle()
         {
             Array.Clear(_pixels, 0, _pixels.Length);
+            IsRecycled = true;
         }
     }
 }
