@@ -1,12 +1,11 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.USBPowerMeter;
+using EVTARA.FIT.DotNetCommons;
 
 namespace EVTARA.FIT.SmartClassFiber
 {
@@ -40,7 +39,7 @@ namespace EVTARA.FIT.SmartClassFiber
         private readonly ReadOnlyDeviceProperty<USBSpeed> _speed;
         private readonly ReadOnlyDeviceProperty<bool> _unlockState;
         private readonly DeviceFunction<int> _unlockChallenge;
-        private readonly DeviceFunction<bool, string> _unlockResponse;
+        private readonly DeviceFunction<bool, uint> _unlockResponse;
         private readonly DeviceCommand<string> _resetUSB;
         private readonly DeviceCommand _reset;
         private readonly DeviceFunction<UploadInfo, UploadRequestInfo> _uploadRequest;
@@ -59,7 +58,7 @@ namespace EVTARA.FIT.SmartClassFiber
             _speed = new ReadOnlyDeviceProperty<USBSpeed>("Speed", "Speed", _deviceInterface, _abortAllWaitingHandle);
             _unlockState = new ReadOnlyDeviceProperty<bool>("UnlockState", "UnlockState", _deviceInterface, _abortAllWaitingHandle);
             _unlockChallenge = new DeviceFunction<int>("UnlockChallenge", _deviceInterface, _abortAllWaitingHandle);
-            _unlockResponse = new DeviceFunction<bool, string>("UnlockResponse", _deviceInterface, _abortAllWaitingHandle);
+            _unlockResponse = new DeviceFunction<bool, uint>("UnlockResponse", _deviceInterface, _abortAllWaitingHandle);
             _AdHocCommand = new DeviceCommand<string>("AdHocCommand", _deviceInterface);
             _echoCommand = new EchoCommand(_deviceInterface, _abortAllWaitingHandle);
             _resetUSB = new DeviceCommand<string>("ResetUSB", _deviceInterface);
@@ -220,7 +219,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
         /// <summary>
         /// Unlocks the device's commands: asks its lock state and, while locked, answers its challenge
-        /// (the challenge bytes combined with the serial number, as <see cref="ChallengeResponse"/> builds it).
+        /// as <see cref="SCFGenericDevice2"/> computes the response from the challenge and the serial number.
         /// </summary>
         public bool TryUnlock()
         {
@@ -232,15 +231,10 @@ namespace EVTARA.FIT.SmartClassFiber
 
             int challenge;
             string serialNumber;
-            if (!unlocked && _unlockChallenge.ExecuteAndWait(DEFAULT_UNLOCK_TIMEOUT, out challenge) && GetSerialNumber(out serialNumber))
+            if (!unlocked && _unlockChallenge.ExecuteAndWait(DEFAULT_UNLOCK_TIMEOUT, out challenge) && challenge != 0 && GetSerialNumber(out serialNumber))
             {
-                byte[] response;
-                lock (typeof(ChallengeResponse))
-                {
-                    ChallengeResponse.SetSerialNo(Encoding.ASCII.GetBytes((serialNumber ?? string.Empty).PadRight(7)));
-                    response = ChallengeResponse.BuildResponse(BitConverter.GetBytes(challenge));
-                }
-                _unlockResponse.ExecuteAndWait(DEFAULT_UNLOCK_TIMEOUT, out unlocked, "0x" + string.Concat(response.Select(b => b.ToString("X2"))));
+                uint response = SCFGenericDevice2.ComputeChallengeResponse(challenge, serialNumber.TryParseHexInt());
+                _unlockResponse.ExecuteAndWait(DEFAULT_UNLOCK_TIMEOUT, out unlocked, response);
             }
 
             IsUnlocked = unlocked;
@@ -250,16 +244,20 @@ namespace EVTARA.FIT.SmartClassFiber
 
         /// <summary>
         /// Uploads the file's data: the upload request ("UPL size offset"), then the bytes; done when the device
-        /// reports the whole size received. Tried again up to the given count.
+        /// accepts both and reports the whole size received with the bytes' sum (or no sum). Tried again up to the given count.
         /// </summary>
         public bool UploadPayload(SmartFiberFile file, uint retries)
         {
+            int checksum = file.Data.Sum(b => (int)b);
             for (uint attempt = 0; attempt < retries; attempt++)
             {
                 UploadInfo info;
                 if (_uploadRequest.ExecuteAndWait(DEFAULT_UNLOCK_TIMEOUT, out info, new UploadRequestInfo(file.Data.Length, 0))
+                    && info.UploadStatus == (int)SmartFiberFileStatus.Success
                     && _uploadPayload.ExecuteAndWait(FLASH_TIMEOUT, out info, file.Data)
-                    && info.UploadSize == file.Data.Length)
+                    && info.UploadStatus == (int)SmartFiberFileStatus.Success
+                    && info.UploadSize == file.Data.Length
+                    && (info.UploadChecksum == -1 || info.UploadChecksum == checksum))
                 {
                     return true;
                 }
@@ -269,7 +267,7 @@ namespace EVTARA.FIT.SmartClassFiber
         }
 
         /// <summary>
-        /// Uploads the firmware image and has the device flash it ("FBI"); the device's flash status is the result.
+        /// Uploads the firmware image and has the device flash it ("FBI = 1" when done).
         /// </summary>
         public FirmwareResult UpdateFirmware(byte[] firmware)
         {
@@ -283,7 +281,7 @@ namespace EVTARA.FIT.SmartClassFiber
             {
                 return IsConnected ? FirmwareResult.CorruptFlash : FirmwareResult.ConnectionLost;
             }
-            return (FirmwareResult)info.FlashStatus;
+            return info.FlashStatus == 1 ? FirmwareResult.FirmwareSuccess : FirmwareResult.CorruptFlash;
         }
 
         public virtual void Dispose()

@@ -424,7 +424,7 @@ namespace EVTARA.FIT.SmartClassFiber
         /// <summary>
         /// Compute response to unlock challenge
         /// </summary>
-        private static uint ComputeChallengeResponse(int challenge, int sno)
+        internal static uint ComputeChallengeResponse(int challenge, int sno)
         {
             const int d = 0x5553444A;
             int key = d;
