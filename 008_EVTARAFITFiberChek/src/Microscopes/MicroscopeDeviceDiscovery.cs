@@ -6,10 +6,6 @@ using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.DotNetCommons;
 
-using NodeTuple = System.Collections.Generic.KeyValuePair<int, EVTARA.FIT.SmartClassFiber.OrcaNode>;
-using NodeMap = System.Collections.Generic.Dictionary<int, EVTARA.FIT.SmartClassFiber.OrcaNode>;
-using DeviceInterfaces = System.Collections.Generic.List<EVTARA.FIT.SmartClassFiber.IFiberMicroscopeDeviceInterface>;
-using DeviceTuples = System.Collections.Generic.List<System.Tuple<System.IPEndPoint, EVTARA.FIT.SmartClassFiber.IFiberMicroscopeDeviceInterface>>;
 using EVTARA.FIT.Devices;
 
 namespace EVTARA.FIT.FiberChek.Microscopes
@@ -49,10 +45,10 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         private MicroscopeBase CreateDeviceFromInterface(IMicroscopeDevInterface devInterface)
         {
             MicroscopeBase dev = null;
-            SCFMicroscopeOptions scfmicroscopeOptions = new SCFMicroscopeOptions(true, ImageContrast.Positive, LiveVideoParameters.MediumWithCenterMark, true, true);
+            SCFMicroscopeOptions scfmicroscopeOptions = new SCFMicroscopeOptions(true, ImageContrast.BOTH, LiveVideoParameters.LARGE, true, true);
             scfmicroscopeOptions.UsePInvokeHoleFinder = false;
             scfmicroscopeOptions.DeviceAutoCenter = true;
-            scfmicroscopeOptions.EnhanceUSBContrast = ImageContrast.Positive;
+            scfmicroscopeOptions.EnhanceUSBContrast = ImageContrast.BOTH;
             scfmicroscopeOptions.PerformInspectionOnDevice = true;
             if (devInterface is OrcaBTMDevInterface)
             {
@@ -60,7 +56,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                 if (devType == OrcaDeviceType.FiberBTM || devType == OrcaDeviceType.FiberBTM2)
                 {
                     scfmicroscopeOptions.DeviceAutoCenter = true;
-                    scfmicroscopeOptions.EnhanceUSBContrast = ImageContrast.Positive;
+                    scfmicroscopeOptions.EnhanceUSBContrast = ImageContrast.BOTH;
                     scfmicroscopeOptions.PerformInspectionOnDevice = true;
                 }
             }

@@ -6,13 +6,10 @@ using System.Threading;
 using System.Timers;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.DotNetCommons.Net;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.SmartClassFiber;
 using Timer = System.Timers.Timer;
-using EVTARA.FIT.DotNetCommons.Collections.Generic;
-using EVTARA.FIT.FiberChek.Support;
 using EVTARA.FIT.FiberChek;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.Inspection.PInvokeSupport;
@@ -35,7 +32,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         SCFMicroscopeOptions _micOptions;
 
         public SCFMicroscope(SCFDeviceInterfaceBase SmartFiberDevInt)
-            : this(SmartFiberDevInt, new SCFMicroscopeOptions(false, ImageContrast.None, LiveVideoParameters.LowFrame, false, true))
+            : this(SmartFiberDevInt, new SCFMicroscopeOptions(false, ImageContrast.OFF, LiveVideoParameters.STD, false, true))
         { }
 
         public SCFMicroscope(SCFDeviceInterfaceBase SmartFiberDevInt, SCFMicroscopeOptions options)
@@ -46,7 +43,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         }
 
         public SCFMicroscope(OrcaBTMDevInterface SmartFiberDevInt)
-            : this(SmartFiberDevInt, new SCFMicroscopeOptions(false, ImageContrast.None, LiveVideoParameters.LowFrame, false, true))
+            : this(SmartFiberDevInt, new SCFMicroscopeOptions(false, ImageContrast.OFF, LiveVideoParameters.STD, false, true))
         { }
 
         public SCFMicroscope(OrcaBTMDevInterface SmartFiberDevInt, SCFMicroscopeOptions options)
@@ -645,7 +642,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                 m_liveFrameSize.Height = args.Image.Height;
                 m_liveFrameSize.Width = args.Image.Width;
 
-                if (_deviceHost.EnhanceUSBContrast == ImageContrast.None)
+                if (_deviceHost.EnhanceUSBContrast == ImageContrast.OFF)
                 {
                     ApplyImageEnhancement(frame);
                 }
@@ -831,7 +828,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                 liveFrameHeight = 480.0;
             }
 
-            if (_deviceHost.IsNotResponding || _deviceHost.USBAppState != USBAppState.AppDetected)
+            if (_deviceHost.IsNotResponding || _deviceHost.USBAppState != USBAppState.PCM)
             {
                 EnableLiveVideoWatchdogTimer = false;
             }
@@ -846,7 +843,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
             switch (e.PropertyName)
             {
                 case "USBAppState":
-                    EnableLiveVideoWatchdogTimer = (_deviceHost.USBAppState == USBAppState.AppDetected);
+                    EnableLiveVideoWatchdogTimer = (_deviceHost.USBAppState == USBAppState.PCM);
                     break;
 
                 case "PanX":
@@ -920,7 +917,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
             }
             else
             {
-                _deviceHost.FrameSize = LiveVideoParameters.StandardFrame;
+                _deviceHost.FrameSize = LiveVideoParameters.STD;
 
                 if (_deviceHost.HardwareType == DolphinHardwareType.P5000_Z)
                 {
@@ -1260,7 +1257,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                 else
                     retval = Calibration.MicronsPerPixel;
             }
-            if (isLiveVideo && _deviceHost.FrameSize == LiveVideoParameters.StandardFrame)
+            if (isLiveVideo && _deviceHost.FrameSize == LiveVideoParameters.STD)
             {
                 retval *= 2.0;
             }
@@ -1391,7 +1388,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         {
             if (!m_ForceFSDevices.Contains(_deviceHost.ConnectionPathID.ToString()))
             {
-                if (_currentUSBSpeed == USBSpeed.HighSpeed)
+                if (_currentUSBSpeed == USBSpeed.HS)
                 {
                     m_ForceFSDevices.Add(_deviceHost.ConnectionPathID.ToString());
                     _deviceHost.IsNotResponding = true;
@@ -1402,7 +1399,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
 
         void RemoveDeviceFromFSList()
         {
-            if (_currentUSBSpeed == USBSpeed.HighSpeed)
+            if (_currentUSBSpeed == USBSpeed.HS)
             {
                 if (m_ForceFSDevices.Contains(_deviceHost.ConnectionPathID.ToString()))
                 {
@@ -1420,7 +1417,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                 {
                     _deviceHost.EnhanceUSBContrast = _micOptions.EnhanceUSBContrast;
 
-                    _deviceHost.GetSpeed(ref _currentUSBSpeed);
+                    _deviceHost.GetSpeed(out _currentUSBSpeed);
 
                     _deviceHost.FindCenterOnCapture = true;
                     _deviceHost.AdvancedFocus = false;
@@ -1438,7 +1435,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
 
                     _deviceHost.SendFocus = true;
                     _deviceHost.Magnification = Magnification == MagnificationType.High ? ZoomLevel.High : ZoomLevel.Low;
-                    SetCaptureButtonMode(CaptureButtonMode.SendButtonEvents);
+                    SetCaptureButtonMode(CaptureButtonMode.CAPTURE);
 
                     if (_deviceToUpdate != null && String.Compare(_deviceToUpdate, SerialNumber, true) == 0)
                     {
@@ -1510,14 +1507,14 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         {
             _deviceHost.VideoState = true;
             _deviceHost.StillImageCapture =
-                (Magnification == FiberChek.MagnificationType.High) ? StillImageCaptureType.Hi : StillImageCaptureType.Lo;
+                (Magnification == FiberChek.MagnificationType.High) ? StillImageCaptureType.HIGH : StillImageCaptureType.LOW;
 
             GrabImage();
 
             MicroscopeFrameData frame = null;
             if (m_CurrentGrabInfo != null && m_CurrentGrabInfo.Frame != null)
             {
-                PopulateMetaData(_deviceHost.EnhanceUSBContrast == ImageContrast.None || _deviceHost.EnhanceUSBContrast == ImageContrast.Red, findHole, false);
+                PopulateMetaData(_deviceHost.EnhanceUSBContrast == ImageContrast.OFF || _deviceHost.EnhanceUSBContrast == ImageContrast.LIVE, findHole, false);
 
                 frame = m_CurrentGrabInfo.Frame;
             }
@@ -1718,7 +1715,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                     bool gotFrame = false;
                     if (profile.FiberType == EVTARA.FIT.FiberChek.FiberType.Ribbon)
                     {
-                        _deviceHost.FiberTracking = FiberTracking.OnePerfectRoundTip;
+                        _deviceHost.FiberTracking = FiberTracking.LIVE;
                         _deviceHost.FindCenterOnCapture = false;
 
                         if (magnification == FiberChek.MagnificationType.High)
@@ -1749,7 +1746,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                     }
                     else
                     {
-                        _deviceHost.FiberTracking = FiberTracking.NoTrackingWithAbsolutes;
+                        _deviceHost.FiberTracking = FiberTracking.OFF;
                         _deviceHost.FindCenterOnCapture = true;
                     }
                     RequestInspectionImages();
@@ -1793,7 +1790,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
 
                         m_InspectionImages.Clear();
                     }
-                    _deviceHost.FiberTracking = FiberTracking.OnePerfectRoundTip;
+                    _deviceHost.FiberTracking = FiberTracking.LIVE;
                     Standby();
                 }
             }
@@ -1818,7 +1815,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                     try
                     {
                         _deviceHost.VideoState = true;
-                        _deviceHost.StillImageCapture = StillImageCaptureType.Inspection;
+                        _deviceHost.StillImageCapture = StillImageCaptureType.BOTH;
                         m_InspectionImages.Clear();
                         m_StillImageState = StillImageState.WaitingForInspectionImages;
 
@@ -1860,9 +1857,9 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         public override void SetupHighMagInspection()
         {
             Magnification = FiberChek.MagnificationType.High;
-            _deviceHost.StillImageCapture = StillImageCaptureType.Hi;
+            _deviceHost.StillImageCapture = StillImageCaptureType.HIGH;
 
-            _deviceHost.FiberTracking = FiberTracking.OnePerfectRoundTip;
+            _deviceHost.FiberTracking = FiberTracking.LIVE;
             _deviceHost.FindCenterOnCapture = false;
 
             if (_deviceHost is BTMDeviceHost)
@@ -1875,9 +1872,9 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         public override void SetupLowMagInspection()
         {
             Magnification = FiberChek.MagnificationType.Low;
-            _deviceHost.StillImageCapture = StillImageCaptureType.Lo;
+            _deviceHost.StillImageCapture = StillImageCaptureType.LOW;
 
-            _deviceHost.FiberTracking = FiberTracking.OnePerfectRoundTip;
+            _deviceHost.FiberTracking = FiberTracking.LIVE;
             _deviceHost.FindCenterOnCapture = false;
 
             if (_deviceHost is BTMDeviceHost)
@@ -2008,7 +2005,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
             base.EnterLightingCalMode();
             inLightingCalMode = true;
 
-            _deviceHost.FiberTracking = FiberTracking.NoTrackingWithAbsolutes;
+            _deviceHost.FiberTracking = FiberTracking.OFF;
 
             StartVideo();
         }
@@ -2021,7 +2018,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                 StartVideo();
                 if (_deviceHost.HardwareType != DolphinHardwareType.P5000_MX)
                 {
-                    _deviceHost.FiberTracking = FiberTracking.OnePerfectRoundTip;
+                    _deviceHost.FiberTracking = FiberTracking.LIVE;
                 }
                 UpdateIsAutoCenterActive();
                 inLightingCalMode = false;
@@ -2033,7 +2030,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
             base.EnterCalibrationMode();
             if (_deviceHost.HardwareType == DolphinHardwareType.P5000_Z || _deviceHost.HardwareType == DolphinHardwareType.P5000_MX)
             {
-                _deviceHost.EnhanceUSBContrast = ImageContrast.None;
+                _deviceHost.EnhanceUSBContrast = ImageContrast.OFF;
             }
 
             BTMDeviceHost btmDeviceHost = _deviceHost as BTMDeviceHost;
@@ -2070,12 +2067,12 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                     m_autoCenterTimer.Enabled = IsAutoCenterActive;
                     if (!IsAutoCenterActive)
                     {
-                        _deviceHost.FiberTracking = FiberTracking.OnePerfectRoundTip;
+                        _deviceHost.FiberTracking = FiberTracking.LIVE;
                     }
                 }
                 else
                 {
-                    _deviceHost.FiberTracking =  IsAutoCenterActive ? FiberTracking.NoTrackingWithAbsolutes : FiberTracking.OnePerfectRoundTip;
+                    _deviceHost.FiberTracking =  IsAutoCenterActive ? FiberTracking.OFF : FiberTracking.LIVE;
                 }
             }
             base.OnIsAutoCenterActiveChanged();
@@ -2144,9 +2141,9 @@ namespace EVTARA.FIT.FiberChek.Microscopes
             {
                 m_LostCenterCount = 0;
                 m_bKeepAutoCenterOn = false;
-                if (_deviceHost.FiberTracking != FiberTracking.OnePerfectRoundTip)
+                if (_deviceHost.FiberTracking != FiberTracking.LIVE)
                 {
-                    _deviceHost.FiberTracking = FiberTracking.OnePerfectRoundTip;
+                    _deviceHost.FiberTracking = FiberTracking.LIVE;
                     _deviceHost.UpdatePanXY();
                 }
                 try
@@ -2196,9 +2193,9 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                 if (BrightCount > 10000 && m_PrevAutoCenterBrightCount > 10000)
                 {
                     m_LostCenterCount++;
-                    if (_deviceHost.FiberTracking != FiberTracking.NoTrackingWithAbsolutes)
+                    if (_deviceHost.FiberTracking != FiberTracking.OFF)
                     {
-                        _deviceHost.FiberTracking = FiberTracking.NoTrackingWithAbsolutes;
+                        _deviceHost.FiberTracking = FiberTracking.OFF;
                     }
                     else if (_deviceHost.Magnification != ZoomLevel.Low && m_LostCenterCount > 5)
                     {
@@ -2338,7 +2335,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
             bool adapterliveFrame = false;
             if (isLiveVideo)
             {
-                adapterliveFrame = _deviceHost.FrameSize == LiveVideoParameters.StandardFrame;
+                adapterliveFrame = _deviceHost.FrameSize == LiveVideoParameters.STD;
             }
 
             UpdateFocusSettings(FiberInfo, calibration, isHighMag, adapterliveFrame);
