@@ -7,6 +7,8 @@ namespace EVTARA.FIT.Applications
     {
         None = 0,
         OK = (1 << 0),
+        Ok = OK,
+        Okay = OK,
         Cancel = (1 << 1),
         Yes = (1 << 2),
         No = (1 << 3),

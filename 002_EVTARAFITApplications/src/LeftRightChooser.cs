@@ -20,6 +20,7 @@ namespace EVTARA.FIT.Applications
         protected ObservableCollection<T> _leftItems = new ObservableCollection<T>();
         protected ObservableCollection<T> _rightItems = new ObservableCollection<T>();
         protected IComparer<T> _sortComparer = Comparer<T>.Default;
+        protected IEqualityComparer<T> _equalityComparer = EqualityComparer<T>.Default;
         protected CATActionCommand _moveLeftCommand;
         protected CATActionCommand _moveRightCommand;
         protected CATActionCommand _moveUpCommand;
@@ -29,6 +30,12 @@ namespace EVTARA.FIT.Applications
         private T _leftSelectedItem;
         private T _rightSelectedItem;
         private bool _collectionsChanged;
+
+        public LeftRightChooser(IEnumerable<T> leftItems, IEnumerable<T> rightItems, IEqualityComparer<T> equalityComparer)
+            : this(leftItems, rightItems)
+        {
+            _equalityComparer = equalityComparer;
+        }
 
         public LeftRightChooser(IEnumerable<T> leftItems, IEnumerable<T> rightItems)
         {
@@ -56,7 +63,7 @@ namespace EVTARA.FIT.Applications
             get { return _leftSelectedItem; }
             set
             {
-                if (EqualityComparer<T>.Default.Equals(_leftSelectedItem, value))
+                if (_equalityComparer.Equals(_leftSelectedItem, value))
                     return;
                 _leftSelectedItem = value;
                 if (value != null && !AllowDualSelection)
@@ -70,7 +77,7 @@ namespace EVTARA.FIT.Applications
             get { return _rightSelectedItem; }
             set
             {
-                if (EqualityComparer<T>.Default.Equals(_rightSelectedItem, value))
+                if (_equalityComparer.Equals(_rightSelectedItem, value))
                     return;
                 _rightSelectedItem = value;
                 if (value != null && !AllowDualSelection)
@@ -125,6 +132,22 @@ namespace EVTARA.FIT.Applications
             Fill(_rightItems, rightItems);
             CollectionsChanged = false;
             UpdateCommands();
+        }
+
+        public void AddRightItem(T item)
+        {
+            Insert(_rightItems, item);
+            RightSelectedItem = item;
+        }
+
+        public void RemoveLeftItem(T item)
+        {
+            Remove(_leftItems, item);
+        }
+
+        public void RemoveRightItem(T item)
+        {
+            Remove(_rightItems, item);
         }
 
         protected virtual void MoveLeftImpl()
@@ -209,6 +232,21 @@ namespace EVTARA.FIT.Applications
                     index--;
             }
             list.Insert(index, item);
+            CollectionsChanged = true;
+            UpdateCommands();
+        }
+
+        private void Remove(ObservableCollection<T> list, T item)
+        {
+            int index = list.ToList().FindIndex(i => _equalityComparer.Equals(i, item));
+            if (index < 0)
+                return;
+            if (_equalityComparer.Equals(SelectedItem, item))
+            {
+                LeftSelectedItem = default(T);
+                RightSelectedItem = default(T);
+            }
+            list.RemoveAt(index);
             CollectionsChanged = true;
             UpdateCommands();
         }

@@ -24,6 +24,17 @@ namespace EVTARA.FIT.Applications
         private bool _changeNotificationPending;
         private PropertyChangedEventHandler _propertyChangedEventHandler;
 
+        public ObservableProperty(object owner, string name, Action<string> changeHandler, ILogger logger = null)
+            : this(owner, name, changeHandler, null, logger)
+        {
+        }
+
+        public ObservableProperty(object owner, string name, Action<string> changeHandler, ILogger logger, T initialValue)
+            : this(owner, name, changeHandler, null, logger)
+        {
+            _value = initialValue;
+        }
+
         public ObservableProperty(object owner, string name, Action<string> changeHandler,
                                   IEqualityComparer<T> valueComparer, ILogger logger)
         {
@@ -42,7 +53,7 @@ namespace EVTARA.FIT.Applications
             _name = name;
             _value = default(T);
             _changeHandler = changeHandler;
-            _comparer = valueComparer;
+            _comparer = valueComparer ?? EqualityComparer<T>.Default;
             if (logger == null)
             {
                 Logger = new NullLogger();

@@ -35,5 +35,21 @@ namespace EVTARA.FIT.Communication {
 		Wifi = 0x10,
 		
 		Bluetooth = 0x20,
+		
+		Serial = 0x40,
+		
+		Wireless = 0x80,
+		
+		WifiSocket = Wireless | Wifi | TCP,
+		
+		WifiMsgProc = Wireless | Wifi | 0x100,
+		
+		NecoSocket = 0x200 | TCP,
+		
+		SST = 0x400,
+		
+		Usb = USB,
+		
+		BT = Bluetooth,
 	}
 }

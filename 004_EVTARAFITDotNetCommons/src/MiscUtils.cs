@@ -30,7 +30,7 @@ namespace EVTARA.FIT.DotNetCommons
             throw new InvalidCastException(string.Format("Cannot cast {0} to {1}.", value.GetType().FullName, typeof(T).FullName));
         }
 
-        public static bool IsNullOrWhiteSpace(string value)
+        public static bool IsNullOrWhiteSpace(this string value)
         {
             return string.IsNullOrWhiteSpace(value);
         }

@@ -9,6 +9,8 @@ namespace EVTARA.FIT.USBPowerMeter
         Valid,          // reading sucessfully taken.
         High,           // reading is above meter detector capabilities
         Low,            // reading is below meter detector capabilities
-        Invalid         // caused by forced wavelength calibration
+        Invalid,        // caused by forced wavelength calibration
+        Abs,
+        Disabled
     }
 }

@@ -73,6 +73,24 @@ namespace EVTARA.FIT.Applications.Commanding
 		}
 
 		/// <summary>
+		/// Lets the evaluator set CanExecute's base value, now and each time one of its triggers changes.
+		/// </summary>
+		public void ConfigureCanExecuteStrategy(PropertyEvaluator<bool> evaluator)
+		{
+			evaluator.AddTarget(CanExecuteStrategy, "BaseValue");
+			evaluator.Evaluate();
+		}
+
+		/// <summary>
+		/// Lets the evaluator set IsSupported's base value, now and each time one of its triggers changes.
+		/// </summary>
+		public void ConfigureIsSupportedStrategy(PropertyEvaluator<bool> evaluator)
+		{
+			evaluator.AddTarget(IsSupportedStrategy, "BaseValue");
+			evaluator.Evaluate();
+		}
+
+		/// <summary>
 		/// Chains the requester's value into CanExecute until the requester pops its values.
 		/// </summary>
 		public void PushCanExecuteValue(object requester, bool value, Func<bool, bool, bool> chainingFunction)

@@ -20,7 +20,7 @@ namespace EVTARA.FIT.Applications.Commanding
 		public CATActionCommand(Object owner, String name, Action action, ICanExecuteStrategy strategy, ILogger logger)
 			: base(owner, name, strategy, logger) { _action = action; }
 
-		public CATActionCommand(Object owner, String name, Action action, ILogger logger)
+		public CATActionCommand(Object owner, String name, Action action, ILogger logger = null)
 			: this(owner, name, action, new CanExecuteStrategy(), logger) { }
 
 		public virtual void Execute()
@@ -59,7 +59,7 @@ namespace EVTARA.FIT.Applications.Commanding
 	{
 		Action<T> _action;
 
-		public CATActionCommand(Object owner, String name, Action<T> action, ILogger logger)
+		public CATActionCommand(Object owner, String name, Action<T> action, ILogger logger = null)
 			: base(owner, name, null, logger) { _action = action; }
 
 		public virtual void Execute(T parameter)

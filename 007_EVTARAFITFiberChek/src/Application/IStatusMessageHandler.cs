@@ -1,5 +1,6 @@
 using System;
 
+using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons;
 
 namespace EVTARA.FIT.FiberChek.Application

@@ -14,7 +14,7 @@ namespace EVTARA.FIT.FiberChek.Application.Devices
 	///  Used for devices like ILX, Probe, Prober, Switch
 	/// </summary>
 	/// <typeparam name="TDevice">device type</typeparam>
-	public class DeviceSetupCommandWrapper<TDevice> : ICATCommand
+	public class DeviceSetupCommandWrapper<TDevice> : ICATCommand, ICommand
 	{
 		private ICATCommand<TDevice> _deviceSetupCommand;
 

@@ -3,14 +3,11 @@ using System;
 
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
-using EVTARA.FIT.Applications.Properties;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.FiberChek.Services.Update;
 using EVTARA.FIT.SmartClassFiber;
-using EVTARA.FIT.FiberChek.Common;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;

@@ -42,7 +42,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
             _deviceMgr = deviceMgr;
             _msgBoxSvc = msgBoxSvc;
 
-            _deviceMgr.AvailableOPMs.CollectionChanged += availableOPMs_CollectionChanged;
+            ((INotifyCollectionChanged)_deviceMgr.AvailableOPMs).CollectionChanged += availableOPMs_CollectionChanged;
 
             base.AddChild(container.Resolve<OPMFirmwareUpdate>(new DependencyOverride<IOPMDevice>(device)));
             base.AddChild(container.Resolve<GeneralSetup>(new DependencyOverride<IOPMDevice>(device)));
@@ -94,7 +94,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
         {
             if (_deviceMgr != null)
             {
-                _deviceMgr.AvailableOPMs.CollectionChanged -= availableOPMs_CollectionChanged;
+                ((INotifyCollectionChanged)_deviceMgr.AvailableOPMs).CollectionChanged -= availableOPMs_CollectionChanged;
                 _deviceMgr = null;
             }
         }

@@ -1,16 +1,11 @@
 using System;
-using EVTARA.FIT.FiberChek.NEW.UI;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.Applications.Alerting;
 using EVTARA.FIT.Communication;
-using EVTARA.FIT.Communication.Devices;
-using EVTARA.FIT.FiberChek.NEW.ViewModels;
-using EVTARA.FIT.Communication.SST;
 using CommonServiceLocator;
 
 namespace EVTARA.FIT.FiberChek.Application.Setup

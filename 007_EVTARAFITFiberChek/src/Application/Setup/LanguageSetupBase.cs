@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 using EVTARA.FIT.Applications;
-using EVTARA.FIT.Applications.Filters;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Applications.Events;

@@ -4,8 +4,6 @@ using System.Linq;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications.Setup;
-using EVTARA.FIT.Core;
-using EVTARA.FIT.Core.Validation;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
