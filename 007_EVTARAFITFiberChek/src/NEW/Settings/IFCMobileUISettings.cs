@@ -9,7 +9,14 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
         Landscape,
         ReversePortrait,
         ReverseLandscape,
-        Auto
+        Auto,
+        PortraitUp = Portrait,
+        LandscapeLeft = Landscape,
+        PortraitDown = ReversePortrait,
+        LandscapeRight = ReverseLandscape,
+        NotSet = Auto,
+        System = Auto,
+        FULL_SENSOR = Auto
     }
 
     public interface IFCMobileUISettings : IFCProUISettings, INotifyPropertyChanged, INotifySettingChanged

@@ -11,7 +11,11 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
         FCPro,
         IE,
         DefaultBrowser,
-        None
+        None,
+        BackToLive,
+        Modal = FCPro,
+        Always = FCPro,
+        Never = None
     }
 
     public enum ReportingMethod
@@ -19,7 +23,9 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
         Manual,
         QuickSave,
         Auto,
-        AutoIfPass
+        AutoIfPass,
+        None,
+        SOR = Manual
     }
 
     public enum StrataSyncServerType
