@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 
 namespace EVTARA.FIT.DotNetCommons
@@ -225,6 +227,106 @@ namespace EVTARA.FIT.DotNetCommons
         public static IEnumerable<T> Insert<T>(this IEnumerable<T> items, T item, int index)
         {
             return items.Take(index).Concat(new[] { item }).Concat(items.Skip(index));
+        }
+
+        #endregion
+
+        #region Used by the inspection results and reports
+
+        /// <summary>
+        /// Writes the bytes of the stream, from its start, compressed (GZip) to the output stream.
+        /// </summary>
+        public static void Compress(Stream inStream, Stream outStream)
+        {
+            inStream.Seek(0, SeekOrigin.Begin);
+            using (GZipStream zipStream = new GZipStream(outStream, CompressionMode.Compress, true))
+            {
+                inStream.CopyTo(zipStream);
+            }
+        }
+
+        /// <summary>
+        /// The decompressed bytes of a stream written by <see cref="Compress"/>, from the start.
+        /// </summary>
+        public static MemoryStream Decompress(Stream inStream)
+        {
+            MemoryStream outStream = new MemoryStream();
+            using (GZipStream zipStream = new GZipStream(inStream, CompressionMode.Decompress, true))
+            {
+                zipStream.CopyTo(outStream);
+            }
+            outStream.Seek(0, SeekOrigin.Begin);
+            return outStream;
+        }
+
+        public static MemoryStream Base64ToStream(string base64)
+        {
+            return new MemoryStream(Convert.FromBase64String(base64));
+        }
+
+        public static string StreamToBase64(MemoryStream stream)
+        {
+            return Convert.ToBase64String(stream.ToArray());
+        }
+
+        public static bool IsNullOrEmpty(this string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
+
+        public static bool IsNaN(double value)
+        {
+            return double.IsNaN(value);
+        }
+
+        public static DateTimeOffset ToDateTimeOffset(this DateTime time)
+        {
+            return new DateTimeOffset(time);
+        }
+
+        /// <summary>
+        /// The value rounded to the number of significant figures, formatted in the culture.
+        /// </summary>
+        public static string RoundToSigFigsString(double value, int sigFigs, IFormatProvider culture)
+        {
+            if (value == 0 || double.IsNaN(value) || double.IsInfinity(value))
+                return value.ToString(culture);
+            int decimals = sigFigs - 1 - (int)Math.Floor(Math.Log10(Math.Abs(value)));
+            return decimals > 0 ? Math.Round(value, Math.Min(decimals, 15)).ToString("F" + decimals, culture) : Math.Round(value, 0).ToString("F0", culture);
+        }
+
+        /// <summary>
+        /// Deletes the directory and all it holds, if it exists.
+        /// </summary>
+        public static void DeleteDirectory(string path)
+        {
+            if (Directory.Exists(path))
+                Directory.Delete(path, true);
+        }
+
+        /// <summary>
+        /// Lets everyone write to the directory: clears its read-only flag.
+        /// </summary>
+        public static void SetDirectoryAccessFullControl(string path)
+        {
+            DirectoryInfo info = new DirectoryInfo(path);
+            info.Attributes &= ~FileAttributes.ReadOnly;
+        }
+
+        /// <summary>
+        /// The name with each character that a file name can't hold replaced.
+        /// </summary>
+        public static string MakeValidFileName(string name, string replacement)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in name)
+            {
+                if (Array.IndexOf(Path.GetInvalidFileNameChars(), c) >= 0)
+                    sb.Append(replacement);
+                else
+                    sb.Append(c);
+            }
+            return sb.ToString();
         }
 
         #endregion

@@ -135,6 +135,7 @@ namespace EVTARA.FIT.FiberChek
 	{
 		HTML = 0,
 		PDF = 1,
+		PDFfromHTML = 2,
 	}
 
 	/// <summary>

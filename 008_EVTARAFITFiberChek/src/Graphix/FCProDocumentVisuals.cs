@@ -1,4 +1,3 @@
-using EVTARA.FIT.DotNet;
 using EVTARA.FIT.FiberChek;
 using EVTARA.FIT.FiberChek.Inspection;
 

@@ -3,25 +3,11 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberAnalysis.Droid;
 using EVTARA.FIT.FiberChek.Database;
-using EVTARA.FIT.FiberChek.FCProCore;
-using EVTARA.FIT.FiberChek.Fibers;
 using EVTARA.FIT.FiberChek.Graphix;
-using EVTARA.FIT.FiberChek.Logging.Droid;
-using EVTARA.FIT.FiberChek.Logging.Proxy;
-using EVTARA.FIT.FiberChek.Microscopes.LogFiles;
-using EVTARA.FIT.FiberChek.Settings;
-using EVTARA.FIT.FiberChek.Utilities;
-using EVTARA.FIT.FiberChek.BaseImpl;
 using EVTARA.FIT.SmartClassFiber;
-using EVTARA.FIT.FiberChek.V2;
 using Microscope = EVTARA.FIT.FiberChek.Microscopes.MicroscopeBase;
-using FiberType = EVTARA.FIT.FiberChek.Fibers.ServiceType;
-using FiberEnds = EVTARA.FIT.FiberChek.Fibers.FiberEnds;
-using GeometryUnit = EVTARA.FIT.FiberChek.Units.Geometry;
 
-using EVTARA.FIT.FiberChek.FCProCore.App;
 
 namespace EVTARA.FIT.FiberChek.Microscopes
 {

@@ -74,7 +74,7 @@ namespace EVTARA.FIT.FiberChek.Reports
 
             try
             {                 
-                image.Save(imageStream, ImageFormat.PNG, width, height, true);  
+                image.Save(imageStream, ImageFormat.Png, width, height, true);  
             }
             catch (Exception ex)
             {
@@ -96,7 +96,7 @@ namespace EVTARA.FIT.FiberChek.Reports
         {
             using (MemoryStream fileStream = new MemoryStream())
             {
-                GraphicsEngine.Current.Save(image, fileStream, ImageFormat.PNG);
+                GraphicsEngine.Current.Save(image, fileStream, ImageFormat.Png);
                 return Convert.ToBase64String(fileStream.ToArray());
             }
         }
@@ -139,7 +139,7 @@ namespace EVTARA.FIT.FiberChek.Reports
 
                     using (MemoryStream stream = new MemoryStream())
                     {
-                        GraphicsEngine.Current.Save(image, stream, ImageFormat.PNG, logoWidth, logoHeight);
+                        GraphicsEngine.Current.Save(image, stream, ImageFormat.Png, logoWidth, logoHeight);
                         return Convert.ToBase64String(stream.ToArray());
                     }
                 }

@@ -8,8 +8,6 @@ using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.DotNetCommons;
 using System.IO;
 using log4net;
-using EVTARA.FIT.FiberChek.OLTS85;
-using EVTARA.FIT.FiberChek.OLTS85.Reporting;
 using System.Threading;
 
 namespace EVTARA.FIT.FiberChek.Reports

@@ -1,4 +1,3 @@
-using EVTARA.FIT.FiberChek.Communication;
 
 namespace EVTARA.FIT.FiberChek.Inspection.PInvokeSupport
 {  

@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using EVTARA.FIT.FiberChek.Microscopes;
-using EVTARA.FIT.FiberChek.Logging;
-using EVTARA.FIT.FiberChek.Evaluation.Rules;
 using EVTARA.FIT.FiberChek.Graphix;
 
 

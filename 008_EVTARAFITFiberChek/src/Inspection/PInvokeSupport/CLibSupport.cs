@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using EVTARA.FIT.FiberChek.Microscopes;
-using EVTARA.FIT.FiberChek.Logging;
-using EVTARA.FIT.FiberChek.Evaluation.Rules;
 using EVTARA.FIT.FiberChek.Graphix;
 
 
@@ -281,7 +279,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.PInvokeSupport
             List<FiberType> types = new List<FiberType>();
             foreach ( object o in Enum.GetValues( typeof( FiberKind ) ) )
             {
-                if ( (FiberKind)o != FiberKind.UNKNOWN )
+                if ( (FiberKind)o != FiberKind.UNDEFINED )
                 {
                     int kind = (int)o;
                     if ( ( supportedFibers & kind ) == kind )

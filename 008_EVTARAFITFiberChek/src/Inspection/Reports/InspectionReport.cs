@@ -11,7 +11,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Globalization;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.DotNetCommons.Logging;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.FiberChek.Database;
@@ -773,11 +772,11 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
                                         _results.ClearCurrentItemResult();
                                     }
                                     GC.Collect();
-                                    Application.DoEvents();
+                                    System.Windows.Forms.Application.DoEvents();
                                     // If consolidated, update and provide update to UI.
                                     if (ReportLayout == ReportLayout.Consolidated)
                                     {
-                                        RaiseConsolidatedReportStatusUpdate(ConsolidatedReportStatus.Updated, (countOffset + curCount++), totalCount, info.File, ReportFormat.HTML);
+                                        RaiseConsolidatedReportStatusUpdate(ConsolidatedReportStatus.SecondaryReportsGenerating, (countOffset + curCount++), totalCount, info.File, ReportFormat.HTML);
                                     }
                                 }
                                 finally

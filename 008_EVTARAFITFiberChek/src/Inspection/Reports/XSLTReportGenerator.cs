@@ -1,7 +1,6 @@
 using System.IO;
 
 using EVTARA.FIT.FiberChek.Inspection.Reports;
-using EVTARA.FIT.FiberChek.Xml;
 
 namespace EVTARA.FIT.FiberChek.Inspection.Reports
 {
