@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Linq;
+using EVTARA.FIT.FiberChek;
+using EVTARA.FIT.FiberChek.Archive;
+using EVTARA.FIT.FiberChek.Calibrations;
+using EVTARA.FIT.FiberChek.Database;
+using EVTARA.FIT.FiberChek.Evaluation;
+using EVTARA.FIT.FiberChek.Inspection;
+using EVTARA.FIT.FiberChek.Inspection.Reports;
+using EVTARA.FIT.FiberChek.Microscopes;
+using EVTARA.FIT.FiberChek.Profiles;
+using Xunit;
+
+namespace FiberChek.Tests
+{
+    public class InspectionReportTests
+    {
+        static InspectionReportTests()
+        {
+            if (FCProEnvironment.InstallDirectory == null)
+                FCProEnvironment.InstallDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            if (FCProEnvironment.AppDataDirectory == null)
+                FCProEnvironment.AppDataDirectory = Path.Combine(Path.GetTempPath(), "FiberChekTests" + Guid.NewGuid().ToString("N"));
+        }
+
+        // Saving an inspection report writes the HTML report with its metadata, which the archive reads back.
+        [Fact]
+        public void SavedReportIsReadBackByTheArchive()
+        {
+            var evaluation = new EvaluationResult { PassesAll = false };
+            evaluation.Zones.Add(new ZoneEvaluationResult { Name = "Core", PassesAll = true });
+            evaluation.Zones.Add(new ZoneEvaluationResult { Name = "Cladding", PassesAll = false, TotalScratchCount = 3 });
+            var profile = InspectionProfile.NewDefaultProfile(MicroscopeType.FVi);
+            profile.Name = "SM UPC";
+            var result = new CombinedInspectionResult { FiberName = "Fiber 7", CombinedEvaluation = evaluation };
+            result.LowMagResult = new SingleInspectionResult { Profile = profile, Evaluation = evaluation };
+            result.AuxInfoPersistent.Set("JSONData", "{\"OverallResult\":\"fail\",\"ProfileName\":\"SM UPC\"}");
+            var userInfo = new UserInfo { Company = "ACME", JobID = "J-12" };
+
+            var report = new InspectionReport { CombinedInspectionResult = result, UserInfo = userInfo, ReportLayout = ReportLayout.Standard };
+            string written = null;
+            report.WriteToDiskCompleted += (s, e) => written = e.FilePath;
+            string folder = Path.Combine(Path.GetTempPath(), "FiberChekReport" + Guid.NewGuid().ToString("N"));
+            FCProCore.App.SaveInspectionReport(report, Path.Combine(folder, "Fiber 7.html"), ReportFormat.HTML, false);
+
+            Assert.Equal(Path.Combine(folder, "Fiber 7.html"), written);
+            string html = File.ReadAllText(written);
+            Assert.Contains("ACME", html);
+            Assert.Contains("Cladding", html);
+            var metadata = new InspectionReportParser().parse(written);
+            Assert.Equal("fail", metadata.GetString("OverallResult"));
+            Assert.Equal("SM UPC", metadata.GetString("ProfileName"));
+            Directory.Delete(folder, true);
+        }
+
+        // A calibration and its password are stored and read back by a new store.
+        [Fact]
+        public void CalibrationIsStoredAndReadBack()
+        {
+            var calibration = new Calibration { Name = "Tip 1", MicroscopeName = "P5000i 1234", MicronsPerPixel = 0.45, LowMagExposureLive = 12 };
+            new FCPDatabase().SaveCalibration(calibration, true, true);
+            new FCPDatabase().AddCalibrationPassword("P5000i 1234", "hash");
+
+            var store = new FCPDatabase();
+            var read = store.GetCalibrations().Single(c => c.Name == "Tip 1");
+            Assert.Equal("P5000i 1234", read.MicroscopeName);
+            Assert.Equal(0.45, read.MicronsPerPixel);
+            Assert.Equal(12, read.LowMagExposureLive);
+            Assert.Equal("hash", store.GetCalibrationsPasswordHash("P5000i 1234"));
+
+            store.DeleteCalibration(read);
+            Assert.DoesNotContain(new FCPDatabase().GetCalibrations(), c => c.Name == "Tip 1");
+        }
+    }
+}
