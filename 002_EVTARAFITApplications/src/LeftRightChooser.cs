@@ -15,8 +15,6 @@ namespace EVTARA.FIT.Applications
     /// </summary>
     public class LeftRightChooser<T> : ILeftRightChooser<T>
     {
-        private static readonly ILogger Logger = LoggingService.GetLogger("LeftRightChooser");
-
         protected ObservableCollection<T> _leftItems = new ObservableCollection<T>();
         protected ObservableCollection<T> _rightItems = new ObservableCollection<T>();
         protected IComparer<T> _sortComparer = Comparer<T>.Default;
@@ -38,15 +36,25 @@ namespace EVTARA.FIT.Applications
         }
 
         public LeftRightChooser(IEnumerable<T> leftItems, IEnumerable<T> rightItems)
+            : this(leftItems, rightItems, LoggingService.GetLogger("LeftRightChooser"))
+        {
+        }
+
+        public LeftRightChooser(IEnumerable<T> leftItems, IEnumerable<T> rightItems, ILoggerFactory loggerFactory)
+            : this(leftItems, rightItems, loggerFactory.CreateLogger("LeftRightChooser"))
+        {
+        }
+
+        private LeftRightChooser(IEnumerable<T> leftItems, IEnumerable<T> rightItems, ILogger logger)
         {
             LeftItems = new ReadOnlyObservableCollection<T>(_leftItems);
             RightItems = new ReadOnlyObservableCollection<T>(_rightItems);
-            _moveLeftCommand = new CATActionCommand(this, "MoveLeft", MoveLeftImpl, Logger);
-            _moveRightCommand = new CATActionCommand(this, "MoveRight", MoveRightImpl, Logger);
-            _moveUpCommand = new CATActionCommand(this, "MoveUp", MoveUpImpl, Logger);
-            _moveDownCommand = new CATActionCommand(this, "MoveDown", MoveDownImpl, Logger);
-            _copyLeftCommand = new CATActionCommand(this, "CopyLeft", () => CopyAcross(RightSelectedItem, DoCopyLeft, _leftItems), Logger);
-            _copyRightCommand = new CATActionCommand(this, "CopyRight", () => CopyAcross(LeftSelectedItem, DoCopyRight, _rightItems), Logger);
+            _moveLeftCommand = new CATActionCommand(this, "MoveLeft", MoveLeftImpl, logger);
+            _moveRightCommand = new CATActionCommand(this, "MoveRight", MoveRightImpl, logger);
+            _moveUpCommand = new CATActionCommand(this, "MoveUp", MoveUpImpl, logger);
+            _moveDownCommand = new CATActionCommand(this, "MoveDown", MoveDownImpl, logger);
+            _copyLeftCommand = new CATActionCommand(this, "CopyLeft", () => CopyAcross(RightSelectedItem, DoCopyLeft, _leftItems), logger);
+            _copyRightCommand = new CATActionCommand(this, "CopyRight", () => CopyAcross(LeftSelectedItem, DoCopyRight, _rightItems), logger);
             _copyLeftCommand.IsSupportedStrategy.BaseValue = false;
             _copyRightCommand.IsSupportedStrategy.BaseValue = false;
             ResetCollections(leftItems, rightItems);

@@ -376,5 +376,47 @@ namespace EVTARA.FIT.DotNetCommons
         }
 
         #endregion
+
+        #region Used by 007 setup and StrataSync
+
+        /// <summary>
+        /// Whether the text is a full (rooted) path holding no character that a path can't hold.
+        /// </summary>
+        public static bool IsValidPath(string path)
+        {
+            return !path.IsNullOrWhiteSpace() && path.IndexOfAny(Path.GetInvalidPathChars()) < 0 && Path.IsPathRooted(path);
+        }
+
+        /// <summary>
+        /// The time as ISO 8601 text with its offset, e.g. "2020-05-04T13:02:01.0000000+02:00".
+        /// </summary>
+        public static string ToISO8601String(this DateTimeOffset time)
+        {
+            return time.ToString("o", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The seconds from the start of Unix time to the time.
+        /// </summary>
+        public static long ToUnixTime(this DateTimeOffset time)
+        {
+            return time.ToUnixTimeSeconds();
+        }
+
+        /// <summary>
+        /// Whether the text is a count of seconds of Unix time.
+        /// </summary>
+        public static bool IsUnixTimeString(this string value)
+        {
+            long seconds;
+            return long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out seconds);
+        }
+
+        public static DateTimeOffset FromUnixTimeString(this string value)
+        {
+            return DateTimeOffset.FromUnixTimeSeconds(long.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture));
+        }
+
+        #endregion
     }
 }

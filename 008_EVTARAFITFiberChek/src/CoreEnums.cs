@@ -146,5 +146,9 @@ namespace EVTARA.FIT.FiberChek
 		Standard = 0,
 		Consolidated = 1,
 		BTAlmeTraXml = 2,
+		FiberChek = Standard,
+		SingleFileForMultipleFibers = Consolidated,
+		NFibers = Consolidated,
+		OpenReachXML = BTAlmeTraXml,
 	}
 }

@@ -63,7 +63,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
             var available = from f in _userInfo.Fields where (f.IsActive && f.IsValidFileNameField) orderby f.SortIndex select f;
             var chosen = from f in _userInfo.Fields where (!f.IsActive && f.IsValidFileNameField) orderby f.SortIndex select f;
             _fieldChooser = new LeftRightChooser<InfoField>(chosen, available, loggerFactory);
-            _fieldChooser.RightItems.CollectionChanged += activeFields_CollectionChanged;
+            ((INotifyCollectionChanged)_fieldChooser.RightItems).CollectionChanged += activeFields_CollectionChanged;
 
             // we want to know when the values change so we can rebuild our example
             foreach (var f in _userInfo.Fields)
@@ -209,7 +209,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
             }
 
             _fieldChooser.ResetCollections(chosen.OrderBy(f => f.SortIndex), available.OrderBy(f => f.SortIndex));
-            _fieldChooser.RightItems.CollectionChanged += activeFields_CollectionChanged;
+            ((INotifyCollectionChanged)_fieldChooser.RightItems).CollectionChanged += activeFields_CollectionChanged;
             BuildNameExample();
         }
 
@@ -220,7 +220,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
             var available = from f in _userInfo.Fields where (f.IsActive && f.IsValidFileNameField) orderby f.SortIndex select f;
             var chosen = from f in _userInfo.Fields where (!f.IsActive && f.IsValidFileNameField) orderby f.SortIndex select f;
             _fieldChooser.ResetCollections(chosen, available);
-            _fieldChooser.RightItems.CollectionChanged += activeFields_CollectionChanged;
+            ((INotifyCollectionChanged)_fieldChooser.RightItems).CollectionChanged += activeFields_CollectionChanged;
             BuildNameExample();
         }
 

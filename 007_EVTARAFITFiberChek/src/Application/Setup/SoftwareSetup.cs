@@ -1,3 +1,4 @@
+using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.DotNetCommons;

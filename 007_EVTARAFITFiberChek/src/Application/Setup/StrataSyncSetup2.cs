@@ -207,7 +207,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
             if (loginResult.NetworkError)
             {
                 string msg = "LoginFailedNetworkError".Localize();
-                _msgBoxSvc.Show(msg, "", MessageBoxResponse.None, MessageBoxType.Ok);
+                _msgBoxSvc.Show(msg, "", MessageBoxResponse.None, MessageBoxType.Normal);
             }
             if (!MiscUtils.IsNullOrEmpty(loginResult.AccessToken))
                 LoggedInUser = _strataSyncMgr.GetLoggedInUser();
@@ -219,7 +219,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
             if (_strataSyncMgr.Logout())
                 LoggedInUser = null;
             else
-                _msgBoxSvc.Show("Failed to log out!".Localize(), "", MessageBoxResponse.None, MessageBoxType.Ok);
+                _msgBoxSvc.Show("Failed to log out!".Localize(), "", MessageBoxResponse.None, MessageBoxType.Normal);
         }
 
         public void SendAccountRequest(IQuoteRequestModel model)

@@ -282,13 +282,13 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="appInfo">The Application Info</param>
-	public StrataSyncDevice(FCProAppInfo appInfo)
+        /// <param name="appVersion">The Application version</param>
+	public StrataSyncDevice(Version appVersion)
         {
             Model = FCProAppInfo.AppName;
             SerialNo = FCProAppInfo.MachineID.ToString();
             UniqueID = "FCM_" + SerialNo;
-            FirmwareVersion = appInfo.AppVersion;
+            FirmwareVersion = appVersion;
             UserInfo = new UserInfo();
             ImportDirPath = "";
             BaseDirPath = "";

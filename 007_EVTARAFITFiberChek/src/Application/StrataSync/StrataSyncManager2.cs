@@ -8,7 +8,6 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
     using EVTARA.FIT.Applications.Events;
     using EVTARA.FIT.DotNetCommons;
     using EVTARA.FIT.FiberChek.Archive;
-    using EVTARA.FIT.FiberChek.Reporting;
     using EVTARA.FIT.Logging;
     using EVTARA.FIT.SST;
     using Newtonsoft.Json;
@@ -16,7 +15,6 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
     using RestSharp;
     using FIT.FiberChek.Application.StrataSync;
     using EVTARA.FIT.FiberChek.NEW.Settings;
-    using EVTARA.FIT.FiberChek.Data;
 
     /// <summary>
     /// StrataSyncManager provides support for uploading generated artifacts
