@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
@@ -8,6 +9,7 @@ using EVTARA.FIT.FiberChek;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.OPM;
 using EVTARA.FIT.FiberChek.Application.Setup;
+using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.Logging;
 using Xunit;
@@ -71,6 +73,69 @@ namespace FiberChek.Tests
             {
                 manager.TrySetSelectedCulture(english);
             }
+        }
+
+        static string NewDataFolder()
+        {
+            return Path.Combine(Path.GetTempPath(), "SetupTests" + Guid.NewGuid().ToString("N"));
+        }
+
+        // Settings > User Info: the page's changes and its custom field go to the store's file on commit and are read back.
+        [Fact]
+        public void UserInfoSetupCommitWritesTheStoreFile()
+        {
+            string folder = NewDataFolder();
+            var scope = new DictionaryEventScope(new NullLoggerFactory());
+            var setup = new UserInfoSetup(scope, new NullLoggerFactory(), new InfoFileStore(folder), new FCMobileSettings().Reporting);
+            setup.UserInfo.Company = "Acme Fiber";
+            setup.UserInfo.FiberID.Index = 7;
+            setup.AddCustomUserField();
+            setup.CustomUserField1.Name = "Pole";
+            setup.CustomUserField1.Value = "P-12";
+            setup.AddCustomUserField();
+            Assert.Empty(new InfoFileStore(folder).GetUserInfo().Company);
+
+            setup.CommitChanges();
+            var stored = new InfoFileStore(folder).GetUserInfo();
+            Assert.Equal("Acme Fiber", stored.Company);
+            Assert.Equal(7, stored.FiberID.Index);
+            Assert.Equal(new[] { "Pole" }, stored.GetCustomFieldNames());
+            Assert.Equal("P-12", stored.GetCustomFieldValue("Pole"));
+            Assert.Equal("Pole", new UserInfoSetup(scope, new NullLoggerFactory(), new InfoFileStore(folder), new FCMobileSettings().Reporting).CustomUserField1.Name);
+        }
+
+        // Settings > Archiving: the page edits a copy of the Reporting node; commit writes it, the naming fields and the separator.
+        [Fact]
+        public void ReportOptionsSetupCommitWritesReportingAndNaming()
+        {
+            string folder = NewDataFolder();
+            var store = new InfoFileStore(folder);
+            var userInfo = store.GetUserInfo();
+            userInfo.Company = "Acme";
+            userInfo.FiberID.Name = "F";
+            store.PutUserInfo(userInfo);
+            var reporting = new FCMobileSettings().Reporting;
+            reporting.Folder = folder;
+            var setup = new ReportOptionsSetup(new DictionaryEventScope(new NullLoggerFactory()), new NullLoggerFactory(), store, reporting);
+            Assert.Equal("F 1", setup.FileNameExample);
+
+            setup.FieldChooser.LeftSelectedItem = setup.FieldChooser.LeftItems.Single(f => f.Name == "Company");
+            setup.FieldChooser.MoveRight.ExecuteNow();
+            setup.FieldSeparator = FieldSeparator.Dash;
+            Assert.Equal("F-1-Acme", setup.FileNameExample);
+            setup.Settings.Layout = ReportLayout.Consolidated;
+            setup.Settings.Folder = "relative/folder";
+            Assert.False(setup.ValidateInputs());
+            setup.Settings.Folder = Path.Combine(folder, "Reports");
+            Assert.True(setup.ValidateInputs());
+            Assert.Equal(ReportLayout.Standard, reporting.Layout);
+
+            setup.CommitChanges();
+            Assert.Equal(ReportLayout.Consolidated, reporting.Layout);
+            Assert.Equal(Path.Combine(folder, "Reports"), reporting.Folder);
+            var stored = new InfoFileStore(folder).GetUserInfo();
+            Assert.Equal("-", stored.FieldSeparatorField.Value);
+            Assert.Equal(new[] { "Fiber ID", "Company" }, stored.Fields.Where(f => f.IsActive).OrderBy(f => f.SortIndex).Select(f => f.Name));
         }
     }
 }
