@@ -40,6 +40,7 @@ namespace EVTARA.FIT.FiberChek.Application
             DeviceSetupPreviewClosed, // No Params
             DeviceSetupClosed, // No Params
             DeviceSetupOpened, // No Params
+            EditingDeviceSetup, // [0] ISetupGroup, the device setup to show
             WindowModelLoaded, // No Params
             PreviewWindowClosed, // No Params
             WindowClosed, // No Params

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using EVTARA.FIT.Applications.Events;
+using EVTARA.FIT.Communication;
+using EVTARA.FIT.Communication.Discovery;
+using EVTARA.FIT.FiberChek.Application.OPM;
+using EVTARA.FIT.FiberChek.NEW.Settings;
+using EVTARA.FIT.Logging;
+using EVTARA.FIT.Stubs.Devices;
+using EVTARA.FIT.USBPowerMeter;
+using Unity;
+using Xunit;
+
+namespace FiberChek.Tests
+{
+    public class DeviceManagerTests
+    {
+        // The OPM tab: a Minnow plugged in is selected, its readings run, and "log" appends the current one to today's log.
+        [Fact]
+        public void OPMManagerSelectsTheMeterAndLogsItsReadings()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "opmlog-" + Guid.NewGuid().ToString("N"));
+            var settings = new FCMobileSettings();
+            settings.OPM.LogFileDir = dir;
+            settings.OPM.LogFileBaseName = "Site7";
+            var scope = new DictionaryEventScope(new NullLoggerFactory());
+            using (var minnow = new MinnowStream(new MinnowSimulator { InputPowerDBm = -7.5 }))
+            {
+                var manager = new OPMDeviceManager(new OPMDeviceHostDiscovery(new OPMDevInterfaceDiscovery(minnow)), settings.OPM,
+                    new UnityContainer(), scope, null, new NullLoggerFactory());
+                var logger = new ReadingsLogger(manager, settings.OPM, scope, new NullLoggerFactory());
+                var opm = Assert.Single(manager.AvailableOPMs);
+                Assert.Same(opm, manager.SelectedOPM);
+                Assert.Same(logger, manager.ReadingsLogger);
+
+                var deadline = DateTime.Now.AddSeconds(10);
+                while (opm.CurrentReadingValues.ReadingType != ReadingValueType.Valid && DateTime.Now < deadline)
+                    Thread.Sleep(50);
+                Assert.Equal(1310, opm.CurrentReadingValues.Wavelength);
+
+                ReadingsLoggedEventArgs logged = null;
+                logger.ReadingsLogged.AddHandler(e => logged = e.Arg);
+                logger.CurrentLogNotes = "patch 3";
+                logger.LogCurrentReading.ExecuteNow();
+
+                var lines = File.ReadAllLines(Path.Combine(dir, "Site7_" + DateTime.Now.ToString("yyyyMMdd") + ".csv"));
+                Assert.Equal(2, lines.Length);
+                Assert.StartsWith("Time,", lines[0]);
+                Assert.Contains(",1310,", lines[1]);
+                Assert.EndsWith(",dBm,\"patch 3\"", lines[1]);
+                Assert.InRange(logged.ReadingValues.Reading, -7.56, -7.44);
+                Assert.Equal(1310, logged.ReadingValues.Wavelength);
+            }
+            Directory.Delete(dir, true);
+        }
+
+        // The Minnow simulator on a HID stream: reports written to it, its answers read back on a thread of the stream.
+        class MinnowStream : IMessageStream<byte[]>, IDiscovery<IMessageStream<byte[]>>
+        {
+            private readonly MinnowSimulator _minnow;
+            private volatile bool _disposed;
+
+            public MinnowStream(MinnowSimulator minnow)
+            {
+                _minnow = minnow;
+                new Thread(() =>
+                {
+                    while (!_disposed)
+                    {
+                        var report = _minnow.Read(50);
+                        if (report != null) MessageReceived?.Invoke(this, report);
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public void Send(byte[] report) { _minnow.Write(report); }
+            public event EventHandler45<byte[]> MessageReceived;
+            public event EventHandler Disposed;
+            public string ConnectionString { get { return "/dev/bus/usb/001/003"; } }
+            public bool Open() { return true; }
+            public bool IsOpen { get { return !_disposed; } }
+            public bool IsDisposed { get { return _disposed; } }
+            public ConnectionType ConnectionType { get { return ConnectionType.USB; } }
+            public IDictionary<string, object> Properties { get; } = new Dictionary<string, object> { { "StreamFormat", "Minnow" } };
+            public void Dispose() { _disposed = true; Disposed?.Invoke(this, EventArgs.Empty); }
+
+            public IEnumerable<IMessageStream<byte[]>> GetAvailableItems() { return new[] { this }; }
+            public event EventHandler45<IMessageStream<byte[]>> ItemArrived;
+            public event EventHandler45<IMessageStream<byte[]>> ItemRemoved;
+        }
+    }
+}
