@@ -7,6 +7,10 @@ using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.FiberChek.Application.OPM;
+using EVTARA.FIT.FiberChek.Application.PACU;
+using EVTARA.FIT.Applications.Commanding;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Stubs.Devices;
@@ -55,6 +59,61 @@ namespace FiberChek.Tests
                 Assert.Equal(1310, logged.ReadingValues.Wavelength);
             }
             Directory.Delete(dir, true);
+        }
+
+        // The toolbar's Wi-Fi adapter indicator follows the adapters present: shown with one bar per started fifth of
+        // the charge while one is there, hidden when it leaves.
+        [Fact]
+        public void PacuIndicatorShowsTheAdapterBatteryInBars()
+        {
+            var adapters = new ObservableCollection<IPacuDevice>();
+            var manager = new FakePacuManager { AvailableDevices = new ReadOnlyObservableCollection<IPacuDevice>(adapters) };
+            var indicator = new PacuIndicatorVM(manager);
+            Assert.False(indicator.IsConnected);
+
+            var adapter = new FakePacu { BatteryLevel = 41, ConnectionType = ConnectionType.TCP };
+            adapters.Add(adapter);
+            Assert.True(indicator.IsConnected);
+            Assert.True(indicator.IsWifiConnected);
+            Assert.Equal(BatteryLevel._3Bars, indicator.BatteryLevel);
+            Assert.Equal(41, indicator.BatteryValue);
+
+            var changed = new List<string>();
+            indicator.PropertyChanged += (o, e) => changed.Add(e.PropertyName);
+            adapter.SetBattery(100);
+            Assert.Equal(new[] { "BatteryLevel" }, changed);
+            Assert.Equal(BatteryLevel._5Bars, indicator.BatteryLevel);
+
+            adapters.Remove(adapter);
+            Assert.False(indicator.IsConnected);
+            Assert.Equal(BatteryLevel._0Bars, indicator.BatteryLevel);
+        }
+
+        class FakePacuManager : IPacuDeviceManager
+        {
+            public ReadOnlyObservableCollection<IPacuDevice> AvailableDevices { get; set; }
+            public ICATCommand<IPacuDevice> SetupDevice { get { return null; } }
+        }
+
+        class FakePacu : IPacuDevice
+        {
+            public void SetBattery(int percent) { BatteryLevel = percent; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("BatteryLevel")); }
+            public event PropertyChangedEventHandler PropertyChanged;
+            public string DisplayName { get; set; }
+            public string SerialNumber { get; set; }
+            public string Label { get; set; }
+            public string HardwareVersion { get; set; }
+            public string HardwareAssembly { get; set; }
+            public ConnectionType ConnectionType { get; set; }
+            public Version CurrentFirmwareVersion { get; set; }
+            public Version LatestFirmwareVersion { get; set; }
+            public EVTARA.FIT.SmartClassFiber.FirmwareResult UpdateFirmware() { return EVTARA.FIT.SmartClassFiber.FirmwareResult.Success; }
+            public void Reset() { }
+            public int BatteryLevel { get; set; }
+            public double BatteryLevelVolts { get; set; }
+            public EVTARA.FIT.FiberChek.Application.ORCA.BatteryStatus? BatteryStatus { get; set; }
+            public EVTARA.FIT.SmartClassFiber.AutoOffTime? AutoOffOnBattery { get; set; }
+            public EVTARA.FIT.SmartClassFiber.AutoOffTime? AutoOffOnPower { get; set; }
         }
 
         // The Minnow simulator on a HID stream: reports written to it, its answers read back on a thread of the stream.
