@@ -37,22 +37,8 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
         protected override void UpdateFirmwareImpl()
         {
             OPMFirmwareUpdater.CancelUpdate = false;
-            ThreadPool.QueueUserWorkItem(o =>
-            {
-                var busy = _noteSvc.PostBusyItem("OPMFirmwareUpdate.UpdatingFirmware");
-                RaiseStatusUpdate(Status_Started);
-                try
-                {
-                    UpdateResult = _device.UpdateFirmware();
-                    Logger.Debug("Update firmware result: {0}", UpdateResult);
-                }
-                finally
-                {
-                    busy.Dismiss();
-                    _curFirmwareVerProp.Value = _device.CurrentFirmwareVersion;
-                    RaiseStatusUpdate(Status_Finished);
-                }
-            });
+            RunUpdateInBackground("OPMFirmwareUpdate.UpdatingFirmware", () => _device.UpdateFirmware(),
+                () => _curFirmwareVerProp.Value = _device.CurrentFirmwareVersion);
         }
 
         public override void CancelUpdate()

@@ -1,5 +1,6 @@
 using System;
 
+using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.FiberChek.Application.PACU;
@@ -15,7 +16,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
     public class DeviceSettingsSetup : PowerSettingsSetup
     {
         private IOrcaDevice _device;
-        private AutoOffTime? _screensaverOnBattery, _screensaverOnPower;
+        private ObservableProperty<AutoOffTime?> _screensaverOnBattery, _screensaverOnPower;
         private AutoOffTime? _loadedScreensaverOnBattery, _loadedScreensaverOnPower;
         private CATActionCommand _syncDateTimeCmd;
 
@@ -23,6 +24,8 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
             : base(eventScope, loggerFactory)
         {
             _device = device;
+            _screensaverOnBattery = new ObservableProperty<AutoOffTime?>(this, "ScreensaverOnBattery", NotifyPropertyChanged);
+            _screensaverOnPower = new ObservableProperty<AutoOffTime?>(this, "ScreensaverOnPower", NotifyPropertyChanged);
             _syncDateTimeCmd = new CATActionCommand(this, "SyncDateTime", () =>
             {
                 _device.SyncDateTime.ExecuteNow();
@@ -52,28 +55,14 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
 
         public AutoOffTime? ScreensaverOnBattery
         {
-            get { return _screensaverOnBattery; }
-            set
-            {
-                if (_screensaverOnBattery != value)
-                {
-                    _screensaverOnBattery = value;
-                    NotifyPropertyChanged("ScreensaverOnBattery");
-                }
-            }
+            get { return _screensaverOnBattery.Value; }
+            set { _screensaverOnBattery.Value = value; }
         }
 
         public AutoOffTime? ScreensaverOnPower
         {
-            get { return _screensaverOnPower; }
-            set
-            {
-                if (_screensaverOnPower != value)
-                {
-                    _screensaverOnPower = value;
-                    NotifyPropertyChanged("ScreensaverOnPower");
-                }
-            }
+            get { return _screensaverOnPower.Value; }
+            set { _screensaverOnPower.Value = value; }
         }
 
         protected override void ReadFromDevice()

@@ -1,8 +1,6 @@
 namespace EVTARA.FIT.FiberChek.Application.PACU
 {
     #region Using Directives
-    using System.Threading;
-
     using Applications;
     using Applications.Events;
     using Logging;
@@ -15,9 +13,6 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
     /// </summary>
     public class PacuFirmwareUpdate : CommonFirmwareUpdateModel
     {
-        public const string Status_Started = "Status_Started";
-        public const string Status_Finished = "Status_Finished";
-
         private IPacuDevice _device;
 
         public PacuFirmwareUpdate(IPacuDevice device, IEventScope eventScope, IMessageBoxService msgBoxSvc, INotificationService noteSvc, ILoggerFactory loggerFactory)
@@ -30,20 +25,8 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
 
         protected override void UpdateFirmwareImpl()
         {
-            ThreadPool.QueueUserWorkItem(o =>
+            RunUpdateInBackground("PacuFirmwareUpdate.UpdatingFirmware", () => _device.UpdateFirmware(), () =>
             {
-                var busy = _noteSvc.PostBusyItem("PacuFirmwareUpdate.UpdatingFirmware");
-                RaiseStatusUpdate(Status_Started);
-                try
-                {
-                    UpdateResult = _device.UpdateFirmware();
-                    Logger.Debug("Update firmware result: {0}", UpdateResult);
-                }
-                finally
-                {
-                    busy.Dismiss();
-                    RaiseStatusUpdate(Status_Finished);
-                }
                 if (UpdateResult is FirmwareResult && (FirmwareResult)UpdateResult == FirmwareResult.Success)
                 {
                     Parent.Close.ExecuteNow(false);

@@ -18,7 +18,7 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
     public class PowerSettingsSetup : SetupGroup
     {
         private IPacuDevice _device;
-        private AutoOffTime? _autoOffOnBattery, _autoOffOnPower;
+        private ObservableProperty<AutoOffTime?> _autoOffOnBattery, _autoOffOnPower;
         protected AutoOffTime? _loadedAutoOffOnBattery, _loadedAutoOffOnPower;
 
         public PowerSettingsSetup(IPacuDevice device, IEventScope eventScope, ILoggerFactory loggerFactory)
@@ -31,6 +31,8 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
             : base((LocalizedString)"Device Settings", eventScope, loggerFactory, MiscUtils.FullName(EventIDs.Window.DeviceSetupPreviewClosed),
                 MiscUtils.FullName(EventIDs.Window.DeviceSetupClosed))
         {
+            _autoOffOnBattery = new ObservableProperty<AutoOffTime?>(this, "AutoOffOnBattery", NotifyPropertyChanged);
+            _autoOffOnPower = new ObservableProperty<AutoOffTime?>(this, "AutoOffOnPower", NotifyPropertyChanged);
         }
 
         public virtual bool SupportsAutoOff
@@ -50,28 +52,14 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
 
         public AutoOffTime? AutoOffOnBattery
         {
-            get { return _autoOffOnBattery; }
-            set
-            {
-                if (_autoOffOnBattery != value)
-                {
-                    _autoOffOnBattery = value;
-                    NotifyPropertyChanged("AutoOffOnBattery");
-                }
-            }
+            get { return _autoOffOnBattery.Value; }
+            set { _autoOffOnBattery.Value = value; }
         }
 
         public AutoOffTime? AutoOffOnPower
         {
-            get { return _autoOffOnPower; }
-            set
-            {
-                if (_autoOffOnPower != value)
-                {
-                    _autoOffOnPower = value;
-                    NotifyPropertyChanged("AutoOffOnPower");
-                }
-            }
+            get { return _autoOffOnPower.Value; }
+            set { _autoOffOnPower.Value = value; }
         }
 
         public override void Load()

@@ -100,6 +100,30 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
 
         public object UpdateResult { get; protected set; }
 
+        /// <summary>
+        /// Runs the update on a pool thread under a busy message, between the "Status_Started" and "Status_Finished"
+        /// status updates; afterUpdate runs once the busy message is gone, before "Status_Finished".
+        /// </summary>
+        protected void RunUpdateInBackground(string busyCode, Func<object> update, Action afterUpdate)
+        {
+            System.Threading.ThreadPool.QueueUserWorkItem(o =>
+            {
+                var busy = _noteSvc.PostBusyItem(busyCode);
+                RaiseStatusUpdate("Status_Started");
+                try
+                {
+                    UpdateResult = update();
+                    Logger.Debug("Update firmware result: {0}", UpdateResult);
+                }
+                finally
+                {
+                    busy.Dismiss();
+                    afterUpdate();
+                    RaiseStatusUpdate("Status_Finished");
+                }
+            });
+        }
+
         protected void RaiseStatusUpdate(string value)
         {
             if (UpdateStatus != null)
