@@ -9,6 +9,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
     using EVTARA.FIT.Applications.Events;
     using EVTARA.FIT.Applications.Setup;
     using EVTARA.FIT.DotNetCommons;
+    using EVTARA.FIT.DotNetCommons.Threading;
     using EVTARA.FIT.FiberChek;
     using EVTARA.FIT.FiberChek.Application.StrataSync;
     using EVTARA.FIT.FiberChek.NEW.Settings;
