@@ -7,7 +7,6 @@ using EVTARA.FIT.FiberChek.Application.StrataSync;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;
-using EVTARA.FIT.FiberChek.Services.Update;
 
 namespace EVTARA.FIT.FiberChek.Application.OPM
 {
