@@ -38,7 +38,7 @@ namespace FiberChek.Tests
         }
 
         // Sync of one report: login token, the device's asset added, the report uploaded and kept by the server.
-        // (StrataSyncManager2 waits for 008's UserInfo and report parsers; this goes through its StrataSyncAPI calls.)
+        // (StrataSyncManager2 waits for StrataSyncDevice, which needs IOrcaDevice and SCFMicroscope; this goes through its StrataSyncAPI calls.)
         [Fact]
         public void SyncUploadsAReportToANewAsset()
         {
