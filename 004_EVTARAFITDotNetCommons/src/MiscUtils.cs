@@ -376,5 +376,18 @@ namespace EVTARA.FIT.DotNetCommons
         }
 
         #endregion
+
+        #region Used by 008 Microscopes
+
+        /// <summary>
+        /// Performs the action on each element of the sequence.
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (T item in source)
+                action(item);
+        }
+
+        #endregion
     }
 }

@@ -44,6 +44,7 @@ namespace EVTARA.FIT.SmartClassFiber
     private DeviceProperty<ImageContrast> _EnhanceUSBContrast;
     private DeviceProperty<bool> _FindCenterOnCapture;
     private DeviceProperty<bool> _SendFocus;
+    private DeviceProperty<bool> _AdvancedFocus;
     private DeviceProperty<StillImageCaptureType> _StillImageCapture;
     private DeviceProperty<CaptureButtonMode> _CaptureButtonMode;
     private DeviceProperty<int> _PanY;
@@ -156,6 +157,7 @@ namespace EVTARA.FIT.SmartClassFiber
       _SupportsRepeatedCapture = new ReadOnlyDeviceProperty<bool>("SupportsRepeatedCapture", "SupportsRepeatedCapture", _deviceInterface);
       _FindCenterOnCapture = new DeviceProperty<bool>("FindCenterOnCapture", "FindCenterOnCapture", _deviceInterface);
       _SendFocus = new DeviceProperty<bool>("SendFocus", "SendFocus", _deviceInterface);
+      _AdvancedFocus = new DeviceProperty<bool>("AdvancedFocus", "AdvancedFocus", _deviceInterface);
       _StillImageCapture = new DeviceProperty<StillImageCaptureType>("StillImageCaptureType", "StillImageCaptureType", _deviceInterface);
       _CaptureButtonMode = new DeviceProperty<CaptureButtonMode>("CaptureButtonMode", "CaptureButtonMode", _deviceInterface);
       _PanX = new DeviceProperty<int>("PanX", "PanX", _deviceInterface);
@@ -194,6 +196,7 @@ namespace EVTARA.FIT.SmartClassFiber
       RegisterMember(_CaptureButtonMode);
       RegisterMember(_StillImageCapture);
       RegisterMember(_SendFocus);
+      RegisterMember(_AdvancedFocus);
       RegisterMember(_FindCenterOnCapture);
       RegisterMember(_EnhanceUSBContrast);
       RegisterMember(_NTSCCladdingDiameter);
@@ -935,6 +938,34 @@ namespace EVTARA.FIT.SmartClassFiber
       set
       {
         _SendFocus.SetValue(WaitTimeOut.Default, value);
+      }
+    }
+
+    public bool AdvancedFocus
+    {
+      set
+      {
+        _AdvancedFocus.SetValue(WaitTimeOut.Default, value);
+      }
+    }
+
+    /// <summary>
+    /// The date of manufacture, read from the label as the handset reads its own: month letter (A = January), day, year.
+    /// </summary>
+    public DateTime ManufacturingDate
+    {
+      get
+      {
+        string label = Label;
+        try
+        {
+          return label == null ? DateTime.MinValue : new DateTime(2000 + label.Substring(3, 2).TryParseInt(), label[0] - 'A' + 1, label.Substring(1, 2).TryParseInt(1));
+        }
+        catch (ArgumentException e)
+        {
+          Logger.Error(e.Message);
+          return DateTime.MinValue;
+        }
       }
     }
 

@@ -99,7 +99,7 @@ namespace EVTARA.FIT.SmartClassFiber
         }
 
         /// <summary>
-        /// True when the device did not answer while its stream was set up.
+        /// True when the device did not answer while its stream was set up (or is being reset).
         /// </summary>
         public bool IsNotResponding
         {
@@ -107,6 +107,12 @@ namespace EVTARA.FIT.SmartClassFiber
             {
                 var bms = MsgStream;
                 return bms != null && bms.IsNotResponding;
+            }
+            set
+            {
+                var bms = MsgStream;
+                if (bms != null)
+                    bms.IsNotResponding = value;
             }
         }
 
