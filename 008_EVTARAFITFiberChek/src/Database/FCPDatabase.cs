@@ -214,6 +214,27 @@ namespace EVTARA.FIT.FiberChek.Database
 			}
 		}
 
+		/// <summary>
+		/// A new calibration for the microscope, with the microns per pixel of its model (or of the named model).
+		/// </summary>
+		public Calibration GetDefaultCalibration(MicroscopeBase microscope, string modelName = null)
+		{
+			Calibration cal = new Calibration();
+			cal.MicroscopeName = microscope.FullName;
+			cal.MicronsPerPixel = GetDefaultMicronsPerPixel(modelName ?? microscope.FullName, cal.FiberType);
+			cal.Metadata.IsNewCalibration = true;
+			return cal;
+		}
+
+		/// <summary>
+		/// The microns per pixel of the stored calibrations of the model for the fiber type; without any, that of a new calibration.
+		/// </summary>
+		public double GetDefaultMicronsPerPixel(string modelName, FiberType fiberType)
+		{
+			Calibration stored = GetCalibrations().FirstOrDefault(c => c.FiberType == fiberType && c.MicroscopeName != null && c.MicroscopeName.Contains(modelName));
+			return (stored ?? new Calibration()).MicronsPerPixel;
+		}
+
 		private void LoadCalibrations()
 		{
 			if (_calibrations != null)
