@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.FiberChek.Connectors;
 using EVTARA.FIT.SmartClassFiber;

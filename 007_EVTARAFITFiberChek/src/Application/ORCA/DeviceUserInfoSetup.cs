@@ -91,11 +91,11 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
         {
             get
             {
-                return _fieldsMap[UserInfoFieldID.CompanyAddress].Value;
+                return _fieldsMap[UserInfoFieldID.Address].Value;
             }
             set
             {
-                _fieldsMap[UserInfoFieldID.CompanyAddress].Value = value;
+                _fieldsMap[UserInfoFieldID.Address].Value = value;
             }
         }
 
@@ -103,11 +103,11 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
         {
             get
             {
-                return _fieldsMap[UserInfoFieldID.CustomerName].Value;
+                return _fieldsMap[UserInfoFieldID.Customer].Value;
             }
             set
             {
-                _fieldsMap[UserInfoFieldID.CustomerName].Value = value;
+                _fieldsMap[UserInfoFieldID.Customer].Value = value;
             }
         }
 
@@ -115,11 +115,11 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
         {
             get
             {
-                return _fieldsMap[UserInfoFieldID.Site].Value;
+                return _fieldsMap[UserInfoFieldID.Location].Value;
             }
             set
             {
-                _fieldsMap[UserInfoFieldID.Site].Value = value;
+                _fieldsMap[UserInfoFieldID.Location].Value = value;
             }
         }
 
@@ -127,11 +127,11 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
         {
             get
             {
-                return _fieldsMap[UserInfoFieldID.UserEntered].Value;
+                return _fieldsMap[UserInfoFieldID.JobID].Value;
             }
             set
             {
-                _fieldsMap[UserInfoFieldID.UserEntered].Value = value;
+                _fieldsMap[UserInfoFieldID.JobID].Value = value;
             }
         }
 
@@ -163,11 +163,11 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
         {
             get
             {
-                return _fieldsMap[UserInfoFieldID.ConnectorID].Value;
+                return _fieldsMap[UserInfoFieldID.Connector].Value;
             }
             set
             {
-                _fieldsMap[UserInfoFieldID.ConnectorID].Value = value;
+                _fieldsMap[UserInfoFieldID.Connector].Value = value;
             }
         }
 
@@ -187,11 +187,11 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
         {
             get
             {
-                return _fieldsMap[UserInfoFieldID.FiberIndexBase].Value;
+                return _fieldsMap[UserInfoFieldID.FiberIDBase].Value;
             }
             set
             {
-                _fieldsMap[UserInfoFieldID.FiberIndexBase].Value = value;
+                _fieldsMap[UserInfoFieldID.FiberIDBase].Value = value;
             }
         }
 
