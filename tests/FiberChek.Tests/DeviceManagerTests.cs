@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.FiberChek.Application.OPM;
+using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Application.PACU;
 using EVTARA.FIT.Applications.Commanding;
 using System.Collections.ObjectModel;
@@ -14,6 +16,7 @@ using System.ComponentModel;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Stubs.Devices;
+using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.USBPowerMeter;
 using Unity;
 using Xunit;
@@ -114,6 +117,59 @@ namespace FiberChek.Tests
             public EVTARA.FIT.FiberChek.Application.ORCA.BatteryStatus? BatteryStatus { get; set; }
             public EVTARA.FIT.SmartClassFiber.AutoOffTime? AutoOffOnBattery { get; set; }
             public EVTARA.FIT.SmartClassFiber.AutoOffTime? AutoOffOnPower { get; set; }
+        }
+
+        // A Sidewinder handset found on its stream: its app (microscope or power meter) is its logical device mode,
+        // and choosing the OPM app tells the handset to switch.
+        [Fact]
+        public void HandsetLogicalDeviceModeFollowsItsApp()
+        {
+            SCFBinaryMsgStream.IsDiagWindowEnabled = false;
+            var handset = new HandsetStream("/dev/bus/usb/001/007");
+            IDiscovery<OrcaHandsetDevHost> discovery = new OrcaDevInterfaceDiscovery(new SCFBinaryMsgStreamDiscovery(handset, null, false));
+            var device = new OrcaDevice(Assert.Single(discovery.GetAvailableItems()), new NullLoggerFactory());
+            Assert.Equal("Sidewinder", device.DisplayName);
+            Assert.Equal(OrcaLogicalDevice.PCM, device.LogicalDeviceMode);
+
+            device.LogicalDeviceMode = OrcaLogicalDevice.OPM;
+            Assert.Contains("APP OPM", handset.Sent);
+            Assert.Equal(OrcaLogicalDevice.OPM, device.LogicalDeviceMode);
+            handset.Dispose();
+        }
+
+        // A handset's byte stream: each command line "KEY" or "KEY value" is answered "KEY = value" in a device frame
+        // ("??line??" for what it does not know).
+        class HandsetStream : IMessageStream<byte[]>, IDiscovery<IMessageStream<byte[]>>
+        {
+            private readonly Dictionary<string, string> _settings = new Dictionary<string, string> { { "MOD", "Sidewinder" }, { "VER", "1.6.1200.2300" }, { "APP", "PCM" } };
+            public readonly List<string> Sent = new List<string>();
+            public HandsetStream(string name) { ConnectionString = name; }
+            public void Send(byte[] msg)
+            {
+                var line = Encoding.UTF8.GetString(msg).Trim('\r', '\n', ' ');
+                lock (Sent) Sent.Add(line);
+                var parts = line.Split(new[] { ' ' }, 2);
+                if (parts.Length == 2 && _settings.ContainsKey(parts[0])) _settings[parts[0]] = parts[1];
+                string value;
+                var text = _settings.TryGetValue(parts[0], out value) ? parts[0] + " = " + value : "??" + line + "??";
+                var data = Encoding.UTF8.GetBytes(text);
+                var frame = Encoding.ASCII.GetBytes("\\\\--000N").Concat(BitConverter.GetBytes(data.Length)).Concat(data)
+                    .Concat(Encoding.ASCII.GetBytes("--//000N")).ToArray();
+                ThreadPool.QueueUserWorkItem(o => MessageReceived?.Invoke(this, frame));
+            }
+            public event EventHandler45<byte[]> MessageReceived;
+            public event EventHandler Disposed;
+            public string ConnectionString { get; private set; }
+            public bool Open() { return true; }
+            public bool IsOpen { get { return !IsDisposed; } }
+            public bool IsDisposed { get; private set; }
+            public ConnectionType ConnectionType { get { return ConnectionType.USB; } }
+            public IDictionary<string, object> Properties { get; } = new Dictionary<string, object> { { "StreamFormat", "SCF" } };
+            public void Dispose() { IsDisposed = true; Disposed?.Invoke(this, EventArgs.Empty); }
+
+            public IEnumerable<IMessageStream<byte[]>> GetAvailableItems() { return new[] { this }; }
+            public event EventHandler45<IMessageStream<byte[]>> ItemArrived;
+            public event EventHandler45<IMessageStream<byte[]>> ItemRemoved;
         }
 
         // The Minnow simulator on a HID stream: reports written to it, its answers read back on a thread of the stream.
