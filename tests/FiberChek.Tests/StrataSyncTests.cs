@@ -1,5 +1,13 @@
+using EVTARA.FIT.Applications.Events;
+using EVTARA.FIT.FiberChek;
 using EVTARA.FIT.FiberChek.Application.LocationService;
 using EVTARA.FIT.FiberChek.Application.StrataSync;
+using EVTARA.FIT.FiberChek.Database;
+using EVTARA.FIT.FiberChek.Evaluation;
+using EVTARA.FIT.FiberChek.Inspection;
+using EVTARA.FIT.FiberChek.Inspection.Reports;
+using EVTARA.FIT.FiberChek.NEW.Settings;
+using EVTARA.FIT.Logging;
 using EVTARA.FIT.Stubs.Servers;
 using System;
 using System.IO;
@@ -38,7 +46,6 @@ namespace FiberChek.Tests
         }
 
         // Sync of one report: login token, the device's asset added, the report uploaded and kept by the server.
-        // (StrataSyncManager2 waits for StrataSyncDevice, which needs IOrcaDevice and SCFMicroscope; this goes through its StrataSyncAPI calls.)
         [Fact]
         public void SyncUploadsAReportToANewAsset()
         {
@@ -124,6 +131,53 @@ namespace FiberChek.Tests
                 AddressInfoAPI.BaseUrl = ClosedPortUrl();
                 Assert.Null(service.GetAddress(new Location(48.8584, 2.2945, 0, 10, DateTime.Now), 5000));
                 Assert.Equal("Dongcheng, Beijing, China 100010", service.GetAddress(new Location(39.9042, 116.4074, 0, 10, DateTime.Now), 5000));
+            }
+        }
+
+        // The app's side of the login (SSLoginDialog / StrataSyncUIRunner): keeps the token, logs in against the server.
+        class LoginView : IAccessTokenStore, IStrataSyncLoginView
+        {
+            public string Token;
+            public string GetAccessToken() { return Token; }
+            public void PutAccessToken(string accessToken) { Token = accessToken; }
+            public LoginResult DoLogin() { return new LoginResult(Login(), false); }
+        }
+
+        // Sync: an inspection report archived in a device's folder is uploaded to that device's new asset after
+        // the login; a second sync finds nothing newer to upload.
+        [Fact]
+        public void SyncAllUploadsAnArchivedReport()
+        {
+            if (FCProEnvironment.InstallDirectory == null)
+                FCProEnvironment.InstallDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            string root = Path.Combine(Path.GetTempPath(), "StrataSyncTests" + Guid.NewGuid().ToString("N"));
+            string deviceFolder = Path.Combine(root, "Archive", "P5000i_1234");
+            Directory.CreateDirectory(Path.Combine(deviceFolder, "StrataSync"));
+            new StrataSyncDevice { Model = "P5000i", SerialNo = "1234", UniqueID = "P5000i_1234", FirmwareVersion = new Version(1, 2), BaseDirPath = deviceFolder }.writeToFile();
+            var result = new CombinedInspectionResult { FiberName = "Fiber 1", CombinedEvaluation = new EvaluationResult { PassesAll = true } };
+            result.AuxInfoPersistent.Set("JSONData", "{\"FileType\":\"FiberInspection\",\"OverallResult\":\"pass\",\"OperatorID\":\"TECH-9\",\"Timestamp\":\"1700000000\"}");
+            var report = new InspectionReport { CombinedInspectionResult = result, UserInfo = new UserInfo(), ReportLayout = ReportLayout.Standard };
+            FCProCore.App.SaveInspectionReport(report, Path.Combine(deviceFolder, "Fiber 1.html"), ReportFormat.HTML, false);
+
+            using (var server = new StrataSyncServer(0, Path.Combine(root, "Server")))
+            {
+                StrataSyncConfig.BaseUrl = server.BaseUrl;
+                StrataSyncAPI.Configure();
+                var reporting = new FCMobileSettings().Reporting;
+                reporting.Folder = Path.Combine(root, "Archive");
+                var login = new LoginView();
+                var manager = new StrataSyncManager2(login, login, new InfoFileStore(root), reporting, new DictionaryEventScope(new NullLoggerFactory()));
+                Assert.Equal(SyncResult2.NeedsLogin, manager.SyncAll(null));
+                Assert.True(manager.GetNeedsLogin());
+                Assert.False(string.IsNullOrEmpty(manager.PerformLogin().AccessToken));
+
+                Assert.Equal(SyncResult2.Success, manager.SyncAll(null));
+                var asset = StrataSyncAPI.GetAsset(login.Token, "P5000i_1234").SingleResult;
+                Assert.Equal(File.ReadAllBytes(Path.Combine(deviceFolder, "Fiber 1.html")),
+                    File.ReadAllBytes(Path.Combine(root, "Server", asset.Id.ToString(), "Fiber 1.html")));
+                int uploads = 0;
+                Assert.Equal(SyncResult2.Success, manager.SyncAll(e => uploads += e.CurrentFileName != null ? 1 : 0));
+                Assert.Equal(0, uploads);
             }
         }
     }
