@@ -25,7 +25,7 @@ namespace EVTARA.FIT.DotNetCommons
         /// <summary>
         /// Casts the value to T, with a message that names both types when it isn't one.
         /// </summary>
-        public static T Cast<T>(object value)
+        public static T Cast<T>(this object value)
         {
             if (value == null || value is T)
                 return (T)value;

@@ -1,0 +1,9 @@
+namespace EVTARA.FIT.FiberChek.Mobile
+{
+    public enum DeviceAppType
+    {
+        Microscope,
+        OPM,
+        Import
+    }
+}
