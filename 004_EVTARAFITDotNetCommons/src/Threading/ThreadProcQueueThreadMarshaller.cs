@@ -5,15 +5,23 @@ namespace EVTARA.FIT.DotNetCommons.Threading
     using System.Threading;
 
     /// <summary>
-    /// Runs the delegates it is given one after the other on its own named worker thread.
+    /// Runs the delegates it is given one after the other on its own named worker thread
+    /// (or, in a derived class, on the thread its Post hands them to).
     /// </summary>
     public class ThreadProcQueueThreadMarshaller : IThreadMarshaller
     {
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
         private readonly Thread _thread;
+        private readonly string _name;
+
+        protected ThreadProcQueueThreadMarshaller()
+        {
+            _name = GetType().Name;
+        }
 
         public ThreadProcQueueThreadMarshaller(string name)
         {
+            _name = name;
             _thread = new Thread(() =>
             {
                 foreach (Action action in _queue.GetConsumingEnumerable())
@@ -26,7 +34,7 @@ namespace EVTARA.FIT.DotNetCommons.Threading
             _thread.Start();
         }
 
-        public bool IsInvokeRequired()
+        public virtual bool IsInvokeRequired()
         {
             return Thread.CurrentThread != _thread;
         }
@@ -42,7 +50,7 @@ namespace EVTARA.FIT.DotNetCommons.Threading
             Exception error = null;
             using (var done = new ManualResetEventSlim())
             {
-                _queue.Add(() =>
+                Post(() =>
                 {
                     try { result = del.DynamicInvoke(args); }
                     catch (Exception ex) { error = ex; }
@@ -50,7 +58,7 @@ namespace EVTARA.FIT.DotNetCommons.Threading
                 });
                 if (!done.Wait(timeOut))
                 {
-                    throw new TimeoutException(_thread.Name + ": the call did not finish in " + timeOut);
+                    throw new TimeoutException(_name + ": the call did not finish in " + timeOut);
                 }
             }
             if (error != null)
@@ -67,13 +75,18 @@ namespace EVTARA.FIT.DotNetCommons.Threading
 
         public void InvokeAsync(Delegate del, params object[] args)
         {
-            _queue.Add(() => del.DynamicInvoke(args));
+            Post(() => del.DynamicInvoke(args));
         }
 
         public void DelayInvoke(Action del, TimeSpan delay)
         {
             Timer timer = null;
-            timer = new Timer(state => { timer.Dispose(); _queue.Add(del); }, null, delay, Timeout.InfiniteTimeSpan);
+            timer = new Timer(state => { timer.Dispose(); Post(del); }, null, delay, Timeout.InfiniteTimeSpan);
+        }
+
+        protected virtual void Post(Action action)
+        {
+            _queue.Add(action);
         }
 
         public void DispatcherBeginInvoke(Delegate del, params object[] args)
