@@ -81,11 +81,20 @@ namespace Android.App
             ActivityThread.NotifyChanged();
         }
 
-        /// <summary>Finishes this instance and starts a new one with the same Intent.</summary>
+        /// <summary>Finishes this instance and starts a new one with the same Intent, handing it what this one retains.</summary>
         public void Recreate()
         {
             Finish();
+            Intent.RetainedInstance = OnRetainNonConfigurationInstance();
             StartActivity(Intent);
+        }
+
+        /// <summary>What the previous instance retained when it was recreated (null otherwise).</summary>
+        public Java.Lang.Object LastNonConfigurationInstance { get { return Intent == null ? null : Intent.RetainedInstance; } }
+
+        public virtual Java.Lang.Object OnRetainNonConfigurationInstance()
+        {
+            return null;
         }
 
         protected virtual void OnCreate(Bundle savedInstanceState)

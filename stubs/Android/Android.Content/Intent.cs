@@ -45,6 +45,8 @@ namespace Android.Content
 
         public string Type { get; private set; }
 
+        internal Java.Lang.Object RetainedInstance { get; set; }
+
         public ComponentName Component { get; private set; }
 
         public ActivityFlags Flags { get; private set; }

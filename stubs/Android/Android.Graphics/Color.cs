@@ -17,9 +17,13 @@ namespace Android.Graphics
             _argb = argb;
         }
 
+        public Color(int red, int green, int blue, int alpha) : this(alpha << 24 | red << 16 | green << 8 | blue)
+        {
+        }
+
         public static Color Argb(int alpha, int red, int green, int blue)
         {
-            return new Color(alpha << 24 | red << 16 | green << 8 | blue);
+            return new Color(red, green, blue, alpha);
         }
 
         public static Color Rgb(int red, int green, int blue)

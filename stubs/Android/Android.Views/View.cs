@@ -132,7 +132,32 @@ namespace Android.Views
             return true;
         }
 
-        public bool IsFocused { get; private set; }
+        private bool _isFocused;
+
+        public event EventHandler<FocusChangeEventArgs> FocusChange;
+
+        public bool IsFocused
+        {
+            get { return _isFocused; }
+            private set
+            {
+                if (_isFocused == value)
+                    return;
+                _isFocused = value;
+                if (FocusChange != null)
+                    FocusChange(this, new FocusChangeEventArgs(value));
+            }
+        }
+
+        public class FocusChangeEventArgs : EventArgs
+        {
+            public FocusChangeEventArgs(bool hasFocus)
+            {
+                HasFocus = hasFocus;
+            }
+
+            public bool HasFocus { get; private set; }
+        }
 
         /// <summary>Takes the focus from the other views of its window (the host gives it to the view it types in).</summary>
         public bool RequestFocus()

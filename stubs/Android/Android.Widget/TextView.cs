@@ -90,6 +90,13 @@ namespace Android.Widget
             _filters = filters;
         }
 
+        public int MaxWidth { get; private set; }
+
+        public void SetMaxWidth(int maxPixels)
+        {
+            MaxWidth = maxPixels;
+        }
+
         public void SetTextColor(Color color)
         {
         }
