@@ -16,7 +16,6 @@ using EVTARA.FIT.FiberChek.Mobile.UI.Microscope;
 using EVTARA.FIT.Applications.Setup;
 using System.Globalization;
 using EVTARA.FIT.FiberChek.Mobile.Utils;
-using Communication;
 using System.ComponentModel;
 using Android.Support.V4.Widget;
 using EVTARA.FIT.FiberChek.Mobile.UI;
@@ -24,7 +23,7 @@ using EVTARA.FIT.FiberChek.Mobile.UI.OPM;
 using EVTARA.FIT.FiberChek.Mobile.Setup.OPM;
 using EVTARA.FIT.FiberChek.Mobile.Setup.Pacu;
 using EVTARA.FIT.FiberChek.Mobile.Setup.Orca;
-using UIApp = EVTARA.FIT.FiberChek.Mobile.UIApplication;
+using UIApp = EVTARA.FIT.FiberChek.Mobile.UIApp;
 
 namespace EVTARA.FIT.FiberChek.Mobile {
   // The "AndroidManifest" element in the Manifest.xml file specifies the setting "android:windowSoftInputMode"with a value of "adjustNothing".
@@ -62,7 +61,7 @@ namespace EVTARA.FIT.FiberChek.Mobile {
 
       SetContentView(Resource.Layout.DevicesScreen);
 
-      _container = EVTARA.FIT.FiberChek.Application.Application.Current.Container;
+      _container = Mobile.Application.Current.Container;
 
       var toolbar = FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
       SetSupportActionBar(toolbar);
@@ -369,11 +368,11 @@ namespace EVTARA.FIT.FiberChek.Mobile {
     public override void OnTrimMemory([Android.Runtime.GeneratedEnum] Android.Content.TrimMemory level) {
       base.OnTrimMemory(level);
       if (level != Android.Content.TrimMemory.UiHidden)
-        EVTARA.FIT.FiberChek.Application.Application.Logger.Info(String.Format("OnTrimMemory {0}", level));
+        Mobile.Application.Logger.Info(String.Format("OnTrimMemory {0}", level));
     }
     public override void OnLowMemory() {
       base.OnLowMemory();
-      EVTARA.FIT.FiberChek.Application.Application.Logger.Warn("Device low on memory");
+      Mobile.Application.Logger.Warn("Device low on memory");
     }
   }
 }

@@ -11,12 +11,10 @@ using Android.OS;
 using EVTARA.FIT.FiberChek.Mobile.UI;
 using Android.Support.V7.Widget;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.SSTLibrary.Droid;
-using Communication;
 using System.Xml.Serialization;
 using Android.Graphics;
 using EVTARA.FIT.DotNetCommons.Threading;
-using UIApp = EVTARA.FIT.FiberChek.Mobile.UIApplication;
+using UIApp = EVTARA.FIT.FiberChek.Mobile.UIApp;
 
 namespace EVTARA.FIT.FiberChek.Mobile {
   public class DevicesListView : FrameLayout {

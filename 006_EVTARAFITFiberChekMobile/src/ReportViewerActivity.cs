@@ -8,7 +8,6 @@ using Android.Content.Res;
 using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
-using Android.Support.V4.View;
 using Android.Support.V4.Widget;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
@@ -18,7 +17,6 @@ using Android.Widget;
 using Android.Webkit;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Mobile.Utils;
-using EVTARA.FIT.FiberChek.Utils;
 using Color = Android.Graphics.Color;
 using Thread = System.Threading.Thread;
 

@@ -8,9 +8,7 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Support.V4.Content;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.Mobile.UI.Utils;
-using EVTARA.FIT.FiberChekApp;
-using ApplicationDotNet = EVTARA.FIT.FiberChekApp.Application;
+using ApplicationDotNet = EVTARA.FIT.FiberChek.Mobile.Application;
 
 namespace EVTARA.FIT.FiberChek.Mobile
 {

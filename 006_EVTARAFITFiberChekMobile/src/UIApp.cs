@@ -22,7 +22,7 @@ using EVTARA.FIT.Logging;
 namespace EVTARA.FIT.FiberChek.Mobile
 {
     [Application(AllowBackup = true, LargeHeap = true)]
-    public class UIApp : Android.App.Application,
+    public partial class UIApp : Android.App.Application,
         Java.Lang.Thread.IUncaughtExceptionHandler,
         IMessageBoxService,
         IFileDialogService,

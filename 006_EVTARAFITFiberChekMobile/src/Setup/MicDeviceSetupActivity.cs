@@ -7,7 +7,6 @@ using EVTARA.FIT.FiberChek.Application.Inspection;
 using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Mobile.UI;
-using EVTARA.FIT.FiberChek.Mobile.Utils.Setup;
 using System.Linq;
 using EVTARA.FIT.FiberChek.Mobile.Utils;
 

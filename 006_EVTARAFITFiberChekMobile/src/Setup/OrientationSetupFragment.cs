@@ -2,7 +2,6 @@ using Android.App;
 using Android.Widget;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.NEW.Settings;
-using EVTARA.FIT.FiberChek.ValueConverters;
 
 namespace EVTARA.FIT.FiberChek.Mobile.Setup
 {

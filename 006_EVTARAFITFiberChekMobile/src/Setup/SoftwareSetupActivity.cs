@@ -8,7 +8,6 @@ using EVTARA.FIT.FiberChek.Application.LocationService;
 using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Mobile.UI;
 using EVTARA.FIT.FiberChek.Mobile.Utils;
-using EVTARA.FIT.FiberChek.Mobile.Utils.ErrorDialog;
 using Unity;
 using System.Collections.Generic;
 using System.Linq;

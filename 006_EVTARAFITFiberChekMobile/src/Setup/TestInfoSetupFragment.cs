@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
-using Android.Utilities;
 using Android.Views;
 using Android.Widget;
 using EVTARA.FIT.FiberChek.Application.Setup;

@@ -1,8 +1,6 @@
 using System.Drawing;
 using Android.Content;
 using Android.Util;
-using Graphix.Droid;
-using Graphix;
 
 namespace EVTARA.FIT.FiberChek.Mobile.Utils
 {

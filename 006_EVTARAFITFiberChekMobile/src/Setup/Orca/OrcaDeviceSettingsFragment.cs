@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Android.Views;
 using EVTARA.FIT.Applications;
-using EVTARA.FIT.Applications.Bindings;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek.Application.ORCA;

@@ -5,7 +5,6 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.PACU;
 using EVTARA.FIT.FiberChek.Mobile.UI;
 using EVTARA.FIT.FiberChek.Mobile.Utils;
-using EVTARA.FIT.FiberChek.Mobile.Utils.ErrorDialog;
 using Unity;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,217 @@
+using System;
+using System.IO;
+using CommonServiceLocator;
+using EVTARA.FIT.Analytics;
+using EVTARA.FIT.Applications;
+using EVTARA.FIT.Applications.Events;
+using EVTARA.FIT.Applications.Unity;
+using EVTARA.FIT.Communication.Android;
+using EVTARA.FIT.Communication.Discovery;
+using EVTARA.FIT.Devices;
+using EVTARA.FIT.Devices.Android;
+using EVTARA.FIT.DotNetCommons.Threading;
+using EVTARA.FIT.FiberChek.Application.Inspection;
+using EVTARA.FIT.FiberChek.Application.LocationService;
+using EVTARA.FIT.FiberChek.Application.OPM;
+using EVTARA.FIT.FiberChek.Application.StrataSync;
+using EVTARA.FIT.FiberChek.Calibrations;
+using EVTARA.FIT.FiberChek.Database;
+using EVTARA.FIT.FiberChek.Microscopes;
+using EVTARA.FIT.FiberChek.NEW.Settings;
+using EVTARA.FIT.FiberChek.Profiles;
+using EVTARA.FIT.Logging;
+using EVTARA.FIT.SmartClassFiber;
+using EVTARA.FIT.USBPowerMeter;
+using Unity;
+
+using EventIDs = EVTARA.FIT.FiberChek.Application.EventIDs;
+
+namespace EVTARA.FIT.FiberChek.Mobile
+{
+    /// <summary>
+    /// The program behind the screens: Initialize (on the main thread) makes the root container, the folders and the
+    /// logging; Start (on a worker thread) makes the services, settings, stores and device discovery the screens
+    /// resolve, then raises StartupFinished.
+    /// </summary>
+    public class Application
+    {
+        static readonly Application _Current = new Application();
+
+        const string SettingsFileName = "FCMobileSettings.xml";
+
+        readonly object _lock = new object();
+        bool _isInitialized, _isStarted;
+        FCMobileSettings _settings;
+        string _settingsPath;
+
+        public static Application Current
+        {
+            get { return _Current; }
+        }
+
+        public static ILogger Logger { get; private set; }
+
+        public IUnityContainer Container { get; private set; }
+
+        public bool IsStartupFinished { get; private set; }
+
+        public event EventHandler StartupFinished;
+
+        public void Initialize()
+        {
+            lock (_lock)
+            {
+                if (_isInitialized)
+                    return;
+                _isInitialized = true;
+            }
+
+            var container = new UnityContainer();
+            container.AddExtension(new CATContainerExtension());
+            CATUnityExtensions.RootContainer = container;
+            container.RegisterInstance<IAutoResolver>(new AutoResolver(container));
+            var locator = new UnityServiceLocatorAdapter(container);
+            ServiceLocator.SetLocatorProvider(() => locator);
+            Container = container;
+
+            var app = UIApp.Current;
+            FCProEnvironment.InstallDirectory = app.FilesDir.AbsolutePath;
+            FCProEnvironment.AppDataDirectory = app.FilesDir.AbsolutePath;
+
+            var logsDir = Path.Combine(FCProEnvironment.AppDataDirectory, "Logs");
+            Directory.CreateDirectory(logsDir);
+            var layout = new log4net.Layout.PatternLayout("%date [%thread] %-5level %logger - %message%newline");
+            var fileAppender = new log4net.Appender.RollingFileAppender
+            {
+                File = Path.Combine(logsDir, "FCMobile.log"),
+                AppendToFile = true,
+                MaxSizeRollBackups = 5,
+                MaximumFileSize = "2MB",
+                Layout = layout
+            };
+            fileAppender.ActivateOptions();
+            log4net.Config.BasicConfigurator.Configure(fileAppender, new LogCatAppender { Tag = "FCMobile", Layout = layout });
+            var loggerFactory = new Log4NetLoggerFactory();
+            container.RegisterInstance<ILoggerFactory>(loggerFactory);
+            Logger = loggerFactory.CreateLogger(typeof(Application));
+
+            container.RegisterInstance<IMessageBoxService>(app);
+            container.RegisterInstance<IMessageBoxServiceEx>(app);
+            container.RegisterInstance<IFileDialogService>(app);
+            container.RegisterInstance<IReportViewer>(app);
+            container.RegisterInstance<IThreadMarshaller>(ThreadMarshallerService.GetThreadMarshaller());
+        }
+
+        public void Start()
+        {
+            lock (_lock)
+            {
+                if (_isStarted)
+                    return;
+                _isStarted = true;
+            }
+
+            try
+            {
+                DoStart();
+            }
+            catch (Exception e)
+            {
+                Logger.Error("Startup failed", e);
+            }
+
+            IsStartupFinished = true;
+            Container.Resolve<IEventScope>().Register(typeof(Application), EventIDs.Application.BootupCompleted).RaiseEvent(new CATEventArgs(this));
+            if (StartupFinished != null)
+                StartupFinished(this, EventArgs.Empty);
+        }
+
+        void DoStart()
+        {
+            var container = Container;
+            var app = UIApp.Current;
+            var loggerFactory = container.Resolve<ILoggerFactory>();
+
+            var eventScope = new EventScope(loggerFactory);
+            container.RegisterInstance<IEventScope>(eventScope);
+            container.RegisterInstance<IRuntimePropertyScope>(new RuntimePropertyScope());
+            var noteSvc = new NotificationServiceImpl();
+            container.RegisterInstance<INotificationService>(noteSvc);
+
+            // Analytics: no server of its own is reachable from here, so its monitor is started with sending off.
+            ActivityMonitor.Instance.IsEnabled = false;
+            ActivityMonitor.Instance.Startup(new AnalyticsConfig
+            {
+                ApplicationName = "FiberChekMOBILE",
+                ApplicationVersion = app.PackageInfo.VersionName,
+                StorageFolder = FCProEnvironment.AppDataDirectory
+            });
+
+            // Settings: kept in a file of the data folder, written back whenever one changes.
+            _settingsPath = Path.Combine(FCProEnvironment.AppDataDirectory, SettingsFileName);
+            _settings = File.Exists(_settingsPath) ? new FCMobileSettings(_settingsPath) : new FCMobileSettings();
+            _settings.SettingChanged += (s, e) => SaveSettings();
+            SaveSettings();
+            container.RegisterInstance<IFCProAppSettings>(_settings);
+            container.RegisterInstance<IFCProUISettings>(_settings);
+            container.RegisterInstance<IFCMobileUISettings>(_settings);
+            container.RegisterInstance<IMicroscope>(_settings.Microscope);
+            container.RegisterInstance<IOPM>(_settings.OPM);
+            container.RegisterInstance<ISelections>(_settings.Selections);
+            container.RegisterInstance<IReporting>(_settings.Reporting);
+            container.RegisterInstance<IStrataSync>(_settings.StrataSync);
+            app.SetUISettings(_settings);
+            StrataSyncConfig.BaseUrl = _settings.StrataSync.BaseUrl;
+
+            container.RegisterInstance<ILocalizationManager>(new LocalizationManager(eventScope, _settings));
+
+            // The stores
+            var infoStore = new InfoFileStore(FCProEnvironment.AppDataDirectory);
+            container.RegisterInstance<IUserInfoStore>(infoStore);
+            container.RegisterInstance<IStrataSyncInfoStore>(infoStore);
+            container.RegisterInstance<IProfileStore>(FCProCore.DB);
+            container.RegisterInstance<ICalibrationStore>(FCProCore.DB);
+
+            var migrationMgr = new MigrationManager(app, container);
+            container.RegisterInstance(migrationMgr);
+            migrationMgr.MigrateUserSettings();
+            migrationMgr.MigrateDeviceID();
+            migrationMgr.MigrateArchivesDir(_settings.Reporting);
+            migrationMgr.DoMiscChecks();
+
+            container.RegisterInstance<ILocationService>(new LocationService(new DroidLocationService()));
+
+            // Power meters: USB HID streams of the Minnow -> device interfaces -> device hosts -> the OPM manager
+            var opmStreams = new UsbHIDStreamDiscovery(OPMHardwareIDs.Minnow, d => new UsbHIDStream(d, UsbDeviceDiscovery.UsbManager, 8));
+            var opmMgr = new OPMDeviceManager(new OPMDeviceHostDiscovery(new OPMDevInterfaceDiscovery(opmStreams)), _settings.OPM,
+                container, eventScope, noteSvc, loggerFactory);
+            container.RegisterInstance<IOPMDeviceManager>(opmMgr);
+            container.RegisterInstance<IReadingsLogger>(new ReadingsLogger(opmMgr, _settings.OPM, eventScope, loggerFactory));
+
+            // Microscopes: USB streams of the SCF devices -> SCF message streams -> device interfaces -> microscopes
+            var scfStreams = new UsbStreamDiscovery(HardwareIDs.All, d =>
+            {
+                var stream = new UsbCDCStream(d, UsbDeviceDiscovery.UsbManager);
+                stream.Properties["StreamFormat"] = StreamFormats.SCF;
+                return stream;
+            });
+            var micDiscovery = new MicroscopeDeviceDiscovery(new DolphinDevInterfaceDiscovery(new SCFBinaryMsgStreamDiscovery(scfStreams)));
+            container.RegisterInstance<IMicroscopeDeviceDiscovery>(micDiscovery);
+
+            UsbDeviceDiscovery.Start();
+        }
+
+        void SaveSettings()
+        {
+            try
+            {
+                lock (_settings)
+                    _settings.ToXElement().Save(_settingsPath);
+            }
+            catch (Exception e)
+            {
+                Logger.Error("Cannot save the settings to " + _settingsPath, e);
+            }
+        }
+    }
+}
