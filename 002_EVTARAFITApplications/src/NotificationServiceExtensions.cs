@@ -11,5 +11,17 @@ namespace EVTARA.FIT.Applications
             service.PostBusyItem(item);
             return item;
         }
+
+        /// <summary>
+        /// Dismisses the item if there is one, and forgets it.
+        /// </summary>
+        public static void TryDismissItem<T>(this INotificationService service, ref T item) where T : Notification
+        {
+            if (item != null)
+            {
+                item.Dismiss();
+                item = null;
+            }
+        }
     }
 }

@@ -25,7 +25,7 @@ namespace EVTARA.FIT.DotNetCommons
         /// <summary>
         /// Casts the value to T, with a message that names both types when it isn't one.
         /// </summary>
-        public static T Cast<T>(object value)
+        public static T Cast<T>(this object value)
         {
             if (value == null || value is T)
                 return (T)value;
@@ -428,6 +428,105 @@ namespace EVTARA.FIT.DotNetCommons
         {
             foreach (T item in source)
                 action(item);
+        }
+
+        #endregion
+
+        #region Used by 007 workflows, microscope selection and setup
+
+        /// <summary>
+        /// The file name made valid (see MakeValidFileName) and, when a file of that name is already in the folder,
+        /// numbered "name (2).ext", "name (3).ext"... to name a new file.
+        /// </summary>
+        public static string MakeValidFileNameWithPath(string folder, string fileName, string replacement)
+        {
+            string name = MakeValidFileName(fileName, replacement);
+            string baseName = Path.GetFileNameWithoutExtension(name), extension = Path.GetExtension(name);
+            for (int i = 2; File.Exists(Path.Combine(folder, name)); i++)
+                name = string.Format(CultureInfo.InvariantCulture, "{0} ({1}){2}", baseName, i, extension);
+            return name;
+        }
+
+        /// <summary>
+        /// The guid's 128 bits folded into 64.
+        /// </summary>
+        public static ulong ToULong(this Guid guid)
+        {
+            byte[] bytes = guid.ToByteArray();
+            return BitConverter.ToUInt64(bytes, 0) ^ BitConverter.ToUInt64(bytes, 8);
+        }
+
+        public static void Put<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue value)
+        {
+            dictionary[key] = value;
+        }
+
+        /// <summary>
+        /// The sequence but the item.
+        /// </summary>
+        public static IEnumerable<T> Except<T>(this IEnumerable<T> source, T item)
+        {
+            return source.Where(i => !EqualityComparer<T>.Default.Equals(i, item));
+        }
+
+        /// <summary>
+        /// The sequence's elements taken now, so that later changes of its source don't show.
+        /// </summary>
+        public static IList<T> AsNonDeferred<T>(this IEnumerable<T> source)
+        {
+            return source.ToList();
+        }
+
+        /// <summary>
+        /// The longest start of the text that takes no more than maxBytes in the encoding.
+        /// </summary>
+        public static string LimitByteCount(this string value, int maxBytes, Encoding encoding)
+        {
+            int length = value.Length;
+            while (encoding.GetByteCount(value.Substring(0, length)) > maxBytes)
+                length--;
+            return value.Substring(0, length);
+        }
+
+        /// <summary>
+        /// Makes the collection hold the items, in their order, by removing, moving and inserting only what differs
+        /// (items both held and wanted stay, so a selection of one of them holds).
+        /// </summary>
+        public static void TransformCollection<T>(this System.Collections.ObjectModel.ObservableCollection<T> collection, IEnumerable<T> items)
+        {
+            TransformCollection(collection, items, false, default(T));
+        }
+
+        /// <summary>
+        /// As TransformCollection; with keepCurrentLast, the current item, when it is not wanted, is removed last, once
+        /// the collection holds the others.
+        /// </summary>
+        public static void TransformCollection<T>(this System.Collections.ObjectModel.ObservableCollection<T> collection, IEnumerable<T> items,
+            bool keepCurrentLast, T current)
+        {
+            var wanted = items.ToList();
+            var comparer = EqualityComparer<T>.Default;
+            bool removeCurrent = false;
+            for (int i = collection.Count - 1; i >= 0; i--)
+            {
+                if (!wanted.Contains(collection[i]))
+                {
+                    if (keepCurrentLast && comparer.Equals(collection[i], current))
+                        removeCurrent = true;
+                    else
+                        collection.RemoveAt(i);
+                }
+            }
+            for (int i = 0; i < wanted.Count; i++)
+            {
+                int index = collection.IndexOf(wanted[i]);
+                if (index < 0)
+                    collection.Insert(i, wanted[i]);
+                else if (index != i)
+                    collection.Move(index, i);
+            }
+            if (removeCurrent)
+                collection.Remove(current);
         }
 
         #endregion

@@ -10,6 +10,7 @@ namespace EVTARA.FIT.FiberChek
 	{
 		Low = 0,
 		High = 1,
+		Default,
 		HighScratchView = 2,
 		Undefined = 3,
 	}
@@ -44,6 +45,23 @@ namespace EVTARA.FIT.FiberChek
 		Inspection_UnknownError = 22,
 		Inspection_AccessDenied = 23,
 		Inspection_DevDisconnected = 24,
+		Inspection_Fail_Inner_Zone_IFD,
+		Inspection_Fail_Core_Zone_Timeout,
+		Inspection_Fail_Cladding_Zone_Timeout,
+		Inspection_Fail_Other_Zone_Timeout,
+		Inspection_Fail_Overall_IFD,
+		Inspection_Fail_Contact_Zone_Timeout,
+		HighMagFocus_FarTooDim,
+		LowMagFocus_FarTooDim,
+		Inspection_Fail_Unacceptable_Scratch,
+		Inspection_NoPassFailLicense,
+		Inspection_ROItoCenter_TooFar,
+		Inspection_ROI_Bad,
+		Inspection_USB_Stalled,
+		Inspection_HighMag_CoreSaturated,
+		Inspection_LowMag_CoreSaturated,
+		Inspection_Pass = None,
+		Success = None,
 	}
 
 	/// <summary>
@@ -68,6 +86,7 @@ namespace EVTARA.FIT.FiberChek
 		FlatLens = 6,
 		[XmlEnum("SFP Fiber Stub")]
 		SFP = 7,
+		Unknown,
 	}
 
 	/// <summary>
@@ -126,6 +145,7 @@ namespace EVTARA.FIT.FiberChek
 		Low = 0,
 		[XmlEnum("High")]
 		High = 1,
+		Default,
 	}
 
 	/// <summary>

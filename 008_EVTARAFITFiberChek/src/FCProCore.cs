@@ -1,7 +1,10 @@
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek.Database;
+using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
+using EVTARA.FIT.FiberChek.Microscopes;
+using EVTARA.FIT.FiberChek.Profiles;
 
 namespace EVTARA.FIT.FiberChek
 {
@@ -57,6 +60,30 @@ namespace EVTARA.FIT.FiberChek
             public static void SaveInspectionReport(InspectionReport report, string filePath, ReportFormat format, bool withSupportFiles)
             {
                 report.WriteToDisk(filePath, format, withSupportFiles);
+            }
+
+            /// <summary>
+            /// Tests the fiber under the microscope against the profile and tells the callbacks how it goes. The SCF
+            /// microscope inspects on the device, with the profile and whether to find defects outside the zones;
+            /// scratch view and centration are options of an analysis on this host, which the SCF microscope leaves to the device.
+            /// </summary>
+            public static void TestFiber(MicroscopeBase microscope, InspectionProfile profile, IInspectionCallbacks callbacks, bool scratchView,
+                bool findDefects, bool doCentration, double horizontalCentrationLimit, double verticalCentrationLimit, int? radialCentrationLimitUM)
+            {
+                var scfMic = (SCFMicroscope)microscope;
+                if (scfMic.Profile != profile)
+                {
+                    scfMic.Profile = profile;
+                }
+                if (scfMic.InspectOutsideZones != findDefects)
+                {
+                    scfMic.InspectOutsideZones = findDefects;
+                }
+                callbacks.InspectionStarted();
+                CombinedInspectionResult result;
+                scfMic.RunInspection(out result);
+                callbacks.InspectionCaptureCompleted();
+                callbacks.InspectionCompleted(null, result);
             }
         }
     }

@@ -326,7 +326,8 @@ namespace EVTARA.FIT.SmartClassFiber
     {
         LOW = 0,
         HIGH,
-        BOTH
+        BOTH,
+        Quick
     }
 
     public enum LiveVideoParameters
@@ -459,7 +460,8 @@ namespace EVTARA.FIT.SmartClassFiber
     {
         CAPTURE = 0,
         TEST = 1,
-        NOOP = 2
+        NOOP = 2,
+        SaveButton
     }
 
     public enum USBConnectMode

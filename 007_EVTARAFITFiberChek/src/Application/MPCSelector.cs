@@ -7,7 +7,6 @@ using System.Linq;
 using CommonServiceLocator;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
-using EVTARA.FIT.Applications.Notifications;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.DotNetCommons;
@@ -161,7 +160,7 @@ namespace EVTARA.FIT.FiberChek.Application
             eventScope.GetEvent<ISetupGroup>(EventIDs.Window.SoftwareSetupOpened).AddHandler(OnSoftwareSetupOpened);
             eventScope.GetEvent<SetupCloseEventArgs>(EventIDs.Window.SoftwareSetupClosed)
                 .AddHandler(OnSoftwareSetupClosed, EVTARA.FIT.Applications.Events.SubscriptionPrecedence.AfterMicroscopeSelector);
-            eventScope.GetEvent<DeviceSetup>(EventIDs.Window.DeviceSetupOpened).AddHandler(OnDeviceSetupOpened);
+            eventScope.GetEvent<IDeviceSetup>(EventIDs.Window.DeviceSetupOpened).AddHandler(OnDeviceSetupOpened);
             eventScope.GetEvent<SetupCloseEventArgs>(EventIDs.Window.DeviceSetupClosed)
                 .AddHandler(OnDeviceSetupClosed, EVTARA.FIT.Applications.Events.SubscriptionPrecedence.AfterMicroscopeSelector);
         }
@@ -448,7 +447,7 @@ namespace EVTARA.FIT.FiberChek.Application
                             if (profHandle == null)
                             {
                                 Logger.Warn("Failed to get selected profile handle. Retrying...");
-                                btmHost.GetSelectedProfileHandle(ref profHandle, 1500);
+                                btmHost.GetSelectedProfileHandle(out profHandle, 1500);
                                 if (profHandle == null)
                                     Logger.Warn("Failed to get selected profile handle on second try.");
                             }
@@ -570,7 +569,7 @@ namespace EVTARA.FIT.FiberChek.Application
                             if (index < 0)
                             {
                                 Logger.Warn("Failed to get selected calibration index. Retrying...");
-                                btmHost.GetSelectedCalibrationIndex(ref index, 1500);
+                                btmHost.GetSelectedCalibrationIndex(out index, 1500);
                                 if (index < 0)
                                     Logger.Warn("Failed to get selected calibration index on second try.");
                             }
@@ -665,7 +664,7 @@ namespace EVTARA.FIT.FiberChek.Application
                 if (handle == null)
                 {
                     Logger.Warn("Failed to get selected connector handle. Retrying...");
-                    _curBTMDevHost.GetSelectedConnectorHandle(ref handle, 1500);
+                    _curBTMDevHost.GetSelectedConnectorHandle(out handle, 1500);
                     if (handle == null)
                         Logger.Warn("Failed to get selected connector handle on second try.");
                 }
@@ -758,7 +757,7 @@ namespace EVTARA.FIT.FiberChek.Application
 
         bool _inSoftwareSetup = false;
 
-        void OnDeviceSetupOpened(Applications.Events.CATEventArgs<DeviceSetup> e)
+        void OnDeviceSetupOpened(Applications.Events.CATEventArgs<IDeviceSetup> e)
         {
             _isDeviceSetupOpen = true;
             _ignoreAutoFocusEvents = true;

@@ -61,6 +61,7 @@ namespace EVTARA.FIT.FiberChek.BT
     public static string WOFDir { get; private set; }
 
     public static string AlmeTraXmlDir { get; private set; }
+    public static string OpenReachXmlDir { get { return AlmeTraXmlDir; } }
 
 
     #region PATH TAGS IN PATHS.TXT

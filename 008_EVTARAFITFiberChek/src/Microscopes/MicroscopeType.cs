@@ -15,5 +15,14 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         FV400XLi,
         FV200Xi,
         FV80Xi,
+        FIP400,
+        DaisyNT,
+        Probender,
+        SNAPNT,
+        FiberView,
+        P5000i = FBPi,
+        HandHeld = FBPi,
+        Compact = FBPi,
+        Legacy = FBPi,
     }
 }

@@ -1,12 +1,10 @@
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications.Setup;
-using EVTARA.FIT.FiberChek.Application.Inspection.Calibration;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.Properties;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.DotNetCommons;
 

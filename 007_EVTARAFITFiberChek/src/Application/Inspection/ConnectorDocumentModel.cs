@@ -1,7 +1,6 @@
 using System;
 using Android.Graphics;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.Analysis;
 using EVTARA.FIT.FiberChek.Measurement;
 
 namespace EVTARA.FIT.FiberChek.Application.Inspection

@@ -3,14 +3,12 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
-using EVTARA.FIT.Applications.Environment;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Diagnostics;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.Properties;
 using Unity;
 using Unity.Resolution;
 using EVTARA.FIT.SmartClassFiber;
@@ -35,7 +33,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 			_deviceMgr = deviceMgr;
 			_msgBoxSvc = msgBoxSvc;
 
-			_deviceMgr.AvailableItems.CollectionChanged += availableMics_CollectionChanged;
+			((INotifyCollectionChanged)_deviceMgr.AvailableItems).CollectionChanged += availableMics_CollectionChanged;
 
 			if (microscope is SCFMicroscope) {
 				AddChild (container.Resolve<ORCA.DeviceInfoSetup> (new DependencyOverride<object> (microscope)));
@@ -85,7 +83,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 		protected override void DoDispose ()
 		{
 			if (_deviceMgr != null) {
-				_deviceMgr.AvailableItems.CollectionChanged -= availableMics_CollectionChanged;
+				((INotifyCollectionChanged)_deviceMgr.AvailableItems).CollectionChanged -= availableMics_CollectionChanged;
 				_deviceMgr = null;
 			}
 		}

@@ -2,17 +2,13 @@ using System;
 using System.ComponentModel;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
-using EVTARA.FIT.Applications.Environment;
-using EVTARA.FIT.Applications.Resources;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.Properties;
 using Unity;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Applications.Events;
-using EVTARA.FIT.DotNetCommons.Validation;
 using EVTARA.FIT.FiberChek.Profiles;
 
 namespace EVTARA.FIT.FiberChek.Application.Inspection

@@ -94,7 +94,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 		}
 
 		public EVTARA.FIT.FiberChek.Microscopes.FocusRegion CurrentFocusRegion {
-			get { return EVTARA.FIT.FiberChek.Microscopes.FocusRegion.NonSpecific; }
+			get { return EVTARA.FIT.FiberChek.Microscopes.FocusRegion.NONE; }
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
-using EVTARA.FIT.Applications.Environment;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.FiberChek.Diagnostics;
 using EVTARA.FIT.FiberChek.Microscopes;

@@ -280,7 +280,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
 			// show confirmation dialog
 			string prompt = string.Format(TranslationTables.Lookup("DeleteProfileWarning"), SelectedProfile.Name);
 
-			if (_messageBoxSvc.Show(prompt, "", MessageBoxResponse.Question | MessageBoxResponse.No, MessageBoxType.YesCancel) != MessageBoxResponse.Yes) { return; }
+			if (_messageBoxSvc.Show(prompt, "", MessageBoxResponse.YesNo, MessageBoxType.Question) != MessageBoxResponse.Yes) { return; }
 
 			if (CheckPasswordProtection(SelectedProfile)) { OnCommitDeleteProfile(SelectedProfile); }
 		}

@@ -4,7 +4,6 @@ using EVTARA.FIT.FiberChek.Measurement;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
 using EVTARA.FIT.FiberChek.Inspection;
-using EVTARA.FIT.FiberChek.Business.Pass;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 
 namespace EVTARA.FIT.FiberChek.Application.Workflow

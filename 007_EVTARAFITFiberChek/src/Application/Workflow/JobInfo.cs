@@ -1,5 +1,4 @@
 using EVTARA.FIT.FiberChek.Properties;
-using EVTARA.FIT.FiberChekData;
 using System;
 
 namespace EVTARA.FIT.FiberChek.Application.Workflow

@@ -3,7 +3,6 @@ using EVTARA.FIT.FiberChek.AppService.Aggregates;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Application.StrataSync;
-using EVTARA.FIT.FiberChek.Analytics;
 using EVTARA.FIT.SST;
 
 namespace EVTARA.FIT.FiberChek.Application.Workflow

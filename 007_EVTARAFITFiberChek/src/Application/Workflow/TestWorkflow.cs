@@ -32,10 +32,8 @@ using EVTARA.FIT.FiberChek.Inspection.Reports;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.NEW.Settings;
-using EVTARA.FIT.SmartClassFiber.Native;
 using EVTARA.FIT.FiberChek.Application.OPM;
-using EVTARA.FIT.Applications.Native;
-using EVTARA.FIT.Applications.Workflow;
+using Unity;
 
 namespace EVTARA.FIT.FiberChek.Application.Workflow
 {
@@ -93,7 +91,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
         #region Construction
 
         public TestWorkflow(
-            Unity.IUnityContainer container,
+            IUnityContainer container,
             IMPCSelector mpcSelector,
             IUserInfoStore userInfoStore,
             INotificationService noteSvc,
@@ -590,7 +588,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                 metaDataMap.SetString("OverallResult", (LastInspectionResult.CombinedEvaluation.PassesAll) ? "pass" : "fail");
                 metaDataMap.SetString("ResultDetails", (LastInspectionResult.CombinedEvaluation.PassesAll) ? "1 passed" : "1 failed");
                 metaDataMap.SetString("ProfileName", this.MPCSelector.SelectedProfile.Name);
-                LastInspectionResult.AuxInfoPersistent.Set("JSONData", SSTUtils.ToJSONString((PropertyMap)metaDataMap));
+                LastInspectionResult.AuxInfoPersistent.Set("JSONData", SSTUtils.ToJSONString((PropertyMap)metaDataMap, false));
             }
 
             bool withSupportFiles = _reportingSettings.SaveSupportFiles;
@@ -1511,7 +1509,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
         {
             AutoFocusEventArgs args = e.Arg;
             if (args.ErrorCode == ErrorCode.Success
-              && args.EventType == AutoFocusEventType.Ended
+              && args.EventType == AutoFocusEventType.AutoFocusFinished
               && IsLive
               && IsActive)
             {
