@@ -707,6 +707,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
 
             switch (_deviceHost.HardwareType)
             {
+                case DolphinHardwareType.Dolphin:
                 case DolphinHardwareType.P5000_V:
                 case DolphinHardwareType.P5000_M:
                 case DolphinHardwareType.P5000_I:
@@ -871,7 +872,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                 case "VideoState":
                     if (_deviceHost.VideoState && VideoState != FiberChek.Microscopes.VideoState.On)
                     {
-                        StartVideo();
+                        EVTARA.FIT.DotNetCommons.Threading.ThreadPoolHelper.Enqueue(StartVideo);
                     }
                     break;
 
