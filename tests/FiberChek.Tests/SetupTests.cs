@@ -10,8 +10,11 @@ using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.OPM;
 using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Database;
+using EVTARA.FIT.FiberChek.Microscopes;
+using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.Logging;
+using Unity;
 using Xunit;
 
 namespace FiberChek.Tests
@@ -73,6 +76,59 @@ namespace FiberChek.Tests
             {
                 manager.TrySetSelectedCulture(english);
             }
+        }
+
+        class ProfileStore : IProfileStore
+        {
+            public System.Collections.Generic.List<InspectionProfile> Profiles = new System.Collections.Generic.List<InspectionProfile>();
+            public event EventHandler ChangesCommitted;
+            public System.Collections.Generic.IEnumerable<InspectionProfile> GetProfiles() { return Profiles; }
+            public void CommitChanges(System.Collections.Generic.IEnumerable<InspectionProfile> saved, System.Collections.Generic.IEnumerable<InspectionProfile> deleted)
+            {
+                Profiles = Profiles.Except(deleted).Union(saved).ToList();
+                ChangesCommitted?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        class Notifications : NotificationServiceBase
+        {
+            protected override void OnTopBusyMessageChanged() { }
+            protected override void OnTopBusyTypeCodeChanged() { }
+            protected override void OnIsBusyChanged() { }
+            protected override void OnTopErrorMessageChanged() { }
+            protected override void OnTopErrorTypeCodeChanged() { }
+        }
+
+        // Settings > Profiles: a profile added to the microscope's list and moved up is stored active, in its new place.
+        [Fact]
+        public void ProfilesSetupAddsAndReordersProfiles()
+        {
+            var store = new ProfileStore();
+            foreach (var name in new[] { "SM UPC", "SM APC", "MM UPC" })
+            {
+                var profile = InspectionProfile.NewDefaultProfile(MicroscopeType.FBPi);
+                profile.Name = name;
+                profile.Metadata.IsActive[MicroscopeType.FBPi] = name != "MM UPC";
+                profile.Metadata.SortIndex[MicroscopeType.FBPi] = store.Profiles.Count;
+                store.Profiles.Add(profile);
+            }
+            var container = new UnityContainer();
+            container.RegisterInstance<INotificationService>(new Notifications());
+            var setup = new PCProfilesSetup(store, container, null, new RuntimePropertyScope(),
+                new DictionaryEventScope(new NullLoggerFactory()), new NullLoggerFactory());
+            setup.SelectedMicroscopeType = MicroscopeType.FBPi;
+            setup.Load();
+            Assert.Equal(new[] { "SM UPC", "SM APC" }, setup.Chooser.RightItems.Select(p => p.Name));
+
+            setup.Chooser.LeftSelectedItem = setup.Chooser.LeftItems.Single();
+            setup.Chooser.MoveRight.ExecuteNow();
+            setup.Chooser.RightSelectedItem = setup.Chooser.RightItems.Single(p => p.Name == "MM UPC");
+            setup.Chooser.MoveUp.ExecuteNow();
+            setup.CommitChanges();
+
+            var stored = store.Profiles.OrderBy(p => p.Metadata.SortIndex[MicroscopeType.FBPi]).ToList();
+            Assert.Equal(new[] { "SM UPC", "MM UPC", "SM APC" }, stored.Select(p => p.Name));
+            Assert.True(stored.All(p => p.Metadata.IsActive[MicroscopeType.FBPi]));
         }
 
         static string NewDataFolder()
