@@ -8,18 +8,23 @@ namespace AndroidHost
 {
     /// <summary>
     /// Starts the app as Android does when its icon is tapped, then takes typed touches from standard input until
-    /// `quit` (or the end of the input). Usage: AndroidHost.exe [app.dll]; by default the built FiberChekMobile.dll.
+    /// `quit` (or the end of the input). Usage: AndroidHost.exe [--devices] [app.dll]; by default the built
+    /// FiberChekMobile.dll. --devices plugs the simulated devices (stubs/Devices) into the USB port.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
+            bool plugDevices = args.Contains("--devices");
+            args = args.Where(a => a != "--devices").ToArray();
             var dll = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                 "../../../../../006_EVTARAFITFiberChekMobile/bin/Debug/net48/FiberChekMobile.dll"));
             // Type.GetType(an activity's assembly-qualified name) finds the app assembly loaded from its own folder.
             AppDomain.CurrentDomain.AssemblyResolve += (s, e) => AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.FullName == e.Name);
             var host = new Host(Assembly.LoadFrom(dll), Path.Combine(Path.GetDirectoryName(dll), "Resources"));
             host.Start();
+            if (plugDevices)
+                Devices.PlugIn();
             host.Run(Console.In);
             // Android ends the app's process, whatever threads it still runs.
             Environment.Exit(0);
