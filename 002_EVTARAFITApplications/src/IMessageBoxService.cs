@@ -9,6 +9,7 @@ namespace EVTARA.FIT.Applications
         OK = (1 << 0),
         Ok = OK,
         Okay = OK,
+        Close = OK,
         Cancel = (1 << 1),
         Yes = (1 << 2),
         No = (1 << 3),
@@ -21,6 +22,7 @@ namespace EVTARA.FIT.Applications
     public enum MessageBoxType
     {
         Normal,
+        Information = Normal,
         Warning,
         Error,
         Question,

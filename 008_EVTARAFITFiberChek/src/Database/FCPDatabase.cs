@@ -46,6 +46,15 @@ namespace EVTARA.FIT.FiberChek.Database
 			}
 		}
 
+		/// <summary>
+		/// The names of the read-only (factory) profiles of this store, which a device's profiles of the same name
+		/// (from before its version 1.7.1) stand for.
+		/// </summary>
+		public ICollection<string> GetPre171ProfileNames()
+		{
+			return new HashSet<string>(GetProfiles().Where(p => p.IsReadOnly).Select(p => p.Name));
+		}
+
 		public void CommitChanges(IEnumerable<InspectionProfile> savedProfiles, IEnumerable<InspectionProfile> deletedProfiles)
 		{
 			foreach (InspectionProfile profile in deletedProfiles)
