@@ -40,7 +40,7 @@ namespace EVTARA.FIT.DotNetCommons
         /// <summary>
         /// Parses "true"/"false" (any case) or a number (non-zero is true); returns the default otherwise.
         /// </summary>
-        public static bool TryParseBool(string value, bool defaultValue)
+        public static bool TryParseBool(this string value, bool defaultValue)
         {
             bool result;
             if (bool.TryParse(value == null ? null : value.Trim(), out result))
@@ -247,6 +247,14 @@ namespace EVTARA.FIT.DotNetCommons
         public static bool IsNaN(double value)
         {
             return double.IsNaN(value);
+        }
+
+        /// <summary>
+        /// Whether the value is a number above zero and not infinite (e.g. an image's aspect ratio).
+        /// </summary>
+        public static bool IsFinitePositive(double value)
+        {
+            return value > 0 && !double.IsInfinity(value);
         }
 
         #endregion

@@ -2,7 +2,7 @@ namespace EVTARA.FIT.FiberChek.Diagnostics
 {
     public enum FCMobileDiagStatus
     {
-        GatheringInfo,
+        Gathering,
         Zipping,
         Finished,
         Cancelled

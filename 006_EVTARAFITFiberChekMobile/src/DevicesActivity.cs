@@ -8,6 +8,7 @@ using Android.Views;
 using Res = Android.Resource;
 
 using Android.Support.V7.App;
+using Unity;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Applications.Events;
@@ -112,7 +113,7 @@ namespace EVTARA.FIT.FiberChek.Mobile {
       var evtScope = _container.Resolve<IEventScope>();
       _devSetupEvtToken = evtScope.GetEvent<ISetupGroup>(EventIDs.Window.EditingDeviceSetup).AddHandler(OnDeviceSetupOpened, SubscriptionPrecedence.First);
       _langChangeEvtToken = evtScope.GetEvent<CultureInfo>(EventIDs.Application.LanguageChanged).AddHandler(OnLanguageChanged);
-      _firstWindowShownEvent = evtScope.Register(typeof(DevicesActivity), EventIDs.Application.FirstViewShown);
+      _firstWindowShownEvent = evtScope.Register(typeof(DevicesActivity), EventIDs.Application.FirstWindowShown);
     }
 
     protected override void OnStart() {

@@ -133,7 +133,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
     }
     public class MenuItem
     {
-        public MenuItem(String text, int imageResId, Action action)
+        public MenuItem(String text, int imageResId = 0, Action action = null)
         {
             this.Text = text;
             this.ImageResId = imageResId;

@@ -118,7 +118,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
                         reportingMethod = ReportingMethod.SOR; // Don't disable in migration code
                     }
                     reporting.Method = reportingMethod;
-                    FieldSeparator fieldSeparator = FieldSeparator.Comma;
+                    FieldSeparator fieldSeparator = FieldSeparator.Space;
                     FieldSeparator fieldSeparatorInfer;
                     if (Enum.TryParse(serial.Get("FCMobileAppSettings.Reporting.FieldSeparator"), out fieldSeparatorInfer))
                     {

@@ -19,6 +19,7 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Mobile.Utils;
 using Color = Android.Graphics.Color;
 using Thread = System.Threading.Thread;
+using Path = System.IO.Path;
 
 
 namespace EVTARA.FIT.FiberChek.Mobile

@@ -14,7 +14,6 @@ using EVTARA.FIT.FiberChek.Application.Inspection;
 using EVTARA.FIT.FiberChek.Mobile.FiberView;
 using EVTARA.FIT.FiberChek.Measurement;
 
-using ThreadMarshaller = EVTARA.FIT.DotNetCommons.Threading.ThreadMarshaller;
 using ThreadMarshallerService = EVTARA.FIT.DotNetCommons.Threading.ThreadMarshallerService;
 using System;
 

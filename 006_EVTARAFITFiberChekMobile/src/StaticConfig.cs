@@ -22,7 +22,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
 		/// If ShowTestPage=true, if you set this to non-null, this page will be loaded and
 		/// shown instead of the FIT app.
 		/// </summary>
-		public static readonly Type TestPageType = typeof(ScratchPadActivity9);
+		public static readonly Type TestPageType = typeof(Scratchpad10);
 
 		/// <summary>
 		/// Causes App.UseMock=true irrespective of the startup arguments.

@@ -215,7 +215,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
             return response;
         }
 
-        internal MessageBoxDialog ShowMessageBoxAsync(string message, string caption, MessageBoxResponse possibleResponses, Action<MessageBoxResponse> callback)
+        internal MessageBoxDialog ShowMessageBoxAsync(string message, string caption, MessageBoxResponse possibleResponses, Action<MessageBoxResponse> callback = null)
         {
             MessageBoxDialog mb = null;
             try

@@ -12,6 +12,7 @@ using Android.Support.V7.Widget;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using IMenuItem = Android.Views.IMenuItem;
 
 using EVTARA.FIT.Analytics;
 using EVTARA.FIT.Applications;
@@ -118,7 +119,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.ArchiveView
             List<FileInfo> list = new List<FileInfo>();
 
 
-            var container = Application.Current.Container;
+            var container = Mobile.Application.Current.Container;
             _reportingSettings = container.Resolve<EVTARA.FIT.FiberChek.NEW.Settings.IReporting>();
 
             if (Directory.Exists(_reportingSettings.Folder))

@@ -13,7 +13,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.FiberView
     {
         IVideoSource _videoSource;
 
-        Application.ILiveMicroscopeControls _liveMicControls;
+        FiberChek.Application.ILiveMicroscopeControls _liveMicControls;
 
         ImageView _imageView;
         Bitmap _prevFrameBitmap;
@@ -148,7 +148,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.FiberView
             }
         }
 
-        public Application.IVideoSource VideoSource
+        public FiberChek.Application.IVideoSource VideoSource
         {
             get
             {
@@ -216,7 +216,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.FiberView
             });
         }
 
-        public Application.ILiveMicroscopeControls LiveMicroscopeControls
+        public FiberChek.Application.ILiveMicroscopeControls LiveMicroscopeControls
         {
             get
             {
@@ -261,7 +261,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.FiberView
             }
         }
 
-        public Application.IFocusMetricsSource FocusMetricsSource
+        public FiberChek.Application.IFocusMetricsSource FocusMetricsSource
         {
             get { return _focusBar.Source; }
             set { _focusBar.Source = value; }

@@ -7,6 +7,7 @@ using Android.Views;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 using EVTARA.FIT.FiberChek.Measurement;
 using EVTARA.FIT.FiberChek.Mobile.UI;
+using Droid = EVTARA.FIT.FiberChek.Mobile;
 
 namespace EVTARA.FIT.FiberChek.Mobile.FiberView
 {
@@ -65,10 +66,10 @@ namespace EVTARA.FIT.FiberChek.Mobile.FiberView
                 {
                     switch (cell.State)
                     {
-                        case RibbonConnectorCellState.PassResult:
+                        case RibbonConnectorCellState.Pass:
                             BuildPassIcon(_shapeView);
                             break;
-                        case RibbonConnectorCellState.FailResult:
+                        case RibbonConnectorCellState.Fail:
                             BuildFailIcon(_shapeView);
                             break;
                         case RibbonConnectorCellState.Error:
@@ -91,10 +92,10 @@ namespace EVTARA.FIT.FiberChek.Mobile.FiberView
             Color color = Color.Transparent;
             switch (state)
             {
-                case RibbonConnectorCellState.PassResult:
+                case RibbonConnectorCellState.Pass:
                     color = Context.Resources.GetColor(Droid.Resource.Color.Pass);
                     break;
-                case RibbonConnectorCellState.FailResult:
+                case RibbonConnectorCellState.Fail:
                     color = Color.Red;
                     break;
                 case RibbonConnectorCellState.Error:

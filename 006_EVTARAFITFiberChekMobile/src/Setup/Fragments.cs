@@ -51,9 +51,9 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
             {
                 var marshaller = ThreadMarshallerService.GetThreadMarshaller();
                 _bindings.Add(new PropertyBinder(_model, "DeviceFirmwareVersion", _curFWVerTxtView, "Text"
-                    , marshaller: marshaller, convert: NAConversion));
+                    , PropertyBinderMode.OneWay, NAConversion, null, null, marshaller));
                 _bindings.Add(new PropertyBinder(_model, "LatestAvailableVersion", _latestFWVerTxtView, "Text"
-                    , marshaller: marshaller, convert: NAConversion));
+                    , PropertyBinderMode.OneWay, NAConversion, null, null, marshaller));
                 _bindings.Add(new CommandBinding(_model, "UpdateFirmware", _updateFirmwareBtn, false));
 
                 _model.UpdateStatus += new Action<string>(model_UpdateStatus);

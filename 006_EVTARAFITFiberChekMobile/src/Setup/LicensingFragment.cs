@@ -154,7 +154,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
                 if (!_model.CanEnableFCMobile)
                 {
                     UIApp.Current.ShowMessageBoxAsync("NeedsFWUpdateToActivateFCM".Localize(), "",
-                                                      MessageBoxResponse.StandardResponses.Okay, null);
+                                                      MessageBoxResponse.Okay, null);
                     return;
                 }
 
@@ -171,7 +171,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
         {
             if (!success)
             {
-                UIApp.Current.ShowMessageBoxAsync("Incorrect activation code".Localize(), "", MessageBoxResponse.StandardResponses.Okay, null);
+                UIApp.Current.ShowMessageBoxAsync("Incorrect activation code".Localize(), "", MessageBoxResponse.Okay, null);
                 return;
             }
             SyncWithModel();
@@ -246,7 +246,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
             if (Activity.CurrentFocus != null)
             {
                 InputMethodManager imm =
-                (InputMethodManager)Application.Context.GetSystemService(Context.InputMethodService);
+                (InputMethodManager)Android.App.Application.Context.GetSystemService(Context.InputMethodService);
                 imm.HideSoftInputFromWindow(Activity.CurrentFocus.WindowToken,
                                             HideSoftInputFlags.None);
             }

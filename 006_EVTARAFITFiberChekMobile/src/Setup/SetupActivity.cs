@@ -310,14 +310,14 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
 			base.OnTrimMemory (level);
 			if (level != TrimMemory.UiHidden)
 			{
-				Application.Logger.Info ("OnTrimMemory {0}", level);
+				Mobile.Application.Logger.Info ("OnTrimMemory {0}", level);
 			}
 		}
 
 		public override void OnLowMemory ()
 		{
 			base.OnLowMemory ();
-			Application.Logger.Warn ("Device low on memory");
+			Mobile.Application.Logger.Warn ("Device low on memory");
 		}
 	}
 }

@@ -21,5 +21,12 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
 
 			return v;
 		}
+
+		/// <summary>Takes the item out of the list (if the list still holds it) and shows the list again.</summary>
+		public void Remove(T item)
+		{
+			DataSource.Remove(item);
+			NotifyDataSetChanged();
+		}
 	}
 }

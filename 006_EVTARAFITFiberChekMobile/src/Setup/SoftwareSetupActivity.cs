@@ -30,7 +30,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
 
 			base.OnCreate(bundle);
 
-			var container = Application.Current.Container;
+			var container = Mobile.Application.Current.Container;
 			_locSvc = container.Resolve<ILocationService>();
 			_localizationMgr = container.Resolve<ILocalizationManager>();
 		}
@@ -45,7 +45,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
 		{
 			var container = EVTARA.FIT.FiberChek.Mobile.Application.Current.Container;
 			_model = container.Resolve<SoftwareSetup>();
-			container.Resolve<IEventScope>().GetRaisableEvent<ISetupGroup>(EventIDs.Window).RaiseEvent(_model);
+			container.Resolve<IEventScope>().GetRaisableEvent<ISetupGroup>(EventIDs.Window.SoftwareSetupOpened).RaiseEvent(_model);
 		}
 
 		protected override IList<MenuItem> CreateMenuItems()

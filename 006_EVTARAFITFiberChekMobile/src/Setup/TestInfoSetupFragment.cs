@@ -4,6 +4,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
+using EVTARA.FIT.Applications;
 using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Mobile.Utils;
 using System;

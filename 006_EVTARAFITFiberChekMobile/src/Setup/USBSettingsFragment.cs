@@ -27,7 +27,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             var view = inflater.Inflate(Resource.Layout.SetupUSBSettings, container, false);
-            var usbConnectOptions = new USBConnectMode?[] { USBConnectMode.Auto, USBConnectMode.ActiveDevice, USBConnectMode.Direct };
+            var usbConnectOptions = new USBConnectMode?[] { USBConnectMode.AUTO, USBConnectMode.HIGH, USBConnectMode.FULL };
             _helper = new RadioGroupBindingHelper<USBConnectMode?>(view.FindViewById<RadioGroup>(Resource.Id.UsbConnectModeGroup), usbConnectOptions);
             _binding = new PropertyBinder(_model, nameof(_model.ConnectionMode), _helper, nameof(_helper.SelectedItem), PropertyBinderMode.OneWay, null, null, null, ThreadMarshallerService.GetThreadMarshaller());
 

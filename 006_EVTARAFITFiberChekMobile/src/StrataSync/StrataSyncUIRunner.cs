@@ -61,7 +61,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.StrataSync
 
 			if (!canReachServer)
 			{
-				result = SyncResult2.NoNetwork;
+				result = SyncResult2.Error_NoInternet;
 			}
 			else
 			{
@@ -76,7 +76,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.StrataSync
 						{
 							msg = "LoginFailedNetworkError".Localize();
 							_msgBoxSvc.Show(msg, "", MessageBoxResponse.OK, MessageBoxType.Warning);
-							result = SyncResult2.NoNetwork;
+							result = SyncResult2.Error_NoInternet;
 							ustats.Add("result", "Error_LoginError");
 						}
 						else if (login.AccessToken.IsNullOrEmpty())

@@ -15,7 +15,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.StrataSync
 {
 	public class SyncStatusDialog : FCMDialog
 	{
-		private static readonly string NewLine = Environment.NewLine;
+		private static readonly string NewLine = System.Environment.NewLine;
 		private SyncEventArgs _syncEventArgs = new SyncEventArgs(SyncStatus2.Initializing);
 		private ProgressDialog _dialog;
 		private Button _okayBtn, _cancelBtn;
@@ -49,7 +49,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.StrataSync
 			base.OnDialogShown();
 			_okayBtn = _dialog.GetButton((int)DialogButtonType.Positive);
 			_cancelBtn = _dialog.GetButton((int)DialogButtonType.Negative);
-			if (_okayBtn != null && _syncEventArgs.Status != SyncStatus2.Finished)
+			if (_okayBtn != null && _syncEventArgs.Status != SyncStatus2.Done)
 				_okayBtn.Enabled = false;
 			if (_cancelBtn != null)
 				_cancelBtn.Click += cancelBtn_Click;
@@ -84,7 +84,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.StrataSync
 			{
 				default:
 					break;
-				case SyncStatus2.SyncingFiles:
+				case SyncStatus2.PreparingFiles:
 					_dialog.SetMessage("Preparing files...".Localize() + NewLine);
 					_dialog.Indeterminate = true;
 					break;
@@ -109,30 +109,30 @@ namespace EVTARA.FIT.FiberChek.Mobile.StrataSync
 					}
 					_dialog.SetMessage(message);
 					break;
-				case SyncStatus2.Finished:
+				case SyncStatus2.Done:
 					switch (e.Result) 
 					{
 						case SyncResult2.Success:
 							message = "Sync Successful".Localize();
 							_dialog.Progress = 100;
 							break;
-						case SyncResult2.Cancelled:
+						case SyncResult2.UserCancelled:
 							message = "Cancelled".Localize();
 							break;
 						case SyncResult2.NeedsLogin:
 							message = "SSError_NeedsLogin".Localize();
 							break;
-						case SyncResult2.NoNetwork:
+						case SyncResult2.Error_NoInternet:
 							message = "SSError_NoInternet".Localize();
 							break;
-						case SyncResult2.LostConnection:
+						case SyncResult2.Error_LostConnection:
 							message = "SSError_LostConnection".Localize();
 							break;
-						case SyncResult2.ServerError:
+						case SyncResult2.Error_ServerError:
 							message = "SSError_ServerError".Localize();
 							break;
 						case SyncResult2.Unknown:
-						case SyncResult2.Error:
+						case SyncResult2.Error_Other:
 						default:
 							message = "Unknown Error".Localize();
 							break;

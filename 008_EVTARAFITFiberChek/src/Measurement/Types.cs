@@ -18,6 +18,7 @@ namespace EVTARA.FIT.FiberChek.Measurement
         Captured    = 4,
         NotFound    = 5,
         Ignored     = 6,
+        InvalidFinding, PartialFinding, Hole, PolarityNormal, // the cell states the connector views draw
     }
 
 	[Flags]

@@ -9,6 +9,7 @@ using System.Xml.Linq;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Util;
+using Path = System.IO.Path;
 
 namespace Android.Content.Res
 {

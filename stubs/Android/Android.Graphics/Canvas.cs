@@ -19,6 +19,11 @@ namespace Android.Graphics
             // Drawing does nothing in the stand-in.
         }
 
+        public void DrawPath(Path path, Paint paint)
+        {
+            // Drawing does nothing in the stand-in.
+        }
+
         public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint)
         {
             // Drawing does nothing in the stand-in.

@@ -236,6 +236,11 @@ namespace Android.Views
         {
         }
 
+        /// <summary>Draws the view; the stand-in draws nothing, so it is not called.</summary>
+        protected virtual void OnDraw(Android.Graphics.Canvas canvas)
+        {
+        }
+
         public void RequestLayout()
         {
         }

@@ -24,6 +24,8 @@ namespace Android.Widget
             public LayoutParams(ViewGroup.LayoutParams source) : base(source)
             {
             }
+
+            public float Weight { get; set; }
         }
     }
 }

@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using EVTARA.FIT.Applications;
-using EVTARA.FIT.Ctp.DeviceFunction.DataTypes.Errors;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 using EVTARA.FIT.FiberChek.Application.Setup;

@@ -11,19 +11,11 @@ using Android.Widget;
 using EVTARA.FIT.FiberChek.Evaluation;
 using System;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.Device;
-using EVTARA.FIT.FiberChek.Services.ApplicationSettings;
-using EVTARA.FIT.FiberChek.Services.Instrumentation;
-using EVTARA.FIT.FiberChek.Services.StorageLocations;
-using EVTARA.FIT.FiberChek.StorageLocation;
 using EVTARA.FIT.FiberChek.Mobile.UI.Microscope;
-using EVTARA.FIT.FiberChek.Mobile.ViewModels.Tabs;
 using Unity;
-using UIApp = EVTARA.FIT.FiberChek.App.UIApp;
-using Android.Preferences;
-using EVTARA.FIT.FiberChek.App;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 using EVTARA.FIT.FiberChek.Measurement;
+using Java.Interop;
 
 
 namespace EVTARA.FIT.FiberChek.Mobile.UI.Microscope

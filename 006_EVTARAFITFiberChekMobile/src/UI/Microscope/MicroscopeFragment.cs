@@ -8,7 +8,6 @@ using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.Inspection;
-using EVTARA.FIT.FiberChek.Application.Telepathy;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.FiberChek.Connectors;
@@ -16,8 +15,6 @@ using EVTARA.FIT.FiberChek.Inspection.Reports;
 using EVTARA.FIT.FiberChek.Measurement;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Mobile.FiberView;
-using EVTARA.FIT.FiberChek.Mobile.Resources;
-using EVTARA.FIT.FiberChek.NEW.Measurement;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.Logging;
@@ -26,7 +23,6 @@ using EVTARA.FIT.DotNetCommons.Threading;
 using Unity;
 using System.Linq;
 using System.ComponentModel;
-using EVTARA.FIT.FiberChek.Application.Services;
 
 namespace EVTARA.FIT.FiberChek.Mobile.UI.Microscope
 {
@@ -188,7 +184,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.Microscope
 
         private static Boolean MagToBool(Object obj)
         {
-            return obj is MagnificationType && (MagnificationType)obj == MagnificationType.FiftyPtTwoFive;
+            return obj is MagnificationType && (MagnificationType)obj == MagnificationType.High;
         }
 
         private static Boolean ObjectToBool(Object obj)
@@ -387,7 +383,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.Microscope
             {
                 return;
             }
-            OverlayMode overlays = micro.TestedImageOverlays;
+            OverlayMode? overlays = micro.TestedImageOverlays;
             PropertyBinder magBinder =
                 new PropertyBinder(micro, "Magnification", docModel, "Magnification", PropertyBinderMode.TwoWay);
 
@@ -404,7 +400,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.Microscope
             {
                 if ( b is bool)
                 {
-                    return ((bool)b)? OverlayMode.Fail : OverlayMode.None;
+                    return ((bool)b)? OverlayMode.Rings : OverlayMode.None;
                 }
                 return null;
             } );
@@ -498,7 +494,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.Microscope
 
         void workflow_ReportProgressUpdated(object sender, EVTARA.FIT.FiberChek.Inspection.Reports.ConsolidatedReportEventArgs e)
         {
-            if (e.Status == EVTARA.FIT.FiberChek.Inspection.Reports.ConsolidatedReportStatus.Complete && e.TargetCount == 0)
+            if (e.Status == EVTARA.FIT.FiberChek.Inspection.Reports.ConsolidatedReportStatus.SecondaryReportsCompleted && e.TargetCount == 0)
             {
                 var reportSettings = _container.Resolve<IReporting>();
                 var autoClose = reportSettings.DisplayAfterArchive != ReportDisplay.BackToLive;

@@ -66,20 +66,20 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.Microscope
 
             switch (e.Status)
             {
-                case ConsolidatedReportStatus.Update:
+                case ConsolidatedReportStatus.SecondaryReportsGenerating:
                     _dialog.Indeterminate = false;
                     float complete = ((float)e.CurrentCount) / e.TargetCount;
                     _dialog.Progress = (int)Math.Round(complete * 100);
                     break;
 
-                case ConsolidatedReportStatus.Complete:
+                case ConsolidatedReportStatus.SecondaryReportsCompleted:
                     _done = true;
                     _dialog.Progress = 100;
                     if (_okayBtn != null) _okayBtn.Enabled = true;
                     if (_autoClose) Dismiss();
                     break;
 
-                case ConsolidatedReportStatus.Failed:
+                case ConsolidatedReportStatus.Error:
                     Dismiss();
                     break;
             }

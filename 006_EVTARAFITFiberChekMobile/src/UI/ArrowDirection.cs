@@ -1,0 +1,8 @@
+namespace EVTARA.FIT.FiberChek.Mobile.UI
+{
+    public enum ArrowDirection
+    {
+        Left,
+        Right
+    }
+}
