@@ -10,7 +10,15 @@ using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.Devices.Android;
 using EVTARA.FIT.DotNetCommons.Threading;
+using System.Linq;
+using EVTARA.FIT.Communication;
+using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.Inspection;
+using EVTARA.FIT.FiberChek.Application.ORCA;
+using EVTARA.FIT.FiberChek.Application.PACU;
+using EVTARA.FIT.FiberChek.Application.Workflow;
+using EVTARA.FIT.FiberChek.Mobile.StrataSync;
+using Unity.Lifetime;
 using EVTARA.FIT.FiberChek.Application.LocationService;
 using EVTARA.FIT.FiberChek.Application.OPM;
 using EVTARA.FIT.FiberChek.Application.StrataSync;
@@ -188,15 +196,48 @@ namespace EVTARA.FIT.FiberChek.Mobile
             container.RegisterInstance<IOPMDeviceManager>(opmMgr);
             container.RegisterInstance<IReadingsLogger>(new ReadingsLogger(opmMgr, _settings.OPM, eventScope, loggerFactory));
 
-            // Microscopes: USB streams of the SCF devices -> SCF message streams -> device interfaces -> microscopes
-            var scfStreams = new UsbStreamDiscovery(HardwareIDs.All, d =>
-            {
-                var stream = new UsbCDCStream(d, UsbDeviceDiscovery.UsbManager);
-                stream.Properties["StreamFormat"] = StreamFormats.SCF;
-                return stream;
-            });
-            var micDiscovery = new MicroscopeDeviceDiscovery(new DolphinDevInterfaceDiscovery(new SCFBinaryMsgStreamDiscovery(scfStreams)));
+            // The SCF devices on USB (microscopes, Sidewinder/Orca handsets, Wi-Fi adapters): USB streams -> SCF message streams
+            Func<System.Collections.Generic.IEnumerable<HardwareID>, SCFBinaryMsgStreamDiscovery> scfStreams = ids =>
+                new SCFBinaryMsgStreamDiscovery(new UsbStreamDiscovery(ids, d =>
+                {
+                    var stream = new UsbCDCStream(d, UsbDeviceDiscovery.UsbManager);
+                    stream.Properties["StreamFormat"] = StreamFormats.SCF;
+                    return stream;
+                }));
+            var micDiscovery = new MicroscopeDeviceDiscovery(new DolphinDevInterfaceDiscovery(scfStreams(HardwareIDs.Dolphin)));
             container.RegisterInstance<IMicroscopeDeviceDiscovery>(micDiscovery);
+            container.RegisterType<IProfileStoreMap, ProfileStoreMap>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IMicroscopeOwnerMap, MicroscopeOwnerMap>(new ContainerControlledLifetimeManager());
+            var mpcSelector = container.Resolve<MPCSelector>();
+            container.RegisterInstance<IMPCSelector>(mpcSelector);
+            container.RegisterInstance<IMicroscopeSelector>(mpcSelector);
+            container.RegisterInstance<IVideoSource>(mpcSelector);
+            container.RegisterInstance<ILiveMicroscopeControls>(mpcSelector);
+            container.RegisterInstance<IFocusMetricsSource>(mpcSelector);
+            container.RegisterInstance<IMicroscopeDecorator>(mpcSelector);
+
+            // Handsets and Wi-Fi adapters; an adapter is reached over TCP at the address the preference names, else
+            // at the Wi-Fi gateway's.
+            var orcaMgr = new OrcaDeviceManager(new OrcaDevInterfaceDiscovery(scfStreams(HardwareIDs.Orca.Concat(HardwareIDs.Sidewinder))),
+                mpcSelector, opmMgr, container, eventScope, loggerFactory);
+            container.RegisterInstance<IOrcaDeviceManager>(orcaMgr);
+            container.RegisterType<IOrcaDeviceMap, OrcaDeviceMap>(new ContainerControlledLifetimeManager());
+            var pacuAddress = app.GetSharedPreferences().GetString("PacuDeviceHost.IPAddress", null);
+            var pacuMgr = new PacuDeviceManager(new PacuDevHostDiscovery(scfStreams(HardwareIDs.Pacu), new WifiIPAddressWatcher(pacuAddress)),
+                container, eventScope, loggerFactory);
+            container.RegisterInstance<IPacuDeviceManager>(pacuMgr);
+            container.RegisterInstance(new PacuIndicatorVM(pacuMgr));
+
+            // What the main screen shows: tabs, the device list, the inspection workflows
+            var tabManager = container.Resolve<TabManager>();
+            container.RegisterInstance<ITabManager>(tabManager);
+            container.RegisterInstance<ITabsViewModel>(tabManager);
+            container.RegisterType<IDiscovery<IDevice>, DeviceDiscovery>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IDeviceManager2, DeviceManager2>(new ContainerControlledLifetimeManager());
+            container.RegisterInstance<IInspectionWorkflowManager>(container.Resolve<InspectionWorkflowManager>());
+            container.RegisterInstance<IPerformanceMonitor>(new PerformanceMonitor());
+            container.RegisterType<IStrataSyncManager2, StrataSyncManager2>(new ContainerControlledLifetimeManager());
+            container.RegisterInstance(container.Resolve<StrataSyncUIRunner>());
 
             UsbDeviceDiscovery.Start();
         }
