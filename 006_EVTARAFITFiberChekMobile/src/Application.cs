@@ -190,7 +190,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
             container.RegisterInstance<ILocationService>(new LocationService(new DroidLocationService()));
 
             // Power meters: USB HID streams of the Minnow -> device interfaces -> device hosts -> the OPM manager
-            var opmStreams = new UsbHIDStreamDiscovery(OPMHardwareIDs.Minnow, d => new UsbHIDStream(d, UsbDeviceDiscovery.UsbManager, 8));
+            var opmStreams = new UsbHIDStreamDiscovery(OPMHardwareIDs.Minnow, d => new MinnowUsbHIDStream(d));
             var opmMgr = new OPMDeviceManager(new OPMDeviceHostDiscovery(new OPMDevInterfaceDiscovery(opmStreams)), _settings.OPM,
                 container, eventScope, noteSvc, loggerFactory);
             container.RegisterInstance<IOPMDeviceManager>(opmMgr);
