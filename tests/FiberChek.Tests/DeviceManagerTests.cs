@@ -7,6 +7,7 @@ using System.Threading;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Discovery;
+using EVTARA.FIT.Devices.Android;
 using EVTARA.FIT.FiberChek.Application.OPM;
 using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Application.PACU;
@@ -25,27 +26,28 @@ namespace FiberChek.Tests
 {
     public class DeviceManagerTests
     {
-        // The OPM tab: a Minnow plugged in is selected, its readings run, and "log" appends the current one to today's log.
+        // The OPM tab: a Minnow plugged into USB is found by the app's own USB chain and selected, its readings run,
+        // "log" appends the current one to today's log, and a stored wavelength chosen is set on the meter.
         [Fact]
-        public void OPMManagerSelectsTheMeterAndLogsItsReadings()
+        public void OPMManagerSelectsTheMeterLogsItsReadingsAndSetsTheWavelength()
         {
             var dir = Path.Combine(Path.GetTempPath(), "opmlog-" + Guid.NewGuid().ToString("N"));
             var settings = new FCMobileSettings();
             settings.OPM.LogFileDir = dir;
             settings.OPM.LogFileBaseName = "Site7";
             var scope = new DictionaryEventScope(new NullLoggerFactory());
-            using (var minnow = new MinnowStream(new MinnowSimulator { InputPowerDBm = -7.5 }))
+            new Android.App.Application();
+            using (new UsbPlug(UsbDeviceDiscovery.UsbManager, new MinnowSimulator { InputPowerDBm = -7.5 }, "/dev/bus/usb/002/003", 1003, 8211, false, 64))
             {
-                var manager = new OPMDeviceManager(new OPMDeviceHostDiscovery(new OPMDevInterfaceDiscovery(minnow)), settings.OPM,
+                UsbDeviceDiscovery.Start();
+                var streams = new UsbHIDStreamDiscovery(OPMHardwareIDs.Minnow, d => new MinnowUsbHIDStream(d));
+                var manager = new OPMDeviceManager(new OPMDeviceHostDiscovery(new OPMDevInterfaceDiscovery(streams)), settings.OPM,
                     new UnityContainer(), scope, null, new NullLoggerFactory());
                 var logger = new ReadingsLogger(manager, settings.OPM, scope, new NullLoggerFactory());
+                Assert.True(WaitFor(() => manager.SelectedOPM != null));
                 var opm = Assert.Single(manager.AvailableOPMs);
-                Assert.Same(opm, manager.SelectedOPM);
                 Assert.Same(logger, manager.ReadingsLogger);
-
-                var deadline = DateTime.Now.AddSeconds(10);
-                while (opm.CurrentReadingValues.ReadingType != ReadingValueType.Valid && DateTime.Now < deadline)
-                    Thread.Sleep(50);
+                Assert.True(WaitFor(() => opm.CurrentReadingValues.ReadingType == ReadingValueType.Valid));
                 Assert.Equal(1310, opm.CurrentReadingValues.Wavelength);
 
                 ReadingsLoggedEventArgs logged = null;
@@ -60,8 +62,19 @@ namespace FiberChek.Tests
                 Assert.EndsWith(",dBm,\"patch 3\"", lines[1]);
                 Assert.InRange(logged.ReadingValues.Reading, -7.56, -7.44);
                 Assert.Equal(1310, logged.ReadingValues.Wavelength);
+
+                opm.SetWavelength.ExecuteNow(1550);
+                Assert.True(WaitFor(() => opm.Wavelength == 1550 && opm.CurrentReadingValues.Wavelength == 1550));
             }
             Directory.Delete(dir, true);
+        }
+
+        static bool WaitFor(Func<bool> condition)
+        {
+            var deadline = DateTime.Now.AddSeconds(10);
+            while (!condition() && DateTime.Now < deadline)
+                Thread.Sleep(50);
+            return condition();
         }
 
         // The toolbar's Wi-Fi adapter indicator follows the adapters present: shown with one bar per started fifth of
@@ -166,41 +179,6 @@ namespace FiberChek.Tests
             public ConnectionType ConnectionType { get { return ConnectionType.USB; } }
             public IDictionary<string, object> Properties { get; } = new Dictionary<string, object> { { "StreamFormat", "SCF" } };
             public void Dispose() { IsDisposed = true; Disposed?.Invoke(this, EventArgs.Empty); }
-
-            public IEnumerable<IMessageStream<byte[]>> GetAvailableItems() { return new[] { this }; }
-            public event EventHandler45<IMessageStream<byte[]>> ItemArrived;
-            public event EventHandler45<IMessageStream<byte[]>> ItemRemoved;
-        }
-
-        // The Minnow simulator on a HID stream: reports written to it, its answers read back on a thread of the stream.
-        class MinnowStream : IMessageStream<byte[]>, IDiscovery<IMessageStream<byte[]>>
-        {
-            private readonly MinnowSimulator _minnow;
-            private volatile bool _disposed;
-
-            public MinnowStream(MinnowSimulator minnow)
-            {
-                _minnow = minnow;
-                new Thread(() =>
-                {
-                    while (!_disposed)
-                    {
-                        var report = _minnow.Read(50);
-                        if (report != null) MessageReceived?.Invoke(this, report);
-                    }
-                }) { IsBackground = true }.Start();
-            }
-
-            public void Send(byte[] report) { _minnow.Write(report); }
-            public event EventHandler45<byte[]> MessageReceived;
-            public event EventHandler Disposed;
-            public string ConnectionString { get { return "/dev/bus/usb/001/003"; } }
-            public bool Open() { return true; }
-            public bool IsOpen { get { return !_disposed; } }
-            public bool IsDisposed { get { return _disposed; } }
-            public ConnectionType ConnectionType { get { return ConnectionType.USB; } }
-            public IDictionary<string, object> Properties { get; } = new Dictionary<string, object> { { "StreamFormat", "Minnow" } };
-            public void Dispose() { _disposed = true; Disposed?.Invoke(this, EventArgs.Empty); }
 
             public IEnumerable<IMessageStream<byte[]>> GetAvailableItems() { return new[] { this }; }
             public event EventHandler45<IMessageStream<byte[]>> ItemArrived;
