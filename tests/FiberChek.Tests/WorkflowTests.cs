@@ -21,6 +21,9 @@ using EVTARA.FIT.Logging;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.Stubs.Devices;
 using Unity;
+using EVTARA.FIT.Communication.Android;
+using EVTARA.FIT.Devices.Android;
+using EVTARA.FIT.Devices;
 using Xunit;
 
 namespace FiberChek.Tests
@@ -86,6 +89,7 @@ namespace FiberChek.Tests
             public readonly InspectionProfile Profile = InspectionProfile.NewDefaultProfile(MicroscopeType.P5000i);
             public readonly MPCSelector Selector;
             private readonly P5000iSimulator _p5000i = new P5000iSimulator(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fiber_endface.png"));
+            private readonly UsbPlug _plug;
 
             public Rig()
             {
@@ -109,10 +113,22 @@ namespace FiberChek.Tests
                 Container.RegisterInstance(Settings.Reporting);
                 Container.RegisterInstance(Settings.Microscope);
                 Container.RegisterInstance<ILocationService>(new LocationService(null));
-                var discovery = new MicroscopeDeviceDiscovery(new DolphinDevInterfaceDiscovery(new SimulatorStream(_p5000i)));
+                // The P5000i plugged into the USB stand-in, found as the app finds it: USB CDC streams of SCF bytes. Each rig
+                // plugs it in under a new name: one unplugged and plugged again between two polls would go unnoticed.
+                new Android.App.Application();
+                _plug = new UsbPlug(UsbDeviceDiscovery.UsbManager, _p5000i, "/dev/bus/usb/" + Guid.NewGuid().ToString("N"), 1003, 24857, true, 16384);
+                UsbDeviceDiscovery.Start();
+                var discovery = new MicroscopeDeviceDiscovery(new DolphinDevInterfaceDiscovery(new SCFBinaryMsgStreamDiscovery(
+                    new UsbStreamDiscovery(HardwareIDs.Dolphin, d =>
+                    {
+                        var stream = new UsbCDCStream(d, UsbDeviceDiscovery.UsbManager);
+                        stream.Properties["StreamFormat"] = StreamFormats.SCF;
+                        return stream;
+                    }))));
                 Selector = new MPCSelector(discovery, new ProfileStoreMap(Container), Container, new Notes(), null, scope, loggers,
                     Settings.Selections, Settings.Microscope, new MicroscopeOwnerMap());
                 Container.RegisterInstance<ILiveMicroscopeControls>(Selector);
+                Assert.True(WaitFor(() => Selector.AvailableMicroscopes.Count() == 1));
                 Selector.SetSelectedMicroscope.Execute(Selector.AvailableMicroscopes.Single());
             }
 
@@ -127,6 +143,7 @@ namespace FiberChek.Tests
             public void Dispose()
             {
                 FCProCore.DB.DeleteProfile(Profile);
+                _plug.Dispose();
                 _p5000i.Dispose();
                 if (Directory.Exists(Dir))
                     Directory.Delete(Dir, true);
@@ -140,41 +157,6 @@ namespace FiberChek.Tests
             protected override void OnIsBusyChanged() { }
             protected override void OnTopErrorMessageChanged() { }
             protected override void OnTopErrorTypeCodeChanged() { }
-        }
-
-        // The P5000i simulator on a USB byte stream: bytes written to it, its answers read back on a thread of the stream.
-        class SimulatorStream : IMessageStream<byte[]>, IDiscovery<IMessageStream<byte[]>>
-        {
-            private readonly P5000iSimulator _device;
-            private volatile bool _disposed;
-
-            public SimulatorStream(P5000iSimulator device)
-            {
-                _device = device;
-                new Thread(() =>
-                {
-                    while (!_disposed)
-                    {
-                        var bytes = _device.Read(50);
-                        if (bytes != null) MessageReceived?.Invoke(this, bytes);
-                    }
-                }) { IsBackground = true }.Start();
-            }
-
-            public void Send(byte[] msg) { _device.Write(msg); }
-            public event EventHandler45<byte[]> MessageReceived;
-            public event EventHandler Disposed;
-            public string ConnectionString { get { return "/dev/bus/usb/001/004"; } }
-            public bool Open() { return true; }
-            public bool IsOpen { get { return !_disposed; } }
-            public bool IsDisposed { get { return _disposed; } }
-            public ConnectionType ConnectionType { get { return ConnectionType.USB; } }
-            public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
-            public void Dispose() { _disposed = true; Disposed?.Invoke(this, EventArgs.Empty); }
-
-            public IEnumerable<IMessageStream<byte[]>> GetAvailableItems() { return new[] { this }; }
-            public event EventHandler45<IMessageStream<byte[]>> ItemArrived;
-            public event EventHandler45<IMessageStream<byte[]>> ItemRemoved;
         }
     }
 }
