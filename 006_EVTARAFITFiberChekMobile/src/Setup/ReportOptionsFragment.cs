@@ -13,6 +13,7 @@ using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek.Mobile.UI;
 using EVTARA.FIT.DotNetCommons;
+using EVTARA.FIT.Applications;
 
 
 
@@ -34,6 +35,35 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
 			_bindings = new List<IDisposable>();
 			_fiberID = "Fiber ID".Localize();
 
+		}
+
+		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+		{
+			View view = inflater.Inflate(Resource.Layout.ReportOptionsSetup, container, false);
+
+			_addBtn = view.FindViewById<Button>(Resource.Id.addBtn);
+			_removeBtn = view.FindViewById<Button>(Resource.Id.removeBtn);
+			_displayReportChkBx = view.FindViewById<CheckBox>(Resource.Id.displayReportChkBx);
+
+			_fieldAdapter = new SetupListViewAdapter<InfoField>(Activity);
+			_fieldAdapter.DisplayStringFunc = f => f.Name.Localize();
+			_fieldAdapter.DataSource = _model.FieldChooser.RightItems;
+			_fieldAdapter.ListView = view.FindViewById<ListView>(Resource.Id.reportFieldsListView);
+			_bindings.Add(new PropertyBinder(_model, "FieldChooser.RightSelectedItem", _fieldAdapter, "SelectedItem", PropertyBinderMode.TwoWayImmediate));
+
+			_addBtn.Click += addBtn_Click;
+			_removeBtn.Click += removeBtn_Click;
+			_removeBtn.Enabled = false;
+			_model.FieldChooser.PropertyChanged += fieldChooser_PropertyChanged;
+			_displayReportChkBx.Checked = _model.Settings.DisplayAfterArchive != ReportDisplay.Never;
+			_displayReportChkBx.CheckedChange += displayReportChkBx_CheckedChange;
+
+			view.FindViewById<TextView>(Resource.Id.reportFieldsLabel).Text = "Report Fields:".Localize();
+			_addBtn.Text = "Add".Localize();
+			_removeBtn.Text = "Remove".Localize();
+			_displayReportChkBx.Text = "Display report after archiving".Localize();
+
+			return view;
 		}
 
 		private void addBtn_Click (object sender, EventArgs e)
