@@ -208,6 +208,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
             container.RegisterInstance<IMicroscopeDeviceDiscovery>(micDiscovery);
             container.RegisterType<IProfileStoreMap, ProfileStoreMap>(new ContainerControlledLifetimeManager());
             container.RegisterType<IMicroscopeOwnerMap, MicroscopeOwnerMap>(new ContainerControlledLifetimeManager());
+            container.RegisterType<ICalibrationChooser, CalibrationChooser>();
             var mpcSelector = container.Resolve<MPCSelector>();
             container.RegisterInstance<IMPCSelector>(mpcSelector);
             container.RegisterInstance<IMicroscopeSelector>(mpcSelector);

@@ -46,6 +46,8 @@ namespace EVTARA.FIT.FiberChek.Mobile
         {
             _availableDevices = new List<IDevice>();
             _msgBoxSvc = msgBoxSvc;
+            _tabsViewModel = tabsViewModel;
+            _tabsViewModel.PropertyChanged += tabsViewModel_PropertyChanged;
             
             //Hook into PACU manager list
             _pacuDeviceMgr = pacuDeviceMgr;
@@ -102,6 +104,16 @@ namespace EVTARA.FIT.FiberChek.Mobile
                     d.Cast<IDeviceApp>().IsSelected = true;
                 }
             }
+        }
+
+        private void tabsViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "SelectedTab")
+                return;
+            if (_tabsViewModel.SelectedTab == TabView.Inspection)
+                micMgr_PropertyChanged(this, new PropertyChangedEventArgs("SelectedMicroscope"));
+            else if (_tabsViewModel.SelectedTab == TabView.OPM)
+                opmDeviceMgr_PropertyChanged(this, new PropertyChangedEventArgs("SelectedOPM"));
         }
 
         private void availableDevices_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -344,11 +356,13 @@ namespace EVTARA.FIT.FiberChek.Mobile
                     var mic = (MicroscopeBase)((IActualDevice)app).ActualDevice;
                     if (_micSelector.SelectedMicroscope != mic)
                         _micSelector.SetSelectedMicroscope.Execute(mic);
+                    _tabsViewModel.SelectedTab = TabView.Inspection;
                     break;
                 case DeviceAppType.OPM:
                     var opm = (IOPMDevice)((IActualDevice)app).ActualDevice;
                     if (_opmDeviceMgr.SelectedOPM != opm)
                         _opmDeviceMgr.SetSelectedOPM.Execute(opm);
+                    _tabsViewModel.SelectedTab = TabView.OPM;
                     break;
                 case DeviceAppType.Import:
                     //Special case

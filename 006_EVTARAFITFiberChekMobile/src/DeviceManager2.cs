@@ -13,8 +13,8 @@ namespace EVTARA.FIT.FiberChek.Mobile
 {
     /// <summary>
     /// Keeps the devices the device discovery finds (over the microscope, OPM, handset and Wi-Fi adapter managers) and the
-    /// selected one: selecting a device selects its first app unless one is selected, and an app selected (by the user
-    /// or by its manager) selects its device and ends the selection of the other apps of its kind and of its device.
+    /// selected one: selecting a device selects its first app unless one is selected, and an app selected (by the user,
+    /// its manager or its tab) selects its device and ends the selection of the other apps.
     /// Device settings open through the manager of the device.
     /// </summary>
     public class DeviceManager2 : IDeviceManager2
@@ -83,7 +83,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
 
         private void OnAppSelected(IDeviceApp app)
         {
-            foreach (var other in AvailableDevices.SelectMany(d => d.DeviceApps).Where(a => a != app && (a.AppType == app.AppType || a.Parent == app.Parent)).ToList())
+            foreach (var other in AvailableDevices.SelectMany(d => d.DeviceApps).Where(a => a != app).ToList())
                 other.IsSelected = false;
             if (app.Parent != null)
                 SetSelectedDevice(app.Parent);

@@ -21,6 +21,8 @@ namespace EVTARA.FIT.FiberChek.Mobile
 			_pollTimer.Elapsed += pollTimer_Elapsed;
 			UIApp.Current.AppActivated += uiApp_AppActivated;
 			UIApp.Current.AppDeactivated += uiApp_AppDeactivated;
+			if (UIApp.Current.IsActive)
+				Start();
 		}
 
 		public void Start()

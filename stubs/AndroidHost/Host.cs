@@ -20,8 +20,8 @@ namespace AndroidHost
     /// MainLauncher activity and every activity an Intent starts (the one below paused and stopped, a NoHistory one
     /// finished, finished ones destroyed and the one below resumed), runs the main looper on the calling thread and
     /// prints the screen after each touch and each new activity or dialog. Intents for other apps are printed. Typed
-    /// touches are read on another thread and run on the main looper: tap ID, type ID TEXT, item ID N, menu ID, back,
-    /// screen, quit.
+    /// touches are read on another thread and run on the main looper: tap ID [N] (the view of that id in row N), type ID
+    /// TEXT, done ID (the keyboard's Done on a text field), item ID N, menu ID, back, screen, quit.
     /// </summary>
     public sealed class Host
     {
@@ -177,10 +177,12 @@ namespace AndroidHost
             }
             View view = null;
             int row = 0;
-            if (words[0] == "tap" || words[0] == "type" || words[0] == "item")
+            if (words[0] == "tap" || words[0] == "type" || words[0] == "item" || words[0] == "done")
             {
-                view = words.Length > 1 ? _screen.Find(TopDialog != null ? TopDialog.Window.DecorView : Top.Window.DecorView, words[1]) : null;
-                if (view == null || (words[0] == "type" && !(view is TextView))
+                if (words[0] == "tap" && words.Length > 2 && !int.TryParse(words[2], out row))
+                    row = -1;
+                view = words.Length > 1 ? _screen.Find(TopDialog != null ? TopDialog.Window.DecorView : Top.Window.DecorView, words[1], words[0] == "tap" ? row : 0) : null;
+                if (view == null || ((words[0] == "type" || words[0] == "done") && !(view is TextView))
                     || (words[0] == "item" && !(words.Length > 2 && int.TryParse(words[2], out row) && row >= 0 && row < Screen.RowCount(view))))
                 {
                     Console.WriteLine("No such view or row on this screen.");
@@ -195,6 +197,9 @@ namespace AndroidHost
                 case "type":
                     view.RequestFocus();
                     ((TextView)view).Text = words.Length > 2 ? words[2] : "";
+                    break;
+                case "done":
+                    ((TextView)view).OnEditorAction(Android.Views.InputMethods.ImeAction.Done);
                     break;
                 case "item":
                     ((AdapterView)view).PerformItemClick(((AdapterView)view).GetChildAt(row), row, Screen.AdapterOf(view).GetItemId(row));
@@ -219,7 +224,7 @@ namespace AndroidHost
                     Quit();
                     return;
                 default:
-                    Console.WriteLine("Commands: tap ID | type ID TEXT | item ID N | menu ID | back | screen | quit");
+                    Console.WriteLine("Commands: tap ID [N] | type ID TEXT | done ID | item ID N | menu ID | back | screen | quit");
                     return;
             }
             _printAsked = true;

@@ -45,10 +45,11 @@ namespace AndroidHost
             return _ids.TryGetValue(name, out id) ? id : 0;
         }
 
-        public View Find(View root, string name)
+        /// <summary>The visible view of that id name, the nth one (in row n of a list) when several have it.</summary>
+        public View Find(View root, string name, int n = 0)
         {
             int id = IdOf(name);
-            return id == 0 ? null : Visible(root, 0).Select(v => v.Key).FirstOrDefault(v => v.Id == id);
+            return id == 0 ? null : Visible(root, 0).Select(v => v.Key).Where(v => v.Id == id).ElementAtOrDefault(n);
         }
 
         public static IAdapter AdapterOf(View view)

@@ -3,7 +3,7 @@ using System.Diagnostics;
 
 namespace Java.Lang
 {
-    /// <summary>The memory of the managed heap the program runs in.</summary>
+    /// <summary>The memory of the managed heap the program runs in; at most the machine's (MemTotal, /proc/meminfo).</summary>
     public class Runtime : Object
     {
         private static readonly Runtime _runtime = new Runtime();
@@ -25,7 +25,8 @@ namespace Java.Lang
 
         public long MaxMemory()
         {
-            return Process.GetCurrentProcess().MaxWorkingSet.ToInt64();
+            var memTotal = System.IO.File.ReadAllLines("/proc/meminfo")[0].Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
+            return long.Parse(memTotal[1]) * 1024;
         }
     }
 }
