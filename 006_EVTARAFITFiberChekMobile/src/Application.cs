@@ -187,7 +187,10 @@ namespace EVTARA.FIT.FiberChek.Mobile
             migrationMgr.MigrateArchivesDir(_settings.Reporting);
             migrationMgr.DoMiscChecks();
 
-            container.RegisterInstance<ILocationService>(new LocationService(new DroidLocationService()));
+            var locSvc = new LocationService(new DroidLocationService());
+            locSvc.PlatformService.Start();
+            AddressInfoAPI.BaseUrl = app.GetSharedPreferences().GetString("AddressInfoAPI.BaseUrl", AddressInfoAPI.BaseUrl);
+            container.RegisterInstance<ILocationService>(locSvc);
 
             // Power meters: USB HID streams of the Minnow -> device interfaces -> device hosts -> the OPM manager
             var opmStreams = new UsbHIDStreamDiscovery(OPMHardwareIDs.Minnow, d => new MinnowUsbHIDStream(d));
@@ -223,6 +226,8 @@ namespace EVTARA.FIT.FiberChek.Mobile
             container.RegisterInstance<IOrcaDeviceManager>(orcaMgr);
             container.RegisterType<IOrcaDeviceMap, OrcaDeviceMap>(new ContainerControlledLifetimeManager());
             var pacuAddress = app.GetSharedPreferences().GetString("PacuDeviceHost.IPAddress", null);
+            SCFBinaryMsgStream.IsTraceLoggingEnabled_Global = app.GetSharedPreferences().GetBoolean("SCFBinaryMsgStream.IsTraceLoggingEnabled_Global", SCFBinaryMsgStream.IsTraceLoggingEnabled_Global);
+            TCPDeviceStream.SendSleepMS = app.GetSharedPreferences().GetInt("TCPDeviceStream.SendSleepMS", TCPDeviceStream.SendSleepMS);
             var pacuMgr = new PacuDeviceManager(new PacuDevHostDiscovery(scfStreams(HardwareIDs.Pacu), new WifiIPAddressWatcher(pacuAddress)),
                 container, eventScope, loggerFactory);
             container.RegisterInstance<IPacuDeviceManager>(pacuMgr);

@@ -1,6 +1,7 @@
 // Stand-in for the Android host: the program that does Android's part for the app (see Host).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -21,7 +22,7 @@ namespace AndroidHost
     /// finished, finished ones destroyed and the one below resumed), runs the main looper on the calling thread and
     /// prints the screen after each touch and each new activity or dialog. Intents for other apps are printed. Typed
     /// touches are read on another thread and run on the main looper: tap ID, type ID TEXT, item ID N, menu ID, back,
-    /// screen, quit.
+    /// screen, quit; and location LAT LNG gives the location providers that fix, as a mock location does on a device.
     /// </summary>
     public sealed class Host
     {
@@ -215,11 +216,25 @@ namespace AndroidHost
                     break;
                 case "screen":
                     break;
+                case "location":
+                    double lat, lng;
+                    if (words.Length != 3 || !double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out lat)
+                        || !double.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out lng))
+                    {
+                        Console.WriteLine("location LAT LNG: degrees, e.g. location 48.1374 11.5755");
+                        return;
+                    }
+                    var locations = (Android.Locations.LocationManager)Top.GetSystemService(Context.LocationService);
+                    foreach (var provider in locations.GetProviders(false))
+                        locations.SetTestProviderLocation(provider, new Android.Locations.Location(provider)
+                            { Latitude = lat, Longitude = lng, Accuracy = 10, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
+                    Console.WriteLine("Location set: " + lat.ToString(CultureInfo.InvariantCulture) + ", " + lng.ToString(CultureInfo.InvariantCulture));
+                    return;
                 case "quit":
                     Quit();
                     return;
                 default:
-                    Console.WriteLine("Commands: tap ID | type ID TEXT | item ID N | menu ID | back | screen | quit");
+                    Console.WriteLine("Commands: tap ID | type ID TEXT | item ID N | menu ID | back | screen | location LAT LNG | quit");
                     return;
             }
             _printAsked = true;

@@ -8,15 +8,18 @@ namespace AndroidHost
 {
     /// <summary>
     /// Starts the app as Android does when its icon is tapped, then takes typed touches from standard input until
-    /// `quit` (or the end of the input). Usage: AndroidHost.exe [--devices] [app.dll]; by default the built
-    /// FiberChekMobile.dll. --devices plugs the simulated devices (stubs/Devices) into the USB port.
+    /// `quit` (or the end of the input). Usage: AndroidHost.exe [--devices] [--tablet] [app.dll]; by default the built
+    /// FiberChekMobile.dll. --devices plugs the simulated devices (stubs/Devices) into the USB port; --tablet makes
+    /// the display a tablet's (its values-sw600dp resources win).
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
             bool plugDevices = args.Contains("--devices");
-            args = args.Where(a => a != "--devices").ToArray();
+            if (args.Contains("--tablet"))
+                Android.Views.Display.MakeTablet();
+            args = args.Where(a => a != "--devices" && a != "--tablet").ToArray();
             var dll = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                 "../../../../../006_EVTARAFITFiberChekMobile/bin/Debug/net48/FiberChekMobile.dll"));
             // Type.GetType(an activity's assembly-qualified name) finds the app assembly loaded from its own folder.

@@ -12,7 +12,8 @@ using Android.Widget;
 namespace AndroidHost
 {
     /// <summary>
-    /// The screen as the host prints it: the activity (or the dialog over it), its options menu, then each visible view,
+    /// The screen as the host prints it: the activity (and the orientation it asks for) or the dialog over it, its
+    /// options menu, then each visible view,
     /// indented under the views that hold it: row number in a list, id name (the app's Resource.Id field, or android:Name),
     /// type, "text" and state. A layout without an id is not printed, its views are; a closed drawer's views are hidden.
     /// The host's touches find a visible view by its id name.
@@ -64,7 +65,7 @@ namespace AndroidHost
         public void Print(Activity activity, Dialog dialog)
         {
             Console.WriteLine(dialog == null
-                ? "== " + activity.GetType().Name + Quote(activity.Title) + " =="
+                ? "== " + activity.GetType().Name + Quote(activity.Title) + Orientation(activity) + " =="
                 : "== dialog " + dialog.GetType().Name + Quote(dialog.Title) + " over " + activity.GetType().Name + " ==");
             var menu = activity.OptionsMenu;
             if (dialog == null && menu != null && menu.Size() > 0)
@@ -99,6 +100,12 @@ namespace AndroidHost
         {
             string name;
             return _names.TryGetValue(id, out name) ? name : "#" + id.ToString("x");
+        }
+
+        /// <summary>The orientation the activity asks the display for, when it asks for one.</summary>
+        private static string Orientation(Activity activity)
+        {
+            return activity.RequestedOrientation == Android.Content.PM.ScreenOrientation.Unspecified ? "" : " (" + activity.RequestedOrientation + ")";
         }
 
         private static string Quote(string text)

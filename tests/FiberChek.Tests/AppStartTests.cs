@@ -6,6 +6,7 @@ using System.Threading;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Mobile;
 using EVTARA.FIT.FiberChek.NEW.Settings;
+using EVTARA.FIT.SmartClassFiber;
 using Unity;
 using Xunit;
 
@@ -13,7 +14,8 @@ namespace FiberChek.Tests
 {
     public class AppStartTests
     {
-        // The start as the host does it: splash, EULA, its accept button, then the main screen with the services registered.
+        // The start as the host does it: splash, EULA, its accept button, then the main screen with the services registered
+        // and the troubleshooting preferences of an earlier run (device message logging, send delay) applied.
         // It runs in an application domain of its own, as in its own process: other tests set the app's folders, and the app
         // keeps its environment (FCProEnvironment) in the process's variables, which are put back afterwards.
         [Fact]
@@ -47,12 +49,16 @@ namespace FiberChek.Tests
                 var touches = new Touches(
                     (Func<bool>)(() => host.Activities.LastOrDefault() is EulaActivity), "tap acceptBtn",
                     (Func<bool>)(() => reached = host.Activities.LastOrDefault() is DevicesActivity), "quit");
+                var preferences = new Android.Content.ContextWrapper().GetSharedPreferences("FCMSettings", Android.Content.FileCreationMode.Private);
+                preferences.Edit().PutBoolean("SCFBinaryMsgStream.IsTraceLoggingEnabled_Global", false).PutInt("TCPDeviceStream.SendSleepMS", 25).Commit();
                 host.Start();
                 host.Run(touches);
 
                 var application = EVTARA.FIT.FiberChek.Mobile.Application.Current;
                 if (!reached || !application.IsStartupFinished)
                     return "not started";
+                if (SCFBinaryMsgStream.IsTraceLoggingEnabled_Global || TCPDeviceStream.SendSleepMS != 25)
+                    return "troubleshooting preferences not applied";
                 // Each throws when its service is not registered.
                 var container = application.Container;
                 container.Resolve<IMPCSelector>();

@@ -160,6 +160,23 @@ namespace FiberChek.Tests
             Assert.Equal("Pole", new UserInfoSetup(scope, new NullLoggerFactory(), new InfoFileStore(folder), new FCMobileSettings().Reporting).CustomUserField1.Name);
         }
 
+        // Settings > Test Info: Auto Increment unticked stays off when the Archiving page, committed after it, writes its copy.
+        [Fact]
+        public void TestInfoAutoIncrementOffSurvivesReportOptionsCommit()
+        {
+            var store = new InfoFileStore(NewDataFolder());
+            var reporting = new FCMobileSettings().Reporting;
+            var scope = new DictionaryEventScope(new NullLoggerFactory());
+            var reportOptions = new ReportOptionsSetup(scope, new NullLoggerFactory(), store, reporting);
+            var testInfo = new JobInfoSetup(scope, new NullLoggerFactory(), store, null, reporting);
+            Assert.True(testInfo.AutoIncrement);
+
+            testInfo.AutoIncrement = false;
+            testInfo.CommitChanges();
+            reportOptions.CommitChanges();
+            Assert.False(reporting.AutoIncrementFiberID);
+        }
+
         // Settings > Archiving: the page edits a copy of the Reporting node; commit writes it, the naming fields and the separator.
         [Fact]
         public void ReportOptionsSetupCommitWritesReportingAndNaming()

@@ -38,7 +38,7 @@ namespace Android.App
 
         public IWindowManager WindowManager { get { return GetSystemService(WindowService).JavaCast<IWindowManager>(); } }
 
-        public ScreenOrientation RequestedOrientation { get; set; }
+        public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
 
         public bool IsFinishing { get; private set; }
 

@@ -33,7 +33,10 @@ namespace Android.App
             _message = message;
             var text = FindViewById<TextView>(Android.Resource.Id.Message);
             if (text != null)
+            {
                 text.Text = message;
+                text.Visibility = ViewStates.Visible;
+            }
         }
 
         public void SetIcon(int resId)
@@ -66,8 +69,8 @@ namespace Android.App
             var root = new LinearLayout(Context);
             if (Title != null)
                 root.AddView(new TextView(Context) { Id = Android.Resource.Id.Title, Text = Title });
-            if (_message != null)
-                root.AddView(new TextView(Context) { Id = Android.Resource.Id.Message, Text = _message });
+            // The message view is there (hidden while there is no message) for a message set after the dialog is shown.
+            root.AddView(new TextView(Context) { Id = Android.Resource.Id.Message, Text = _message, Visibility = _message != null ? ViewStates.Visible : ViewStates.Gone });
             if (_view != null)
                 root.AddView(_view);
             if (_items != null)

@@ -9,7 +9,7 @@ using Android.Content;
 
 namespace Android.App
 {
-    /// <summary>Preferences kept in memory and written to their XML file (Android's format) on Commit.</summary>
+    /// <summary>Preferences kept in memory and written to their XML file (Android's format) on Commit; a null string removes its key.</summary>
     internal sealed class SharedPreferencesImpl : Java.Lang.Object, ISharedPreferences, ISharedPreferencesEditor
     {
         private static readonly Dictionary<string, SharedPreferencesImpl> _open = new Dictionary<string, SharedPreferencesImpl>();
@@ -70,7 +70,12 @@ namespace Android.App
         private ISharedPreferencesEditor Put(string key, object value)
         {
             lock (_values)
-                _values[key] = value;
+            {
+                if (value == null)
+                    _values.Remove(key);
+                else
+                    _values[key] = value;
+            }
             return this;
         }
 

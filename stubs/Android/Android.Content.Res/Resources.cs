@@ -16,7 +16,8 @@ namespace Android.Content.Res
     /// <summary>
     /// The app's resources: the host registers the app's generated Resource class and its resources folder
     /// (layout/, menu/, values/ ...; AndroidManifest.xml beside it). Ids are found by reflecting over the Resource
-    /// class (and the framework's Android.Resource); values are read from values/*.xml.
+    /// class (and the framework's Android.Resource); values are read from values/*.xml, then, on a display at least
+    /// 600 dp wide at its smallest (a tablet), from values-sw600dp/*.xml, whose values win.
     /// </summary>
     public class Resources : Java.Lang.Object
     {
@@ -37,7 +38,9 @@ namespace Android.Content.Res
         {
             AddIds(resourceClass, "");
             _folder = resourcesFolder;
-            foreach (var file in Directory.GetFiles(Path.Combine(resourcesFolder, "values"), "*.xml"))
+            var folders = Android.Views.Display.SmallestWidthDp >= 600 ? new[] { "values", "values-sw600dp" } : new[] { "values" };
+            foreach (var file in folders.Where(f => Directory.Exists(Path.Combine(resourcesFolder, f)))
+                .SelectMany(f => Directory.GetFiles(Path.Combine(resourcesFolder, f), "*.xml")))
                 foreach (var e in XDocument.Load(file).Root.Elements())
                     _values[e.Name.LocalName + "/" + (string)e.Attribute("name")] = e.Value.Trim();
             _manifest = XDocument.Load(Path.Combine(resourcesFolder, "..", "AndroidManifest.xml")).Root;

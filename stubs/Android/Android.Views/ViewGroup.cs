@@ -54,8 +54,13 @@ namespace Android.Views
 
         public virtual void RemoveView(View view)
         {
-            if (_children.Remove(view))
-                view.Parent = null;
+            if (!_children.Remove(view))
+                return;
+            // A focused view removed from its window loses the focus.
+            var focused = view.FindFocus();
+            if (focused != null)
+                focused.ClearFocus();
+            view.Parent = null;
         }
 
         public virtual void RemoveViewAt(int index)

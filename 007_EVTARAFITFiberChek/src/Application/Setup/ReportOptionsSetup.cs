@@ -253,6 +253,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
         public override void CommitChanges()
         {
             _currentSettings.LinkOPMWithReport = _settings.LinkOPMWithReport;
+            _currentSettings.AutoIncrementFiberID = _settings.AutoIncrementFiberID;
             ((ITreeSettingsNode)_settings).CopyFrom((ITreeSettingsNode)_currentSettings);
 
             ApplyFieldActiveAndSort();
