@@ -85,6 +85,8 @@ namespace EVTARA.FIT.FiberChek.Mobile
             var app = UIApp.Current;
             FCProEnvironment.InstallDirectory = app.FilesDir.AbsolutePath;
             FCProEnvironment.AppDataDirectory = app.FilesDir.AbsolutePath;
+            FCProEnvironment.AppVersion = new Version(app.PackageInfo.VersionName);
+            FCProEnvironment.Load();
 
             var logsDir = Path.Combine(FCProEnvironment.AppDataDirectory, "Logs");
             Directory.CreateDirectory(logsDir);

@@ -5,6 +5,9 @@ using System.Linq;
 using System.Threading;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Mobile;
+using EVTARA.FIT.FiberChek.Mobile.ArchiveView;
+using Android.App;
+using Android.Widget;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using Unity;
 using Xunit;
@@ -14,10 +17,24 @@ namespace FiberChek.Tests
     public class AppStartTests
     {
         // The start as the host does it: splash, EULA, its accept button, then the main screen with the services registered.
-        // It runs in an application domain of its own, as in its own process: other tests set the app's folders, and the app
-        // keeps its environment (FCProEnvironment) in the process's variables, which are put back afterwards.
         [Fact]
         public void StartReachesDevicesActivityThroughTheEula()
+        {
+            Assert.Equal("DevicesActivity", Session.Value[0]);
+        }
+
+        // The archive as the drawer opens it on three files: two rows ticked, Delete asked and answered Yes, leave one row
+        // and one file.
+        [Fact]
+        public void ArchiveDeletesTheSelectedFiles()
+        {
+            Assert.Equal("1 row, 1 file", Session.Value[1]);
+        }
+
+        // One run of the app for the tests above (Mono fails to start it again in a second domain of the same process). It
+        // runs in an application domain of its own, as in its own process: other tests set the app's folders, and the app
+        // keeps its environment (FCProEnvironment) in the process's variables, which are put back afterwards.
+        static readonly Lazy<string[]> Session = new Lazy<string[]>(() =>
         {
             var folder = Path.GetDirectoryName(new Uri(typeof(AppStartTests).Assembly.CodeBase).LocalPath);
             var domain = AppDomain.CreateDomain("FiberChekMobile", null, new AppDomainSetup { ApplicationBase = folder });
@@ -26,7 +43,7 @@ namespace FiberChek.Tests
             try
             {
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "fcm-start-" + Guid.NewGuid().ToString("N")));
-                Assert.Equal("DevicesActivity", start.Run());
+                return start.Run();
             }
             finally
             {
@@ -34,32 +51,48 @@ namespace FiberChek.Tests
                 foreach (string name in Environment.GetEnvironmentVariables().Keys)
                     Environment.SetEnvironmentVariable(name, (string)variables[name]);
             }
-        }
+        });
 
         class Start : MarshalByRefObject
         {
-            // Starts the app on this thread and says what it reached and which services its container resolves.
-            public string Run()
+            // Starts the app on this thread on three files in the downloads' archive folder (which the app takes as its
+            // archive folder), opens the archive and deletes two; says what it reached and which services its container
+            // resolves, then what is left in the archive's list and on the disk.
+            public string[] Run()
             {
+                var dir = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, "EVTARA", "FiberChekMOBILE", "Archives");
+                Directory.CreateDirectory(dir);
+                foreach (var name in new[] { "fiber1.html", "fiber1.png", "fiber2.html" })
+                    File.WriteAllText(Path.Combine(dir, name), name);
                 var app = typeof(UIApp).Assembly;
                 var host = new AndroidHost.Host(app, Path.Combine(Path.GetDirectoryName(new Uri(app.CodeBase).LocalPath), "Resources"));
                 bool reached = false;
+                ListView list = null;
+                Func<bool> next = () => true;
                 var touches = new Touches(
                     (Func<bool>)(() => host.Activities.LastOrDefault() is EulaActivity), "tap acceptBtn",
-                    (Func<bool>)(() => reached = host.Activities.LastOrDefault() is DevicesActivity), "quit");
+                    (Func<bool>)(() => reached = host.Activities.LastOrDefault() is DevicesActivity), "tap toolbar",
+                    next, "item menuItemsList 0",
+                    (Func<bool>)(() => host.Activities.LastOrDefault() is ArchiveActivity
+                        && (list = host.Activities.Last().FindViewById<ListView>(Resource.Id.ListView)).Count == 3), "item ListView 0",
+                    next, "item ListView 1",
+                    next, "menu ArchiveMenu_DeleteSelected",
+                    (Func<bool>)(() => ActivityThread.ShowingDialogs.Count > 0), "tap android:Button1",
+                    (Func<bool>)(() => list.Count < 3), "quit");
                 host.Start();
                 host.Run(touches);
 
+                var archive = list == null ? "no archive" : list.Count + " row, " + Directory.GetFiles(dir).Length + " file";
                 var application = EVTARA.FIT.FiberChek.Mobile.Application.Current;
                 if (!reached || !application.IsStartupFinished)
-                    return "not started";
+                    return new[] { "not started", archive };
                 // Each throws when its service is not registered.
                 var container = application.Container;
                 container.Resolve<IMPCSelector>();
                 container.Resolve<IDeviceManager2>();
                 container.Resolve<ITabManager>();
                 container.Resolve<IFCMobileUISettings>();
-                return "DevicesActivity";
+                return new[] { "DevicesActivity", archive };
             }
         }
 

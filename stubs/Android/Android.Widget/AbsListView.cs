@@ -17,6 +17,9 @@ namespace Android.Widget
 
         protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+            var xml = attrs as XmlAttributeSet;
+            if (xml != null && xml["choiceMode"] != null)
+                ChoiceMode = (ChoiceMode)Enum.Parse(typeof(ChoiceMode), xml["choiceMode"].Replace("Choice", ""), true);
         }
 
         public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
