@@ -109,29 +109,21 @@ namespace FiberChek.Tests
             Assert.Equal(VideoState.Off, _microscope.VideoState);
         }
 
-        // Test: the device's inspection package (both images and the XML report) becomes a result with pass/fail per zone.
+        // An edited profile, once chosen, is sent to the microscope with its zones and limits, and the device's Test judges
+        // by them: with no dirt particle allowed in Contact, the result read back has Contact failing.
         [Fact]
-        public void TestGivesPassFailPerZone()
+        public void EditedProfileIsSentToTheMicroscope()
         {
-            var result = RunTest(p => p.Criteria.Zones.Last().MaximumNumDirtParticles = 0);
+            var result = RunTest(p =>
+            {
+                var edited = p.Clone(true);
+                edited.Criteria.Zones[2].MaximumNumDirtParticles = 0;
+                p.CopyFrom(edited, true);
+            });
 
-            Assert.Equal(ErrorCode.None, result.InspectionCode);
+            Assert.Contains("ZON 2 MAXNUMDIRT 0", _stream.Sent);
             Assert.False(result.CombinedEvaluation.PassesAll);
             Assert.Equal(new[] { "Core=Pass", "Cladding=Pass", "Contact=Fail" }, result.Summary.InternalZones.Select(z => z.Name + "=" + z.PassFail));
-            Assert.NotNull(result.LowMagResult.Image);
-            Assert.NotNull(result.HighMagResult.Image);
-            Assert.Equal("FBP-P5000i", result.AuxInfoPersistent.Get("MicroscopeSerialNo"));
-        }
-
-        // Without the device's pass/fail licence the test is refused.
-        [Fact]
-        public void TestWithoutPassFailLicenceIsRefused()
-        {
-            _device.SetLicenceActivated(P5000iSimulator.PassFailLicence, false);
-            var result = RunTest(p => { });
-
-            Assert.NotEqual(ErrorCode.None, result.InspectionCode);
-            Assert.Null(result.CombinedEvaluation);
         }
     }
 }

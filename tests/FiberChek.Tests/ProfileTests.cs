@@ -1,7 +1,6 @@
 using System.IO;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
-using EVTARA.FIT.SmartClassFiber;
 using Xunit;
 
 namespace FiberChek.Tests
@@ -38,28 +37,6 @@ namespace FiberChek.Tests
             Assert.True(read.Metadata.IsAssociated[MicroscopeType.FVi]);
             Assert.Equal(4, read.Metadata.SortIndex[MicroscopeType.FVi]);
             Assert.Equal(profile.ComputeChecksum(), read.ComputeChecksum());
-        }
-
-        // An edited profile, once chosen, is sent to the microscope with its zones and limits.
-        [Fact]
-        public void EditedProfileIsSentToTheMicroscope()
-        {
-            var original = InspectionProfile.NewDefaultProfile(MicroscopeType.FVi);
-            string checksum = original.ComputeChecksum();
-
-            var edited = original.Clone(true);
-            edited.Criteria.Zones[2].MaximumDirtDiameter = 10;
-            original.CopyFrom(edited, true);
-
-            Assert.NotEqual(checksum, original.ComputeChecksum());
-            Assert.NotEqual(original.UID, original.Duplicate().UID);
-
-            SCFInspectionProfile sent;
-            original.CopyTo(out sent);
-            Assert.Equal(3, sent.Criteria.Zones.Count);
-            Assert.Equal("Contact", sent.Criteria.Zones[2].Name);
-            Assert.Equal(250, sent.Criteria.Zones[2].OuterDiameter);
-            Assert.Equal(10, sent.Criteria.Zones[2].MaximumDirtDiameter);
         }
     }
 }

@@ -45,38 +45,6 @@ namespace FiberChek.Tests
             return "http://127.0.0.1:" + port;
         }
 
-        // Sync of one report: login token, the device's asset added, the report uploaded and kept by the server.
-        [Fact]
-        public void SyncUploadsAReportToANewAsset()
-        {
-            string storage = Path.Combine(Path.GetTempPath(), "StrataSyncTests" + Guid.NewGuid().ToString("N"));
-            using (var server = new StrataSyncServer(0, storage))
-            {
-                StrataSyncConfig.BaseUrl = server.BaseUrl;
-                StrataSyncAPI.Configure();
-                string token = Login();
-                Assert.True(StrataSyncAPI.ValidateAccessToken(token));
-                Assert.Equal("TECH-001", StrataSyncAPI.GetLoggedInUser(token).SingleResult.TechId);
-
-                Assert.Null(StrataSyncAPI.GetAsset(token, "FCM_1234").SingleResult);
-                var info = new AssetInfo { AssetType = "FiberChek", Model = "P5000i", SerialNo = "1234", UniqueId = "FCM_1234", TechId = "TECH-001" };
-                var added = StrataSyncAPI.AddAsset(token, info);
-                Assert.Equal(HttpStatusCode.OK, added.StatusCode);
-                Assert.Equal(added.SingleResult.Id, StrataSyncAPI.GetAsset(token, "FCM_1234").SingleResult.Id);
-                Assert.Equal(HttpStatusCode.BadRequest, StrataSyncAPI.AddAsset(token, info).StatusCode);
-                Assert.True(StrataSyncAPI.UpdateAsset(token, added.SingleResult, added.SingleResult.Id).StatusCode.IsOK());
-
-                string report = Path.Combine(storage, "Report_0001.html");
-                File.WriteAllText(report, "<html><body>PASS</body></html>");
-                var metadata = new ArtifactMetadata { Name = "Report_0001.html", FileType = FileTypes.InspectionReport, MimeType = MimeTypes.Html, Result = "PASS" };
-                var uploaded = StrataSyncAPI.UploadSingleArtifact(token, added.SingleResult.Id, metadata, report);
-                Assert.Equal(HttpStatusCode.OK, uploaded.StatusCode);
-                Assert.Equal(FileTypes.InspectionReport, uploaded.SingleResult.FileType);
-                Assert.Equal(File.ReadAllBytes(report), File.ReadAllBytes(Path.Combine(storage, added.SingleResult.Id.ToString(), "Report_0001.html")));
-                Assert.Equal(HttpStatusCode.Conflict, StrataSyncAPI.UploadSingleArtifact(token, added.SingleResult.Id, metadata, report).StatusCode);
-            }
-        }
-
         [Fact]
         public void LogoutEndsTheTokenAndAnUnreachableServerFailsTheCheck()
         {

@@ -60,6 +60,25 @@ namespace FiberChek.Tests
             }
         }
 
+        // Without the device's pass/fail licence the quick test's Test can't run, though the view is live with its tip and
+        // profile; the licensing page's activation code is refused by the device, and its licence stays off.
+        [Fact]
+        public void TestNeedsThePassFailLicenceAndAnActivationCodeIsRefused()
+        {
+            using (var rig = new Rig(false))
+            {
+                var workflow = new QuickTestWorkflow(rig.Container, rig.Selector, new InfoFileStore(rig.Dir), new Notes(), null);
+                new InspectionWorkflowManager(workflow);
+                workflow.IsActive = true;
+                Assert.True(Rig.WaitFor(() => workflow.IsLive && rig.Selector.SelectedCalibration != null && rig.Selector.SelectedProfile != null));
+                Assert.False(workflow.TestFiber.CanExecute);
+
+                var licensing = new LicensingSetup((SCFMicroscope)rig.Selector.SelectedMicroscope, rig.Container.Resolve<IEventScope>(), new NullLoggerFactory());
+                Assert.False(licensing.UnlockFCMobile("1234-5678-9ABC"));
+                Assert.False(licensing.IsFCMobileEnabled);
+            }
+        }
+
         // The selector hands the chosen profile and tip (calibration) to the selected microscope and remembers the tip.
         [Fact]
         public void SelectorAppliesProfileAndCalibrationToTheMicroscope()
@@ -90,13 +109,16 @@ namespace FiberChek.Tests
             public readonly MPCSelector Selector;
             private readonly P5000iSimulator _p5000i = new P5000iSimulator(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fiber_endface.png"));
             private readonly UsbPlug _plug;
+            // Disposed with the rig, so that its microscope chain doesn't take the next rig's device too.
+            private readonly UsbStreamDiscovery _usb;
 
-            public Rig()
+            // Licensed: the microscope's three licences activated; else only its video one.
+            public Rig(bool licensed = true)
             {
                 if (FCProEnvironment.InstallDirectory == null)
                     FCProEnvironment.InstallDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 foreach (var licence in new[] { P5000iSimulator.FCMobileLicence, P5000iSimulator.PassFailLicence, P5000iSimulator.USBVideoLicence })
-                    _p5000i.SetLicenceActivated(licence, true);
+                    _p5000i.SetLicenceActivated(licence, licensed || licence == P5000iSimulator.USBVideoLicence);
                 Settings.Reporting.Folder = Dir;
                 Settings.Reporting.Format = ReportFormat.HTML;
                 Settings.Reporting.Method = ReportingMethod.Manual;
@@ -118,13 +140,13 @@ namespace FiberChek.Tests
                 new Android.App.Application();
                 _plug = new UsbPlug(UsbDeviceDiscovery.UsbManager, _p5000i, "/dev/bus/usb/" + Guid.NewGuid().ToString("N"), 1003, 24857, true, 16384);
                 UsbDeviceDiscovery.Start();
-                var discovery = new MicroscopeDeviceDiscovery(new DolphinDevInterfaceDiscovery(new SCFBinaryMsgStreamDiscovery(
-                    new UsbStreamDiscovery(HardwareIDs.Dolphin, d =>
-                    {
-                        var stream = new UsbCDCStream(d, UsbDeviceDiscovery.UsbManager);
-                        stream.Properties["StreamFormat"] = StreamFormats.SCF;
-                        return stream;
-                    }))));
+                _usb = new UsbStreamDiscovery(HardwareIDs.Dolphin, d =>
+                {
+                    var stream = new UsbCDCStream(d, UsbDeviceDiscovery.UsbManager);
+                    stream.Properties["StreamFormat"] = StreamFormats.SCF;
+                    return stream;
+                });
+                var discovery = new MicroscopeDeviceDiscovery(new DolphinDevInterfaceDiscovery(new SCFBinaryMsgStreamDiscovery(_usb)));
                 Selector = new MPCSelector(discovery, new ProfileStoreMap(Container), Container, new Notes(), null, scope, loggers,
                     Settings.Selections, Settings.Microscope, new MicroscopeOwnerMap());
                 Container.RegisterInstance<ILiveMicroscopeControls>(Selector);
@@ -143,6 +165,7 @@ namespace FiberChek.Tests
             public void Dispose()
             {
                 FCProCore.DB.DeleteProfile(Profile);
+                _usb.Dispose();
                 _plug.Dispose();
                 _p5000i.Dispose();
                 if (Directory.Exists(Dir))
