@@ -1,9 +1,0 @@
-using EVTARA.FIT.DotNetCommons.Collections;
-using Xunit;
-
-namespace FiberChek.Tests
-{
-    public class DotNetCommonsTests
-    {
-    }
-}
