@@ -1,32 +1,17 @@
 // Stand-in for the P5000i fiber inspection microscope: answers the SCF protocol the way 012_EVTARAFITSmartClassFiber speaks it.
 namespace EVTARA.FIT.Stubs.Devices
 {
-    using System;
-    using System.Collections.Generic;
     using System.Globalization;
     using System.IO;
-    using System.Linq;
-    using System.Text;
-    using System.Text.RegularExpressions;
-    using System.Threading;
 
     /// <summary>
-    /// A simulated P5000i. In: text commands "\rCMD args\r" (and raw upload bytes after an accepted "UPL").
-    /// Out: frames "\\--" + 3-digit sequence + type + 32-bit little-endian length + payload + "--//" + sequence + type;
-    /// text answers "CMD = value" ('N'), "??CMD??" for commands it does not know, live 'V' frames, still 'S' frames and
-    /// the inspection report 'I'. Its licences (FCMOBILE, PASSFAIL, USBVIDEO) are not activated and no activation code
-    /// is taken; only SetLicenceActivated (for tests) changes that.
+    /// A simulated P5000i (SCFDeviceSimulator: the SCF protocol, settings, unlock, uploads, licences, live 'V' frames,
+    /// still 'S' frames and the inspection report 'I'), with the P5000i's settings and tip calibrations and its firmware
+    /// flash. Its licences (FCMOBILE, PASSFAIL, USBVIDEO) are not activated and no activation code is taken; only
+    /// SetLicenceActivated (for tests) changes that.
     /// </summary>
-    public class P5000iSimulator : DeviceSimulator
+    public class P5000iSimulator : SCFDeviceSimulator
     {
-        public const string FCMobileLicence = "FCMOBILE";
-        public const string PassFailLicence = "PASSFAIL";
-        public const string USBVideoLicence = "USBVIDEO";
-
-        private const int FramesPerSecond = 4;
-        private const int UploadAccepted = 3;
-        private static readonly Regex Tokens = new Regex("\"[^\"]*\"|[^ ]+");
-
         private static readonly string[] Defaults =
         {
             "MOD=P5000i", "VER=1.6.1200.2300", "LABEL=FBP-P5000i", "HW_ASM=1", "HW_VER=1", "VID=OFF", "MAG=LOW",
@@ -47,32 +32,18 @@ namespace EVTARA.FIT.Stubs.Devices
             "HIGHMAGEXPSTILL=5.0", "FIBERKINDS=3", "MINFOCUS=0", "NOMINALFOCUS=0", "AUTOSIZECAL=OFF", "TIPAFOFFSET=0"
         };
 
-        private readonly Dictionary<string, string> _settings = new Dictionary<string, string>();
-        private readonly HashSet<string> _activatedLicences = new HashSet<string>();
-        private readonly MemoryStream _line = new MemoryStream();
-        private readonly Random _random = new Random();
-        private readonly EndfaceImage _image;
-        private Timer _videoTimer;
-        private int _sequence;
-        private int _frameID;
-        private int _challenge;
-        private bool _unlocked;
-        private int _uploadSize;
-        private int _uploadRemaining;
-        private int _uploadChecksum;
-
         /// <param name="imagePath">The end face the camera sees (PNG); null takes fiber_endface.png beside this assembly.</param>
         /// <param name="serialNumber">The serial number (hexadecimal digits: the unlock key is made from it).</param>
         /// <param name="micronsPerPixel">The scale of the image at low magnification.</param>
         public P5000iSimulator(string imagePath = null, string serialNumber = "512345", double micronsPerPixel = 1.25)
         {
             imagePath = imagePath ?? Path.Combine(Path.GetDirectoryName(typeof(P5000iSimulator).Assembly.Location), "fiber_endface.png");
-            _image = new EndfaceImage(imagePath, micronsPerPixel);
+            Image = new EndfaceImage(imagePath, micronsPerPixel);
 
             foreach (string entry in Defaults) Set(entry);
-            _settings["SNO"] = serialNumber;
-            _settings["UMPERPIXEL"] = Format(micronsPerPixel);
-            _settings["CENTER"] = Format(_image.CenterX) + "," + Format(_image.CenterY);
+            Settings["SNO"] = serialNumber;
+            Settings["UMPERPIXEL"] = Format(micronsPerPixel);
+            Settings["CENTER"] = Format(Image.CenterX) + "," + Format(Image.CenterY);
             string[] tips = { "\"FBPT-U25M\"", "\"FBPT-U12M\"" };
             for (int slot = 0; slot < tips.Length; slot++)
             {
@@ -82,366 +53,11 @@ namespace EVTARA.FIT.Stubs.Devices
             }
         }
 
-        /// <summary>
-        /// For tests only: activates (or deactivates) one of the device's licences, named by FCMobileLicence,
-        /// PassFailLicence or USBVideoLicence.
-        /// </summary>
-        public void SetLicenceActivated(string licence, bool activated)
+        protected override bool Execute(string cmd, string arg, string[] args, string line)
         {
-            lock (SyncRoot)
-            {
-                if (activated) _activatedLicences.Add(licence.ToUpperInvariant());
-                else _activatedLicences.Remove(licence.ToUpperInvariant());
-            }
-        }
-
-        public string SerialNumber
-        {
-            get { return _settings["SNO"]; }
-        }
-
-        public override void Disconnected()
-        {
-            lock (SyncRoot)
-            {
-                StopVideo();
-                _settings["VID"] = "OFF";
-                _line.SetLength(0);
-                _uploadRemaining = 0;
-            }
-            base.Disconnected();
-        }
-
-        public override void Dispose()
-        {
-            StopVideo();
-            base.Dispose();
-        }
-
-        protected override void OnInput(byte[] data)
-        {
-            for (int i = 0; i < data.Length; i++)
-            {
-                if (_uploadRemaining > 0)
-                {
-                    _uploadChecksum += data[i];
-                    if (--_uploadRemaining == 0)
-                        Reply(string.Format(CultureInfo.InvariantCulture, "UPL = {0} : {1} 0x{2:X}", UploadAccepted, _uploadSize, _uploadChecksum));
-                }
-                else if (data[i] != '\r')
-                {
-                    _line.WriteByte(data[i]);
-                }
-                else if (_line.Length > 0)
-                {
-                    string line = Encoding.UTF8.GetString(_line.ToArray()).Trim();
-                    _line.SetLength(0);
-                    if (line.Length > 0) Execute(line);
-                }
-            }
-        }
-
-        private void Execute(string line)
-        {
-            string[] args = Tokens.Matches(line).Cast<Match>().Select(m => m.Value).ToArray();
-            string cmd = args[0].ToUpperInvariant();
-            string arg = args.Length > 1 ? args[1].ToUpperInvariant() : null;
-            switch (cmd)
-            {
-                case "NOP":
-                    return;
-                case "ECH":
-                    Reply("ECH = " + line.Substring(3).Trim());
-                    return;
-                case "TIM":
-                    Reply("TIM = " + Now());
-                    return;
-                case "ULK":
-                    Reply("ULK = " + (_unlocked ? "UNLOCKED" : "LOCKED"));
-                    if (!_unlocked) SendChallenge();
-                    return;
-                case "CHG":
-                    SendChallenge();
-                    return;
-                case "RSP":
-                    uint response;
-                    _unlocked |= _challenge != 0 && uint.TryParse(arg, out response) && response == ExpectedResponse();
-                    _challenge = 0;
-                    Reply("RSP = " + (_unlocked ? 1 : 0));
-                    return;
-                case FCMobileLicence:
-                case PassFailLicence:
-                case USBVideoLicence:
-                    Reply(cmd + " = " + (_activatedLicences.Contains(cmd) ? "ENABLED" : "DISABLED"));
-                    return;
-                case "VID":
-                    if (arg != null) SetVideo(arg == "ON" && _activatedLicences.Contains(USBVideoLicence));
-                    Reply("VID = " + _settings["VID"]);
-                    return;
-                case "CAP":
-                    Capture();
-                    return;
-                case "TST":
-                    Test();
-                    return;
-                case "UPL":
-                    _uploadSize = _uploadRemaining = args.Length > 1 ? int.Parse(args[1], CultureInfo.InvariantCulture) : 0;
-                    _uploadChecksum = 0;
-                    Reply("UPL = " + UploadAccepted);
-                    return;
-                case "FBI":
-                    Reply("FBI = 1");
-                    return;
-                case "RTC":
-                    if (arg == "EPOCH")
-                    {
-                        Reply("RTC EPOCH = " + Now());
-                        return;
-                    }
-                    break;
-                case "CAL":
-                    if (args.Length == 1)
-                    {
-                        foreach (var setting in _settings.Where(s => s.Key.StartsWith("CAL ")).ToList()) Reply(setting.Key + " = " + setting.Value);
-                        return;
-                    }
-                    break;
-            }
-
-            // Settings: "KEY" asks, "KEY value" sets; either way the device answers "KEY = value".
-            int keyLength = (cmd == "ZON" || cmd == "CAL") ? 3 : (cmd == "USBENUM" || cmd == "RTC") ? 2 : 1;
-            string key = string.Join(" ", args.Take(keyLength)).ToUpperInvariant();
-            if (args.Length < keyLength || (keyLength == 1 && !_settings.ContainsKey(key)))
-            {
-                Reply("??" + line + "??");
-                return;
-            }
-            if (args.Length > keyLength) _settings[key] = string.Join(" ", args.Skip(keyLength));
-            string value;
-            Reply(_settings.TryGetValue(key, out value) ? key + " = " + value : "??" + line + "??");
-        }
-
-        private void SendChallenge()
-        {
-            _challenge = _random.Next(1, int.MaxValue);
-            Reply(string.Format(CultureInfo.InvariantCulture, "CHG = 0x{0:X8}", _challenge));
-        }
-
-        /// <summary>
-        /// The answer the device takes to its challenge: the challenge XOR a key made from the serial number,
-        /// the key's halves rotated by the challenge's lowest and highest bytes.
-        /// </summary>
-        private uint ExpectedResponse()
-        {
-            int serial;
-            int.TryParse(SerialNumber, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out serial);
-            int key = 0x5553444A ^ serial;
-            int low = key & 0xFFFF, high = (key >> 16) & 0xFFFF;
-            int right = (_challenge & 0xFF) % 16, left = ((_challenge >> 24) & 0xFF) % 16;
-            int lowRotated = ((low >> right) | (low << (16 - right))) & 0xFFFF;
-            int highRotated = ((high << left) | (high >> (16 - left))) & 0xFFFF;
-            return (uint)(_challenge ^ ((highRotated << 16) | lowRotated));
-        }
-
-        private void SetVideo(bool on)
-        {
-            _settings["VID"] = on ? "ON" : "OFF";
-            if (on && _videoTimer == null)
-                _videoTimer = new Timer(o => { lock (SyncRoot) if (_videoTimer != null) SendImage((byte)'V', IsHighMag()); }, null, 0, 1000 / FramesPerSecond);
-            else if (!on)
-                StopVideo();
-        }
-
-        private void StopVideo()
-        {
-            if (_videoTimer != null) _videoTimer.Dispose();
-            _videoTimer = null;
-        }
-
-        private bool IsHighMag()
-        {
-            return _settings["MAG"].ToUpperInvariant() == "HIGH";
-        }
-
-        private void Capture()
-        {
-            Reply("CAP = STARTED");
-            bool licensed = _activatedLicences.Contains(USBVideoLicence);
-            if (licensed) SendImage((byte)'S', IsHighMag());
-            Reply("CAP = " + (licensed ? 1 : 0));
-        }
-
-        /// <summary>
-        /// TST: both still images, then the inspection report computed from the image and the profile's zones, then the
-        /// test's error code (0, or -3/-4 when the pass/fail or USB video licence is not activated).
-        /// </summary>
-        private void Test()
-        {
-            Reply("TST = STARTED");
-            int error = !_activatedLicences.Contains(PassFailLicence) ? -3 : !_activatedLicences.Contains(USBVideoLicence) ? -4 : 0;
-            if (error == 0)
-            {
-                SendImage((byte)'S', false);
-                SendImage((byte)'S', true);
-                SendFrame((byte)'I', Encoding.UTF8.GetBytes(InspectionReport()));
-            }
-            Reply("TST = " + error);
-        }
-
-        /// <summary>
-        /// A 'V' or 'S' frame: sequence id, bytes per pixel, width, height, focus quality and high-water mark,
-        /// nm per pixel, fiber centre (tenths of a pixel), the pixels, and for a still two bytes of raw focus.
-        /// </summary>
-        private void SendImage(byte type, bool highMag)
-        {
-            int w = _image.Width, h = _image.Height, zoom = highMag ? 2 : 1;
-            byte[] pixels = _image.View(highMag);
-            byte[] payload = new byte[14 + pixels.Length + (type == 'S' ? 2 : 0)];
-            int focus = 200 + _random.Next(-8, 9);
-            double centerX = highMag ? w / 2.0 : _image.CenterX, centerY = highMag ? h / 2.0 : _image.CenterY;
-            payload[0] = (byte)_frameID++;
-            payload[1] = 1;
-            PutUInt16(payload, 2, w);
-            PutUInt16(payload, 4, h);
-            payload[6] = (byte)focus;
-            payload[7] = 220;
-            PutUInt16(payload, 8, (int)Math.Round(_image.MicronsPerPixel * 1000 / zoom));
-            PutUInt16(payload, 10, (int)Math.Round(10 * centerX));
-            PutUInt16(payload, 12, (int)Math.Round(10 * centerY));
-            Array.Copy(pixels, 0, payload, 14, pixels.Length);
-            if (type == 'S') PutUInt16(payload, 14 + pixels.Length, focus * 4);
-            SendFrame(type, payload);
-        }
-
-        private string InspectionReport()
-        {
-            var zones = new List<Dictionary<string, string>>();
-            for (int i = 0; i < 6; i++)
-            {
-                string prefix = "ZON " + i + " ";
-                if (Get(prefix + "ACTIVE", "OFF").ToUpperInvariant() != "ON") continue;
-                zones.Add(_settings.Where(s => s.Key.StartsWith(prefix)).ToDictionary(s => s.Key.Substring(prefix.Length), s => s.Value.Trim('"')));
-            }
-            double outer = zones.Select(z => Limit(z, "OD", 0)).DefaultIfEmpty(0).Max();
-            var particles = _image.FindParticles(outer / 2);
-
-            var result = new StringBuilder();
-            var definitions = new StringBuilder();
-            bool passesAll = true;
-            foreach (var zone in zones)
-            {
-                double inner = Limit(zone, "ID", 0) / 2, outerRadius = Limit(zone, "OD", 0) / 2;
-                var counted = particles.Where(p => p.RadiusUM >= inner && p.RadiusUM < outerRadius && p.DiameterUM >= Limit(zone, "MINDIRTDIAM", 0)).ToList();
-                double maxDiam = counted.Select(p => p.DiameterUM).DefaultIfEmpty(0).Max();
-                double maxArea = counted.Select(p => p.AreaUM2).DefaultIfEmpty(0).Max();
-                double sumDiam = counted.Sum(p => p.DiameterUM), sumArea = counted.Sum(p => p.AreaUM2);
-                int mask = (maxDiam > Limit(zone, "MAXDIRTDIAM") ? 0x01 : 0) | (maxArea > Limit(zone, "MAXDIRTAREA") ? 0x02 : 0)
-                    | (sumDiam > Limit(zone, "MAXSUMDIRTDIAM") ? 0x04 : 0) | (sumArea > Limit(zone, "MAXSUMDIRTAREA") ? 0x08 : 0)
-                    | (counted.Count > Limit(zone, "MAXNUMDIRT") ? 0x10 : 0) | (maxDiam > Limit(zone, "MAXDEFECTDIAM") ? 0x1000 : 0)
-                    | (sumArea > Limit(zone, "MAXSUMDEFECTAREA") ? 0x2000 : 0) | (counted.Count > Limit(zone, "MAXNUMDEFECT") ? 0x4000 : 0);
-                passesAll &= mask == 0;
-                string name = Escape(zone.ContainsKey("NAME") ? zone["NAME"] : "Zone");
-                result.AppendFormat(CultureInfo.InvariantCulture,
-                    "<InspectionZone ZoneName=\"{0}\" ZoneColor=\"{1}\" ResultMask=\"0x{2:X}\"><Passes>{3}</Passes><PassesDirt>{4}</PassesDirt>"
-                    + "<PassesChips>True</PassesChips><PassesDefects>{5}</PassesDefects><PassesScratches>True</PassesScratches>"
-                    + "<InnerDiameterUM>{6:F2}</InnerDiameterUM><OuterDiameterUM>{7:F2}</OuterDiameterUM><DirtParticleCount>{8}</DirtParticleCount>"
-                    + "<DirtParticleAreaUM2>{9:F2}</DirtParticleAreaUM2><ChipParticleCount>0</ChipParticleCount><ScratchCount>0</ScratchCount>"
-                    + "<DefectParticleCount>{8}</DefectParticleCount><DefectParticleAreaUM2>{9:F2}</DefectParticleAreaUM2></InspectionZone>",
-                    name, Get(zone, "COLOR", "0x00FF00"), mask, mask == 0, (mask & 0x1F) == 0, (mask & 0x7000) == 0, inner * 2, outerRadius * 2, counted.Count, sumArea);
-                definitions.AppendFormat("<ZoneDefinition ZoneName=\"{0}\">", name);
-                foreach (var param in zone.Where(p => p.Key != "ACTIVE" && p.Key != "NAME"))
-                {
-                    string tag = param.Key + (param.Key.EndsWith("AREA") ? "UM2" : param.Key.StartsWith("MAXNUM") || param.Key == "COLOR" || param.Key == "HASEXCLUSIONZONE" ? "" : "UM");
-                    definitions.AppendFormat("<{0}>{1}</{0}>", tag, Escape(param.Value));
-                }
-                definitions.Append("</ZoneDefinition>");
-            }
-
-            var report = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?><InspectionSummary Version=\"2.1\">");
-            report.AppendFormat("<Label>{0}</Label><FiberKind>{1}</FiberKind><InspectionResult>{2}</InspectionResult>",
-                Escape(_settings["LABEL"]), Escape(_settings["FIBERKIND"]), passesAll ? "PASS" : "FAIL");
-            report.AppendFormat("<DetailedInspectionResult Version=\"2.0\"><Passes>{0}</Passes><PassesEpoxyRingGap>True</PassesEpoxyRingGap>"
-                + "<PassesCoreSaturation>True</PassesCoreSaturation><InspectionZones>{1}</InspectionZones></DetailedInspectionResult>", passesAll, result);
-            report.AppendFormat("<ZoneDefinitions>{0}</ZoneDefinitions>", definitions);
-            report.AppendFormat(CultureInfo.InvariantCulture, "<RawInspectionResult Version=\"1.1\" Magnification=\"Low\"><XGlassPix>{0:F2}</XGlassPix>"
-                + "<YGlassPix>{1:F2}</YGlassPix><UMPerPixel>{2:F4}</UMPerPixel><CoreDiameterUM>{3}</CoreDiameterUM><CladdingDiameterUM>{4}</CladdingDiameterUM>"
-                + "<CoreSaturationPercent>0.00</CoreSaturationPercent><Scratches /><Particles>",
-                _image.CenterX, _image.CenterY, _image.MicronsPerPixel, _settings["COREDIAM"], _settings["CLADDINGDIAM"]);
-            int label = 1;
-            foreach (var p in particles)
-            {
-                report.AppendFormat(CultureInfo.InvariantCulture, "<Particle Version=\"1.1\" Kind=\"Dirt\"><Label>{0}</Label><MinRadiusUM>{1:F4}</MinRadiusUM>"
-                    + "<MaxRadiusUM>{2:F4}</MaxRadiusUM><DiameterUM>{3:F4}</DiameterUM><AreaUM2>{4:F4}</AreaUM2><XCentroidUM>{5:F4}</XCentroidUM>"
-                    + "<YCentroidUM>{6:F4}</YCentroidUM></Particle>", label++, p.MinRadiusUM, p.MaxRadiusUM, p.DiameterUM, p.AreaUM2, p.XUM, p.YUM);
-            }
-            report.Append("</Particles></RawInspectionResult></InspectionSummary>");
-            return report.ToString();
-        }
-
-        private void Reply(string text)
-        {
-            SendFrame((byte)'N', Encoding.UTF8.GetBytes(text));
-        }
-
-        private void SendFrame(byte type, byte[] payload)
-        {
-            byte[] sequence = Encoding.ASCII.GetBytes((_sequence++ % 1000).ToString("D3", CultureInfo.InvariantCulture));
-            var frame = new MemoryStream();
-            frame.Write(new byte[] { 0x5C, 0x5C, 0x2D, 0x2D }, 0, 4);
-            frame.Write(sequence, 0, 3);
-            frame.WriteByte(type);
-            frame.Write(new[] { (byte)payload.Length, (byte)(payload.Length >> 8), (byte)(payload.Length >> 16), (byte)(payload.Length >> 24) }, 0, 4);
-            frame.Write(payload, 0, payload.Length);
-            frame.Write(new byte[] { 0x2D, 0x2D, 0x2F, 0x2F }, 0, 4);
-            frame.Write(sequence, 0, 3);
-            frame.WriteByte(type);
-            Output(frame.ToArray());
-        }
-
-        private void Set(string entry)
-        {
-            int split = entry.IndexOf('=');
-            _settings[entry.Substring(0, split)] = entry.Substring(split + 1);
-        }
-
-        private string Get(string key, string fallback)
-        {
-            string value;
-            return _settings.TryGetValue(key, out value) ? value : fallback;
-        }
-
-        private static string Get(Dictionary<string, string> zone, string param, string fallback)
-        {
-            string value;
-            return zone.TryGetValue(param, out value) ? value : fallback;
-        }
-
-        /// <summary>A zone's limit; a missing limit or "inf" is no limit.</summary>
-        private static double Limit(Dictionary<string, string> zone, string param, double fallback = double.PositiveInfinity)
-        {
-            double value;
-            return double.TryParse(Get(zone, param, null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : fallback;
-        }
-
-        private static void PutUInt16(byte[] data, int index, int value)
-        {
-            data[index] = (byte)value;
-            data[index + 1] = (byte)(value >> 8);
-        }
-
-        private static string Now()
-        {
-            return ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString(CultureInfo.InvariantCulture);
-        }
-
-        private static string Format(double value)
-        {
-            return value.ToString("0.###", CultureInfo.InvariantCulture);
-        }
-
-        private static string Escape(string text)
-        {
-            return System.Security.SecurityElement.Escape(text);
+            if (cmd != "FBI") return false;
+            Reply("FBI = 1");
+            return true;
         }
     }
 }
