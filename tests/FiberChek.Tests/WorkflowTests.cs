@@ -77,7 +77,7 @@ namespace FiberChek.Tests
                 mpc.SetSelectedCalibration.Execute(tip);
                 Assert.True(Rig.WaitFor(() => mpc.SelectedCalibration == tip));
                 Assert.Same(tip, mic.Calibration);
-                Assert.Equal("FBPT-U12M", rig.Settings.Selections.MicNameToCalsMap[mic.FullName][FiberType.Simplex]);
+                Assert.True(Rig.WaitFor(() => rig.Settings.Selections.MicNameToCalsMap[mic.FullName][FiberType.Simplex] == "FBPT-U12M"));
             }
         }
 
