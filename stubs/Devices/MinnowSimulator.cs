@@ -9,7 +9,8 @@ namespace EVTARA.FIT.Stubs.Devices
     /// A simulated Minnow. In: reports whose first byte is the command (0x10 reading, 0x20 set wavelength, 0x21 wavelength,
     /// 0x22 auto wavelength, 0x23/0x24 add/delete a stored wavelength, 0x26 stored wavelengths, 0x29 permanent power,
     /// 0x40/0x41 set/get threshold, 0x42 reference mode, 0x43 set reference, 0x70 firmware, 0x72 device type,
-    /// 0x73 power level, 0x80 serial number, 0x81 unlock challenge, 0x82 unlock, 0x84/0x85 stored value count/clear).
+    /// 0x73 power level, 0x80 serial number, 0x81 unlock challenge, 0x82 unlock, 0x84/0x85 stored value count/clear,
+    /// 0x86 a stored value; the meter stores a reading with StoreReading, as its own store button does).
     /// Out: 8-byte reports, the answer's code first; a reading comes as two reports (0x11, 0x12), the stored wavelengths as three (0x26-0x28).
     /// </summary>
     public class MinnowSimulator : DeviceSimulator
@@ -19,6 +20,7 @@ namespace EVTARA.FIT.Stubs.Devices
         private static readonly int[] CalibratedWavelengths = { 850, 1300, 1310, 1490, 1550, 1625 };
 
         private readonly List<int> _storedWavelengths = new List<int> { 1310, 1550 };
+        private readonly List<byte[]> _storedValues = new List<byte[]>();
         private readonly Random _random = new Random();
         private readonly byte[] _serialNumber;
         private byte[] _challenge;
@@ -39,6 +41,21 @@ namespace EVTARA.FIT.Stubs.Devices
         public double InputPowerDBm { get; set; } = -12.35;
 
         public bool IsUnlocked { get; private set; }
+
+        /// <summary>
+        /// Stores a reading as the meter's store button does: wavelength (big-endian), frequency / 10, reference mode,
+        /// sign, |dBm| as whole and hundredths; 0x84 counts the stored readings, 0x86 hands one out, 0x85 clears them.
+        /// </summary>
+        public void StoreReading()
+        {
+            lock (SyncRoot)
+            {
+                double reading = InputPowerDBm - (_refMode ? _reference : 0);
+                int hundredths = (int)Math.Round(Math.Abs(reading) * 100);
+                _storedValues.Add(new[] { (byte)(_wavelength >> 8), (byte)_wavelength, (byte)0, (byte)(_refMode ? 1 : 0),
+                    (byte)(reading < 0 ? 1 : 0), (byte)(hundredths / 100), (byte)(hundredths % 100) });
+            }
+        }
 
         protected override void OnInput(byte[] report)
         {
@@ -119,10 +136,14 @@ namespace EVTARA.FIT.Stubs.Devices
                     Send(0x82, (byte)(IsUnlocked ? 1 : 0));
                     break;
                 case 0x84:
-                    Send(0x84, 0);
+                    Send(0x84, (byte)_storedValues.Count);
                     break;
                 case 0x85:
+                    _storedValues.Clear();
                     Send(0x85);
+                    break;
+                case 0x86:
+                    if (arg < _storedValues.Count) Send(0x86, _storedValues[arg]);
                     break;
             }
         }

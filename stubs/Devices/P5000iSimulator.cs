@@ -56,7 +56,8 @@ namespace EVTARA.FIT.Stubs.Devices
         protected override bool Execute(string cmd, string arg, string[] args, string line)
         {
             if (cmd != "FBI") return false;
-            Reply("FBI = 1");
+            Reply("FBI = " + (UploadComplete ? 1 : 0));
+            UploadComplete = false;
             return true;
         }
     }

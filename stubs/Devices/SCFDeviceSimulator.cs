@@ -49,6 +49,11 @@ namespace EVTARA.FIT.Stubs.Devices
         protected EndfaceImage Image { get; set; }
 
         /// <summary>
+        /// True once every byte of the last accepted upload came in; a new UPL clears it.
+        /// </summary>
+        protected bool UploadComplete { get; set; }
+
+        /// <summary>
         /// For tests only: activates (or deactivates) one of the device's licences, named by FCMobileLicence,
         /// PassFailLicence or USBVideoLicence.
         /// </summary>
@@ -97,7 +102,10 @@ namespace EVTARA.FIT.Stubs.Devices
                 {
                     _uploadChecksum += data[i];
                     if (--_uploadRemaining == 0)
+                    {
+                        UploadComplete = true;
                         Reply(string.Format(CultureInfo.InvariantCulture, "UPL = {0} : {1} 0x{2:X}", UploadAccepted, _uploadSize, _uploadChecksum));
+                    }
                 }
                 else if (data[i] != '\r')
                 {
@@ -182,6 +190,7 @@ namespace EVTARA.FIT.Stubs.Devices
                 case "UPL":
                     _uploadSize = _uploadRemaining = args.Length > 1 ? int.Parse(args[1], CultureInfo.InvariantCulture) : 0;
                     _uploadChecksum = 0;
+                    UploadComplete = false;
                     Reply("UPL = " + UploadAccepted);
                     return;
                 case "RTC":
