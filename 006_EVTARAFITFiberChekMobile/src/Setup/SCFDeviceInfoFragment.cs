@@ -82,7 +82,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
 			);
 			//Battery Status
 			_bindings.Add(
-				new PropertyBinder(_model,"BatteryStatus",_battStatusTxtView,"Text",PropertyBinderMode.OneWay,null,null,null,_tm)
+				new PropertyBinder(_model,"BatteryStatus",_battStatusTxtView,"Text",PropertyBinderMode.OneWay,ToStringConversion,null,null,_tm)
 			);
 
 			if (!_model.SupportsBatteryInfo)

@@ -49,7 +49,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
             _selector = new SelectorHelper<IOPMDevice>(loggerFactory);
             _selector.SelectedItemChanged += selector_SelectedItemChanged;
             _setupDeviceCmd = new CATActionCommand<IOPMDevice>(this, "SetupDevice", SetupDeviceImpl, loggerFactory.CreateLogger("OPMDeviceManager.Command"));
-            _editingDeviceSetupEvent = eventScope.Register<ISetupGroup>(typeof(IDeviceSetup), EventIDs.Window.EditingDeviceSetup);
+            _editingDeviceSetupEvent = eventScope.Register<ISetupGroup>(null, EventIDs.Window.EditingDeviceSetup);
 
             foreach (var host in _discovery.GetAvailableItems())
             {

@@ -44,7 +44,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
 
             _selector = new SelectorHelper<IOrcaDevice>(loggerFactory);
             _setupDeviceCmd = new CATActionCommand<IOrcaDevice>(this, "SetupDevice", SetupDeviceImpl, loggerFactory.CreateLogger("OrcaDeviceManager.Command"));
-            _editingDeviceSetupEvent = eventScope.Register<ISetupGroup>(typeof(IDeviceSetup), EventIDs.Window.EditingDeviceSetup);
+            _editingDeviceSetupEvent = eventScope.Register<ISetupGroup>(null, EventIDs.Window.EditingDeviceSetup);
 
             ((INotifyCollectionChanged)_micSelector.AvailableMicroscopes).CollectionChanged += logicalDevices_CollectionChanged;
             ((INotifyCollectionChanged)_opmDeviceMgr.AvailableOPMs).CollectionChanged += logicalDevices_CollectionChanged;

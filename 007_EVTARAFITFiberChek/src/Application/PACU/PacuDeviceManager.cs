@@ -32,7 +32,7 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
             _container = container;
             AvailableDevices = new ReadOnlyObservableCollection<IPacuDevice>(_devices);
             _setupDeviceCmd = new CATActionCommand<IPacuDevice>(this, "SetupDevice", SetupDeviceImpl, loggerFactory.CreateLogger("PacuDeviceManager.Command"));
-            _editingDeviceSetupEvent = eventScope.Register<ISetupGroup>(typeof(IDeviceSetup), EventIDs.Window.EditingDeviceSetup);
+            _editingDeviceSetupEvent = eventScope.Register<ISetupGroup>(null, EventIDs.Window.EditingDeviceSetup);
 
             foreach (var host in discovery.GetAvailableItems())
             {
