@@ -104,6 +104,8 @@ namespace EVTARA.FIT.SmartClassFiber
 				sdi.ConnectionTypeChanged += (o, e) => NotifyPropertyChanged("ConnectionType");
 			}
 
+			Connect();
+
 			_batteryLevelPollTimer = new System.Timers.Timer(5 * 1000);
 			_batteryLevelPollTimer.Elapsed += new ElapsedEventHandler(batteryLevelPollTimer_Elapsed);
 

@@ -6,14 +6,13 @@ using System.Text;
 using System.Threading;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Communication;
+using EVTARA.FIT.Communication.Android;
 using EVTARA.FIT.Communication.Discovery;
+using EVTARA.FIT.Devices;
 using EVTARA.FIT.Devices.Android;
 using EVTARA.FIT.FiberChek.Application.OPM;
 using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Application.PACU;
-using EVTARA.FIT.Applications.Commanding;
-using System.Collections.ObjectModel;
-using System.ComponentModel;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Stubs.Devices;
@@ -77,59 +76,35 @@ namespace FiberChek.Tests
             return condition();
         }
 
-        // The toolbar's Wi-Fi adapter indicator follows the adapters present: shown with one bar per started fifth of
-        // the charge while one is there, hidden when it leaves.
+        // Job 22: a Pacu Wi-Fi adapter plugged into USB is found as the app finds it (USB CDC streams of SCF bytes, the
+        // adapter hosts, the Pacu manager), and the toolbar's indicator shows it, over USB, with its battery in bars;
+        // it is hidden again once the adapter is unplugged.
         [Fact]
-        public void PacuIndicatorShowsTheAdapterBatteryInBars()
+        public void PacuPluggedInReachesTheIndicatorWithItsBattery()
         {
-            var adapters = new ObservableCollection<IPacuDevice>();
-            var manager = new FakePacuManager { AvailableDevices = new ReadOnlyObservableCollection<IPacuDevice>(adapters) };
+            SCFBinaryMsgStream.IsDiagWindowEnabled = false;
+            var adapter = new PacuSimulator(batteryVolts: 3.95);
+            new Android.App.Application();
+            var plug = new UsbPlug(UsbDeviceDiscovery.UsbManager, adapter, "/dev/bus/usb/" + Guid.NewGuid().ToString("N"), 5518, 8195, true, 512);
+            UsbDeviceDiscovery.Start();
+            var streams = new SCFBinaryMsgStreamDiscovery(new UsbStreamDiscovery(HardwareIDs.Pacu, d =>
+            {
+                var stream = new UsbCDCStream(d, UsbDeviceDiscovery.UsbManager);
+                stream.Properties["StreamFormat"] = StreamFormats.SCF;
+                return stream;
+            }));
+            var manager = new PacuDeviceManager(new PacuDevHostDiscovery(streams, new WifiIPAddressWatcher("127.0.0.1")),
+                new UnityContainer(), new DictionaryEventScope(new NullLoggerFactory()), new NullLoggerFactory());
             var indicator = new PacuIndicatorVM(manager);
-            Assert.False(indicator.IsConnected);
+            Assert.True(WaitFor(() => indicator.IsConnected && indicator.BatteryValue >= 0));
+            Assert.False(indicator.IsWifiConnected);
+            Assert.Equal(72, indicator.BatteryValue);
+            Assert.Equal(BatteryLevel._4Bars, indicator.BatteryLevel);
+            var pacu = Assert.Single(manager.AvailableDevices);
+            Assert.Equal("Pacu", pacu.DisplayName);
 
-            var adapter = new FakePacu { BatteryLevel = 41, ConnectionType = ConnectionType.TCP };
-            adapters.Add(adapter);
-            Assert.True(indicator.IsConnected);
-            Assert.True(indicator.IsWifiConnected);
-            Assert.Equal(BatteryLevel._3Bars, indicator.BatteryLevel);
-            Assert.Equal(41, indicator.BatteryValue);
-
-            var changed = new List<string>();
-            indicator.PropertyChanged += (o, e) => changed.Add(e.PropertyName);
-            adapter.SetBattery(100);
-            Assert.Equal(new[] { "BatteryLevel" }, changed);
-            Assert.Equal(BatteryLevel._5Bars, indicator.BatteryLevel);
-
-            adapters.Remove(adapter);
-            Assert.False(indicator.IsConnected);
-            Assert.Equal(BatteryLevel._0Bars, indicator.BatteryLevel);
-        }
-
-        class FakePacuManager : IPacuDeviceManager
-        {
-            public ReadOnlyObservableCollection<IPacuDevice> AvailableDevices { get; set; }
-            public ICATCommand<IPacuDevice> SetupDevice { get { return null; } }
-        }
-
-        class FakePacu : IPacuDevice
-        {
-            public void SetBattery(int percent) { BatteryLevel = percent; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("BatteryLevel")); }
-            public event PropertyChangedEventHandler PropertyChanged;
-            public string DisplayName { get; set; }
-            public string SerialNumber { get; set; }
-            public string Label { get; set; }
-            public string HardwareVersion { get; set; }
-            public string HardwareAssembly { get; set; }
-            public ConnectionType ConnectionType { get; set; }
-            public Version CurrentFirmwareVersion { get; set; }
-            public Version LatestFirmwareVersion { get; set; }
-            public EVTARA.FIT.SmartClassFiber.FirmwareResult UpdateFirmware() { return EVTARA.FIT.SmartClassFiber.FirmwareResult.Success; }
-            public void Reset() { }
-            public int BatteryLevel { get; set; }
-            public double BatteryLevelVolts { get; set; }
-            public EVTARA.FIT.FiberChek.Application.ORCA.BatteryStatus? BatteryStatus { get; set; }
-            public EVTARA.FIT.SmartClassFiber.AutoOffTime? AutoOffOnBattery { get; set; }
-            public EVTARA.FIT.SmartClassFiber.AutoOffTime? AutoOffOnPower { get; set; }
+            plug.Dispose();
+            Assert.True(WaitFor(() => !indicator.IsConnected));
         }
 
         // A Sidewinder handset found on its stream: its app (microscope or power meter) is its logical device mode,
