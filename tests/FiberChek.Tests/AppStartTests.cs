@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Android.App;
+using Android.Views;
+using Android.Widget;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Mobile;
 using EVTARA.FIT.FiberChek.NEW.Settings;
@@ -15,7 +18,9 @@ namespace FiberChek.Tests
     public class AppStartTests
     {
         // The start as the host does it: splash, EULA, its accept button, then the main screen with the services registered
-        // and the troubleshooting preferences of an earlier run (device message logging, send delay) applied.
+        // and the troubleshooting preferences of an earlier run (device message logging, send delay) applied. Then Settings >
+        // Language: Deutsch picked and confirmed turns the screens German (the drawer's title). One start per test run: a
+        // second application domain starting the app crashes Mono (in Unity's resolver).
         // It runs in an application domain of its own, as in its own process: other tests set the app's folders, and the app
         // keeps its environment (FCProEnvironment) in the process's variables, which are put back afterwards.
         [Fact]
@@ -46,9 +51,17 @@ namespace FiberChek.Tests
                 var app = typeof(UIApp).Assembly;
                 var host = new AndroidHost.Host(app, Path.Combine(Path.GetDirectoryName(new Uri(app.CodeBase).LocalPath), "Resources"));
                 bool reached = false;
+                string title = null;
+                Func<int, View> find = id => host.Activities.LastOrDefault()?.FindViewById(id);
                 var touches = new Touches(
                     (Func<bool>)(() => host.Activities.LastOrDefault() is EulaActivity), "tap acceptBtn",
-                    (Func<bool>)(() => reached = host.Activities.LastOrDefault() is DevicesActivity), "quit");
+                    (Func<bool>)(() => reached = host.Activities.LastOrDefault() is DevicesActivity), "tap toolbar",
+                    (Func<bool>)(() => true), "tap fcmSettingsBtn",
+                    (Func<bool>)(() => (find(Resource.Id.masterList) as ListView)?.CheckedItemPosition == 0), "item masterList 0",
+                    (Func<bool>)(() => find(Resource.Id.UseSystemSettingsChkBx) != null), "tap UseSystemSettingsChkBx",
+                    (Func<bool>)(() => find(Resource.Id.LanguageListView)?.Enabled == true), "item LanguageListView 0",
+                    (Func<bool>)(() => ActivityThread.ShowingDialogs.Count > 0), "tap android:Button1",
+                    (Func<bool>)(() => (title = (find(Resource.Id.textView) as TextView)?.Text) == "Geräte"), "quit");
                 var preferences = new Android.Content.ContextWrapper().GetSharedPreferences("FCMSettings", Android.Content.FileCreationMode.Private);
                 preferences.Edit().PutBoolean("SCFBinaryMsgStream.IsTraceLoggingEnabled_Global", false).PutInt("TCPDeviceStream.SendSleepMS", 25).Commit();
                 host.Start();
@@ -59,6 +72,8 @@ namespace FiberChek.Tests
                     return "not started";
                 if (SCFBinaryMsgStream.IsTraceLoggingEnabled_Global || TCPDeviceStream.SendSleepMS != 25)
                     return "troubleshooting preferences not applied";
+                if (title != "Geräte")
+                    return "Deutsch not applied: the drawer's title is " + title;
                 // Each throws when its service is not registered.
                 var container = application.Container;
                 container.Resolve<IMPCSelector>();

@@ -33,7 +33,7 @@ namespace FiberChek.Tests
                 Assert.Equal("Nein", "No".Localize());
                 Assert.Equal("de", settings.Culture);
                 Assert.Equal("de", new LocalizationManager(scope, settings).SelectedCulture.Name);
-                Assert.Equal("Copy of P1", new LocalizedString("Calibration Editor/Copy of {N}", "P1").Value);
+                Assert.Equal("Kopie von P1", new LocalizedString("Calibration Editor/Copy of {N}", "P1").Value);
                 Assert.False(manager.TrySetSelectedCulture(new CultureInfo("nl")));
             }
             finally

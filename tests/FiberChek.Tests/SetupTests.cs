@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using EVTARA.FIT.Applications;
@@ -45,37 +44,6 @@ namespace FiberChek.Tests
             Assert.Equal("Site7", settings.OPM.LogFileBaseName);
             Assert.Equal(TimeSpan.FromMinutes(5), settings.OPM.AutoLoggingInterval);
             Assert.True(settings.Reporting.LinkOPMWithReport);
-        }
-
-        // Settings > Language: committing another language keeps it in the UI settings and switches the texts.
-        [Fact]
-        public void LanguageSetupCommitSwitchesLanguage()
-        {
-            var scope = new DictionaryEventScope(new NullLoggerFactory());
-            var settings = new FCMobileSettings();
-            var manager = new LocalizationManager(scope, settings);
-            var english = manager.AvailableCultures.Single(c => c.Name == "en");
-            manager.UseSystemCulture = false;
-            manager.TrySetSelectedCulture(english);
-            CultureInfo changedTo = null;
-            scope.GetEvent<CultureInfo>(EventIDs.Application.LanguageChanged).AddHandler(c => changedTo = c);
-            try
-            {
-                var setup = new LanguageSetup(scope, new NullLoggerFactory(), settings, new RuntimePropertyScope(), manager);
-                setup.SelectedLanguage = setup.Languages.Single(c => c.Name == "de");
-                setup.UsePCDefault = false;
-                Assert.Equal("No", "No".Localize());
-
-                setup.CommitChanges();
-                Assert.Equal("de", settings.Culture);
-                Assert.Equal("de", manager.SelectedCulture.Name);
-                Assert.Equal("de", changedTo.Name);
-                Assert.Equal("Nein", "No".Localize());
-            }
-            finally
-            {
-                manager.TrySetSelectedCulture(english);
-            }
         }
 
         class ProfileStore : IProfileStore

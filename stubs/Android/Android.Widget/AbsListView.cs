@@ -15,8 +15,12 @@ namespace Android.Widget
         {
         }
 
+        /// <summary>From a layout file: android:choiceMode singleChoice or multipleChoice makes the rows checkable.</summary>
         protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+            var xml = attrs as XmlAttributeSet;
+            if (xml != null && xml["choiceMode"] != null)
+                ChoiceMode = xml["choiceMode"] == "singleChoice" ? ChoiceMode.Single : xml["choiceMode"] == "multipleChoice" ? ChoiceMode.Multiple : ChoiceMode.None;
         }
 
         public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
