@@ -121,11 +121,14 @@ namespace Android.App
         {
         }
 
-        /// <summary>The host's back key: pops the fragment back stack, else finishes.</summary>
+        /// <summary>The host's back key: pops the fragment back stack, else finishes (its window going, the focused view loses the focus).</summary>
         public virtual void OnBackPressed()
         {
-            if (!FragmentManager.PopBackStackImmediate())
-                Finish();
+            if (FragmentManager.PopBackStackImmediate())
+                return;
+            if (CurrentFocus != null)
+                CurrentFocus.ClearFocus();
+            Finish();
         }
 
         public virtual bool OnCreateOptionsMenu(IMenu menu)
