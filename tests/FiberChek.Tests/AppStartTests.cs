@@ -3,11 +3,12 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Android.App;
+using Android.Views;
+using Android.Widget;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Mobile;
 using EVTARA.FIT.FiberChek.Mobile.ArchiveView;
-using Android.App;
-using Android.Widget;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.SmartClassFiber;
 using Unity;
@@ -31,6 +32,13 @@ namespace FiberChek.Tests
         public void ArchiveDeletesTheSelectedFiles()
         {
             Assert.Equal("1 row, 1 file", Session.Value[1]);
+        }
+
+        // Settings > Language: Deutsch picked and confirmed turns the screens German (the drawer's title).
+        [Fact]
+        public void DeutschTranslatesTheScreens()
+        {
+            Assert.Equal("Geräte", Session.Value[2]);
         }
 
         // One run of the app for the tests above (Mono fails to start it again in a second domain of the same process). It
@@ -70,7 +78,9 @@ namespace FiberChek.Tests
                 var host = new AndroidHost.Host(app, Path.Combine(Path.GetDirectoryName(new Uri(app.CodeBase).LocalPath), "Resources"));
                 bool reached = false;
                 ListView list = null;
+                string title = null;
                 Func<bool> next = () => true;
+                Func<int, View> find = id => host.Activities.LastOrDefault()?.FindViewById(id);
                 var touches = new Touches(
                     (Func<bool>)(() => host.Activities.LastOrDefault() is EulaActivity), "tap acceptBtn",
                     (Func<bool>)(() => reached = host.Activities.LastOrDefault() is DevicesActivity), "tap toolbar",
@@ -80,7 +90,14 @@ namespace FiberChek.Tests
                     next, "item ListView 1",
                     next, "menu ArchiveMenu_DeleteSelected",
                     (Func<bool>)(() => ActivityThread.ShowingDialogs.Count > 0), "tap android:Button1",
-                    (Func<bool>)(() => list.Count < 3), "quit");
+                    (Func<bool>)(() => list.Count < 3), "back",
+                    (Func<bool>)(() => host.Activities.LastOrDefault() is DevicesActivity), "tap toolbar",
+                    next, "tap fcmSettingsBtn",
+                    (Func<bool>)(() => (find(Resource.Id.masterList) as ListView)?.CheckedItemPosition == 0), "item masterList 0",
+                    (Func<bool>)(() => find(Resource.Id.UseSystemSettingsChkBx) != null), "tap UseSystemSettingsChkBx",
+                    (Func<bool>)(() => find(Resource.Id.LanguageListView)?.Enabled == true), "item LanguageListView 0",
+                    (Func<bool>)(() => ActivityThread.ShowingDialogs.Count > 0), "tap android:Button1",
+                    (Func<bool>)(() => (title = (find(Resource.Id.textView) as TextView)?.Text) == "Geräte"), "quit");
                 var preferences = new Android.Content.ContextWrapper().GetSharedPreferences("FCMSettings", Android.Content.FileCreationMode.Private);
                 preferences.Edit().PutBoolean("SCFBinaryMsgStream.IsTraceLoggingEnabled_Global", false).PutInt("TCPDeviceStream.SendSleepMS", 25).Commit();
                 host.Start();
@@ -89,16 +106,16 @@ namespace FiberChek.Tests
                 var archive = list == null ? "no archive" : list.Count + " row, " + Directory.GetFiles(dir).Length + " file";
                 var application = EVTARA.FIT.FiberChek.Mobile.Application.Current;
                 if (!reached || !application.IsStartupFinished)
-                    return new[] { "not started", archive };
+                    return new[] { "not started", archive, title };
                 if (SCFBinaryMsgStream.IsTraceLoggingEnabled_Global || TCPDeviceStream.SendSleepMS != 25)
-                    return new[] { "troubleshooting preferences not applied", archive };
+                    return new[] { "troubleshooting preferences not applied", archive, title };
                 // Each throws when its service is not registered.
                 var container = application.Container;
                 container.Resolve<IMPCSelector>();
                 container.Resolve<IDeviceManager2>();
                 container.Resolve<ITabManager>();
                 container.Resolve<IFCMobileUISettings>();
-                return new[] { "DevicesActivity", archive };
+                return new[] { "DevicesActivity", archive, title };
             }
         }
 
