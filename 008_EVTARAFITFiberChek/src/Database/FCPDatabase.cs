@@ -127,6 +127,11 @@ namespace EVTARA.FIT.FiberChek.Database
 					_profiles.Add(new InspectionProfile(file));
 				}
 			}
+			if (_profiles.Count == 0)
+			{
+				// A store that holds none starts from the factory profile (read-only, active for every microscope type).
+				_profiles.Add(new InspectionProfile(new MemoryStream(Properties.Resources.DefaultProfile)));
+			}
 		}
 
 		#endregion
