@@ -169,6 +169,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.Microscope
             {
                 _quickTestWorkflow.PropertyChanged -= new PropertyChangedEventHandler(workflow_PropertyChanged);
                 _quickTestWorkflow.ReportProgressUpdated -= workflow_ReportProgressUpdated;
+                _quickTestWorkflow.IsActive = false;
             }
             _quickTestWorkflow = null;
         }
@@ -245,6 +246,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.Microscope
                     _quickTestWorkflow = _activeWorkflow as IQuickTestWorkflow;
                     _quickTestWorkflow.PropertyChanged += new PropertyChangedEventHandler(workflow_PropertyChanged);
                     _quickTestWorkflow.ReportProgressUpdated += workflow_ReportProgressUpdated;
+                    _quickTestWorkflow.IsActive = true;
                 }
                 BindToQuickTestWorkflow();
             }
