@@ -295,7 +295,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
         public void MigrateArchivesDir(IReporting settings)
         {
             var migrateDir = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, "EVTARA", "FiberChekMOBILE", "Archives");
-            if (Directory.Exists(migrateDir) && Directory.EnumerateFiles(migrateDir, "*", SearchOption.AllDirectories).Any())
+            if (string.IsNullOrEmpty(settings.Folder) || Directory.Exists(migrateDir) && Directory.EnumerateFiles(migrateDir, "*", SearchOption.AllDirectories).Any())
             {
                 settings.Folder = migrateDir;
             }
