@@ -83,7 +83,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
             Container = container;
 
             var app = UIApp.Current;
-            FCProEnvironment.InstallDirectory = app.FilesDir.AbsolutePath;
+            FCProEnvironment.InstallDirectory = Path.GetDirectoryName(typeof(FCProEnvironment).Assembly.Location);
             FCProEnvironment.AppDataDirectory = app.FilesDir.AbsolutePath;
 
             var logsDir = Path.Combine(FCProEnvironment.AppDataDirectory, "Logs");
