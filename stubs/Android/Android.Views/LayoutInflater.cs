@@ -55,6 +55,8 @@ namespace Android.Views
                 return root;
             }
             var view = CreateView(xml);
+            if (root != null)
+                view.LayoutParameters = root.GenerateLayoutParams(new XmlAttributeSet(xml));
             AddChildren(xml, view as ViewGroup);
             return Attach(view, root, attachToRoot);
         }

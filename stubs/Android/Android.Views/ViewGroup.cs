@@ -69,6 +69,13 @@ namespace Android.Views
                 RemoveViewAt(0);
         }
 
+        /// <summary>The layout params of this group's kind for a child, from its layout_width and layout_height.</summary>
+        public virtual LayoutParams GenerateLayoutParams(IAttributeSet attrs)
+        {
+            var xml = (XmlAttributeSet)attrs;
+            return new LayoutParams(LayoutParams.Size(xml["layout_width"]), LayoutParams.Size(xml["layout_height"]));
+        }
+
         internal override View FindViewTraversal(Predicate<View> match)
         {
             if (match(this))
@@ -100,6 +107,11 @@ namespace Android.Views
             public int Width { get; set; }
 
             public int Height { get; set; }
+
+            internal static int Size(string value)
+            {
+                return value == "match_parent" || value == "fill_parent" ? MatchParent : WrapContent;
+            }
         }
 
         public class MarginLayoutParams : LayoutParams

@@ -78,6 +78,11 @@ namespace Android.Widget
             public ScrollState ScrollState { get; private set; }
         }
 
+        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs)
+        {
+            return new LayoutParams(base.GenerateLayoutParams(attrs));
+        }
+
         public new class LayoutParams : ViewGroup.LayoutParams
         {
             public LayoutParams(ViewGroup.LayoutParams source) : base(source)
