@@ -4,13 +4,19 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Android.App;
+using Android.Content;
+using Android.Hardware.Usb;
 using Android.Views;
 using Android.Widget;
 using EVTARA.FIT.FiberChek.Application;
+using EVTARA.FIT.FiberChek.Application.Workflow;
+using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Mobile;
 using EVTARA.FIT.FiberChek.Mobile.ArchiveView;
 using EVTARA.FIT.FiberChek.NEW.Settings;
+using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.SmartClassFiber;
+using EVTARA.FIT.Stubs.Devices;
 using Unity;
 using Xunit;
 
@@ -19,15 +25,18 @@ namespace FiberChek.Tests
     public class AppStartTests
     {
         // The start as the host does it: splash, EULA, its accept button, then the main screen with the services registered
-        // and the troubleshooting preferences of an earlier run (device message logging, send delay) applied.
+        // and the troubleshooting preferences of an earlier run (device message logging, send delay) applied. Being a fresh
+        // install, it goes on with a licensed P5000i: the store starts from the default profile, and the microscope view's
+        // Test and Save archive the report in the archive folder, shown by ReportViewerActivity.
         [Fact]
-        public void StartReachesDevicesActivityThroughTheEula()
+        public void StartReachesDevicesActivityThroughTheEulaAndAFreshInstallArchivesItsTest()
         {
-            Assert.Equal("DevicesActivity", Session.Value[0]);
+            Assert.Equal("DevicesActivity; Default read-only active; EVTARA/FiberChekMOBILE/Archives/P5000i_FBP-P5000i/fiber1.html",
+                Session.Value[0]);
         }
 
-        // The archive as the drawer opens it on three files: two rows ticked, Delete asked and answered Yes, leave one row
-        // and one file.
+        // The archive as the drawer opens it on that report and two more files: two rows ticked, Delete asked and answered
+        // Yes, leave one row and one file.
         [Fact]
         public void ArchiveDeletesTheSelectedFiles()
         {
@@ -65,25 +74,40 @@ namespace FiberChek.Tests
 
         class Start : MarshalByRefObject
         {
-            // Starts the app on this thread on three files in the downloads' archive folder (which the app takes as its
-            // archive folder), opens the archive and deletes two; says what it reached and which services its container
-            // resolves, then what is left in the archive's list and on the disk.
+            // Starts the app on this thread on a fresh data folder with a licensed P5000i plugged in: tests and saves a report,
+            // opens the archive on it and two more files and deletes two, then picks Deutsch. Says what it reached, which
+            // services its container resolves, the profile store and the reports saved; what is left in the archive's list
+            // and on the disk; the drawer's title.
             public string[] Run()
             {
-                var dir = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, "EVTARA", "FiberChekMOBILE", "Archives");
-                Directory.CreateDirectory(dir);
-                foreach (var name in new[] { "fiber1.html", "fiber1.png", "fiber2.html" })
-                    File.WriteAllText(Path.Combine(dir, name), name);
                 var app = typeof(UIApp).Assembly;
                 var host = new AndroidHost.Host(app, Path.Combine(Path.GetDirectoryName(new Uri(app.CodeBase).LocalPath), "Resources"));
                 bool reached = false;
                 ListView list = null;
-                string title = null;
+                string title = null, saved = null, dir = null;
                 Func<bool> next = () => true;
                 Func<int, View> find = id => host.Activities.LastOrDefault()?.FindViewById(id);
+                Func<IUnityContainer> container = () => EVTARA.FIT.FiberChek.Mobile.Application.Current.Container;
+                Func<IQuickTestWorkflow> workflow = () => (IQuickTestWorkflow)container().Resolve<IInspectionWorkflowManager>().SelectedWorkflow;
+                var downloads = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
+                // The reports saved so far; then two more files beside them for the archive.
+                Func<bool> archived = () =>
+                {
+                    dir = container().Resolve<IReporting>().Folder;
+                    saved = string.Join(", ", Directory.GetFiles(dir, "*.html", SearchOption.AllDirectories).Select(r => r.Substring(downloads.Length + 1)));
+                    foreach (var name in new[] { "fiber2.html", "fiber2.png" })
+                        File.WriteAllText(Path.Combine(dir, name), name);
+                    return true;
+                };
                 var touches = new Touches(
                     (Func<bool>)(() => host.Activities.LastOrDefault() is EulaActivity), "tap acceptBtn",
-                    (Func<bool>)(() => reached = host.Activities.LastOrDefault() is DevicesActivity), "tap toolbar",
+                    (Func<bool>)(() => reached = host.Activities.LastOrDefault() is DevicesActivity), "tap tabBar_micBtn",
+                    (Func<bool>)(() => workflow().TestFiber.CanExecute), "tap Live_testBtn",
+                    (Func<bool>)(() => workflow().IsInspected), "tap Inspected_saveBtn",
+                    (Func<bool>)(() => ActivityThread.ShowingDialogs.Any()), "type FileNameField fiber1",
+                    next, "tap android:Button1",
+                    (Func<bool>)(() => host.Activities.LastOrDefault() is ReportViewerActivity && archived()), "back",
+                    (Func<bool>)(() => host.Activities.LastOrDefault() is DevicesActivity), "tap toolbar",
                     next, "item menuItemsList 0",
                     (Func<bool>)(() => host.Activities.LastOrDefault() is ArchiveActivity
                         && (list = host.Activities.Last().FindViewById<ListView>(Resource.Id.ListView)).Count == 3), "item ListView 0",
@@ -98,24 +122,29 @@ namespace FiberChek.Tests
                     (Func<bool>)(() => find(Resource.Id.LanguageListView)?.Enabled == true), "item LanguageListView 0",
                     (Func<bool>)(() => ActivityThread.ShowingDialogs.Count > 0), "tap android:Button1",
                     (Func<bool>)(() => (title = (find(Resource.Id.textView) as TextView)?.Text) == "Geräte"), "quit");
-                var preferences = new Android.Content.ContextWrapper().GetSharedPreferences("FCMSettings", Android.Content.FileCreationMode.Private);
+                var preferences = new ContextWrapper().GetSharedPreferences("FCMSettings", FileCreationMode.Private);
                 preferences.Edit().PutBoolean("SCFBinaryMsgStream.IsTraceLoggingEnabled_Global", false).PutInt("TCPDeviceStream.SendSleepMS", 25).Commit();
                 host.Start();
+                var mic = new P5000iSimulator();
+                foreach (var licence in new[] { P5000iSimulator.FCMobileLicence, P5000iSimulator.PassFailLicence, P5000iSimulator.USBVideoLicence })
+                    mic.SetLicenceActivated(licence, true);
+                new UsbPlug((UsbManager)Android.App.Application.Context.GetSystemService(Context.UsbService), mic, "/dev/bus/usb/001/002", 1003, 24857, true, 16384);
                 host.Run(touches);
 
-                var archive = list == null ? "no archive" : list.Count + " row, " + Directory.GetFiles(dir).Length + " file";
+                var archive = list == null ? "no archive" : list.Count + " row, " + Directory.GetFiles(dir, "fiber*", SearchOption.AllDirectories).Length + " file";
                 var application = EVTARA.FIT.FiberChek.Mobile.Application.Current;
                 if (!reached || !application.IsStartupFinished)
                     return new[] { "not started", archive, title };
                 if (SCFBinaryMsgStream.IsTraceLoggingEnabled_Global || TCPDeviceStream.SendSleepMS != 25)
                     return new[] { "troubleshooting preferences not applied", archive, title };
                 // Each throws when its service is not registered.
-                var container = application.Container;
-                container.Resolve<IMPCSelector>();
-                container.Resolve<IDeviceManager2>();
-                container.Resolve<ITabManager>();
-                container.Resolve<IFCMobileUISettings>();
-                return new[] { "DevicesActivity", archive, title };
+                container().Resolve<IMPCSelector>();
+                container().Resolve<IDeviceManager2>();
+                container().Resolve<ITabManager>();
+                container().Resolve<IFCMobileUISettings>();
+                var profile = container().Resolve<IProfileStore>().GetProfiles().Single();
+                return new[] { "DevicesActivity; " + profile.Name + (profile.IsReadOnly ? " read-only" : "")
+                    + (profile.Metadata.IsActive[MicroscopeType.P5000i] ? " active; " : "; ") + saved, archive, title };
             }
         }
 
