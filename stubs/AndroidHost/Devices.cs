@@ -7,15 +7,16 @@ namespace AndroidHost
 {
     /// <summary>
     /// Plugs a P5000i microscope (USB CDC, VID 1003 / PID 24857) and a Minnow power meter (USB HID, VID 1003 /
-    /// PID 8211) into the USB host of the app's context; the app finds them through its own USB discovery.
+    /// PID 8211) into the USB host of the app's context; the app finds them through its own USB discovery. A test may
+    /// hand it the microscope (one it has set licensed) and unplug them.
     /// </summary>
     public static class Devices
     {
-        public static void PlugIn()
+        public static UsbPlug[] PlugIn(P5000iSimulator microscope = null)
         {
             var usbManager = (UsbManager)Android.App.Application.Context.GetSystemService(Context.UsbService);
-            new UsbPlug(usbManager, new P5000iSimulator(), "/dev/bus/usb/001/002", 1003, 24857, true, 16384);
-            new UsbPlug(usbManager, new MinnowSimulator(), "/dev/bus/usb/001/003", 1003, 8211, false, 64);
+            return new[] { new UsbPlug(usbManager, microscope ?? new P5000iSimulator(), "/dev/bus/usb/001/002", 1003, 24857, true, 16384),
+                new UsbPlug(usbManager, new MinnowSimulator(), "/dev/bus/usb/001/003", 1003, 8211, false, 64) };
         }
     }
 }
