@@ -1,18 +1,19 @@
 using System;
+using System.Collections;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Android.App;
 using Android.Content;
-using Android.Hardware.Usb;
-using Android.Views;
 using Android.Widget;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Mobile;
 using EVTARA.FIT.FiberChek.Mobile.ArchiveView;
+using EVTARA.FIT.FiberChek.Mobile.UI;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.SmartClassFiber;
@@ -22,158 +23,315 @@ using Xunit;
 
 namespace FiberChek.Tests
 {
-    public class AppStartTests
+    public class AppStartTests : IClassFixture<AppStartTests.Phone>
     {
-        // The start as the host does it: splash, EULA, its accept button, then the main screen with the services registered
-        // and the troubleshooting preferences of an earlier run (device message logging, send delay) applied. Being a fresh
-        // install, it goes on with a licensed P5000i: the store starts from the default profile, and the microscope view's
-        // Test and Save archive the report in the archive folder, shown by ReportViewerActivity.
-        [Fact]
-        public void StartReachesDevicesActivityThroughTheEulaAndAFreshInstallArchivesItsTest()
+        private readonly App _app;
+
+        public AppStartTests(Phone phone)
         {
-            Assert.Equal("DevicesActivity; Default read-only active; EVTARA/FiberChekMOBILE/Archives/P5000i_FBP-P5000i/fiber1.html",
-                Session.Value[0]);
+            _app = phone.App;
         }
 
-        // The archive as the drawer opens it on that report and two more files: two rows ticked, Delete asked and answered
-        // Yes, leave one row and one file.
+        // The start as the host does it: splash, EULA, its accept button, then the main screen with the services registered
+        // and the troubleshooting preferences of an earlier run (device message logging, send delay) applied.
+        [Fact]
+        public void StartReachesDevicesActivityThroughTheEula()
+        {
+            Assert.Equal("DevicesActivity", _app.Started);
+        }
+
+        // Jobs 3-6 on a fresh install: the store starts from the default profile, and the microscope view's Test and Save
+        // archive the report in the archive folder, shown by ReportViewerActivity.
+        [Fact]
+        public void AFreshInstallTestsAndArchivesAReport()
+        {
+            Assert.Equal("Default read-only active; EVTARA/FiberChekMOBILE/Archives/P5000i_FBP-P5000i/fiber1.html", _app.TestAndSave());
+        }
+
+        // Job 7: the archive as the drawer opens it: two rows ticked, Delete asked and answered Yes, take two rows and two
+        // files away.
         [Fact]
         public void ArchiveDeletesTheSelectedFiles()
         {
-            Assert.Equal("1 row, 1 file", Session.Value[1]);
+            Assert.Equal("2 rows, 2 files deleted", _app.DeleteTwoFromArchive());
         }
 
-        // Settings > Language: Deutsch picked and confirmed turns the screens German (the drawer's title).
+        // Job 11: Settings > Language: Deutsch picked and confirmed turns the screens German (the drawer's title).
         [Fact]
         public void DeutschTranslatesTheScreens()
         {
-            Assert.Equal("Geräte", Session.Value[2]);
+            Assert.Equal("Geräte", _app.PickDeutsch());
         }
 
-        // One run of the app for the tests above (Mono fails to start it again in a second domain of the same process). It
-        // runs in an application domain of its own, as in its own process: other tests set the app's folders, and the app
-        // keeps its environment (FCProEnvironment) in the process's variables, which are put back afterwards.
-        static readonly Lazy<string[]> Session = new Lazy<string[]>(() =>
+        // Job 1: with the P5000i (licensed) and the MP-60 plugged in, the device picked in the drawer shows its tab and title.
+        [Fact]
+        public void PickingADeviceShowsItsTab()
         {
-            var folder = Path.GetDirectoryName(new Uri(typeof(AppStartTests).Assembly.CodeBase).LocalPath);
-            var domain = AppDomain.CreateDomain("FiberChekMobile", null, new AppDomainSetup { ApplicationBase = folder });
-            var start = (Start)domain.CreateInstanceAndUnwrap(typeof(Start).Assembly.FullName, typeof(Start).FullName);
-            var variables = Environment.GetEnvironmentVariables();
-            try
+            Assert.Equal("OPM MP-60", _app.Pick("MP-60", "OPM"));
+            Assert.Equal("Microscope FiberChekMOBILE", _app.Pick("FBP-P5000i", "Microscope"));
+        }
+
+        // Jobs 20 and 23: a device row's settings button opens that device's setup.
+        [Fact]
+        public void SettingsButtonOpensTheDeviceSetup()
+        {
+            Assert.Equal("MicDeviceSetupActivity", _app.OpenSetup("FBP-P5000i"));
+        }
+
+        // The app, started once for these tests in an application domain of its own, as in its own process: other tests set
+        // the app's folders, and the app keeps its environment (FCProEnvironment) in the process's variables, which are put
+        // back afterwards. (Mono runs the app's container in one such domain per process, not in a second one.)
+        public class Phone : IDisposable
+        {
+            private readonly IDictionary _variables = Environment.GetEnvironmentVariables();
+            private readonly AppDomain _domain;
+
+            public Phone()
             {
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "fcm-start-" + Guid.NewGuid().ToString("N")));
-                return start.Run();
+                var folder = Path.GetDirectoryName(new Uri(typeof(AppStartTests).Assembly.CodeBase).LocalPath);
+                _domain = AppDomain.CreateDomain("FiberChekMobile", null, new AppDomainSetup { ApplicationBase = folder });
+                App = (App)_domain.CreateInstanceAndUnwrap(typeof(App).Assembly.FullName, typeof(App).FullName);
+                App.Start();
             }
-            finally
+
+            public App App { get; private set; }
+
+            public void Dispose()
             {
-                AppDomain.Unload(domain);
+                App.Quit();
+                AppDomain.Unload(_domain);
                 foreach (string name in Environment.GetEnvironmentVariables().Keys)
-                    Environment.SetEnvironmentVariable(name, (string)variables[name]);
-            }
-        });
-
-        class Start : MarshalByRefObject
-        {
-            // Starts the app on this thread on a fresh data folder with a licensed P5000i plugged in: tests and saves a report,
-            // opens the archive on it and two more files and deletes two, then picks Deutsch. Says what it reached, which
-            // services its container resolves, the profile store and the reports saved; what is left in the archive's list
-            // and on the disk; the drawer's title.
-            public string[] Run()
-            {
-                var app = typeof(UIApp).Assembly;
-                var host = new AndroidHost.Host(app, Path.Combine(Path.GetDirectoryName(new Uri(app.CodeBase).LocalPath), "Resources"));
-                bool reached = false;
-                ListView list = null;
-                string title = null, saved = null, dir = null;
-                Func<bool> next = () => true;
-                Func<int, View> find = id => host.Activities.LastOrDefault()?.FindViewById(id);
-                Func<IUnityContainer> container = () => EVTARA.FIT.FiberChek.Mobile.Application.Current.Container;
-                Func<IQuickTestWorkflow> workflow = () => (IQuickTestWorkflow)container().Resolve<IInspectionWorkflowManager>().SelectedWorkflow;
-                var downloads = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
-                // The reports saved so far; then two more files beside them for the archive.
-                Func<bool> archived = () =>
-                {
-                    dir = container().Resolve<IReporting>().Folder;
-                    saved = string.Join(", ", Directory.GetFiles(dir, "*.html", SearchOption.AllDirectories).Select(r => r.Substring(downloads.Length + 1)));
-                    foreach (var name in new[] { "fiber2.html", "fiber2.png" })
-                        File.WriteAllText(Path.Combine(dir, name), name);
-                    return true;
-                };
-                var touches = new Touches(
-                    (Func<bool>)(() => host.Activities.LastOrDefault() is EulaActivity), "tap acceptBtn",
-                    (Func<bool>)(() => reached = host.Activities.LastOrDefault() is DevicesActivity), "tap tabBar_micBtn",
-                    (Func<bool>)(() => workflow().TestFiber.CanExecute), "tap Live_testBtn",
-                    (Func<bool>)(() => workflow().IsInspected), "tap Inspected_saveBtn",
-                    (Func<bool>)(() => ActivityThread.ShowingDialogs.Any()), "type FileNameField fiber1",
-                    next, "tap android:Button1",
-                    (Func<bool>)(() => host.Activities.LastOrDefault() is ReportViewerActivity && archived()), "back",
-                    (Func<bool>)(() => host.Activities.LastOrDefault() is DevicesActivity), "tap toolbar",
-                    next, "item menuItemsList 0",
-                    (Func<bool>)(() => host.Activities.LastOrDefault() is ArchiveActivity
-                        && (list = host.Activities.Last().FindViewById<ListView>(Resource.Id.ListView)).Count == 3), "item ListView 0",
-                    next, "item ListView 1",
-                    next, "menu ArchiveMenu_DeleteSelected",
-                    (Func<bool>)(() => ActivityThread.ShowingDialogs.Count > 0), "tap android:Button1",
-                    (Func<bool>)(() => list.Count < 3), "back",
-                    (Func<bool>)(() => host.Activities.LastOrDefault() is DevicesActivity), "tap toolbar",
-                    next, "tap fcmSettingsBtn",
-                    (Func<bool>)(() => (find(Resource.Id.masterList) as ListView)?.CheckedItemPosition == 0), "item masterList 0",
-                    (Func<bool>)(() => find(Resource.Id.UseSystemSettingsChkBx) != null), "tap UseSystemSettingsChkBx",
-                    (Func<bool>)(() => find(Resource.Id.LanguageListView)?.Enabled == true), "item LanguageListView 0",
-                    (Func<bool>)(() => ActivityThread.ShowingDialogs.Count > 0), "tap android:Button1",
-                    (Func<bool>)(() => (title = (find(Resource.Id.textView) as TextView)?.Text) == "Geräte"), "quit");
-                var preferences = new ContextWrapper().GetSharedPreferences("FCMSettings", FileCreationMode.Private);
-                preferences.Edit().PutBoolean("SCFBinaryMsgStream.IsTraceLoggingEnabled_Global", false).PutInt("TCPDeviceStream.SendSleepMS", 25).Commit();
-                host.Start();
-                var mic = new P5000iSimulator();
-                foreach (var licence in new[] { P5000iSimulator.FCMobileLicence, P5000iSimulator.PassFailLicence, P5000iSimulator.USBVideoLicence })
-                    mic.SetLicenceActivated(licence, true);
-                new UsbPlug((UsbManager)Android.App.Application.Context.GetSystemService(Context.UsbService), mic, "/dev/bus/usb/001/002", 1003, 24857, true, 16384);
-                host.Run(touches);
-
-                var archive = list == null ? "no archive" : list.Count + " row, " + Directory.GetFiles(dir, "fiber*", SearchOption.AllDirectories).Length + " file";
-                var application = EVTARA.FIT.FiberChek.Mobile.Application.Current;
-                if (!reached || !application.IsStartupFinished)
-                    return new[] { "not started", archive, title };
-                if (SCFBinaryMsgStream.IsTraceLoggingEnabled_Global || TCPDeviceStream.SendSleepMS != 25)
-                    return new[] { "troubleshooting preferences not applied", archive, title };
-                // Each throws when its service is not registered.
-                container().Resolve<IMPCSelector>();
-                container().Resolve<IDeviceManager2>();
-                container().Resolve<ITabManager>();
-                container().Resolve<IFCMobileUISettings>();
-                var profile = container().Resolve<IProfileStore>().GetProfiles().Single();
-                return new[] { "DevicesActivity; " + profile.Name + (profile.IsReadOnly ? " read-only" : "")
-                    + (profile.Metadata.IsActive[MicroscopeType.P5000i] ? " active; " : "; ") + saved, archive, title };
+                    Environment.SetEnvironmentVariable(name, (string)_variables[name]);
             }
         }
 
-        // Typed touches: each line is given once its screen is showing (or, after a minute, "quit").
+        // The app on the host, its touches typed from here; each step waits for its screen (at most a minute).
+        public class App : MarshalByRefObject
+        {
+            private readonly BlockingCollection<string> _touches = new BlockingCollection<string>();
+            private AndroidHost.Host _host;
+            private UsbPlug[] _plugs;
+            private Thread _main;
+
+            public string Started { get; private set; }
+
+            // Starts the app on a thread of its own (the app names its main thread) with the devices plugged in, the
+            // P5000i licensed by the simulator's own call; accepts the EULA and waits for the microscope to be picked by
+            // its selector (the only one). Says what it reached; each Resolve throws when its service is not registered.
+            public void Start()
+            {
+                var hostStarted = new ManualResetEventSlim();
+                _main = new Thread(() =>
+                {
+                    var app = typeof(UIApp).Assembly;
+                    _host = new AndroidHost.Host(app, Path.Combine(Path.GetDirectoryName(new Uri(app.CodeBase).LocalPath), "Resources"));
+                    _host.Start();
+                    var preferences = new ContextWrapper().GetSharedPreferences("FCMSettings", FileCreationMode.Private);
+                    preferences.Edit().PutBoolean("SCFBinaryMsgStream.IsTraceLoggingEnabled_Global", false).PutInt("TCPDeviceStream.SendSleepMS", 25).Commit();
+                    var microscope = new P5000iSimulator();
+                    foreach (var licence in new[] { P5000iSimulator.FCMobileLicence, P5000iSimulator.PassFailLicence, P5000iSimulator.USBVideoLicence })
+                        microscope.SetLicenceActivated(licence, true);
+                    _plugs = AndroidHost.Devices.PlugIn(microscope);
+                    hostStarted.Set();
+                    _host.Run(new Touches(_touches));
+                });
+                _main.Start();
+                hostStarted.Wait();
+                Started = "not started";
+                if (!WaitFor(Showing<EulaActivity>))
+                    return;
+                _touches.Add("tap acceptBtn");
+                var application = EVTARA.FIT.FiberChek.Mobile.Application.Current;
+                if (!WaitFor(() => Showing<DevicesActivity>() && application.IsStartupFinished))
+                    return;
+                var container = application.Container;
+                container.Resolve<IMPCSelector>();
+                container.Resolve<IDeviceManager2>();
+                container.Resolve<ITabManager>();
+                container.Resolve<IFCMobileUISettings>();
+                if (SCFBinaryMsgStream.IsTraceLoggingEnabled_Global || TCPDeviceStream.SendSleepMS != 25)
+                    return;
+                Started = "DevicesActivity";
+                WaitFor(() => Row("MP-60") >= 0 && Row("FBP-P5000i") >= 0 && DeviceList.GetChildAt(Row("FBP-P5000i")).Activated);
+            }
+
+            // Picks the device in the drawer's list; says the tab and the title then shown.
+            public string Pick(string device, string tab)
+            {
+                _touches.Add("tap toolbar");
+                _touches.Add("item listView " + Row(device));
+                WaitFor(() => ShownTab == tab);
+                return ShownTab + " " + ((DevicesActivity)_host.Activities.Last()).SupportActionBar.Title;
+            }
+
+            // Taps the device's settings button in the drawer; says the screen reached, then goes back.
+            public string OpenSetup(string device)
+            {
+                _touches.Add("tap toolbar");
+                _touches.Add("tap settingsBtn " + Row(device));
+                WaitFor(() => !Showing<DevicesActivity>());
+                var reached = _host.Activities.Last().GetType().Name;
+                _touches.Add("back");
+                WaitFor(Showing<DevicesActivity>);
+                return reached;
+            }
+
+            // Tests the fiber in the microscope view and saves the report as fiber1; says the profile store's profile and the
+            // reports of that name in the archive folder, then goes back.
+            public string TestAndSave()
+            {
+                Func<IQuickTestWorkflow> workflow = () => (IQuickTestWorkflow)Container.Resolve<IInspectionWorkflowManager>().SelectedWorkflow;
+                _touches.Add("tap tabBar_micBtn");
+                WaitFor(() => workflow().TestFiber.CanExecute);
+                _touches.Add("tap Live_testBtn");
+                WaitFor(() => workflow().IsInspected);
+                _touches.Add("tap Inspected_saveBtn");
+                WaitFor(() => ActivityThread.ShowingDialogs.Any());
+                _touches.Add("type FileNameField fiber1");
+                _touches.Add("tap android:Button1");
+                WaitFor(Showing<ReportViewerActivity>);
+                var downloads = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
+                var saved = Directory.GetFiles(ArchiveFolder, "fiber1.html", SearchOption.AllDirectories).Select(r => r.Substring(downloads.Length + 1));
+                _touches.Add("back");
+                WaitFor(Showing<DevicesActivity>);
+                var profile = Container.Resolve<IProfileStore>().GetProfiles().Single();
+                return profile.Name + (profile.IsReadOnly ? " read-only" : "") + (profile.Metadata.IsActive[MicroscopeType.P5000i] ? " active; " : "; ")
+                    + string.Join(", ", saved);
+            }
+
+            // Puts three files into the archive folder, opens the archive from the drawer, ticks its first two rows and deletes
+            // them; says how many rows and files went, then goes back.
+            public string DeleteTwoFromArchive()
+            {
+                Directory.CreateDirectory(ArchiveFolder);
+                foreach (var name in new[] { "seed1.html", "seed1.png", "seed2.html" })
+                    File.WriteAllText(Path.Combine(ArchiveFolder, name), name);
+                Func<int> files = () => Directory.GetFiles(ArchiveFolder, "*", SearchOption.AllDirectories).Count(f => !f.Contains("/StrataSync/"));
+                int filesBefore = files();
+                _touches.Add("tap toolbar");
+                _touches.Add("item menuItemsList 0");
+                WaitFor(() => Showing<ArchiveActivity>() && ArchiveList.Count >= 3);
+                int rowsBefore = ArchiveList.Count;
+                _touches.Add("item ListView 0");
+                _touches.Add("item ListView 1");
+                _touches.Add("menu ArchiveMenu_DeleteSelected");
+                WaitFor(() => ActivityThread.ShowingDialogs.Any());
+                _touches.Add("tap android:Button1");
+                WaitFor(() => ArchiveList.Count < rowsBefore);
+                var deleted = (rowsBefore - ArchiveList.Count) + " rows, " + (filesBefore - files()) + " files deleted";
+                _touches.Add("back");
+                WaitFor(Showing<DevicesActivity>);
+                return deleted;
+            }
+
+            // Settings > Language: Deutsch (the list's first row) picked and confirmed; says the drawer's title then.
+            public string PickDeutsch()
+            {
+                Func<int, Android.Views.View> find = id => _host.Activities.LastOrDefault()?.FindViewById(id);
+                _touches.Add("tap toolbar");
+                _touches.Add("tap fcmSettingsBtn");
+                WaitFor(() => (find(Resource.Id.masterList) as ListView)?.CheckedItemPosition == 0);
+                _touches.Add("item masterList 0");
+                WaitFor(() => find(Resource.Id.UseSystemSettingsChkBx) != null);
+                _touches.Add("tap UseSystemSettingsChkBx");
+                WaitFor(() => find(Resource.Id.LanguageListView)?.Enabled == true);
+                _touches.Add("item LanguageListView 0");
+                WaitFor(() => ActivityThread.ShowingDialogs.Any());
+                _touches.Add("tap android:Button1");
+                string title = null;
+                WaitFor(() => (title = (find(Resource.Id.textView) as TextView)?.Text) == "Geräte");
+                while (!Showing<DevicesActivity>() && _host.Activities.Any())
+                {
+                    _touches.Add("back");
+                    WaitFor(Showing<DevicesActivity>);
+                }
+                return title;
+            }
+
+            // The devices unplugged and gone from the app's list (none of their threads runs when the domain ends), then quit.
+            public void Quit()
+            {
+                foreach (var plug in _plugs)
+                    plug.Dispose();
+                WaitFor(() => DeviceList.ChildCount == 0);
+                _touches.Add("quit");
+                _main.Join(TimeSpan.FromMinutes(1));
+                _touches.CompleteAdding();
+            }
+
+            private bool Showing<TActivity>()
+            {
+                return _host.Activities.LastOrDefault() is TActivity;
+            }
+
+            private IUnityContainer Container
+            {
+                get { return EVTARA.FIT.FiberChek.Mobile.Application.Current.Container; }
+            }
+
+            private string ArchiveFolder
+            {
+                get { return Container.Resolve<IReporting>().Folder; }
+            }
+
+            private ListView ArchiveList
+            {
+                get { return _host.Activities.Last().FindViewById<ListView>(Resource.Id.ListView); }
+            }
+
+            private string ShownTab
+            {
+                get { return ((TabType)(_host.Activities.Last().FindViewById<FCMTabBar>(Resource.Id.tabBar).SelectedTabIndex + 1)).ToString(); }
+            }
+
+            private Android.Widget.ListView DeviceList
+            {
+                get { return _host.Activities.Last().FindViewById<Android.Widget.ListView>(Resource.Id.listView); }
+            }
+
+            // The row of the drawer's device list that shows the device, -1 for none.
+            private int Row(string device)
+            {
+                var list = DeviceList;
+                return Enumerable.Range(0, list.ChildCount).Where(i => (((DevicesListViewRow)list.GetChildAt(i)).DataItem as IDevice)?.DisplayName == device)
+                    .DefaultIfEmpty(-1).First();
+            }
+
+            // A screen read from this thread may be half built: not ready yet.
+            private static bool WaitFor(Func<bool> ready)
+            {
+                var watch = Stopwatch.StartNew();
+                while (watch.Elapsed < TimeSpan.FromMinutes(1))
+                {
+                    try
+                    {
+                        if (ready())
+                            return true;
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    Thread.Sleep(100);
+                }
+                return false;
+            }
+        }
+
+        // The typed touches, one line each as the tests give them.
         class Touches : TextReader
         {
-            private readonly object[] _steps;
-            private int _next;
+            private readonly BlockingCollection<string> _lines;
 
-            public Touches(params object[] steps)
+            public Touches(BlockingCollection<string> lines)
             {
-                _steps = steps;
+                _lines = lines;
             }
 
             public override string ReadLine()
             {
-                if (_next >= _steps.Length)
-                    return null;
-                var ready = (Func<bool>)_steps[_next];
-                var line = (string)_steps[_next + 1];
-                _next += 2;
-                var watch = Stopwatch.StartNew();
-                while (!ready())
-                {
-                    if (watch.Elapsed > TimeSpan.FromMinutes(1))
-                        return "quit";
-                    Thread.Sleep(100);
-                }
-                return line;
+                string line;
+                return _lines.TryTake(out line, Timeout.Infinite) ? line : null;
             }
         }
     }
