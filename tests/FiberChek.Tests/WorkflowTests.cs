@@ -77,7 +77,9 @@ namespace FiberChek.Tests
                 mpc.SetSelectedCalibration.Execute(tip);
                 Assert.True(Rig.WaitFor(() => mpc.SelectedCalibration == tip));
                 Assert.Same(tip, mic.Calibration);
-                Assert.Equal("FBPT-U12M", rig.Settings.Selections.MicNameToCalsMap[mic.FullName][FiberType.Simplex]);
+                // The selector remembers the tip just after it selects it.
+                var tips = rig.Settings.Selections.MicNameToCalsMap;
+                Assert.True(Rig.WaitFor(() => tips.ContainsKey(mic.FullName) && tips[mic.FullName][FiberType.Simplex] == "FBPT-U12M"));
             }
         }
 
