@@ -189,13 +189,6 @@ namespace EVTARA.FIT.FiberChek.Mobile
 
             container.RegisterInstance<ILocationService>(new LocationService(new DroidLocationService()));
 
-            // Power meters: USB HID streams of the Minnow -> device interfaces -> device hosts -> the OPM manager
-            var opmStreams = new UsbHIDStreamDiscovery(OPMHardwareIDs.Minnow, d => new MinnowUsbHIDStream(d));
-            var opmMgr = new OPMDeviceManager(new OPMDeviceHostDiscovery(new OPMDevInterfaceDiscovery(opmStreams)), _settings.OPM,
-                container, eventScope, noteSvc, loggerFactory);
-            container.RegisterInstance<IOPMDeviceManager>(opmMgr);
-            container.RegisterInstance<IReadingsLogger>(new ReadingsLogger(opmMgr, _settings.OPM, eventScope, loggerFactory));
-
             // The SCF devices on USB (microscopes, Sidewinder/Orca handsets, Wi-Fi adapters): USB streams -> SCF message streams
             Func<System.Collections.Generic.IEnumerable<HardwareID>, SCFBinaryMsgStreamDiscovery> scfStreams = ids =>
                 new SCFBinaryMsgStreamDiscovery(new UsbStreamDiscovery(ids, d =>
@@ -204,7 +197,17 @@ namespace EVTARA.FIT.FiberChek.Mobile
                     stream.Properties["StreamFormat"] = StreamFormats.SCF;
                     return stream;
                 }));
-            var micDiscovery = new MicroscopeDeviceDiscovery(new DolphinDevInterfaceDiscovery(scfStreams(HardwareIDs.Dolphin)));
+            // The handsets, whose microscope and power meter join the P5000i's and the Minnow's
+            var orcaDiscovery = new OrcaDevInterfaceDiscovery(scfStreams(HardwareIDs.Orca.Concat(HardwareIDs.Sidewinder)));
+
+            // Power meters: USB HID streams of the Minnow -> device interfaces -> device hosts -> the OPM manager
+            var opmStreams = new UsbHIDStreamDiscovery(OPMHardwareIDs.Minnow, d => new MinnowUsbHIDStream(d));
+            var opmMgr = new OPMDeviceManager(new OPMDeviceHostDiscovery(Join<IOPMDeviceInterface>(new OPMDevInterfaceDiscovery(opmStreams), orcaDiscovery)), _settings.OPM,
+                container, eventScope, noteSvc, loggerFactory);
+            container.RegisterInstance<IOPMDeviceManager>(opmMgr);
+            container.RegisterInstance<IReadingsLogger>(new ReadingsLogger(opmMgr, _settings.OPM, eventScope, loggerFactory));
+
+            var micDiscovery = new MicroscopeDeviceDiscovery(Join<IMicroscopeDevInterface>(new DolphinDevInterfaceDiscovery(scfStreams(HardwareIDs.Dolphin)), orcaDiscovery));
             container.RegisterInstance<IMicroscopeDeviceDiscovery>(micDiscovery);
             container.RegisterType<IProfileStoreMap, ProfileStoreMap>(new ContainerControlledLifetimeManager());
             container.RegisterType<IMicroscopeOwnerMap, MicroscopeOwnerMap>(new ContainerControlledLifetimeManager());
@@ -218,7 +221,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
 
             // Handsets and Wi-Fi adapters; an adapter is reached over TCP at the address the preference names, else
             // at the Wi-Fi gateway's.
-            var orcaMgr = new OrcaDeviceManager(new OrcaDevInterfaceDiscovery(scfStreams(HardwareIDs.Orca.Concat(HardwareIDs.Sidewinder))),
+            var orcaMgr = new OrcaDeviceManager(orcaDiscovery,
                 mpcSelector, opmMgr, container, eventScope, loggerFactory);
             container.RegisterInstance<IOrcaDeviceManager>(orcaMgr);
             container.RegisterType<IOrcaDeviceMap, OrcaDeviceMap>(new ContainerControlledLifetimeManager());
@@ -240,6 +243,22 @@ namespace EVTARA.FIT.FiberChek.Mobile
             container.RegisterInstance(container.Resolve<StrataSyncUIRunner>());
 
             UsbDeviceDiscovery.Start();
+        }
+
+        /// <summary>
+        /// One discovery of the device interfaces that any of the given discoveries finds.
+        /// </summary>
+        static IDiscovery<T> Join<T>(params IDiscovery<T>[] discoveries) where T : IDeviceInterface
+        {
+            var joined = new DiscoveryHelper<T, object>(i => i.ConnectionPathID);
+            foreach (var discovery in discoveries)
+            {
+                discovery.ItemArrived += (sender, item) => joined.AddItem(item);
+                discovery.ItemRemoved += (sender, item) => joined.RemoveItem(item);
+                foreach (var item in discovery.GetAvailableItems())
+                    joined.AddItem(item);
+            }
+            return joined;
         }
 
         void SaveSettings()

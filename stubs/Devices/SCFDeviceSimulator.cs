@@ -42,6 +42,7 @@ namespace EVTARA.FIT.Stubs.Devices
         private int _uploadSize;
         private int _uploadRemaining;
         private int _uploadChecksum;
+        private MemoryStream _upload;
 
         /// <summary>
         /// The end face the device's camera sees; null for a device without a camera.
@@ -84,6 +85,14 @@ namespace EVTARA.FIT.Stubs.Devices
             base.Dispose();
         }
 
+        /// <summary>
+        /// The bytes of the last upload that came to its end; null before one did.
+        /// </summary>
+        protected byte[] LastUpload
+        {
+            get { return _upload != null && _uploadRemaining == 0 ? _upload.ToArray() : null; }
+        }
+
         protected bool IsLicensed(string licence)
         {
             return _activatedLicences.Contains(licence);
@@ -96,6 +105,7 @@ namespace EVTARA.FIT.Stubs.Devices
                 if (_uploadRemaining > 0)
                 {
                     _uploadChecksum += data[i];
+                    _upload.WriteByte(data[i]);
                     if (--_uploadRemaining == 0)
                         Reply(string.Format(CultureInfo.InvariantCulture, "UPL = {0} : {1} 0x{2:X}", UploadAccepted, _uploadSize, _uploadChecksum));
                 }
@@ -182,6 +192,7 @@ namespace EVTARA.FIT.Stubs.Devices
                 case "UPL":
                     _uploadSize = _uploadRemaining = args.Length > 1 ? int.Parse(args[1], CultureInfo.InvariantCulture) : 0;
                     _uploadChecksum = 0;
+                    _upload = new MemoryStream();
                     Reply("UPL = " + UploadAccepted);
                     return;
                 case "RTC":
@@ -357,11 +368,12 @@ namespace EVTARA.FIT.Stubs.Devices
         /// </summary>
         protected void SendImage(byte type, bool highMag)
         {
-            int w = Image.Width, h = Image.Height, zoom = highMag ? 2 : 1;
+            int w = Image.Width, h = Image.Height, zoom = highMag ? 2 : 1, pan = PanPixels() * zoom;
             byte[] pixels = Image.View(highMag);
+            if (pan != 0) pixels = Shift(pixels, w, pan);
             byte[] payload = new byte[14 + pixels.Length + (type == 'S' ? 2 : 0)];
-            int focus = 200 + Random.Next(-8, 9);
-            double centerX = highMag ? w / 2.0 : Image.CenterX, centerY = highMag ? h / 2.0 : Image.CenterY;
+            int focus = FocusQuality();
+            double centerX = (highMag ? w / 2.0 : Image.CenterX) + pan, centerY = highMag ? h / 2.0 : Image.CenterY;
             payload[0] = (byte)_frameID++;
             payload[1] = 1;
             PutUInt16(payload, 2, w);
@@ -374,6 +386,36 @@ namespace EVTARA.FIT.Stubs.Devices
             Array.Copy(pixels, 0, payload, 14, pixels.Length);
             if (type == 'S') PutUInt16(payload, 14 + pixels.Length, focus * 4);
             SendFrame(type, payload);
+        }
+
+        /// <summary>
+        /// The focus quality the camera measures in a frame (0 to 255).
+        /// </summary>
+        protected virtual int FocusQuality()
+        {
+            return 200 + Random.Next(-8, 9);
+        }
+
+        /// <summary>
+        /// How far (low-magnification pixels, to the right) the camera's view has moved the end face.
+        /// </summary>
+        protected virtual int PanPixels()
+        {
+            return 0;
+        }
+
+        /// <summary>
+        /// The rows of an image moved sideways; what comes in at the edge repeats the edge pixel.
+        /// </summary>
+        private static byte[] Shift(byte[] pixels, int width, int by)
+        {
+            var shifted = new byte[pixels.Length];
+            for (int i = 0; i < pixels.Length; i++)
+            {
+                int x = i % width;
+                shifted[i] = pixels[i - x + Math.Max(0, Math.Min(width - 1, x - by))];
+            }
+            return shifted;
         }
 
         protected void Reply(string text)

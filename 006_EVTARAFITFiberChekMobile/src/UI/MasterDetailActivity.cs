@@ -8,7 +8,8 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI
     /// <summary>
     /// A list of pages (the master) and the page picked from it (the details). On a phone the details take the
     /// master's place and the back key returns to the list; on a tablet (two panes) they are shown beside it.
-    /// A recreated activity (language change) takes over its previous instance's state through OnRecreate.
+    /// A recreated activity (language change) takes over its previous instance's state through OnRecreate. The list's
+    /// pages are made in OnCreate, before a derived activity loads its model.
     /// </summary>
     public abstract class MasterDetailActivity : ToolbarActivity
     {
@@ -48,6 +49,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI
             var previous = LastNonConfigurationInstance as MasterDetailActivity;
             if (previous != null)
                 OnRecreate(previous);
+            _adapter = CreateAdapter();
             MasterFragment = new MasterFragment(OnMasterListCreated);
             FragmentManager.BeginTransaction().Replace(Resource.Id.masterHolder, MasterFragment).Commit();
         }
@@ -65,7 +67,6 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI
         void OnMasterListCreated(ListView listView)
         {
             listView.ChoiceMode = ChoiceMode.Single;
-            _adapter = CreateAdapter();
             _adapter.ListView = listView;
             listView.ItemClick += (s, e) => DoShowDetails(e.Position);
             if (_selectedIndex >= 0)

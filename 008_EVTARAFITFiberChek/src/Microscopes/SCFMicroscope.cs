@@ -736,6 +736,8 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                     SupportsSpatialCalibration = SupportsLightingCalibration = true;
                     break;
 
+                case DolphinHardwareType.FiberChek:
+                case DolphinHardwareType.Sidewinder:
                 case DolphinHardwareType.P5000_T:
                 case DolphinHardwareType.P5000_Z:
                 case DolphinHardwareType.P5000_MX:
