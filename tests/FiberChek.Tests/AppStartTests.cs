@@ -8,7 +8,9 @@ using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Widget;
+using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.FiberChek.Application;
+using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Mobile;
@@ -19,6 +21,7 @@ using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.Stubs.Devices;
 using Unity;
+using Unity.Resolution;
 using Xunit;
 
 namespace FiberChek.Tests
@@ -78,6 +81,15 @@ namespace FiberChek.Tests
             Assert.Equal("MicDeviceSetupActivity", _app.OpenSetup("FBP-P5000i"));
         }
 
+        // Jobs 21 and 2: a Sidewinder handset plugged in is found by the app's own discoveries: the device list shows it with
+        // its microscope, its setup's information page reads the handset, and with its licences set by the simulator's own
+        // call, picked in the drawer, its microscope's live view pans to the next fiber and focuses.
+        [Fact]
+        public void PluggedHandsetIsListedWithItsMicroscopeAndSetUp()
+        {
+            Assert.Equal("Sidewinder Microscope, C1524SW0315 7A0315 87%, fiber 1, focused", _app.Handset());
+        }
+
         // The app, started once for these tests in an application domain of its own, as in its own process: other tests set
         // the app's folders, and the app keeps its environment (FCProEnvironment) in the process's variables, which are put
         // back afterwards. (Mono runs the app's container in one such domain per process, not in a second one.)
@@ -112,6 +124,7 @@ namespace FiberChek.Tests
             private readonly BlockingCollection<string> _touches = new BlockingCollection<string>();
             private AndroidHost.Host _host;
             private UsbPlug[] _plugs;
+            private HandsetSimulator _handset;
             private Thread _main;
 
             public string Started { get; private set; }
@@ -132,7 +145,10 @@ namespace FiberChek.Tests
                     var microscope = new P5000iSimulator();
                     foreach (var licence in new[] { P5000iSimulator.FCMobileLicence, P5000iSimulator.PassFailLicence, P5000iSimulator.USBVideoLicence })
                         microscope.SetLicenceActivated(licence, true);
-                    _plugs = AndroidHost.Devices.PlugIn(microscope);
+                    _handset = new HandsetSimulator();
+                    _handset.SetLicenceActivated(HandsetSimulator.FCMobileLicence, true);
+                    _handset.SetLicenceActivated(HandsetSimulator.USBVideoLicence, true);
+                    _plugs = AndroidHost.Devices.PlugIn(microscope, _handset);
                     hostStarted.Set();
                     _host.Run(new Touches(_touches));
                 });
@@ -182,7 +198,7 @@ namespace FiberChek.Tests
             public string TestAndSave()
             {
                 Func<IQuickTestWorkflow> workflow = () => (IQuickTestWorkflow)Container.Resolve<IInspectionWorkflowManager>().SelectedWorkflow;
-                _touches.Add("tap tabBar_micBtn");
+                Pick("FBP-P5000i", "Microscope");
                 WaitFor(() => workflow().TestFiber.CanExecute);
                 _touches.Add("tap Live_testBtn");
                 WaitFor(() => workflow().IsInspected);
@@ -247,6 +263,31 @@ namespace FiberChek.Tests
                     WaitFor(Showing<DevicesActivity>);
                 }
                 return title;
+            }
+
+            // Picks the handset in the drawer once it is listed with its microscope; says how the app lists it, what its setup's
+            // information page reads, the fiber its microscope's view pans to and whether it comes into focus.
+            public string Handset()
+            {
+                IDevice listed = null;
+                if (!WaitFor(() => (listed = Container.Resolve<IDiscovery<IDevice>>().GetAvailableItems().FirstOrDefault(d => d.DisplayName == "Sidewinder")) != null
+                    && listed.DeviceApps.Count > 0))
+                    return "not listed";
+                var info = Container.Resolve<DeviceInfoSetup>(new DependencyOverride<object>(Container.Resolve<IOrcaDeviceManager>().AvailableDevices.Single()));
+                info.Load();
+                Pick("Sidewinder", "Microscope");
+                if (!WaitFor(() => Container.Resolve<IMicroscopeSelector>().SelectedMicroscope == ((IActualDevice)listed.DeviceApps[0]).ActualDevice))
+                    return "not picked";
+                var controls = Container.Resolve<ILiveMicroscopeControls>();
+                var focus = Container.Resolve<IFocusMetricsSource>();
+                // The microscope view makes its workflow active; live frames come with the handset's focus quality (0 to 1):
+                // far from focus at first, then focused.
+                bool live = WaitFor(() => info.IsLoaded && controls.AutoPanX.CanExecute && focus.CurrentFocusQuality > 0 && focus.CurrentFocusQuality < 0.25);
+                controls.AutoPanX.ExecuteNow(1);
+                controls.RunAutoFocus.ExecuteNow();
+                bool focused = WaitFor(() => focus.CurrentFocusQuality > 0.75);
+                return string.Format("{0} {1}, {2} {3} {4}%, fiber {5}, {6}", listed.DisplayName, string.Join(" ", listed.DeviceApps.Select(a => a.AppType)),
+                    info.SerialNumber, info.DeviceID, info.BatteryLevelPercent, _handset.FiberUnderView, live && focused ? "focused" : "not focused");
             }
 
             // The devices unplugged and gone from the app's list (none of their threads runs when the domain ends), then quit.
