@@ -249,6 +249,8 @@ namespace EVTARA.FIT.FiberChek.Mobile
             }
             if (dev.IsFCMEnabled && orca.LogicalPCM != null && dev.MicApp == null)
                 dev.MicApp = new SCFMicroscopeApp(orca.LogicalPCM);
+            if (orca.LogicalOPM != null && dev.OPMApp == null)
+                dev.OPMApp = new OPMAppImpl(orca.LogicalOPM);
             if (newDev)
                 AddDevice(dev);
         }

@@ -193,7 +193,7 @@ namespace EVTARA.FIT.USBPowerMeter
 
         protected override void OnInputMessage(InterfaceMessage msg)
         {
-            if (msg.MessageType is string && (string)msg.MessageType == "SerialNumber" && !(msg.Data is byte[]))
+            if (msg.MessageType is string && ((string)msg.MessageType == "SerialNumber" || (string)msg.MessageType == "UnlockChallenge") && !(msg.Data is byte[]))
                 return;
 
             base.OnInputMessage(msg);

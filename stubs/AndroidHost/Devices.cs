@@ -19,7 +19,7 @@ namespace AndroidHost
             return new[] { new UsbPlug(usbManager, microscope ?? new P5000iSimulator(), "/dev/bus/usb/001/002", 1003, 24857, true, 16384),
                 new UsbPlug(usbManager, new MinnowSimulator(), "/dev/bus/usb/001/003", 1003, 8211, false, 64),
                 new UsbPlug(usbManager, new PacuSimulator(), "/dev/bus/usb/001/004", 5518, 8195, true, 512),
-                new UsbPlug(usbManager, handset ?? new HandsetSimulator(), "/dev/bus/usb/001/005", 5518, 8196, true, 16384) };
+                new UsbPlug(usbManager, handset ?? new HandsetSimulator { OPMConnected = true }, "/dev/bus/usb/001/005", 5518, 8196, true, 16384) };
         }
     }
 }

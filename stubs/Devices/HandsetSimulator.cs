@@ -10,8 +10,8 @@ namespace EVTARA.FIT.Stubs.Devices
 
     /// <summary>
     /// A simulated Sidewinder handset: the P5000i's microscope behind the handset's own commands. Model "Sidewinder";
-    /// STA sends its status (update, power meter, battery, profiles, app); battery level, volts and charge state follow
-    /// BatteryPercent and ExternalPower; a clock (RTC, starting where a handset's clock starts after losing power) set
+    /// STA sends its status (update, battery, profiles, app; the power meter module's is asked by OPMCXNSTATUS); battery
+    /// level, volts and charge state follow BatteryPercent and ExternalPower; a clock (RTC, starting where a handset's clock starts after losing power) set
     /// by its parts or the epoch; auto-off and screen saver times, user info fields and language kept; profiles stored
     /// from uploads; video stopped by "MsgFilter V UW Off"; a pan motor across a 12-fiber ferrule and a focus motor whose
     /// distance from best focus sets the frames' focus quality (AUTOFOCUS TST finds it); a power meter module (attached by
@@ -118,7 +118,6 @@ namespace EVTARA.FIT.Stubs.Devices
             {
                 case "STA":
                     Reply("UPDATE = " + (Get("UPDATEINPROGRESS", "FALSE") == "TRUE" ? 1 : 0));
-                    Reply("OPMCXNSTATUS = " + (_opmConnected ? 1 : 0));
                     Reply("BATTERY LEVEL = " + Battery());
                     Reply("PROFILE COUNT = " + _profiles.Count);
                     Reply("APP = " + Settings["APP"]);

@@ -228,7 +228,8 @@ namespace EVTARA.FIT.Stubs.Devices
 
         private void SendChallenge()
         {
-            _challenge = Random.Next(1, int.MaxValue);
+            // A challenge stands until a response is taken (the one sent after ULK is the one CHG asks again).
+            if (_challenge == 0) _challenge = Random.Next(1, int.MaxValue);
             Reply(string.Format(CultureInfo.InvariantCulture, "CHG = 0x{0:X8}", _challenge));
         }
 
