@@ -83,11 +83,12 @@ namespace FiberChek.Tests
 
         // Jobs 21 and 2: a Sidewinder handset plugged in is found by the app's own discoveries: the device list shows it with
         // its microscope, its setup's information page reads the handset, and with its licences set by the simulator's own
-        // call, picked in the drawer, its microscope's live view pans to the next fiber and focuses.
+        // call, picked in the drawer, its microscope's live view pans to the next fiber and focuses; its power meter module
+        // attached comes under it and reads.
         [Fact]
         public void PluggedHandsetIsListedWithItsMicroscopeAndSetUp()
         {
-            Assert.Equal("Sidewinder Microscope, C1524SW0315 7A0315 87%, fiber 1, focused", _app.Handset());
+            Assert.Equal("Sidewinder Microscope OPM, C1524SW0315 7A0315 87%, fiber 1, focused, reads 1310 nm", _app.Handset());
         }
 
         // The app, started once for these tests in an application domain of its own, as in its own process: other tests set
@@ -286,8 +287,15 @@ namespace FiberChek.Tests
                 controls.AutoPanX.ExecuteNow(1);
                 controls.RunAutoFocus.ExecuteNow();
                 bool focused = WaitFor(() => focus.CurrentFocusQuality > 0.75);
-                return string.Format("{0} {1}, {2} {3} {4}%, fiber {5}, {6}", listed.DisplayName, string.Join(" ", listed.DeviceApps.Select(a => a.AppType)),
-                    info.SerialNumber, info.DeviceID, info.BatteryLevelPercent, _handset.FiberUnderView, live && focused ? "focused" : "not focused");
+                // Its power meter module attached: the meter comes under the handset and its readings run.
+                _handset.OPMConnected = true;
+                WaitFor(() => listed.DeviceApps.Count > 1);
+                var opm = listed.DeviceApps.Skip(1).Select(a => ((IActualDevice)a).ActualDevice).OfType<EVTARA.FIT.FiberChek.Application.OPM.IOPMDevice>().FirstOrDefault();
+                opm?.StartReadings.Execute();
+                bool reading = opm != null && WaitFor(() => Math.Abs(opm.CurrentReadingValues.Reading - _handset.InputPowerDBm) < 0.1);
+                return string.Format("{0} {1}, {2} {3} {4}%, fiber {5}, {6}, {7}", listed.DisplayName, string.Join(" ", listed.DeviceApps.Select(a => a.AppType)),
+                    info.SerialNumber, info.DeviceID, info.BatteryLevelPercent, _handset.FiberUnderView, live && focused ? "focused" : "not focused",
+                    reading ? "reads " + opm.CurrentReadingValues.Wavelength + " nm" : "no reading");
             }
 
             // The devices unplugged and gone from the app's list (none of their threads runs when the domain ends), then quit.
