@@ -68,11 +68,17 @@ namespace Android.Webkit
                 {
                     string next;
                     using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
-                    using (var response = http.GetAsync(url).Result)
                     {
-                        if (response.Headers.Location == null)
-                            break;
-                        next = new System.Uri(new System.Uri(url), response.Headers.Location).ToString();
+                        HttpResponseMessage response;
+                        // A page that can't be reached ends the load (Android shows its error page), as one that doesn't redirect.
+                        try { response = http.GetAsync(url).Result; }
+                        catch (AggregateException) { break; }
+                        using (response)
+                        {
+                            if (response.Headers.Location == null)
+                                break;
+                            next = new System.Uri(new System.Uri(url), response.Headers.Location).ToString();
+                        }
                     }
                     bool overridden = false;
                     var done = new ManualResetEvent(false);
