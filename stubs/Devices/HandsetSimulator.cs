@@ -134,10 +134,7 @@ namespace EVTARA.FIT.Stubs.Devices
                     Reply("UPDATE = " + (Get("UPDATEINPROGRESS", "FALSE") == "TRUE" ? 1 : 0));
                     return true;
                 case "BATTERY":
-                    return arg == "LEVEL" && Answer("BATTERY LEVEL", Battery())
-                        || arg == "VOLTS" && Answer("BATTERY VOLTS", (3.3 + 0.9 * Battery() / 100).ToString("0.00", CultureInfo.InvariantCulture))
-                        || arg == "CHARGESTATE" && Answer("BATTERY CHARGESTATE", !ExternalPower ? "DISCHARGING" : Battery() >= 100 ? "FULL" : "CHARGING")
-                        || arg == "HEALTH" && Answer("BATTERY HEALTH", "GOOD");
+                    return AnswerBattery(arg, EmptyVolts + (FullVolts - EmptyVolts) * Battery() / 100, ExternalPower);
                 case "RTC":
                     return Clock(arg, value);
                 case "USERINFO":

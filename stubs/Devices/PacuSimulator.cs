@@ -3,7 +3,6 @@
 namespace EVTARA.FIT.Stubs.Devices
 {
     using System;
-    using System.Globalization;
 
     /// <summary>
     /// A simulated Pacu (SCFDeviceSimulator: the SCF protocol, settings and unlock): its identity (MOD, SNO, VER, LABEL,
@@ -14,8 +13,6 @@ namespace EVTARA.FIT.Stubs.Devices
     /// </summary>
     public class PacuSimulator : SCFDeviceSimulator
     {
-        private const double EmptyVolts = 3.3;
-        private const double FullVolts = 4.2;
         private static readonly string[] AutoOffTimes = { "NEVER", "1MIN", "5MIN", "10MIN", "30MIN" };
 
         private static readonly string[] Defaults =
@@ -39,14 +36,6 @@ namespace EVTARA.FIT.Stubs.Devices
 
         private bool ExternalPower { get; set; }
 
-        /// <summary>
-        /// The charge left: 0 at 3.3 V, 100 at 4.2 V.
-        /// </summary>
-        private int BatteryLevel
-        {
-            get { return (int)Math.Round(100 * Math.Max(0, Math.Min(1, (BatteryVolts - EmptyVolts) / (FullVolts - EmptyVolts)))); }
-        }
-
         protected override int KeyLength(string cmd)
         {
             return cmd == "TIMEOUT" ? 3 : base.KeyLength(cmd);
@@ -60,11 +49,8 @@ namespace EVTARA.FIT.Stubs.Devices
                     Reply("USBSTATUS = NONE NONE");
                     return true;
                 case "BATTERY":
-                    string value = arg == "LEVEL" ? BatteryLevel.ToString(CultureInfo.InvariantCulture)
-                        : arg == "VOLTS" ? BatteryVolts.ToString("0.00", CultureInfo.InvariantCulture)
-                        : arg == "CHARGESTATE" ? (!ExternalPower ? "DISCHARGING" : BatteryLevel < 100 ? "CHARGING" : "FULL")
-                        : arg == "HEALTH" ? (BatteryVolts < EmptyVolts - 0.3 ? "DEAD" : "GOOD") : null;
-                    Reply(value != null ? "BATTERY " + arg + " = " + value : "??" + line + "??");
+                    if (!AnswerBattery(arg, BatteryVolts, ExternalPower))
+                        Reply("??" + line + "??");
                     return true;
                 case "TIMEOUT":
                     if (args.Length < 4 || Array.IndexOf(AutoOffTimes, args[3].ToUpperInvariant()) >= 0) return false;

@@ -26,6 +26,9 @@ namespace EVTARA.FIT.Stubs.Devices
         public const string PassFailLicence = "PASSFAIL";
         public const string USBVideoLicence = "USBVIDEO";
 
+        /// <summary>The voltage of a device's cell when empty and when full.</summary>
+        protected const double EmptyVolts = 3.3, FullVolts = 4.2;
+
         private const int FramesPerSecond = 4;
         private const int UploadAccepted = 3;
         private static readonly Regex Tokens = new Regex("\"[^\"]*\"|[^ ]+");
@@ -426,6 +429,22 @@ namespace EVTARA.FIT.Stubs.Devices
                 shifted[i] = pixels[i - x + Math.Max(0, Math.Min(width - 1, x - by))];
             }
             return shifted;
+        }
+
+        /// <summary>
+        /// Answers "BATTERY LEVEL|VOLTS|CHARGESTATE|HEALTH" for a cell at that voltage (level 0 at EmptyVolts, 100 at
+        /// FullVolts), on its charger or not; false for another question.
+        /// </summary>
+        protected bool AnswerBattery(string arg, double volts, bool externalPower)
+        {
+            int level = (int)Math.Round(100 * Math.Max(0, Math.Min(1, (volts - EmptyVolts) / (FullVolts - EmptyVolts))));
+            string value = arg == "LEVEL" ? level.ToString(CultureInfo.InvariantCulture)
+                : arg == "VOLTS" ? volts.ToString("0.00", CultureInfo.InvariantCulture)
+                : arg == "CHARGESTATE" ? (!externalPower ? "DISCHARGING" : level < 100 ? "CHARGING" : "FULL")
+                : arg == "HEALTH" ? (volts < EmptyVolts - 0.3 ? "DEAD" : "GOOD") : null;
+            if (value != null)
+                Reply("BATTERY " + arg + " = " + value);
+            return value != null;
         }
 
         protected void Reply(string text)
