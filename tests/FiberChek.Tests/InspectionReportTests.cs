@@ -47,6 +47,7 @@ namespace FiberChek.Tests
             Assert.Equal(Path.Combine(folder, "Fiber 7.html"), written);
             string html = File.ReadAllText(written);
             Assert.Contains("ACME", html);
+            Assert.Contains(">Fiber Inspection<", html);
             Assert.Contains("Cladding", html);
             var metadata = new InspectionReportParser().parse(written);
             Assert.Equal("fail", metadata.GetString("OverallResult"));

@@ -2566,6 +2566,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                     retval.AuxInfoPersistent.Set("USERINFO", info);
                     switch (DolphinDevHost.HardwareType)
                     {
+                        case DolphinHardwareType.Dolphin:
                         case DolphinHardwareType.P5000_V:
                         case DolphinHardwareType.P5000_M:
                         case DolphinHardwareType.P5000_I:
