@@ -7,8 +7,8 @@ namespace EVTARA.FIT.FiberChek.Mobile.Utils
 {
 	/// <summary>
 	/// Binds a text view to a property of a model: the view shows the property's value, and follows it unless the mode
-	/// is OneWayToSource; the text typed in goes to the property (unless the mode is OneWay), as it changes when
-	/// updateOnTextChanged, else when the view loses the focus. Derived bindings convert numbers.
+	/// is OneWayToSource; the text typed in or set goes to the property (unless the mode is OneWay) as it changes,
+	/// or, when not updateOnTextChanged, when the view loses the focus. Derived bindings convert numbers.
 	/// </summary>
 	public class TextViewBinding : IDisposable
 	{
@@ -17,7 +17,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.Utils
 		private bool _isShowingValue;
 
 		public TextViewBinding(object source, string propertyPath, TextView textView,
-			PropertyBinderMode mode = PropertyBinderMode.TwoWay, bool updateOnTextChanged = false)
+			PropertyBinderMode mode = PropertyBinderMode.TwoWay, bool updateOnTextChanged = true)
 		{
 			_accessor = new PropertyAccessor<object>(source, propertyPath);
 			_textView = textView;
