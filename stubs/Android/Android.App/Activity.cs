@@ -121,14 +121,11 @@ namespace Android.App
         {
         }
 
-        /// <summary>The host's back key: pops the fragment back stack, else finishes (its window going, the focused view loses the focus).</summary>
+        /// <summary>The host's back key: pops the fragment back stack, else finishes.</summary>
         public virtual void OnBackPressed()
         {
-            if (FragmentManager.PopBackStackImmediate())
-                return;
-            if (CurrentFocus != null)
-                CurrentFocus.ClearFocus();
-            Finish();
+            if (!FragmentManager.PopBackStackImmediate())
+                Finish();
         }
 
         public virtual bool OnCreateOptionsMenu(IMenu menu)

@@ -94,12 +94,11 @@ namespace Android.App
             OnViewCreated(View, null);
         }
 
-        /// <summary>Takes the fragment's view out of its container (its focused view loses the focus), then OnDestroyView.</summary>
         internal virtual void PerformDestroyView()
         {
+            OnDestroyView();
             if (View != null && Container != null)
                 Container.RemoveView(View);
-            OnDestroyView();
             View = null;
         }
     }
