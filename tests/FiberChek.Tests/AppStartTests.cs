@@ -12,6 +12,7 @@ using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Application.Workflow;
+using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Mobile;
 using EVTARA.FIT.FiberChek.Mobile.ArchiveView;
@@ -64,6 +65,13 @@ namespace FiberChek.Tests
         public void DeutschTranslatesTheScreens()
         {
             Assert.Equal("Geräte", _app.PickDeutsch());
+        }
+
+        // Job 16: Settings > User Info: the last field typed, left with back, is in the stored user info.
+        [Fact]
+        public void UserInfoKeepsTheLastFieldTyped()
+        {
+            Assert.Equal("OP-7", _app.TypeLastUserInfoField());
         }
 
         // Job 1: with the P5000i (licensed) and the MP-60 plugged in, the device picked in the drawer shows its tab and title.
@@ -245,25 +253,34 @@ namespace FiberChek.Tests
             // Settings > Language: Deutsch (the list's first row) picked and confirmed; says the drawer's title then.
             public string PickDeutsch()
             {
-                Func<int, Android.Views.View> find = id => _host.Activities.LastOrDefault()?.FindViewById(id);
-                _touches.Add("tap toolbar");
-                _touches.Add("tap fcmSettingsBtn");
-                WaitFor(() => (find(Resource.Id.masterList) as ListView)?.CheckedItemPosition == 0);
-                _touches.Add("item masterList 0");
-                WaitFor(() => find(Resource.Id.UseSystemSettingsChkBx) != null);
+                OpenSettingsPage(0);
+                WaitFor(() => Find(Resource.Id.UseSystemSettingsChkBx) != null);
                 _touches.Add("tap UseSystemSettingsChkBx");
-                WaitFor(() => find(Resource.Id.LanguageListView)?.Enabled == true);
+                WaitFor(() => Find(Resource.Id.LanguageListView)?.Enabled == true);
                 _touches.Add("item LanguageListView 0");
                 WaitFor(() => ActivityThread.ShowingDialogs.Any());
                 _touches.Add("tap android:Button1");
                 string title = null;
-                WaitFor(() => (title = (find(Resource.Id.textView) as TextView)?.Text) == "Geräte");
+                WaitFor(() => (title = (Find(Resource.Id.textView) as TextView)?.Text) == "Geräte");
                 while (!Showing<DevicesActivity>() && _host.Activities.Any())
                 {
                     _touches.Add("back");
                     WaitFor(Showing<DevicesActivity>);
                 }
                 return title;
+            }
+
+            // Settings > User Info (the list's fifth row): its last field typed, then back twice; says the stored Operator ID.
+            public string TypeLastUserInfoField()
+            {
+                OpenSettingsPage(4);
+                WaitFor(() => Find(Resource.Id.OperatorIDTxtBx) != null);
+                _touches.Add("type OperatorIDTxtBx OP-7");
+                _touches.Add("back");
+                _touches.Add("back");
+                string stored = null;
+                WaitFor(() => Showing<DevicesActivity>() && (stored = Container.Resolve<IUserInfoStore>().GetUserInfo().OperatorID) == "OP-7");
+                return stored;
             }
 
             // Picks the handset in the drawer once it is listed with its microscope; says how the app lists it, what its setup's
@@ -307,6 +324,20 @@ namespace FiberChek.Tests
                 _touches.Add("quit");
                 _main.Join(TimeSpan.FromMinutes(1));
                 _touches.CompleteAdding();
+            }
+
+            // Opens Settings from the drawer and, once its list shows (its first page picked), the page of that row.
+            private void OpenSettingsPage(int row)
+            {
+                _touches.Add("tap toolbar");
+                _touches.Add("tap fcmSettingsBtn");
+                WaitFor(() => (Find(Resource.Id.masterList) as ListView)?.CheckedItemPosition == 0);
+                _touches.Add("item masterList " + row);
+            }
+
+            private Android.Views.View Find(int id)
+            {
+                return _host.Activities.LastOrDefault()?.FindViewById(id);
             }
 
             private bool Showing<TActivity>()
