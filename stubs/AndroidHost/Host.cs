@@ -13,6 +13,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
+using EVTARA.FIT.Stubs.Devices;
 
 namespace AndroidHost
 {
@@ -23,7 +24,8 @@ namespace AndroidHost
     /// prints the screen after each touch and each new activity or dialog. Intents for other apps are printed. Typed
     /// touches are read on another thread and run on the main looper: tap ID [N] (the view of that id in row N), type ID
     /// TEXT, done ID (the keyboard's Done on a text field), item ID N, menu ID, back, screen, quit; and location LAT LNG
-    /// gives the location providers that fix, as a mock location does on a device.
+    /// gives the location providers that fix, as a mock location does on a device; endface FILE puts that end face (a PNG,
+    /// by its path or its name beside the device stand-ins) under the plugged microscopes.
     /// </summary>
     public sealed class Host
     {
@@ -236,11 +238,24 @@ namespace AndroidHost
                             { Latitude = lat, Longitude = lng, Accuracy = 10, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
                     Console.WriteLine("Location set: " + lat.ToString(CultureInfo.InvariantCulture) + ", " + lng.ToString(CultureInfo.InvariantCulture));
                     return;
+                case "endface":
+                    var image = words.Length > 1 ? string.Join(" ", words.Skip(1)) : "";
+                    if (!File.Exists(image))
+                        image = Path.Combine(Path.GetDirectoryName(typeof(P5000iSimulator).Assembly.Location), image);
+                    if (!File.Exists(image))
+                    {
+                        Console.WriteLine("endface FILE: a PNG end face, e.g. endface fiber_endface_core_defect.png");
+                        return;
+                    }
+                    foreach (var microscope in Devices.Microscopes)
+                        microscope.ShowEndface(image);
+                    Console.WriteLine("End face under the microscopes: " + Path.GetFileName(image));
+                    return;
                 case "quit":
                     Quit();
                     return;
                 default:
-                    Console.WriteLine("Commands: tap ID [N] | type ID TEXT | done ID | item ID N | menu ID | back | screen | location LAT LNG | quit");
+                    Console.WriteLine("Commands: tap ID [N] | type ID TEXT | done ID | item ID N | menu ID | back | screen | location LAT LNG | endface FILE | quit");
                     return;
             }
             _printAsked = true;

@@ -53,6 +53,18 @@ namespace EVTARA.FIT.Stubs.Devices
             }
         }
 
+        /// <summary>
+        /// Puts another end face (PNG, at the same scale) under the camera: frames and tests show it from now on.
+        /// </summary>
+        public void ShowEndface(string imagePath)
+        {
+            lock (SyncRoot)
+            {
+                Image = new EndfaceImage(imagePath, Image.MicronsPerPixel);
+                Settings["CENTER"] = Format(Image.CenterX) + "," + Format(Image.CenterY);
+            }
+        }
+
         protected override bool Execute(string cmd, string arg, string[] args, string line)
         {
             if (cmd != "FBI") return false;

@@ -7,6 +7,7 @@ using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Discovery;
+using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.Inspection;
@@ -60,6 +61,32 @@ namespace FiberChek.Tests
             }
         }
 
+        // The factory profile (IEC 61300-3-35's limits for single-mode PC) passes the microscope's clean end face; with the
+        // end face that has a defect in the core under the microscope, the next Test fails it on the core.
+        [Fact]
+        public void FactoryProfilePassesACleanEndfaceAndFailsACoreDefect()
+        {
+            using (var rig = new Rig(true, new InspectionProfile(new MemoryStream(EVTARA.FIT.FiberChek.Properties.Resources.DefaultProfile))))
+            {
+                var workflow = new QuickTestWorkflow(rig.Container, rig.Selector, new InfoFileStore(rig.Dir), new Notes(), null);
+                new InspectionWorkflowManager(workflow);
+                workflow.IsActive = true;
+                Assert.True(Rig.WaitFor(() => workflow.TestFiber.CanExecute));
+                workflow.TestFiber.Execute();
+                Assert.True(Rig.WaitFor(() => workflow.IsInspected));
+                Assert.True(workflow.LastInspectionResult.CombinedEvaluation.PassesAll);
+
+                rig.P5000i.ShowEndface(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fiber_endface_core_defect.png"));
+                workflow.GoLive.Execute();
+                Assert.True(Rig.WaitFor(() => workflow.IsLive && workflow.TestFiber.CanExecute));
+                workflow.TestFiber.Execute();
+                Assert.True(Rig.WaitFor(() => workflow.IsInspected));
+                var result = workflow.LastInspectionResult;
+                Assert.False(result.CombinedEvaluation.PassesAll);
+                Assert.Equal(new[] { "Core=Fail", "Cladding=Pass", "Contact=Pass" }, result.Summary.InternalZones.Select(z => z.Name + "=" + z.PassFail));
+            }
+        }
+
         // Without the device's pass/fail licence the quick test's Test can't run, though the view is live with its tip and
         // profile; the licensing page's activation code is refused by the device, and its licence stays off.
         [Fact]
@@ -100,25 +127,47 @@ namespace FiberChek.Tests
             }
         }
 
+        // A tip picked is in the settings the app writes back on each change, and read back from them at the next start.
+        [Fact]
+        public void PickedTipSurvivesTheSettingsSaveAndLoad()
+        {
+            using (var rig = new Rig())
+            {
+                var path = Path.Combine(rig.Dir, "FCMobileSettings.xml");
+                Directory.CreateDirectory(rig.Dir);
+                rig.Settings.SettingChanged += (s, e) => { lock (path) rig.Settings.ToXElement().Save(path); };
+                Assert.True(Rig.WaitFor(() => rig.Selector.SelectedCalibration != null));
+                rig.Selector.SetSelectedCalibration.Execute(rig.Selector.AvailableCalibrations[1]);
+
+                Func<string> savedTip = () =>
+                {
+                    lock (path)
+                        return File.Exists(path) ? new FCMobileSettings(path).Selections.MicNameToCalsMap.Get(rig.Selector.SelectedMicroscope.FullName).Get(FiberType.Simplex) : null;
+                };
+                Assert.True(Rig.WaitFor(() => savedTip() == "FBPT-U12M"));
+            }
+        }
+
         class Rig : IDisposable
         {
             public readonly string Dir = Path.Combine(Path.GetTempPath(), "workflow-" + Guid.NewGuid().ToString("N"));
             public readonly FCMobileSettings Settings = new FCMobileSettings();
             public readonly UnityContainer Container = new UnityContainer();
-            public readonly InspectionProfile Profile = InspectionProfile.NewDefaultProfile(MicroscopeType.P5000i);
+            public readonly InspectionProfile Profile;
             public readonly MPCSelector Selector;
-            private readonly P5000iSimulator _p5000i = new P5000iSimulator(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fiber_endface.png"));
+            public readonly P5000iSimulator P5000i = new P5000iSimulator(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fiber_endface.png"));
             private readonly UsbPlug _plug;
             // Disposed with the rig, so that its microscope chain doesn't take the next rig's device too.
             private readonly UsbStreamDiscovery _usb;
 
-            // Licensed: the microscope's three licences activated; else only its video one.
-            public Rig(bool licensed = true)
+            // Licensed: the microscope's three licences activated; else only its video one. The profile: a new one by default.
+            public Rig(bool licensed = true, InspectionProfile profile = null)
             {
+                Profile = profile ?? InspectionProfile.NewDefaultProfile(MicroscopeType.P5000i);
                 if (FCProEnvironment.InstallDirectory == null)
                     FCProEnvironment.InstallDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 foreach (var licence in new[] { P5000iSimulator.FCMobileLicence, P5000iSimulator.PassFailLicence, P5000iSimulator.USBVideoLicence })
-                    _p5000i.SetLicenceActivated(licence, licensed || licence == P5000iSimulator.USBVideoLicence);
+                    P5000i.SetLicenceActivated(licence, licensed || licence == P5000iSimulator.USBVideoLicence);
                 Settings.Reporting.Folder = Dir;
                 Settings.Reporting.Format = ReportFormat.HTML;
                 Settings.Reporting.Method = ReportingMethod.Manual;
@@ -138,7 +187,7 @@ namespace FiberChek.Tests
                 // The P5000i plugged into the USB stand-in, found as the app finds it: USB CDC streams of SCF bytes. Each rig
                 // plugs it in under a new name: one unplugged and plugged again between two polls would go unnoticed.
                 new Android.App.Application();
-                _plug = new UsbPlug(UsbDeviceDiscovery.UsbManager, _p5000i, "/dev/bus/usb/" + Guid.NewGuid().ToString("N"), 1003, 24857, true, 16384);
+                _plug = new UsbPlug(UsbDeviceDiscovery.UsbManager, P5000i, "/dev/bus/usb/" + Guid.NewGuid().ToString("N"), 1003, 24857, true, 16384);
                 UsbDeviceDiscovery.Start();
                 _usb = new UsbStreamDiscovery(HardwareIDs.Dolphin, d =>
                 {
@@ -167,7 +216,7 @@ namespace FiberChek.Tests
                 FCProCore.DB.DeleteProfile(Profile);
                 _usb.Dispose();
                 _plug.Dispose();
-                _p5000i.Dispose();
+                P5000i.Dispose();
                 if (Directory.Exists(Dir))
                     Directory.Delete(Dir, true);
             }

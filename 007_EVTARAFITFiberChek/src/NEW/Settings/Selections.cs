@@ -24,11 +24,11 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
             _properties.Add(_microscope);
             _children.Add("Microscope", _microscope);
 
-            _micTypeToProfNameMap = new TreeSettingsDictionaryLeaf<MicroscopeType, string>("MicTypeToProfNameMap");
+            _micTypeToProfNameMap = new TreeSettingsDictionaryLeaf<MicroscopeType, string>("MicTypeToProfNameMap", leaf_PropertyChanged);
             _properties.Add(_micTypeToProfNameMap);
             _children.Add("MicTypeToProfNameMap", _micTypeToProfNameMap);
 
-            _micNameToCalsMap = new TreeSettingsDictionaryLeaf<string, IDictionary<FiberType, string>>("MicNameToCalsMap");
+            _micNameToCalsMap = new TreeSettingsDictionaryLeaf<string, IDictionary<FiberType, string>>("MicNameToCalsMap", leaf_PropertyChanged);
             _properties.Add(_micNameToCalsMap);
             _children.Add("MicNameToCalsMap", _micNameToCalsMap);
 
