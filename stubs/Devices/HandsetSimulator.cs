@@ -12,8 +12,8 @@ namespace EVTARA.FIT.Stubs.Devices
     /// A simulated Sidewinder handset: the P5000i's microscope behind the handset's own commands. Model "Sidewinder";
     /// STA sends its status (update, battery, profiles, app; the power meter module's is asked by OPMCXNSTATUS); battery
     /// level, volts and charge state follow BatteryPercent and ExternalPower; a clock (RTC, starting where a handset's clock starts after losing power) set
-    /// by its parts or the epoch; auto-off and screen saver times, user info fields and language kept; profiles stored
-    /// from uploads; video stopped by "MsgFilter V UW Off"; a pan motor across a 12-fiber ferrule and a focus motor whose
+    /// by its parts or the epoch; auto-off and screen saver times, user info fields and language kept; profiles (SCF
+    /// profile text) stored from uploads, and the one it comes with; video stopped by "MsgFilter V UW Off"; a pan motor across a 12-fiber ferrule and a focus motor whose
     /// distance from best focus sets the frames' focus quality (AUTOFOCUS TST finds it); a power meter module (attached by
     /// OPMConnected) reading InputPowerDBm.
     /// Its licences are not activated and no activation code is taken (SetLicenceActivated, for tests, changes that).
@@ -25,6 +25,17 @@ namespace EVTARA.FIT.Stubs.Devices
         private const double PanUMPerStep = 0.5;
         private const int FocusWidthSteps = 40;
         private static readonly DateTime ClockReset = new DateTime(1995, 3, 16);
+
+        /// <summary>The profile a handset comes with (SCF profile text): IEC 61300-3-35's limits for single-mode PC.</summary>
+        private static readonly string[] FactoryProfile =
+        {
+            "profilename \"SM PC IEC 61300-3-35\"", "fiberkind SM", "corediam 9", "claddingdiam 125", "findscratches on",
+            "zon 0 name \"Core\"", "zon 0 active on", "zon 0 id 0", "zon 0 od 25", "zon 0 color 0xFF0000", "zon 0 maxnumscratch 0",
+            "zon 0 maxnumdefect 0", "zon 1 name \"Cladding\"", "zon 1 active on", "zon 1 id 25", "zon 1 od 120", "zon 1 color 0x00FF00",
+            "zon 1 maxscratchwidth 3", "zon 1 maxdefectdiam 5", "zon 1 mindefectdiam 2", "zon 1 maxnumdefect 5", "zon 2 name \"Contact\"",
+            "zon 2 active on", "zon 2 id 130", "zon 2 od 250", "zon 2 color 0x0000FF", "zon 2 maxdefectdiam 10", "zon 3 active off",
+            "zon 4 active off", "zon 5 active off"
+        };
 
         private readonly Dictionary<string, KeyValuePair<string, byte[]>> _profiles = new Dictionary<string, KeyValuePair<string, byte[]>>();
         private readonly SortedDictionary<int, double> _wavelengths = new SortedDictionary<int, double> { { 1310, 0 }, { 1550, 0 } };
@@ -48,6 +59,8 @@ namespace EVTARA.FIT.Stubs.Devices
                 "NOTIFYAFONINSERT=OFF", "MINCENTRATIONUM=N/A", "OVERLAYMODE=RINGS", "SHOWCENTERINGLIMIT=OFF" })
                 Set(entry);
             for (int field = 0; field <= 10; field++) Settings["USERINFO " + field + " VALUE"] = "";
+            byte[] factoryProfile = Encoding.UTF8.GetBytes(string.Join("\r\n", FactoryProfile) + "\r\n");
+            _profiles[(_nextHandle++).ToString(CultureInfo.InvariantCulture)] = new KeyValuePair<string, byte[]>(ProfileName(factoryProfile), factoryProfile);
         }
 
         /// <summary>The battery's charge in percent.</summary>
@@ -269,11 +282,11 @@ namespace EVTARA.FIT.Stubs.Devices
             return false;
         }
 
-        /// <summary>A profile file's name: its first Name element or attribute; null when it names none.</summary>
+        /// <summary>A profile file's name: its profilename line (SCF profile text); null when it names none.</summary>
         private static string ProfileName(byte[] data)
         {
-            var match = System.Text.RegularExpressions.Regex.Match(Encoding.UTF8.GetString(data), "<Name>([^<]+)</Name>|\\bName=\"([^\"]+)\"");
-            return match.Success ? (match.Groups[1].Success ? match.Groups[1].Value : match.Groups[2].Value) : null;
+            var match = System.Text.RegularExpressions.Regex.Match(Encoding.UTF8.GetString(data), "^profilename \"([^\"]*)\"", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return match.Success ? match.Groups[1].Value : null;
         }
 
         /// <summary>OPMFUNC WAVESEL|THRESHOLD|AUTOWAVE [value], SETREF, ADDWAVE|DELWAVE nm, NUMWAVELENGTHS.</summary>

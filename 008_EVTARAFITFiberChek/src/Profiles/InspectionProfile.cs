@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
@@ -71,6 +73,37 @@ namespace EVTARA.FIT.FiberChek.Profiles
             {
                 ReadFrom(input);
             }
+        }
+
+        /// <summary>
+        /// Builds a profile stored on a device from its profile file as SmartFiberFile.ParseProfileData reads it; the
+        /// device's handle for it is kept in the property bag ("DEVICEHANDLE").
+        /// </summary>
+        internal InspectionProfile(Dictionary<string, object> profileDict, string deviceHandle)
+            : this()
+        {
+            UID = NewUID();
+            Criteria.MaxCoreSaturationPercent = double.MaxValue;
+            Criteria.MaxEpoxyRingGap = double.MaxValue;
+            MaximumNumScratches = int.MaxValue;
+            foreach (KeyValuePair<string, object> entry in profileDict)
+            {
+                switch (entry.Key.ToLower())
+                {
+                    case ProfileKeys.profilename: Name = (string)entry.Value; break;
+                    case ProfileKeys.corediam: CoreDiameter = (double)entry.Value; break;
+                    case ProfileKeys.claddingdiam: CladdingDiameter = (double)entry.Value; break;
+                    case ProfileKeys.findscratches: FindScratches = (bool)entry.Value; break;
+                    case ProfileKeys.finddarkscratches: FindDarkScratches = (bool)entry.Value; break;
+                    case ProfileKeys.maximumscratches: MaximumNumScratches = (int)entry.Value; break;
+                    case ProfileKeys.maxcoresaturationpercent: Criteria.MaxCoreSaturationPercent = (double)entry.Value; break;
+                    case ProfileKeys.zones:
+                        Criteria.CopyFrom(((Dictionary<int, Dictionary<string, object>>)entry.Value)
+                            .Where(z => !"off".EqualsIgnoreCase(z.Value.Get(ProfileKeys.active) as string)).ToDictionary(z => z.Key, z => z.Value));
+                        break;
+                }
+            }
+            _propertyBag.Set("DEVICEHANDLE", deviceHandle);
         }
 
         /// <summary>

@@ -434,7 +434,8 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
         #region IProfileStore
 
         /// <summary>
-        /// The profiles stored on the handset (read through its profile map of names to file handles).
+        /// The profiles stored on the handset (read through its profile map of names to file handles, each file SCF
+        /// profile text), for its microscope.
         /// </summary>
         public IEnumerable<InspectionProfile> GetProfiles()
         {
@@ -447,7 +448,8 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
                     var file = _host.LoadProfile(handle);
                     if (file != null && file.Data != null)
                     {
-                        var profile = new InspectionProfile(new MemoryStream(file.Data));
+                        var profile = new InspectionProfile(SmartFiberFile.ParseProfileData(file.Data), handle);
+                        profile.Metadata.IsAssociated[LogicalPCM.MicroscopeType] = profile.Metadata.IsActive[LogicalPCM.MicroscopeType] = true;
                         _profileHandles[profile.UID] = handle;
                         profiles.Add(profile);
                     }
