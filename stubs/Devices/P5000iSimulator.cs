@@ -5,9 +5,8 @@ namespace EVTARA.FIT.Stubs.Devices
     using System.IO;
 
     /// <summary>
-    /// A simulated P5000i (SCFDeviceSimulator: the SCF protocol, settings, unlock, uploads, licences, live 'V' frames,
-    /// still 'S' frames and the inspection report 'I'), with the P5000i's settings and tip calibrations and its firmware
-    /// flash. Its licences (FCMOBILE, PASSFAIL, USBVIDEO) are not activated and no activation code is taken; only
+    /// A simulated P5000i (SCFDeviceSimulator: the SCF protocol, settings, unlock, uploads and firmware flash, licences,
+    /// live 'V' frames, still 'S' frames and the inspection report 'I'), with the P5000i's settings and tip calibrations. Its licences (FCMOBILE, PASSFAIL, USBVIDEO) are not activated and no activation code is taken; only
     /// SetLicenceActivated (for tests) changes that.
     /// </summary>
     public class P5000iSimulator : SCFDeviceSimulator
@@ -55,10 +54,7 @@ namespace EVTARA.FIT.Stubs.Devices
 
         protected override bool Execute(string cmd, string arg, string[] args, string line)
         {
-            if (cmd != "FBI") return false;
-            Reply("FBI = " + (UploadComplete ? 1 : 0));
-            UploadComplete = false;
-            return true;
+            return false;
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for what every SmartClassFiber (SCF) device shares: the SCF protocol as 012_EVTARAFITSmartClassFiber speaks it
-// (text commands in, framed replies out), the device's settings, unlock, uploads, licences and, for a device with a camera,
-// live video, stills and inspection.
+// (text commands in, framed replies out), the device's settings, unlock, uploads and firmware flash, licences and, for a
+// device with a camera, live video, stills and inspection.
 namespace EVTARA.FIT.Stubs.Devices
 {
     using System;
@@ -32,6 +32,7 @@ namespace EVTARA.FIT.Stubs.Devices
         private const int FramesPerSecond = 4;
         private const int UploadAccepted = 3;
         private static readonly Regex Tokens = new Regex("\"[^\"]*\"|[^ ]+");
+        private static readonly Regex FirmwareVersionRecords = new Regex(":100000004A445355([0-9A-F]{24})[0-9A-F]{2}\\s*:10001000([0-9A-F]{8})");
 
         protected readonly Dictionary<string, string> Settings = new Dictionary<string, string>();
         protected readonly Random Random = new Random();
@@ -207,6 +208,13 @@ namespace EVTARA.FIT.Stubs.Devices
                     _upload = new MemoryStream();
                     Reply("UPL = " + UploadAccepted);
                     return;
+                case "FBI":
+                    // The flash: a whole upload read as a firmware image; its version becomes the device's own.
+                    string version = UploadComplete ? ImageVersion(LastUpload) : null;
+                    if (version != null) Settings["VER"] = version;
+                    Reply("FBI = " + (version != null ? 1 : 0));
+                    UploadComplete = false;
+                    return;
                 case "RTC":
                     if (arg == "EPOCH")
                     {
@@ -227,6 +235,19 @@ namespace EVTARA.FIT.Stubs.Devices
             if (args.Length > keyLength) Settings[key] = string.Join(" ", args.Skip(keyLength));
             string value;
             Reply(Settings.TryGetValue(key, out value) ? key + " = " + value : "??" + line + "??");
+        }
+
+        /// <summary>
+        /// The version an Intel HEX firmware image carries: the record at 0000 holding "JDSU" and the major, minor and build
+        /// numbers, the one at 0010 the revision (32-bit little-endian each); null for an image without one.
+        /// </summary>
+        private static string ImageVersion(byte[] image)
+        {
+            Match records = FirmwareVersionRecords.Match(Encoding.ASCII.GetString(image));
+            if (!records.Success) return null;
+            string digits = records.Groups[1].Value + records.Groups[2].Value;
+            return string.Join(".", Enumerable.Range(0, 4).Select(i => Enumerable.Range(0, 4).Reverse()
+                .Aggregate(0, (n, j) => (n << 8) | Convert.ToByte(digits.Substring(8 * i + 2 * j, 2), 16))));
         }
 
         private void SendChallenge()

@@ -55,13 +55,13 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
         {
             if (DeviceFirmwareVersion != null
                 && LatestAvailableVersion != null
-                && ConnectionType.HasFlag(ConnectionType.SST))
+                && !ConnectionType.HasFlag(ConnectionType.SST))
             {
                 return FCProEnvironment.IsATTEdition ||
                        DeviceFirmwareVersion <= LatestAvailableVersion;
             }
 
-            if (LatestAvailableVersion != null && ConnectionType.HasFlag(ConnectionType.SST))
+            if (LatestAvailableVersion != null && !ConnectionType.HasFlag(ConnectionType.SST))
             {
                 return true;
             }
@@ -102,7 +102,8 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
 
         /// <summary>
         /// Runs the update on a pool thread under a busy message, between the "Status_Started" and "Status_Finished"
-        /// status updates; afterUpdate runs once the busy message is gone, before "Status_Finished".
+        /// status updates; afterUpdate runs after "Status_Finished" (its status dialog waits there for the user's OK), as
+        /// MicFirmwareUpdate closes the setup and resets the device.
         /// </summary>
         protected void RunUpdateInBackground(string busyCode, Func<object> update, Action afterUpdate)
         {
@@ -118,8 +119,8 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
                 finally
                 {
                     busy.Dismiss();
-                    afterUpdate();
                     RaiseStatusUpdate("Status_Finished");
+                    afterUpdate();
                 }
             });
         }
