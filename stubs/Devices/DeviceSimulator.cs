@@ -73,9 +73,20 @@ namespace EVTARA.FIT.Stubs.Devices
             }
         }
 
+        /// <summary>
+        /// Raised when the device restarts: it drops off its connection and comes back, as after a power cycle.
+        /// </summary>
+        public event EventHandler Restarting;
+
         public virtual void Dispose()
         {
             Disconnected();
+        }
+
+        protected void Restart()
+        {
+            var handler = Restarting;
+            if (handler != null) handler(this, EventArgs.Empty);
         }
 
         protected void Output(byte[] data)

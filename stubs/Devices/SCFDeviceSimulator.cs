@@ -215,6 +215,9 @@ namespace EVTARA.FIT.Stubs.Devices
                     Reply("FBI = " + (version != null ? 1 : 0));
                     UploadComplete = false;
                     return;
+                case "RST":
+                    Restart();
+                    return;
                 case "RTC":
                     if (arg == "EPOCH")
                     {

@@ -9,12 +9,14 @@ using Android.App;
 using Android.Content;
 using Android.Widget;
 using EVTARA.FIT.Communication.Discovery;
+using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Mobile;
 using EVTARA.FIT.FiberChek.Mobile.ArchiveView;
+using EVTARA.FIT.FiberChek.Mobile.Setup;
 using EVTARA.FIT.FiberChek.Mobile.UI;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.Profiles;
@@ -79,6 +81,15 @@ namespace FiberChek.Tests
         public void SettingsButtonOpensTheDeviceSetup()
         {
             Assert.Equal("MicDeviceSetupActivity", _app.OpenSetup("FBP-P5000i"));
+        }
+
+        // Job 20: the P5000i's setup, Firmware page: Update uploads the firmware image the app carries (the stand-in) and the
+        // microscope flashes it; after the status dialog's OK the setup closes, the microscope restarts and reports the
+        // image's version, above its own.
+        [Fact]
+        public void FirmwareUpdateFlashesTheMicroscope()
+        {
+            Assert.Equal("1.6.1200.2300: success, 1.6.1300.2400 = 1.6.1300.2400", _app.UpdateFirmware("FBP-P5000i"));
         }
 
         // Jobs 21 and 2: a Sidewinder handset plugged in is found by the app's own discoveries: the device list shows it with
@@ -192,6 +203,28 @@ namespace FiberChek.Tests
                 _touches.Add("back");
                 WaitFor(Showing<DevicesActivity>);
                 return reached;
+            }
+
+            // Opens the microscope's setup from the drawer, its Firmware page, and taps Update, then the status dialog's OK;
+            // says the microscope's firmware version before, the dialog's message, the version the microscope reports once it
+            // is back from its restart (found anew) and the version of the image the app carries.
+            public string UpdateFirmware(string device)
+            {
+                Func<SCFMicroscope> microscope = () => Container.Resolve<IMicroscopeSelector>().AvailableMicroscopes.OfType<SCFMicroscope>()
+                    .Single(m => m.DisplayName == device);
+                var flashed = microscope();
+                var before = flashed.CurrentFirmware;
+                _touches.Add("tap toolbar");
+                _touches.Add("tap settingsBtn " + Row(device));
+                WaitFor(Showing<MicDeviceSetupActivity>);
+                _touches.Add("item masterList 1");
+                _touches.Add("tap updateFirmwareBtn");
+                Func<TextView> message = () => ActivityThread.ShowingDialogs.Last().FindViewById<TextView>(Android.Resource.Id.Message);
+                WaitFor(() => message().Text != "Writing Firmware".Localize());
+                var said = message().Text == "Firmware Success".Localize() ? "success" : message().Text;
+                _touches.Add("tap android:Button1");
+                WaitFor(() => Showing<DevicesActivity>() && Row(device) >= 0 && microscope() != flashed);
+                return before + ": " + said + ", " + microscope().CurrentFirmware + " = " + FirmwareResources.Dolphin.Version;
             }
 
             // Tests the fiber in the microscope view and saves the report as fiber1; says the profile store's profile and the
