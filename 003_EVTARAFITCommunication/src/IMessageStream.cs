@@ -46,7 +46,7 @@ namespace EVTARA.FIT.Communication {
 		
 		NecoSocket = 0x200 | TCP,
 		
-		SST = 0x400,
+		SST = None,
 		
 		Usb = USB,
 		
