@@ -194,19 +194,26 @@ namespace EVTARA.FIT.FiberChek.Mobile
             AddressInfoAPI.BaseUrl = app.GetSharedPreferences().GetString("AddressInfoAPI.BaseUrl", AddressInfoAPI.BaseUrl);
             container.RegisterInstance<ILocationService>(locSvc);
 
-            // The SCF devices on USB (microscopes, Sidewinder/Orca handsets, Wi-Fi adapters): USB streams -> SCF message streams
-            Func<System.Collections.Generic.IEnumerable<HardwareID>, SCFBinaryMsgStreamDiscovery> scfStreams = ids =>
-                new SCFBinaryMsgStreamDiscovery(new UsbStreamDiscovery(ids, d =>
+            // The SCF devices on USB (microscopes, Sidewinder/Orca handsets, Wi-Fi adapters): USB streams
+            Func<System.Collections.Generic.IEnumerable<HardwareID>, UsbStreamDiscovery> usbStreams = ids =>
+                new UsbStreamDiscovery(ids, d =>
                 {
                     var stream = new UsbCDCStream(d, UsbDeviceDiscovery.UsbManager);
                     stream.Properties["StreamFormat"] = StreamFormats.SCF;
                     return stream;
-                }));
+                });
+            // The Wi-Fi adapters; the devices plugged into an adapter's ports are reached over TCP at the address the
+            // preference names, else at the Wi-Fi gateway's, and their streams join the USB streams of their kind.
+            var pacuAddress = app.GetSharedPreferences().GetString("PacuDeviceHost.IPAddress", null);
+            var pacuDiscovery = new PacuDevHostDiscovery(new SCFBinaryMsgStreamDiscovery(usbStreams(HardwareIDs.Pacu)), new WifiIPAddressWatcher(pacuAddress));
+            // A kind of SCF device, on USB or behind an adapter: its streams -> SCF message streams
+            Func<System.Collections.Generic.IEnumerable<HardwareID>, SCFBinaryMsgStreamDiscovery> scfStreams = ids =>
+                new SCFBinaryMsgStreamDiscovery(Join(ids, usbStreams(ids), pacuDiscovery));
             // The handsets, whose microscope and power meter join the P5000i's and the Minnow's
             var orcaDiscovery = new OrcaDevInterfaceDiscovery(scfStreams(HardwareIDs.Orca.Concat(HardwareIDs.Sidewinder)));
 
             // Power meters: USB HID streams of the Minnow -> device interfaces -> device hosts -> the OPM manager
-            var opmStreams = new UsbHIDStreamDiscovery(OPMHardwareIDs.Minnow, d => new MinnowUsbHIDStream(d));
+            var opmStreams = Join(OPMHardwareIDs.All, new UsbHIDStreamDiscovery(OPMHardwareIDs.Minnow, d => new MinnowUsbHIDStream(d)), pacuDiscovery);
             var opmMgr = new OPMDeviceManager(new OPMDeviceHostDiscovery(Join<IOPMDeviceInterface>(new OPMDevInterfaceDiscovery(opmStreams), orcaDiscovery)), _settings.OPM,
                 container, eventScope, noteSvc, loggerFactory);
             container.RegisterInstance<IOPMDeviceManager>(opmMgr);
@@ -225,16 +232,14 @@ namespace EVTARA.FIT.FiberChek.Mobile
             container.RegisterInstance<IFocusMetricsSource>(mpcSelector);
             container.RegisterInstance<IMicroscopeDecorator>(mpcSelector);
 
-            // Handsets and Wi-Fi adapters; an adapter is reached over TCP at the address the preference names, else
-            // at the Wi-Fi gateway's.
+            // Handsets and Wi-Fi adapters
             var orcaMgr = new OrcaDeviceManager(orcaDiscovery,
                 mpcSelector, opmMgr, container, eventScope, loggerFactory);
             container.RegisterInstance<IOrcaDeviceManager>(orcaMgr);
             container.RegisterType<IOrcaDeviceMap, OrcaDeviceMap>(new ContainerControlledLifetimeManager());
-            var pacuAddress = app.GetSharedPreferences().GetString("PacuDeviceHost.IPAddress", null);
             SCFBinaryMsgStream.IsTraceLoggingEnabled_Global = app.GetSharedPreferences().GetBoolean("SCFBinaryMsgStream.IsTraceLoggingEnabled_Global", SCFBinaryMsgStream.IsTraceLoggingEnabled_Global);
             TCPDeviceStream.SendSleepMS = app.GetSharedPreferences().GetInt("TCPDeviceStream.SendSleepMS", TCPDeviceStream.SendSleepMS);
-            var pacuMgr = new PacuDeviceManager(new PacuDevHostDiscovery(scfStreams(HardwareIDs.Pacu), new WifiIPAddressWatcher(pacuAddress)),
+            var pacuMgr = new PacuDeviceManager(pacuDiscovery,
                 container, eventScope, loggerFactory);
             container.RegisterInstance<IPacuDeviceManager>(pacuMgr);
             container.RegisterInstance(new PacuIndicatorVM(pacuMgr));
@@ -258,12 +263,31 @@ namespace EVTARA.FIT.FiberChek.Mobile
         /// </summary>
         static IDiscovery<T> Join<T>(params IDiscovery<T>[] discoveries) where T : IDeviceInterface
         {
-            var joined = new DiscoveryHelper<T, object>(i => i.ConnectionPathID);
+            return Join(i => i.ConnectionPathID, i => true, discoveries);
+        }
+
+        /// <summary>
+        /// One discovery of the byte streams of the given hardware: those on USB, and those the Wi-Fi adapters hand on
+        /// (over TCP) for the devices plugged into their ports.
+        /// </summary>
+        static IDiscovery<IMessageStream<byte[]>> Join(System.Collections.Generic.IEnumerable<HardwareID> ids,
+            IDiscovery<IMessageStream<byte[]>> usbStreams, IDiscovery<IMessageStream<byte[]>> adapters)
+        {
+            return Join(s => s.ConnectionString, s => s.ConnectionType != ConnectionType.TCP || ids.Contains((HardwareID)s.Properties["HardwareID"]),
+                usbStreams, adapters);
+        }
+
+        /// <summary>
+        /// One discovery of the items, each once by its key, that any of the given discoveries finds and the filter takes.
+        /// </summary>
+        static IDiscovery<T> Join<T>(Func<T, object> key, Func<T, bool> takes, params IDiscovery<T>[] discoveries)
+        {
+            var joined = new DiscoveryHelper<T, object>(key);
             foreach (var discovery in discoveries)
             {
-                discovery.ItemArrived += (sender, item) => joined.AddItem(item);
+                discovery.ItemArrived += (sender, item) => { if (takes(item)) joined.AddItem(item); };
                 discovery.ItemRemoved += (sender, item) => joined.RemoveItem(item);
-                foreach (var item in discovery.GetAvailableItems())
+                foreach (var item in discovery.GetAvailableItems().Where(takes))
                     joined.AddItem(item);
             }
             return joined;

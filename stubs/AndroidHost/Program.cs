@@ -8,8 +8,9 @@ namespace AndroidHost
 {
     /// <summary>
     /// Starts the app as Android does when its icon is tapped, then takes typed touches from standard input until
-    /// `quit` (or the end of the input). Usage: AndroidHost.exe [--devices] [--tablet] [app.dll]; by default the built
-    /// FiberChekMobile.dll. --devices plugs the simulated devices (stubs/Devices) into the USB port; --tablet makes
+    /// `quit` (or the end of the input). Usage: AndroidHost.exe [--devices] [--wifi] [--tablet] [app.dll]; by default the built
+    /// FiberChekMobile.dll. --devices plugs the simulated devices (stubs/Devices) into the USB port; --wifi the Wi-Fi
+    /// adapter alone, with a Minnow in its port B reached over TCP on 127.0.0.1:5005; --tablet makes
     /// the display a tablet's (its values-sw600dp resources win).
     /// </summary>
     public static class Program
@@ -17,9 +18,10 @@ namespace AndroidHost
         public static int Main(string[] args)
         {
             bool plugDevices = args.Contains("--devices");
+            bool plugWifi = args.Contains("--wifi");
             if (args.Contains("--tablet"))
                 Android.Views.Display.MakeTablet();
-            args = args.Where(a => a != "--devices" && a != "--tablet").ToArray();
+            args = args.Where(a => a != "--devices" && a != "--wifi" && a != "--tablet").ToArray();
             var dll = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                 "../../../../../006_EVTARAFITFiberChekMobile/bin/Debug/net48/FiberChekMobile.dll"));
             // Type.GetType(an activity's assembly-qualified name) finds the app assembly loaded from its own folder.
@@ -28,6 +30,8 @@ namespace AndroidHost
             host.Start();
             if (plugDevices)
                 Devices.PlugIn();
+            if (plugWifi)
+                Devices.PlugInWifi();
             host.Run(Console.In);
             // Android ends the app's process, whatever threads it still runs.
             Environment.Exit(0);

@@ -1,12 +1,13 @@
 // Stand-in for the Pacu Wi-Fi adapter (FBPP wireless adapter): answers the SCF protocol the way 012_EVTARAFITSmartClassFiber's
-// PacuDeviceHost speaks it, with no device plugged into its USB ports.
+// PacuDeviceHost speaks it, with what is plugged into its USB ports.
 namespace EVTARA.FIT.Stubs.Devices
 {
     using System;
 
     /// <summary>
     /// A simulated Pacu (SCFDeviceSimulator: the SCF protocol, settings and unlock): its identity (MOD, SNO, VER, LABEL,
-    /// HW_ASM, HW_VER), what is plugged into its two USB ports (USBSTATUS: nothing, so it opens no data port), its battery
+    /// HW_ASM, HW_VER), what is plugged into its two USB ports (USBSTATUS: each port's device by its hardware ID, as PortA and
+    /// PortB say, or NONE; a device's bytes are served over TCP apart, on port 5004 for A and 5005 for B), its battery
     /// (BATTERY LEVEL, VOLTS, CHARGESTATE, HEALTH, computed from the cell's voltage and whether it is on external power)
     /// and when it turns itself off (TIMEOUT 0 AUTOOFF on battery, TIMEOUT 1 AUTOOFF on power: NEVER, 1MIN, 5MIN, 10MIN, 30MIN).
     /// Its licences are not activated.
@@ -32,6 +33,12 @@ namespace EVTARA.FIT.Stubs.Devices
             ExternalPower = externalPower;
         }
 
+        /// <summary>The hardware ID of the device in USB port A (e.g. VID_03EB&amp;PID_2013), or NONE.</summary>
+        public string PortA { get; set; } = "NONE";
+
+        /// <summary>The hardware ID of the device in USB port B, or NONE.</summary>
+        public string PortB { get; set; } = "NONE";
+
         private double BatteryVolts { get; set; }
 
         private bool ExternalPower { get; set; }
@@ -46,7 +53,7 @@ namespace EVTARA.FIT.Stubs.Devices
             switch (cmd)
             {
                 case "USBSTATUS":
-                    Reply("USBSTATUS = NONE NONE");
+                    Reply("USBSTATUS = " + PortA + " " + PortB);
                     return true;
                 case "BATTERY":
                     if (!AnswerBattery(arg, BatteryVolts, ExternalPower))
