@@ -34,7 +34,7 @@ namespace AndroidHost
         {
             var usbManager = (UsbManager)Android.App.Application.Context.GetSystemService(Context.UsbService);
             var adapter = new PacuSimulator("7A0453") { PortB = "VID_03EB&PID_2013" };
-            var plugs = new List<IDisposable> { new TcpDeviceListener(new MinnowSimulator(), 5005) };
+            var plugs = new List<IDisposable> { new TcpDeviceListener(new MinnowSimulator(), 5005, 10) };
             if (microscope != null)
             {
                 adapter.PortA = "VID_03EB&PID_6119";

@@ -8,19 +8,24 @@ namespace EVTARA.FIT.Stubs.Devices
     using System.Threading;
 
     /// <summary>
-    /// Listens on 127.0.0.1 and carries the bytes of one host connection at a time to and from a simulated device.
+    /// Listens on 127.0.0.1 and carries the bytes of one host connection at a time to and from a simulated device; each
+    /// block the device sends goes out at once, as a packet of its own.
     /// </summary>
     public class TcpDeviceListener : IDisposable
     {
         private readonly DeviceSimulator _device;
         private readonly TcpListener _listener;
+        private readonly int _intervalMS;
         private volatile bool _stopped;
 
         /// <param name="device">The device the bytes go to.</param>
         /// <param name="port">The port to listen on; 0 takes any free port (see Port).</param>
-        public TcpDeviceListener(DeviceSimulator device, int port)
+        /// <param name="intervalMS">The least time between two blocks the device sends: a Wi-Fi adapter forwards a power
+        /// meter's HID reports one a packet, as its USB port polls them (0: none).</param>
+        public TcpDeviceListener(DeviceSimulator device, int port, int intervalMS = 0)
         {
             _device = device;
+            _intervalMS = intervalMS;
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
@@ -55,6 +60,7 @@ namespace EVTARA.FIT.Stubs.Devices
             _device.Disconnected();
             using (client)
             {
+                client.NoDelay = true;
                 NetworkStream stream = client.GetStream();
                 bool connected = true;
                 var sender = new Thread(() =>
@@ -66,6 +72,7 @@ namespace EVTARA.FIT.Stubs.Devices
                         try
                         {
                             stream.Write(data, 0, data.Length);
+                            Thread.Sleep(_intervalMS);
                         }
                         catch (IOException)
                         {
