@@ -91,6 +91,14 @@ namespace FiberChek.Tests
             Assert.Equal("Sidewinder Microscope OPM, C1524SW0315 7A0315 87%, fiber 1, focused, reads 1310 nm", _app.Handset());
         }
 
+        // Job 22: a microscope (licensed by the test) plugged into the Wi-Fi adapter's port A is reached over TCP at the address
+        // the preference names and listed in the drawer.
+        [Fact]
+        public void MicroscopeBehindTheAdapterIsReachedOverTcp()
+        {
+            Assert.Equal("FBP-P5000i 512346 TCP, in the drawer", _app.BehindAdapter());
+        }
+
         // The app, started once for these tests in an application domain of its own, as in its own process: other tests set
         // the app's folders, and the app keeps its environment (FCProEnvironment) in the process's variables, which are put
         // back afterwards. (Mono runs the app's container in one such domain per process, not in a second one.)
@@ -142,7 +150,8 @@ namespace FiberChek.Tests
                     _host = new AndroidHost.Host(app, Path.Combine(Path.GetDirectoryName(new Uri(app.CodeBase).LocalPath), "Resources"));
                     _host.Start();
                     var preferences = new ContextWrapper().GetSharedPreferences("FCMSettings", FileCreationMode.Private);
-                    preferences.Edit().PutBoolean("SCFBinaryMsgStream.IsTraceLoggingEnabled_Global", false).PutInt("TCPDeviceStream.SendSleepMS", 25).Commit();
+                    preferences.Edit().PutBoolean("SCFBinaryMsgStream.IsTraceLoggingEnabled_Global", false).PutInt("TCPDeviceStream.SendSleepMS", 25)
+                        .PutString("PacuDeviceHost.IPAddress", "127.0.0.1").Commit();
                     var microscope = new P5000iSimulator();
                     foreach (var licence in new[] { P5000iSimulator.FCMobileLicence, P5000iSimulator.PassFailLicence, P5000iSimulator.USBVideoLicence })
                         microscope.SetLicenceActivated(licence, true);
@@ -296,6 +305,27 @@ namespace FiberChek.Tests
                 return string.Format("{0} {1}, {2} {3} {4}%, fiber {5}, {6}, {7}", listed.DisplayName, string.Join(" ", listed.DeviceApps.Select(a => a.AppType)),
                     info.SerialNumber, info.DeviceID, info.BatteryLevelPercent, _handset.FiberUnderView, live && focused ? "focused" : "not focused",
                     reading ? "reads " + opm.CurrentReadingValues.Wavelength + " nm" : "no reading");
+            }
+
+            // Plugs in the Wi-Fi adapter with a microscope, licensed by its own call, in its port A; says how the app lists that
+            // microscope once reached, then unplugs the adapter and waits for it and the devices behind it to go.
+            public string BehindAdapter()
+            {
+                var microscope = new P5000iSimulator(serialNumber: "512346");
+                foreach (var licence in new[] { P5000iSimulator.FCMobileLicence, P5000iSimulator.PassFailLicence, P5000iSimulator.USBVideoLicence })
+                    microscope.SetLicenceActivated(licence, true);
+                int rows = DeviceList.ChildCount;
+                var plugs = AndroidHost.Devices.PlugInWifi(microscope);
+                SCFMicroscope reached = null;
+                WaitFor(() => (reached = Container.Resolve<IDiscovery<IDevice>>().GetAvailableItems().OfType<IActualDevice>()
+                    .Select(d => d.ActualDevice).OfType<SCFMicroscope>().FirstOrDefault(m => m.SerialNumber == "512346")) != null);
+                bool inDrawer = reached != null && WaitFor(() => Enumerable.Range(0, DeviceList.ChildCount)
+                    .Any(i => ((IActualDevice)((DevicesListViewRow)DeviceList.GetChildAt(i)).DataItem)?.ActualDevice == reached));
+                foreach (var plug in plugs)
+                    plug.Dispose();
+                WaitFor(() => DeviceList.ChildCount == rows);
+                return reached == null ? "not reached" : string.Format("{0} {1} {2}, {3}", reached.DisplayName, reached.SerialNumber,
+                    reached.ConnectionType, inDrawer ? "in the drawer" : "not in the drawer");
             }
 
             // The devices unplugged and gone from the app's list (none of their threads runs when the domain ends), then quit.
