@@ -212,7 +212,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
             // The handsets, whose microscope and power meter join the P5000i's and the Minnow's
             var orcaDiscovery = new OrcaDevInterfaceDiscovery(scfStreams(HardwareIDs.Orca.Concat(HardwareIDs.Sidewinder)));
 
-            // Power meters: USB HID streams of the Minnow -> device interfaces -> device hosts -> the OPM manager
+            // Power meters: USB HID streams of the Minnow and the meters behind an adapter -> device interfaces -> device hosts -> the OPM manager
             var opmStreams = Join(OPMHardwareIDs.All, new UsbHIDStreamDiscovery(OPMHardwareIDs.Minnow, d => new MinnowUsbHIDStream(d)), pacuDiscovery);
             var opmMgr = new OPMDeviceManager(new OPMDeviceHostDiscovery(Join<IOPMDeviceInterface>(new OPMDevInterfaceDiscovery(opmStreams), orcaDiscovery)), _settings.OPM,
                 container, eventScope, noteSvc, loggerFactory);

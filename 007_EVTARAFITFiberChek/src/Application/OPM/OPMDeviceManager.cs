@@ -67,7 +67,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
                 : new OPMDevice(host, _loggerFactory, _eventScope, _noteSvc);
             device.ReadingInterval = _settings.RequestReadingIntervalMS;
             device.ButtonHoldDuration = TimeSpan.FromMilliseconds(_settings.ButtonHoldDurMS);
-            device.Initialize.Execute();
+            device.Initialize.ExecuteNow();
 
             lock (_lock)
             {
