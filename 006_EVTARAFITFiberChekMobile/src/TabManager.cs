@@ -12,7 +12,8 @@ namespace EVTARA.FIT.FiberChek.Mobile
     /// <summary>
     /// The main screen's tabs: the microscope tab is enabled while a microscope is connected, the OPM tab while a power
     /// meter is, the import tab while a power meter that holds stored readings is. The selected tab stays while it is
-    /// enabled; otherwise the first enabled one is selected (none when no device is connected).
+    /// enabled; otherwise the first enabled one is selected (none when no device is connected). The OPM tab tells its
+    /// Title changed when another power meter is selected (the main screen's title is the selected meter's name).
     /// </summary>
     public class TabManager : ITabManager, ITabsViewModel
     {
@@ -30,6 +31,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
             _selectedTabChanged = eventScope.Register<TabView>(typeof(TabManager), EventIDs.Window.SelectedTabChanged);
             ((INotifyCollectionChanged)_micSelector.AvailableMicroscopes).CollectionChanged += (s, e) => Update();
             ((INotifyCollectionChanged)_opmManager.AvailableOPMs).CollectionChanged += (s, e) => Update();
+            ((INotifyPropertyChanged)_opmManager).PropertyChanged += (s, e) => { if (e.PropertyName == "SelectedOPM") _tabs[1].NotifyTitleChanged(); };
             Update();
         }
 
@@ -97,6 +99,12 @@ namespace EVTARA.FIT.FiberChek.Mobile
             public TabType Type { get; private set; }
 
             public string Title { get; private set; }
+
+            public void NotifyTitleChanged()
+            {
+                if (PropertyChanged != null)
+                    PropertyChanged(this, new PropertyChangedEventArgs("Title"));
+            }
 
             public bool IsEnabled
             {

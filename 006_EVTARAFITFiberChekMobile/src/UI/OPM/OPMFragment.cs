@@ -13,7 +13,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.OPM
 {
     /// <summary>
     /// The power meter tab: the selected meter's live reading and units, its wavelength (set through
-    /// SetWavelengthDialog) and a button that logs the current reading. Title is the meter's name.
+    /// SetWavelengthDialog) and a button that logs the current reading. Title is the selected meter's name.
     /// </summary>
     public class OPMFragment : Fragment
     {
@@ -31,7 +31,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.OPM
 
         public string Title
         {
-            get { return _device != null ? _device.DisplayName : "OPM".Localize(); }
+            get { return _opmManager != null && _opmManager.SelectedOPM != null ? _opmManager.SelectedOPM.DisplayName : "OPM".Localize(); }
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
