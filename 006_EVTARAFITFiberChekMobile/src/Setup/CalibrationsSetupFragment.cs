@@ -41,8 +41,8 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
 			_addBtn = view.FindViewById<Button>(Resource.Id.addBtn);
 			_removeBtn = view.FindViewById<Button>(Resource.Id.removeBtn);
 
-			_bindings.Add(new CommandBinding(_model, "Chooser.MoveUp", _upBtn));
-			_bindings.Add(new CommandBinding(_model, "Chooser.MoveDown", _downBtn));
+			_bindings.Add(new CommandBinding(_model, "Chooser.MoveUp", _upBtn, true));
+			_bindings.Add(new CommandBinding(_model, "Chooser.MoveDown", _downBtn, true));
 
 			_addBtn.Click += addBtn_Click;
 			_removeBtn.Click += removeBtn_Click;
