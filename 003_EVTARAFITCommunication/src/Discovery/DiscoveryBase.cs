@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -15,7 +16,7 @@ namespace EVTARA.FIT.Communication.Discovery
 		protected readonly object _lock = new object();
 
 		private readonly Func<T, TKey> _keySelector;
-		private readonly IDictionary<TKey, T> _items = new Dictionary<TKey, T>();
+		private readonly IDictionary<TKey, T> _items = new ConcurrentDictionary<TKey, T>();
 
 		protected DiscoveryBase(Func<T, TKey> keySelector)
 		{
@@ -30,7 +31,7 @@ namespace EVTARA.FIT.Communication.Discovery
 		public event EventHandler45<T> ItemRemoved;
 
 		/// <summary>
-		/// Gets the available items by key.
+		/// Gets the available items by key; a derived discovery may read them on any thread, while another adds or removes.
 		/// </summary>
 		protected IDictionary<TKey, T> Items
 		{
