@@ -249,7 +249,8 @@ namespace EVTARA.FIT.FiberChek.Mobile
             container.RegisterInstance<ITabManager>(tabManager);
             container.RegisterInstance<ITabsViewModel>(tabManager);
             container.RegisterType<IDiscovery<IDevice>, DeviceDiscovery>(new ContainerControlledLifetimeManager());
-            container.RegisterType<IDeviceManager2, DeviceManager2>(new ContainerControlledLifetimeManager());
+            // made before the USB discovery starts, so the device discovery takes each device through its list's changes
+            container.RegisterInstance<IDeviceManager2>(container.Resolve<DeviceManager2>());
             container.RegisterInstance<IInspectionWorkflowManager>(container.Resolve<InspectionWorkflowManager>());
             container.RegisterInstance<IPerformanceMonitor>(new PerformanceMonitor());
             container.RegisterType<IStrataSyncManager2, StrataSyncManager2>(new ContainerControlledLifetimeManager());

@@ -80,7 +80,9 @@ namespace EVTARA.FIT.FiberChek.Mobile
         {
             if (e.PropertyName == "SelectedMicroscope")
             {
-                var d = _availableDevices
+                IActualDevice d;
+                lock (_availableDevices)
+                    d = _availableDevices
                     .SelectMany(d1 => d1.DeviceApps)
                     .OfType<IActualDevice>()
                     .FirstOrDefault(d1 => d1.ActualDevice == _micSelector.SelectedMicroscope);
@@ -95,7 +97,9 @@ namespace EVTARA.FIT.FiberChek.Mobile
         {
             if (e.PropertyName == "SelectedOPM")
             {
-                var d = _availableDevices
+                IActualDevice d;
+                lock (_availableDevices)
+                    d = _availableDevices
                     .SelectMany(d1 => d1.DeviceApps)
                     .OfType<IActualDevice>()
                     .FirstOrDefault(d1 => d1.ActualDevice == _opmDeviceMgr.SelectedOPM);
@@ -119,25 +123,28 @@ namespace EVTARA.FIT.FiberChek.Mobile
         private void availableDevices_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             //Send notification to interested parties when items are added/deleted
-            switch (e.Action)
+            lock (_availableDevices)
             {
-                case NotifyCollectionChangedAction.Add:
-                    if (e.NewItems != null)
-                    {
-                        foreach (var d in e.NewItems)
-                            OnDeviceArrived(d);
-                    }
-                    break;
-                case NotifyCollectionChangedAction.Remove:
-                    if (e.OldItems != null)
-                    {
-                        foreach (var d in e.OldItems)
-                            OnDeviceRemoved(d);
-                    }
-                    break;
-                case NotifyCollectionChangedAction.Reset:
-                    _availableDevices.Clear();
-                    break;
+                switch (e.Action)
+                {
+                    case NotifyCollectionChangedAction.Add:
+                        if (e.NewItems != null)
+                        {
+                            foreach (var d in e.NewItems)
+                                OnDeviceArrived(d);
+                        }
+                        break;
+                    case NotifyCollectionChangedAction.Remove:
+                        if (e.OldItems != null)
+                        {
+                            foreach (var d in e.OldItems)
+                                OnDeviceRemoved(d);
+                        }
+                        break;
+                    case NotifyCollectionChangedAction.Reset:
+                        _availableDevices.Clear();
+                        break;
+                }
             }
         }
 
@@ -213,7 +220,10 @@ namespace EVTARA.FIT.FiberChek.Mobile
             var tantor = sender as IOrcaDevice;
             if(tantor == null)
                 return;
-            ProcessOrcaDevice(tantor);
+            lock (_availableDevices)
+            {
+                ProcessOrcaDevice(tantor);
+            }
         }
 
         private void ProcessOrcaDevice(IOrcaDevice orca)

@@ -55,8 +55,11 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
             {
                 discovery_ItemArrived(_discovery, host);
             }
-            _discovery.ItemArrived += discovery_ItemArrived;
-            _discovery.ItemRemoved += discovery_ItemRemoved;
+            // A meter comes and goes in order on a thread of its own: a handset's meter is found on the handset's
+            // message thread, which must be free to take the handset's replies while the meter is set up.
+            var arrivals = new ThreadProcQueueThreadMarshaller("OPMDeviceManager");
+            _discovery.ItemArrived += (sender, host) => arrivals.InvokeAsync((Action)(() => discovery_ItemArrived(sender, host)));
+            _discovery.ItemRemoved += (sender, host) => arrivals.InvokeAsync((Action)(() => discovery_ItemRemoved(sender, host)));
         }
 
         private void discovery_ItemArrived(object sender, OPMDeviceHost host)

@@ -443,7 +443,8 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
             lock (_profileHandles)
             {
                 _profileHandles.Clear();
-                foreach (var handle in _host.LoadProfileMap().Values)
+                // no map when the handset is gone while its profiles load
+                foreach (var handle in (_host.LoadProfileMap() ?? new Dictionary<string, string>()).Values)
                 {
                     var file = _host.LoadProfile(handle);
                     if (file != null && file.Data != null)
