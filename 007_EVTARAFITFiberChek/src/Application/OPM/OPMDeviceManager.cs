@@ -25,7 +25,6 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
     /// </summary>
     public class OPMDeviceManager : IOPMDeviceManager
     {
-        private readonly object _lock = new object();
         private IOPMDevHostDiscovery _discovery;
         private IOPM _settings;
         private IUnityContainer _container;
@@ -72,10 +71,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
             device.ButtonHoldDuration = TimeSpan.FromMilliseconds(_settings.ButtonHoldDurMS);
             device.Initialize.ExecuteNow();
 
-            lock (_lock)
-            {
-                _selector.AddItem(device);
-            }
+            _selector.AddItem(device);
             if (SelectedOPM == null)
             {
                 _selector.SetSelectedItem.ExecuteNow(device);
@@ -84,16 +80,12 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
 
         private void discovery_ItemRemoved(object sender, OPMDeviceHost host)
         {
-            IOPMDevice device;
-            lock (_lock)
+            var device = AvailableOPMs.FirstOrDefault(d => d.ConnectionPathID.Equals(host.ConnectionPathID));
+            if (device == null)
             {
-                device = AvailableOPMs.FirstOrDefault(d => d.ConnectionPathID.Equals(host.ConnectionPathID));
-                if (device == null)
-                {
-                    return;
-                }
-                _selector.RemoveItem(device);
+                return;
             }
+            _selector.RemoveItem(device);
             if (SelectedOPM == device)
             {
                 _selector.SetSelectedItem.ExecuteNow(AvailableOPMs.FirstOrDefault());
