@@ -107,6 +107,30 @@ namespace FiberChek.Tests
             Assert.True(WaitFor(() => !indicator.IsConnected));
         }
 
+        // Job 21: the handset restarting after its firmware update is back while its removal still waits on its lost
+        // connection (the app's removal of its microscope waits there): it arrives on a stream of its own, not on the old
+        // one that its removal then disposes (the app sent the new handset nothing and did not list it again).
+        [Fact]
+        public void HandsetBackFromItsRestartArrivesOnANewStream()
+        {
+            new Android.App.Application();
+            var handset = new HandsetSimulator(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fiber_endface.png"));
+            using (new UsbPlug(UsbDeviceDiscovery.UsbManager, handset, "/dev/bus/usb/" + Guid.NewGuid().ToString("N"), 5518, 8196, true, 16384))
+            {
+                UsbDeviceDiscovery.Start();
+                var streams = new UsbStreamDiscovery(HardwareIDs.Sidewinder, d => new UsbCDCStream(d, UsbDeviceDiscovery.UsbManager));
+                var before = streams.GetAvailableItems().Single();
+                UsbStream arrived = null;
+                streams.ItemArrived += (s, stream) => arrived = stream;
+                streams.ItemRemoved += (s, stream) => Thread.Sleep(stream == before ? 3 * UsbPlug.RestartMS / 2 : 0);
+                handset.Write(Encoding.ASCII.GetBytes("\rRST\r"));
+                Assert.True(WaitFor(() => arrived != null));
+                Thread.Sleep(UsbPlug.RestartMS);
+                Assert.NotSame(before, arrived);
+                Assert.True(arrived.IsOpen);
+            }
+        }
+
         // A Sidewinder handset found on its stream: its app (microscope or power meter) is its logical device mode,
         // and choosing the OPM app tells the handset to switch.
         [Fact]

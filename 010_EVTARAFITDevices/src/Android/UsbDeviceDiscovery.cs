@@ -5,6 +5,7 @@ using Android.Hardware.Usb;
 using Android.Content;
 using Android.App;
 using EVTARA.FIT.Communication.Discovery;
+using EVTARA.FIT.DotNetCommons.Threading;
 using System.Threading;
 using System.Timers;
 using EVTARA.FIT.Logging;
@@ -18,6 +19,9 @@ namespace EVTARA.FIT.Devices.Android
         {
             private UsbManager _usbManager;
             private Timer _pollTimer;
+            // Devices come and go in order on a thread of their own: a device that restarts is back while its removal
+            // still waits on its lost connection, and its arrival must not take the stream that removal then disposes.
+            private IThreadMarshaller _events = new ThreadProcQueueThreadMarshaller("UsbDeviceDiscovery");
             private bool _started;
             private ILogger Logger = LoggingService.GetLogger(typeof(DiscoveryImpl));
 
@@ -80,13 +84,13 @@ namespace EVTARA.FIT.Devices.Android
             protected override void OnItemArrived(UsbDevice item)
             {
                 Action<UsbDevice> doOnItem = d => base.OnItemArrived(d);
-                ThreadPool.QueueUserWorkItem((o) => doOnItem(item));
+                _events.InvokeAsync(doOnItem, item);
             }
 
             protected override void OnItemRemoved(UsbDevice item)
             {
                 Action<UsbDevice> doOnItem = d => base.OnItemRemoved(d);
-                ThreadPool.QueueUserWorkItem((o) => doOnItem(item));
+                _events.InvokeAsync(doOnItem, item);
             }
         }
 

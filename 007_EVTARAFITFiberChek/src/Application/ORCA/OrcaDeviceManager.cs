@@ -132,15 +132,22 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
         }
 
         /// <summary>
-        /// The handset's full update (configuration, language files, then the application); the callback gets the
-        /// fraction done after each language and before the application.
+        /// The handset's full update (configuration, language files, then the application, unless Part2 uploaded it, as it
+        /// does for an old OLP-82); the callback gets the fraction done after each language and before the application.
         /// </summary>
         public FirmwareResult UpdateFirmware(IOrcaDevice device, Action<double> fractionCompleteCallback)
         {
             var host = ((OrcaDevice)device).DeviceHost;
+            var version = host.FirmwareVersion;
             var steps = FirmwareResources.GetAvailableOrcaLanguages(host.DeviceType).Length + 1.0;
-            return host.UpdateFirmwarePart2(done => fractionCompleteCallback(done / steps),
-                () => fractionCompleteCallback((steps - 1) / steps), host.FirmwareVersion);
+            var hexUploaded = false;
+            var result = host.UpdateFirmwarePart2(done => fractionCompleteCallback(done / steps), () => hexUploaded = true, version);
+            if (result != FirmwareResult.FirmwareSuccess || hexUploaded)
+            {
+                return result;
+            }
+            fractionCompleteCallback((steps - 1) / steps);
+            return host.UpdateFirmware(version);
         }
 
         public void ResetDevice(IOrcaDevice device)

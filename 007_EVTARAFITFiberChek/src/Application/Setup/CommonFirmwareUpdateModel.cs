@@ -103,7 +103,8 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
         /// <summary>
         /// Runs the update on a pool thread under a busy message, between the "Status_Started" and "Status_Finished"
         /// status updates; afterUpdate runs after "Status_Finished" (its status dialog waits there for the user's OK), as
-        /// MicFirmwareUpdate closes the setup and resets the device.
+        /// MicFirmwareUpdate closes the setup and resets the device. An update that throws is logged and shows as failed; its
+        /// pool thread goes on, as an exception left to it would end the app.
         /// </summary>
         protected void RunUpdateInBackground(string busyCode, Func<object> update, Action afterUpdate)
         {
@@ -115,6 +116,10 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
                 {
                     UpdateResult = update();
                     Logger.Debug("Update firmware result: {0}", UpdateResult);
+                }
+                catch (Exception e)
+                {
+                    Logger.Error("Update firmware failed", e);
                 }
                 finally
                 {
