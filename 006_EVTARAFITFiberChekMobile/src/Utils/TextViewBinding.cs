@@ -45,8 +45,11 @@ namespace EVTARA.FIT.FiberChek.Mobile.Utils
 
 		private void ShowValue(object value)
 		{
+			var text = LeftToRightConversion(value) as string ?? "";
+			if (_textView.Text == text)
+				return;
 			_isShowingValue = true;
-			_textView.Text = LeftToRightConversion(value) as string ?? "";
+			_textView.Text = text;
 			_isShowingValue = false;
 		}
 
