@@ -13,8 +13,8 @@ namespace EVTARA.FIT.FiberChek.Mobile
 {
     /// <summary>
     /// Keeps the devices the device discovery finds (over the microscope, OPM, handset and Wi-Fi adapter managers) and the
-    /// selected one: selecting a device selects its first app unless one is selected, and an app selected (by the user,
-    /// its manager or its tab) selects its device and ends the selection of the other apps.
+    /// selected one: the user's pick of a device selects its microscope (else its first app), and an app selected (by the
+    /// user, its manager or its tab) selects its device and ends the selection of the other apps.
     /// Device settings open through the manager of the device.
     /// </summary>
     public class DeviceManager2 : IDeviceManager2
@@ -86,20 +86,22 @@ namespace EVTARA.FIT.FiberChek.Mobile
             foreach (var other in AvailableDevices.SelectMany(d => d.DeviceApps).Where(a => a != app).ToList())
                 other.IsSelected = false;
             if (app.Parent != null)
-                SetSelectedDevice(app.Parent);
+                SelectDevice(app.Parent);
         }
 
         public void SetSelectedDevice(IDevice device)
         {
+            SelectDevice(device);
+            var app = device == null ? null : device.DeviceApps.FirstOrDefault(a => a.AppType == DeviceAppType.Microscope) ?? device.DeviceApps.FirstOrDefault();
+            if (app != null)
+                app.IsSelected = true;
+        }
+
+        private void SelectDevice(IDevice device)
+        {
             SelectedDevice = device;
-            foreach (var d in AvailableDevices)
+            foreach (var d in AvailableDevices.ToList())
                 d.IsSelected = d == device;
-            if (device != null && !device.DeviceApps.Any(a => a.IsSelected))
-            {
-                var app = device.DeviceApps.FirstOrDefault();
-                if (app != null)
-                    app.IsSelected = true;
-            }
         }
 
         public void OpenDeviceSettings(IDevice device)

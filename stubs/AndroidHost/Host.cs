@@ -20,9 +20,10 @@ namespace AndroidHost
     /// <summary>
     /// Does what Android does for the app and no more: creates its [Application] and calls OnCreate, starts its
     /// MainLauncher activity and every activity an Intent starts (the one below paused and stopped, a NoHistory one
-    /// finished, finished ones destroyed and the one below resumed), runs the main looper on the calling thread and
-    /// prints the screen after each touch and each new activity or dialog. Intents for other apps are printed. Typed
-    /// touches are read on another thread and run on the main looper: tap ID [N] (the view of that id in row N), type ID
+    /// finished, finished ones destroyed and the one below resumed), runs the main looper on the calling thread, lays the
+    /// top window out on the display and prints the screen after each touch and each new activity or dialog. Intents for
+    /// other apps are printed. Typed touches are read on another thread and run on the main looper: tap ID [N] (the view
+    /// of that id in row N; a tappable view without an id by its type, e.g. tap ArrowButton 1 for the second), type ID
     /// TEXT, done ID (the keyboard's Done on a text field), item ID N, menu ID, back, screen, quit; and location LAT LNG
     /// gives the location providers that fix, as a mock location does on a device; endface FILE puts that end face (a PNG,
     /// by its path or its name beside the device stand-ins) under the plugged microscopes.
@@ -115,11 +116,21 @@ namespace AndroidHost
                 Quit();
                 return;
             }
+            LayOut();
             if (_printAsked || Top != _shownActivity || TopDialog != _shownDialog)
                 _screen.Print(Top, TopDialog);
             _printAsked = false;
             _shownActivity = Top;
             _shownDialog = TopDialog;
+        }
+
+        // As Android does before it draws a window: the views of the top activity and dialog are laid out on the display.
+        private void LayOut()
+        {
+            var metrics = new Android.Util.DisplayMetrics();
+            new Display().GetRealMetrics(metrics);
+            foreach (var window in new[] { Top.Window, TopDialog == null ? null : TopDialog.Window }.Where(w => w != null))
+                window.DecorView.Layout(0, 0, metrics.WidthPixels, metrics.HeightPixels);
         }
 
         private void Launch(Type type, Intent intent)

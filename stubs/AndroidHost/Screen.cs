@@ -46,11 +46,11 @@ namespace AndroidHost
             return _ids.TryGetValue(name, out id) ? id : 0;
         }
 
-        /// <summary>The visible view of that id name, the nth one (in row n of a list) when several have it.</summary>
+        /// <summary>The visible view of that id name (or, without an id, of that type), the nth one (in row n of a list) when several have it.</summary>
         public View Find(View root, string name, int n = 0)
         {
             int id = IdOf(name);
-            return id == 0 ? null : Visible(root, 0).Select(v => v.Key).Where(v => v.Id == id).ElementAtOrDefault(n);
+            return Visible(root, 0).Select(v => v.Key).Where(v => id != 0 ? v.Id == id : v.Id == 0 && v.GetType().Name == name).ElementAtOrDefault(n);
         }
 
         public static IAdapter AdapterOf(View view)
@@ -89,7 +89,7 @@ namespace AndroidHost
                 var child = group.GetChildAt(i);
                 if (child.Visibility != ViewStates.Visible)
                     continue;
-                bool printed = child.Id != 0 || !(child is ViewGroup) || group is AdapterView;
+                bool printed = child.Id != 0 || !(child is ViewGroup) || group is AdapterView || child.HasOnClickListeners;
                 if (printed)
                     yield return new KeyValuePair<View, int>(child, depth);
                 foreach (var v in Visible(child, printed ? depth + 1 : depth))

@@ -100,14 +100,16 @@ namespace FiberChek.Tests
             Assert.Equal("1.6.1200.2300: success, 1.6.1300.2400 = 1.6.1300.2400", _app.UpdateFirmware("FBP-P5000i"));
         }
 
-        // Jobs 21 and 2: a Sidewinder handset plugged in is found by the app's own discoveries: the device list shows it with
-        // its microscope, its setup's information page reads the handset, and with its licences set by the simulator's own
-        // call, picked in the drawer, its microscope's live view pans to the next fiber and focuses; its power meter module
-        // attached comes under it and reads.
+        // Jobs 21 and 2: a Sidewinder handset plugged in with its power meter module is found by the app's own discoveries:
+        // the device list shows it with its microscope and meter, its setup's information page reads the handset, and with
+        // its licences set by the simulator's own call, picked in the drawer, it opens its microscope (whichever of the two
+        // came first), whose live view pans to the next fiber and focuses; its meter reads; its meter's own row opens the
+        // meter, and the handset's row then opens its microscope again.
         [Fact]
         public void PluggedHandsetIsListedWithItsMicroscopeAndSetUp()
         {
-            Assert.Equal("Sidewinder Microscope OPM, C1524SW0315 7A0315 87%, fiber 1, focused, reads 1310 nm", _app.Handset());
+            Assert.Equal("Sidewinder Microscope OPM, C1524SW0315 7A0315 87%, fiber 1, focused, reads 1310 nm, OPM Sidewinder, Microscope FiberChekMOBILE",
+                _app.Handset());
         }
 
         // Job 22: a microscope (licensed by the test) plugged into the Wi-Fi adapter's port A is reached over TCP at the address
@@ -174,7 +176,7 @@ namespace FiberChek.Tests
                     var microscope = new P5000iSimulator();
                     foreach (var licence in new[] { P5000iSimulator.FCMobileLicence, P5000iSimulator.PassFailLicence, P5000iSimulator.USBVideoLicence })
                         microscope.SetLicenceActivated(licence, true);
-                    _handset = new HandsetSimulator();
+                    _handset = new HandsetSimulator { OPMConnected = true };
                     _handset.SetLicenceActivated(HandsetSimulator.FCMobileLicence, true);
                     _handset.SetLicenceActivated(HandsetSimulator.USBVideoLicence, true);
                     _plugs = AndroidHost.Devices.PlugIn(microscope, _handset);
@@ -201,13 +203,15 @@ namespace FiberChek.Tests
                 WaitFor(() => Row("MP-60") >= 0 && Row("FBP-P5000i") >= 0 && DeviceList.GetChildAt(Row("FBP-P5000i")).Activated);
             }
 
-            // Picks the device in the drawer's list; says the tab and the title then shown.
-            public string Pick(string device, string tab)
+            // Picks the device (by its name, or the listed one) in the drawer's list; says the tab and the title then shown.
+            public string Pick(object device, string tab)
             {
                 _touches.Add("tap toolbar");
                 _touches.Add("item listView " + Row(device));
-                WaitFor(() => ShownTab == tab);
-                return ShownTab + " " + ((DevicesActivity)_host.Activities.Last()).SupportActionBar.Title;
+                // The OPM tab's title follows the picked meter once it is selected.
+                Func<string> title = () => ((DevicesActivity)_host.Activities.Last()).SupportActionBar.Title;
+                WaitFor(() => ShownTab == tab && (tab != "OPM" || title() == (device as string ?? ((IDevice)device).DisplayName)));
+                return ShownTab + " " + title();
             }
 
             // Taps the device's settings button in the drawer; says the screen reached, then goes back.
@@ -325,18 +329,20 @@ namespace FiberChek.Tests
                 return stored;
             }
 
-            // Picks the handset in the drawer once it is listed with its microscope; says how the app lists it, what its setup's
-            // information page reads, the fiber its microscope's view pans to and whether it comes into focus.
+            // Picks the handset in the drawer once it is listed with its microscope and meter; says how the app lists it, what its setup's
+            // information page reads, the fiber its microscope's view pans to and whether it comes into focus; then picks the
+            // meter's own row and the handset's again, saying the tab and title each shows.
             public string Handset()
             {
                 IDevice listed = null;
-                if (!WaitFor(() => (listed = Container.Resolve<IDiscovery<IDevice>>().GetAvailableItems().FirstOrDefault(d => d.DisplayName == "Sidewinder")) != null
-                    && listed.DeviceApps.Count > 0))
+                var devices = Container.Resolve<IDiscovery<IDevice>>();
+                if (!WaitFor(() => (listed = devices.GetAvailableItems().FirstOrDefault(d => ((IActualDevice)d).ActualDevice is IOrcaDevice)) != null
+                    && listed.DeviceApps.Count > 1))
                     return "not listed";
                 var info = Container.Resolve<DeviceInfoSetup>(new DependencyOverride<object>(Container.Resolve<IOrcaDeviceManager>().AvailableDevices.Single()));
                 info.Load();
-                Pick("Sidewinder", "Microscope");
-                if (!WaitFor(() => Container.Resolve<IMicroscopeSelector>().SelectedMicroscope == ((IActualDevice)listed.DeviceApps[0]).ActualDevice))
+                if (Pick(listed, "Microscope") != "Microscope FiberChekMOBILE" || !WaitFor(() => Container.Resolve<IMicroscopeSelector>().SelectedMicroscope
+                    == listed.DeviceApps.Select(a => ((IActualDevice)a).ActualDevice).OfType<SCFMicroscope>().FirstOrDefault()))
                     return "not picked";
                 var controls = Container.Resolve<ILiveMicroscopeControls>();
                 var focus = Container.Resolve<IFocusMetricsSource>();
@@ -346,15 +352,13 @@ namespace FiberChek.Tests
                 controls.AutoPanX.ExecuteNow(1);
                 controls.RunAutoFocus.ExecuteNow();
                 bool focused = WaitFor(() => focus.CurrentFocusQuality > 0.75);
-                // Its power meter module attached: the meter comes under the handset and its readings run.
-                _handset.OPMConnected = true;
-                WaitFor(() => listed.DeviceApps.Count > 1);
-                var opm = listed.DeviceApps.Skip(1).Select(a => ((IActualDevice)a).ActualDevice).OfType<EVTARA.FIT.FiberChek.Application.OPM.IOPMDevice>().FirstOrDefault();
+                var opm = listed.DeviceApps.Select(a => ((IActualDevice)a).ActualDevice).OfType<EVTARA.FIT.FiberChek.Application.OPM.IOPMDevice>().FirstOrDefault();
                 opm?.StartReadings.Execute();
                 bool reading = opm != null && WaitFor(() => Math.Abs(opm.CurrentReadingValues.Reading - _handset.InputPowerDBm) < 0.1);
-                return string.Format("{0} {1}, {2} {3} {4}%, fiber {5}, {6}, {7}", listed.DisplayName, string.Join(" ", listed.DeviceApps.Select(a => a.AppType)),
+                return string.Format("{0} {1}, {2} {3} {4}%, fiber {5}, {6}, {7}, {8}, {9}", listed.DisplayName, string.Join(" ", listed.DeviceApps.Select(a => a.AppType).OrderBy(t => t)),
                     info.SerialNumber, info.DeviceID, info.BatteryLevelPercent, _handset.FiberUnderView, live && focused ? "focused" : "not focused",
-                    reading ? "reads " + opm.CurrentReadingValues.Wavelength + " nm" : "no reading");
+                    reading ? "reads " + opm.CurrentReadingValues.Wavelength + " nm" : "no reading",
+                    Pick(devices.GetAvailableItems().First(d => ((IActualDevice)d).ActualDevice == opm), "OPM"), Pick(listed, "Microscope"));
             }
 
             // Plugs in the Wi-Fi adapter with a microscope, licensed by its own call, in its port A; says how the app lists that
@@ -434,10 +438,11 @@ namespace FiberChek.Tests
             }
 
             // The row of the drawer's device list that shows the device, -1 for none.
-            private int Row(string device)
+            private int Row(object device)
             {
                 var list = DeviceList;
-                return Enumerable.Range(0, list.ChildCount).Where(i => (((DevicesListViewRow)list.GetChildAt(i)).DataItem as IDevice)?.DisplayName == device)
+                return Enumerable.Range(0, list.ChildCount).Where(i => (((DevicesListViewRow)list.GetChildAt(i)).DataItem as IDevice)?.DisplayName == device as string
+                    || ((DevicesListViewRow)list.GetChildAt(i)).DataItem == device)
                     .DefaultIfEmpty(-1).First();
             }
 

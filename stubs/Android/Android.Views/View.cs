@@ -57,6 +57,8 @@ namespace Android.Views
             _click = null;
         }
 
+        public bool HasOnClickListeners { get { return _listener != null || _click != null; } }
+
         public Context Context { get; private set; }
 
         public virtual int Id { get; set; }

@@ -74,6 +74,13 @@ namespace Android.Views
                 RemoveViewAt(0);
         }
 
+        /// <summary>Lays each child out over the whole of this group (the stand-in measures nothing).</summary>
+        protected override void OnLayout(bool changed, int left, int top, int right, int bottom)
+        {
+            foreach (var child in _children.ToArray())
+                child.Layout(0, 0, right - left, bottom - top);
+        }
+
         /// <summary>The layout params of this group's kind for a child, from its layout_width and layout_height.</summary>
         public virtual LayoutParams GenerateLayoutParams(IAttributeSet attrs)
         {
