@@ -18,6 +18,7 @@ using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Mobile;
 using EVTARA.FIT.FiberChek.Mobile.ArchiveView;
 using EVTARA.FIT.FiberChek.Mobile.Setup;
+using EVTARA.FIT.FiberChek.Mobile.Setup.Orca;
 using EVTARA.FIT.FiberChek.Mobile.UI;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.Profiles;
@@ -110,6 +111,14 @@ namespace FiberChek.Tests
         {
             Assert.Equal("Sidewinder Microscope OPM, C1524SW0315 7A0315 87%, fiber 1, focused, reads 1310 nm, OPM Sidewinder, Microscope FiberChekMOBILE",
                 _app.Handset());
+        }
+
+        // Job 21: the handset holding a company name (sent by the app's own device), its setup's User Info page shows it once
+        // its load has read it from the handset.
+        [Fact]
+        public void HandsetUserInfoPageShowsTheHandsetsValues()
+        {
+            Assert.Equal("Acme", _app.HandsetUserInfo("Acme"));
         }
 
         // Job 22: a microscope (licensed by the test) plugged into the Wi-Fi adapter's port A is reached over TCP at the address
@@ -359,6 +368,25 @@ namespace FiberChek.Tests
                     info.SerialNumber, info.DeviceID, info.BatteryLevelPercent, _handset.FiberUnderView, live && focused ? "focused" : "not focused",
                     reading ? "reads " + opm.CurrentReadingValues.Wavelength + " nm" : "no reading",
                     Pick(devices.GetAvailableItems().First(d => ((IActualDevice)d).ActualDevice == opm), "OPM"), Pick(listed, "Microscope"));
+            }
+
+            // Sends the company to the handset, opens the handset's setup from the drawer and its User Info page; says the company
+            // that page shows once it reads it (else what it shows after a minute), then goes back.
+            public string HandsetUserInfo(string company)
+            {
+                IDevice listed = null;
+                WaitFor(() => (listed = Container.Resolve<IDiscovery<IDevice>>().GetAvailableItems().FirstOrDefault(d => ((IActualDevice)d).ActualDevice is IOrcaDevice)) != null);
+                ((IOrcaDevice)((IActualDevice)listed).ActualDevice).SetUserInfoFieldValue(UserInfoFieldID.Company, company);
+                _touches.Add("tap toolbar");
+                _touches.Add("tap settingsBtn " + Row(listed));
+                WaitFor(Showing<OrcaDeviceSetupActivity>);
+                _touches.Add("item masterList 5");
+                WaitFor(() => ((TextView)Find(Resource.Id.companyET)).Text == company);
+                var shown = ((TextView)Find(Resource.Id.companyET))?.Text;
+                _touches.Add("back");
+                _touches.Add("back");
+                WaitFor(Showing<DevicesActivity>);
+                return shown;
             }
 
             // Plugs in the Wi-Fi adapter with a microscope, licensed by its own call, in its port A; says how the app lists that

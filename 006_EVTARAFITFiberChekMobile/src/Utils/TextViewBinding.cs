@@ -6,24 +6,27 @@ using EVTARA.FIT.DotNetCommons;
 namespace EVTARA.FIT.FiberChek.Mobile.Utils
 {
 	/// <summary>
-	/// Binds a text view to a property of a model: the view shows the property's value, and follows it unless the mode
-	/// is OneWayToSource; the text typed in or set goes to the property (unless the mode is OneWay) as it changes,
-	/// or, when not updateOnTextChanged, when the view loses the focus. Derived bindings convert numbers.
+	/// Binds a text view to a property of a model: the view shows the property's value and follows its changes (in
+	/// OneWayToSource mode, only those that the view's own text did not cause); the text typed in or set goes to the
+	/// property (unless the mode is OneWay) as it changes, or, when not updateOnTextChanged, when the view loses the
+	/// focus. Derived bindings convert numbers.
 	/// </summary>
 	public class TextViewBinding : IDisposable
 	{
 		private PropertyAccessor<object> _accessor;
 		private TextView _textView;
 		private bool _isShowingValue;
+		private bool _isUpdatingSource;
+		private readonly bool _showsOwnChanges;
 
 		public TextViewBinding(object source, string propertyPath, TextView textView,
 			PropertyBinderMode mode = PropertyBinderMode.TwoWay, bool updateOnTextChanged = true)
 		{
 			_accessor = new PropertyAccessor<object>(source, propertyPath);
 			_textView = textView;
+			_showsOwnChanges = mode != PropertyBinderMode.RightToLeft;
 			ShowValue(_accessor.Value);
-			if (mode != PropertyBinderMode.RightToLeft)
-				_accessor.ValueChanged += accessor_ValueChanged;
+			_accessor.ValueChanged += accessor_ValueChanged;
 			if (mode != PropertyBinderMode.LeftToRight)
 			{
 				if (updateOnTextChanged)
@@ -55,6 +58,8 @@ namespace EVTARA.FIT.FiberChek.Mobile.Utils
 
 		private void accessor_ValueChanged(object value)
 		{
+			if (_isUpdatingSource && !_showsOwnChanges)
+				return;
 			if (UIApp.IsMainThread())
 				ShowValue(value);
 			else
@@ -63,8 +68,11 @@ namespace EVTARA.FIT.FiberChek.Mobile.Utils
 
 		private void UpdateSource()
 		{
-			if (!_isShowingValue && _accessor != null)
-				_accessor.Value = RightToLeftConversion(_textView.Text);
+			if (_isShowingValue || _accessor == null)
+				return;
+			_isUpdatingSource = true;
+			_accessor.Value = RightToLeftConversion(_textView.Text);
+			_isUpdatingSource = false;
 		}
 
 		private void textView_AfterTextChanged(object sender, Android.Text.AfterTextChangedEventArgs e)
