@@ -345,8 +345,7 @@ namespace FiberChek.Tests
             {
                 IDevice listed = null;
                 var devices = Container.Resolve<IDiscovery<IDevice>>();
-                if (!WaitFor(() => (listed = devices.GetAvailableItems().FirstOrDefault(d => ((IActualDevice)d).ActualDevice is IOrcaDevice)) != null
-                    && listed.DeviceApps.Count > 1))
+                if (!WaitFor(() => (listed = ListedHandset) != null && listed.DeviceApps.Count > 1))
                     return "not listed";
                 var info = Container.Resolve<DeviceInfoSetup>(new DependencyOverride<object>(Container.Resolve<IOrcaDeviceManager>().AvailableDevices.Single()));
                 info.Load();
@@ -375,14 +374,15 @@ namespace FiberChek.Tests
             public string HandsetUserInfo(string company)
             {
                 IDevice listed = null;
-                WaitFor(() => (listed = Container.Resolve<IDiscovery<IDevice>>().GetAvailableItems().FirstOrDefault(d => ((IActualDevice)d).ActualDevice is IOrcaDevice)) != null);
+                WaitFor(() => (listed = ListedHandset) != null);
                 ((IOrcaDevice)((IActualDevice)listed).ActualDevice).SetUserInfoFieldValue(UserInfoFieldID.Company, company);
                 _touches.Add("tap toolbar");
                 _touches.Add("tap settingsBtn " + Row(listed));
                 WaitFor(Showing<OrcaDeviceSetupActivity>);
                 _touches.Add("item masterList 5");
-                WaitFor(() => ((TextView)Find(Resource.Id.companyET)).Text == company);
-                var shown = ((TextView)Find(Resource.Id.companyET))?.Text;
+                Func<TextView> field = () => (TextView)Find(Resource.Id.companyET);
+                WaitFor(() => field().Text == company);
+                var shown = field()?.Text;
                 _touches.Add("back");
                 _touches.Add("back");
                 WaitFor(Showing<DevicesActivity>);
@@ -463,6 +463,12 @@ namespace FiberChek.Tests
             private Android.Widget.ListView DeviceList
             {
                 get { return _host.Activities.Last().FindViewById<Android.Widget.ListView>(Resource.Id.listView); }
+            }
+
+            // The handset as the app lists it, null until it is listed.
+            private IDevice ListedHandset
+            {
+                get { return Container.Resolve<IDiscovery<IDevice>>().GetAvailableItems().FirstOrDefault(d => ((IActualDevice)d).ActualDevice is IOrcaDevice); }
             }
 
             // The row of the drawer's device list that shows the device, -1 for none.
