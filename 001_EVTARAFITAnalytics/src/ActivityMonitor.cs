@@ -202,11 +202,11 @@ namespace EVTARA.FIT.Analytics
                     var data = new ActivityInfo[_config.QueueLengthLimit];
                     items.CopyTo(items.Count - data.Length, data, 0, data.Length);
 
-                    result = data;
+                    result.AddRange(data);
                 }
                 else
                 {
-                    result = items;
+                    result.AddRange(items);
                 }
             }
 
