@@ -107,30 +107,35 @@ namespace EVTARA.FIT.Applications
             {
                 var existingObject = args.BuilderContext.Existing;
                 
-                if (_enableAutoResolve)
+                // if the AutoResolver thread is not the GUI thread,
+                // we must send resolution request to the GUI thread.
+                // otherwise, we would encounter
+                // System.InvalidOperationException: The calling thread cannot access this object because a different thread owns it.
+                if( _threadMarshaller.IsInvokeRequired() )
                 {
-                    // if the AutoResolver thread is not the GUI thread,
-                    // we must send resolution request to the GUI thread.
-                    // otherwise, we would encounter
-                    // System.InvalidOperationException: The calling thread cannot access this object because a different thread owns it.
-                    if( _threadMarshaller.IsInvokeRequired() )
-                    {
-                        _threadMarshaller.InvokeAsync(new Func<object, IEnumerable<object>>(ResolveFor), existingObject);
-                    }
-                    else
-                    {
-                        ResolveFor(existingObject);
-                    }
+                    _threadMarshaller.InvokeAsync(new Action<object>(ResolveAndNotify), existingObject);
                 }
-
-                for (int i = _resolveForCallbacks.Count - 1; i >= 0; --i)
+                else
                 {
-                    if (_resolveForCallbacks[i].ObjectRef.Target == existingObject)
-                    {
-                        var result = ResolveFor(existingObject);
-                        _resolveForCallbacks[i].Callback(result);
-                        _resolveForCallbacks.RemoveAt(i);
-                    }
+                    ResolveAndNotify(existingObject);
+                }
+            }
+        }
+
+        private void ResolveAndNotify(object existingObject)
+        {
+            if (_enableAutoResolve)
+            {
+                ResolveFor(existingObject);
+            }
+
+            for (int i = _resolveForCallbacks.Count - 1; i >= 0; --i)
+            {
+                if (_resolveForCallbacks[i].ObjectRef.Target == existingObject)
+                {
+                    var result = ResolveFor(existingObject);
+                    _resolveForCallbacks[i].Callback(result);
+                    _resolveForCallbacks.RemoveAt(i);
                 }
             }
         }
