@@ -207,7 +207,7 @@ namespace EVTARA.FIT.Applications
         {
             container.RegisterType<IInterfaceHub<TInterface>, THub>((ITypeLifetimeManager)lifetime);
             lifetime = lifetime.GetType().GetConstructor(new Type[] { }).Invoke(new object[] { }) as LifetimeManager;
-            container.RegisterType<TInterface, THub>((ITypeLifetimeManager)lifetime);
+            container.RegisterFactory<TInterface>(c => c.Resolve<IInterfaceHub<TInterface>>());
         }
 
 
