@@ -162,6 +162,7 @@ namespace EVTARA.FIT.Applications
         {
             T item = RightSelectedItem;
             _rightItems.Remove(item);
+            RightSelectedItem = default(T);
             Insert(_leftItems, item);
             LeftSelectedItem = item;
         }
@@ -170,6 +171,7 @@ namespace EVTARA.FIT.Applications
         {
             T item = LeftSelectedItem;
             _leftItems.Remove(item);
+            LeftSelectedItem = default(T);
             Insert(_rightItems, item);
             RightSelectedItem = item;
         }
