@@ -37,7 +37,7 @@ namespace EVTARA.FIT.Applications
 
         public T Value
         {
-            get { return (T) GetValue(); }
+            get { object value = GetValue(); return value == null ? default(T) : (T) value; }
             set { SetValue(value); }
         }
     }
