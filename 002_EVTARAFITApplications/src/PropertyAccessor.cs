@@ -54,6 +54,10 @@ namespace EVTARA.FIT.Applications
                     {
                         _propertyInfo = null;
                         _valueField = null;
+                        if (_prevLink != null)
+                        {
+                            _canGetValue = _canSetValue = true;
+                        }
                     }
 
                     UpdateCachedValue();
