@@ -140,8 +140,30 @@ namespace EVTARA.FIT.Applications
 
         public void Dispose()
         {
+            if (_triggers != null)
+            {
+                foreach (PropertyChangeNotifier trigger in _triggers)
+                {
+                    trigger.PropertyChanged -= trigger_PropertyChanged;
+                    DisposeIfDisposable(trigger);
+                }
+                _triggers.Clear();
+            }
+            foreach (PropertyAccessor<T> propAccessor in _propertyAccessors)
+            {
+                DisposeIfDisposable(propAccessor);
+            }
             _propertyAccessor = null;
             _propertyAccessors.Clear();
+        }
+
+        private static void DisposeIfDisposable(object item)
+        {
+            IDisposable disposable = item as IDisposable;
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
         }
     }
 }
