@@ -170,9 +170,9 @@ namespace EVTARA.FIT.Applications.Unity
 			Context.RegisteringInstance += Context_RegisteringInstance;
 
 			_AllContainers.Add(Container);
-			_ContainerIndexMap.Add(Container.GetHashCode(), _NextContainerIndex++);
+			_ContainerIndexMap[Container.GetHashCode()] = _NextContainerIndex++;
 
-			_ContainerMap.Add(Context.Policies.GetHashCode(), new WeakReference(Container));
+			_ContainerMap[Context.Policies.GetHashCode()] = new WeakReference(Container);
 
 			if (_isRootExtension)
 			{
