@@ -76,12 +76,16 @@ namespace EVTARA.FIT.Applications.Utils {
 				if( _Entries.Contains( hashCode ) ) {
 					entry = ( _Entries[hashCode] as KeepAliveRefs.Entry );
 				}
+				while( entry != null && !ReferenceEquals( entry.Owner.Target, owner ) ) {
+					entry = entry.Next;
+				}
 
 				// prepare new
 				if( entry == null ) {
 					entry = new KeepAliveRefs.Entry();
 					entry.Owner = new WeakReference( owner );
 					entry.HashCode = hashCode;
+					entry.Next = ( _Entries[hashCode] as KeepAliveRefs.Entry );
 					_Entries[hashCode] = entry;
 				}
 
@@ -122,7 +126,12 @@ namespace EVTARA.FIT.Applications.Utils {
 			lock( _Lock ) {
 				if( _Entries.Contains( hashCode ) ) {
 					KeepAliveRefs.Entry entry = ( _Entries[hashCode] as KeepAliveRefs.Entry );
-					entry.References.Remove( reference );
+					while( entry != null && !ReferenceEquals( entry.Owner.Target, owner ) ) {
+						entry = entry.Next;
+					}
+					if( entry != null ) {
+						entry.References.Remove( reference );
+					}
 				}
 			}
 		}
@@ -166,12 +175,16 @@ namespace EVTARA.FIT.Applications.Utils {
 				lock( _Lock ) {
 					// get all the dead spots out of there
 					List<int> deadKeys = null;
-					foreach( int key in _Entries.Keys ) {
-						if( !( ( KeepAliveRefs.Entry )_Entries[key] ).Owner.IsAlive ) {
+					foreach( int key in new ArrayList( _Entries.Keys ) ) {
+						KeepAliveRefs.Entry live = PruneDead( ( KeepAliveRefs.Entry )_Entries[key] );
+						if( live == null ) {
 							if( deadKeys == null ) {
 								deadKeys = new List<int>();
 							}
 							deadKeys.Add( key );
+						}
+						else {
+							_Entries[key] = live;
 						}
 					}
 					if( deadKeys != null ) {
@@ -191,10 +204,20 @@ namespace EVTARA.FIT.Applications.Utils {
 			}
 		}
 
+		// drops entries whose owners were collected from a chain
+		private static KeepAliveRefs.Entry PruneDead( KeepAliveRefs.Entry entry ) {
+			if( entry == null ) {
+				return null;
+			}
+			entry.Next = PruneDead( entry.Next );
+			return entry.Owner.IsAlive ? entry : entry.Next;
+		}
+
 		private class Entry {
 			public WeakReference Owner;
 			public ArrayList References = new ArrayList();
 			public int HashCode;
+			public Entry Next;
 		}
 	}
 }
