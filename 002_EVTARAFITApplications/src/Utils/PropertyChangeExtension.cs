@@ -52,6 +52,11 @@ namespace EVTARA.FIT.Applications.Utils {
 				}
 			}
 
+			// determines if this item chains the given handler
+			public bool IsFor( INotifyPropertyChanged source, PropertyChangedEventHandler handler, string propertyName ) {
+				return _source.Target == source && handler.Equals( _handler.Target ) && _propertyName == propertyName;
+			}
+
 			// determines if the reference is alive
 			public bool IsAlive {
 				get { return _handler.IsAlive; }
@@ -113,6 +118,10 @@ namespace EVTARA.FIT.Applications.Utils {
 			lock( _Lock ) {
 				// add to the map, should auto wire
 				HandlerItem item = new HandlerItem( source, handler, propertyName );
+				HandlerItem existing;
+				if( _HandlerItems.TryGetValue( item.GetHashCode(), out existing ) && existing.IsFor( source, handler, propertyName ) ) {
+					existing.Dispose();
+				}
 				_HandlerItems[ item.GetHashCode() ] = item;
 			}
 			// start if needed
