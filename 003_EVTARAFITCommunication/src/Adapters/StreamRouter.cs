@@ -81,8 +81,8 @@ namespace EVTARA.FIT.Communication.Adapters
 				throw new ArgumentException(String.Format("\"{0}\" is not an existing stream name.", name), "name");
 
 			lock (_syncLock) {
-				_inputs.Add(name);
-				OnInputAdded(name);
+				if (_inputs.Add(name))
+					OnInputAdded(name);
 			}
 		}
 
