@@ -220,6 +220,15 @@ namespace EVTARA.FIT.Communication
 
 			_receiver = null;
 			_sender = null;
+
+			lock (_lock)
+			{
+				foreach (var entry in _queue)
+				{
+					entry.WaitEvent.Set();
+				}
+				_queue.Clear();
+			}
 		}
 
 		#endregion
