@@ -13,7 +13,7 @@ namespace EVTARA.FIT.DotNetCommons.Collections
         public override bool Add(T item)
         {
             var result = base.Add(item);
-            if (ItemAdded != null)
+            if (result && ItemAdded != null)
             {
                 ItemAdded(this, new SetChangedEventArgs<T>(item, SetChangeType.ItemAdded));
             }
@@ -23,7 +23,7 @@ namespace EVTARA.FIT.DotNetCommons.Collections
         public override bool Remove(T item)
         {
             var result = base.Remove(item);
-            if (ItemRemoved != null)
+            if (result && ItemRemoved != null)
             {
                 ItemRemoved(this, new SetChangedEventArgs<T>(item, SetChangeType.ItemRemoved));
             }
