@@ -190,7 +190,7 @@ namespace EVTARA.FIT.DotNetCommons.Collections
 
         private void target_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (_collectionChanging)
+            if (_collectionChanging || _source == null)
                 return; //ignore, this must be internal changee
 
             _collectionChanging = true;
