@@ -26,7 +26,8 @@ namespace EVTARA.FIT.DotNetCommons.Threading
             {
                 foreach (Action action in _queue.GetConsumingEnumerable())
                 {
-                    action();
+                    try { action(); }
+                    catch (Exception) { }
                 }
             });
             _thread.Name = name;
@@ -81,7 +82,8 @@ namespace EVTARA.FIT.DotNetCommons.Threading
         public void DelayInvoke(Action del, TimeSpan delay)
         {
             Timer timer = null;
-            timer = new Timer(state => { timer.Dispose(); Post(del); }, null, delay, Timeout.InfiniteTimeSpan);
+            timer = new Timer(state => { timer.Dispose(); Post(del); }, null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
+            timer.Change(delay, Timeout.InfiniteTimeSpan);
         }
 
         protected virtual void Post(Action action)
