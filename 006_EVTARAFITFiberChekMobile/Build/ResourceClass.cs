@@ -29,10 +29,11 @@ public class ResourceClass : Task
         var names = new Dictionary<string, string>();
         foreach (var file in Directory.GetFiles(ResourcesDir, "*", SearchOption.AllDirectories))
         {
-            var kind = Path.GetFileName(Path.GetDirectoryName(file));
-            var name = Path.GetFileNameWithoutExtension(file);
+            var folder = Path.GetFileName(Path.GetDirectoryName(file));
+            var kind = folder.Split('-')[0];
+            var name = Path.GetFileName(file).Split('.')[0];
             names[kind + "/" + name.ToLowerInvariant()] = name;
-            var copy = Path.Combine(res, kind, Path.GetFileName(file).ToLowerInvariant());
+            var copy = Path.Combine(res, folder, Path.GetFileName(file).ToLowerInvariant());
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
             File.Copy(file, copy);
         }
@@ -70,6 +71,7 @@ public class ResourceClass : Task
             }
             cs.AppendLine("        }");
         }
+        cs.AppendLine("        public partial class Boolean { }");
         cs.AppendLine("        public class Bool : Boolean");
         cs.AppendLine("        {");
         cs.AppendLine("        }");
