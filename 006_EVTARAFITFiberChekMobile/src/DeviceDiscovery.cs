@@ -142,10 +142,19 @@ namespace EVTARA.FIT.FiberChek.Mobile
                         }
                         break;
                     case NotifyCollectionChangedAction.Reset:
-                        _availableDevices.Clear();
+                        foreach (var d in _availableDevices.OfType<IActualDevice>().Select(a => a.ActualDevice).Where(a => !IsSourceDevice(a)).ToList())
+                            OnDeviceRemoved(d);
                         break;
                 }
             }
+        }
+
+        private bool IsSourceDevice(object device)
+        {
+            return ((System.Collections.IEnumerable)_pacuDeviceMgr.AvailableDevices).Cast<object>().Contains(device)
+                || ((System.Collections.IEnumerable)_micSelector.AvailableMicroscopes).Cast<object>().Contains(device)
+                || ((System.Collections.IEnumerable)_opmDeviceMgr.AvailableOPMs).Cast<object>().Contains(device)
+                || ((System.Collections.IEnumerable)_orcaDeviceMgr.AvailableDevices).Cast<object>().Contains(device);
         }
 
         private void OnDeviceArrived(object device)
