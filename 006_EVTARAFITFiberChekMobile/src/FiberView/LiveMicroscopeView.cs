@@ -144,6 +144,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.FiberView
                 if (_isSidewinder != value)
                 {
                     _isSidewinder = value;
+                    RequestLayout();
                 }
             }
         }
