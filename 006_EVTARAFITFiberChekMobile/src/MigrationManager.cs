@@ -287,6 +287,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
             if (!string.IsNullOrWhiteSpace(deviceID))
             {
                 var path = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, "Zalronex", "FCMobileDiagnostics", "DeviceID.txt");
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, deviceID.ToUpperInvariant());
                 fcmSettings.Edit().PutBoolean(HasMigratedDeviceID, true).Commit();
             }
@@ -349,7 +350,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
                 case "es": return "es-ES";
                 case "fr": return "fr-FR";
                 case "it": return "it-IT";
-                case "jp": return "jp-JP";
+                case "ja": return "ja-JP";
                 case "ko": return "ko-KR";
                 case "pt": return "pt-BR";
                 case "ru": return "ru-RU";

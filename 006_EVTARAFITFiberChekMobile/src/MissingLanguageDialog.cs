@@ -88,7 +88,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
                     return "FiberChekMOBILE a été mis à jour vers une nouvelle version qui n'a pas la langue française. Cette langue sera ajoutée à FiberChekMOBILE dans une prochaine version. Cependant, vous pouvez installer l'application FiberChekMOBILE Classic afin d'obtenir la langue française maintenant. Voulez-vous installer FiberChekMOBILE Classic maintenant?";
                 case "it-IT":
                     return "FiberChekMOBILE è stato aggiornato a una nuova versione che non ha la lingua italiana. Questa lingua verrà aggiunta a FiberChekMOBILE in una versione futura. Tuttavia, è possibile installare l'app FiberChekMOBILE Classic al fine di ottenere la lingua italiana ora. Vuoi installare FiberChekMOBILE Classic adesso?";
-                case "jp-JP":
+                case "ja-JP":
                     return "FiberChekMOBILE は日本語の入っていない新バージョンにアップデートされました。日本語は、将来再リリースの際にFiberChekMOBILEに加えられますが、当面はFiberChekMOBILE Classicアプリを代わりにインストールしても構いません。すぐにFiberChekMOBILE Classicをインストールしたいですか？";
                 case "ko-KR":
                     return "FiberChekMOBILE이 한국어가없는 새 버전으로 업데이트되었습니다. 이 언어는 향후 릴리스에서 FiberChekMOBILE에 추가됩니다. 그러나 한국어 언어를 사용하려면 FiberChekMOBILE Classic 응용 프로그램을 설치하십시오. FiberChekMOBILE Classic을 지금 설치 하시겠습니까?";
@@ -117,7 +117,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
 				return "Ne plus afficher";
 				case "it-IT":
 				return "Non visualizzare più questo messaggio";
-				case "jp-JP":
+				case "ja-JP":
 				return "再度表示しない";
 				case "ko-KR":
 				return "다시 표시하지 않음";
@@ -145,7 +145,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
 					return "Oui";
 				case "it-IT":
 					return "sì";
-				case "jp-JP":
+				case "ja-JP":
 					return "はい";
 				case "ko-KR":
 				return "예";
@@ -173,7 +173,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
 				return "Non";
 			case "it-IT":
 				return "no";
-			case "jp-JP":
+			case "ja-JP":
 				return "いいえ";
 			case "ko-KR":
 			return "아니";
