@@ -82,9 +82,9 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
 			string[] items = _model.Chooser.LeftItems.Select(c => c.Name).ToArray();
 			Action<int> selectedAction = (int index) =>
 				{
-					if (_model.Chooser.RightItems.Count >= _model.MaxNumActiveCalibrations - 1)
+					if (index >= 0 && _model.Chooser.RightItems.Count >= _model.MaxNumActiveCalibrations - 1)
 						_addBtn.Enabled = false;
-					if (_model.Chooser.RightItems.Count >= 1) // Must not be able to delete the last calibration remaining
+					if (index >= 0 && _model.Chooser.RightItems.Count >= 1) // Must not be able to delete the last calibration remaining
 						_removeBtn.Enabled = true;
 
 					if (index >= 0)
