@@ -235,6 +235,13 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
             if (dialog.Window != null && dialog.Window.DecorView != null)
             {
                 _okayBtn = (Button)dialog.Window.DecorView.FindViewById(Android.Resource.Id.Button1);
+                var cancelBtn = (Button)dialog.Window.DecorView.FindViewById(Android.Resource.Id.Button2);
+                cancelBtn.Click += (o, e) =>
+                {
+                    _cancel = true;
+                    if (_diag.Status != FCMobileDiagStatus.Gathering)
+                        Dismiss();
+                };
                 if (_diag.Status == FCMobileDiagStatus.Gathering ||
                     _diag.Status == FCMobileDiagStatus.Zipping)
                 {
