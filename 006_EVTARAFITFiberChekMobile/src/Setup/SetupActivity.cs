@@ -159,6 +159,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
 			if (_isLoadingNotifier != null && !_subscribedToIsLoading)
 			{
 				_isLoadingNotifier.PropertyChanged += isLoadingNotifier_PropertyChanged;
+				_subscribedToIsLoading = true;
 			}
 		}
 
