@@ -13,6 +13,10 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI
     {
         readonly Action<ListView> _listCreated;
 
+        public MasterFragment()
+        {
+        }
+
         public MasterFragment(Action<ListView> listCreated)
         {
             _listCreated = listCreated;
@@ -24,7 +28,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI
         {
             var view = inflater.Inflate(Resource.Layout.MasterFragment, container, false);
             ListView = view.FindViewById<ListView>(Resource.Id.masterList);
-            _listCreated(ListView);
+            _listCreated?.Invoke(ListView);
             return view;
         }
     }
