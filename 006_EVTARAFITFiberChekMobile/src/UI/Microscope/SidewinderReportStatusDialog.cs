@@ -48,6 +48,12 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.Microscope
             return true;
         }
 
+        public override void OnDestroy()
+        {
+            _quickTestWorkflow.ReportProgressUpdated -= workflow_ReportProgressUpdated;
+            base.OnDestroy();
+        }
+
         protected override void OnDialogShown()
         {
             base.OnDialogShown();
