@@ -20,7 +20,7 @@ namespace EVTARA.FIT.FiberChek.Application
 
         public const string Reports = "Reports (*.htm, *.html, *.pdf)|*.html;*.htm;*.pdf";
 
-        public const string OPMRecorts = "OPM Records (*.opm)";
+        public const string OPMRecorts = "OPM Records (*.opm)|*.opm";
 
         public const string AllFiles = "All Files (*.*)|*.*";
 
