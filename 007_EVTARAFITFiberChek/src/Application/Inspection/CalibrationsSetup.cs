@@ -522,6 +522,8 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection {
 				cal.FromXElement(calElement);
 				if (IsMicNameMatch(cal.MicroscopeName, _microscope.FullName)) {
 					string calName = importedDupeNameFixer.Fix(cal.Name);
+					cal.Name = calName;
+					cal.Metadata.OriginalName = calName;
 					importFits.Add(calName, cal);
 				} else {
 					importedMicMismatches.Add(cal.Name);
