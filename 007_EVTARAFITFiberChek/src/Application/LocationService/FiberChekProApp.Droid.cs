@@ -492,6 +492,8 @@ namespace EVTARA.FIT.FiberChek.Application.LocationService
 	    public FCLocation CheckForCachedLocation() {
             LOGGER.Debug("FCLocationManager:CheckForCachedLocation");
             var locationProvider = getBestProvider();
+            if (locationProvider == null)
+                return null;
 	        var location = LocMgr.GetLastKnownLocation (locationProvider);
             if (location == null)
                 return null;
