@@ -742,6 +742,7 @@ namespace EVTARA.FIT.FiberChek.Application
 
         void OnSoftwareSetupClosed(Applications.Events.CATEventArgs<Applications.Setup.SetupCloseEventArgs> e)
         {
+            _inSoftwareSetup = false;
             var evtArgs = e.Arg;
             var profSetupBase = evtArgs.Source as IProfilesSetupBase;
             if (profSetupBase != null)
