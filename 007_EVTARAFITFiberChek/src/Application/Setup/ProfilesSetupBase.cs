@@ -145,6 +145,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
 
 			IProfileEditorView view = _container.Resolve<IProfileEditorView>();
 			bool commit = view.Show(_currentEditor);
+			if (commit) { _currentEditor.UpdateSource(); }			// apply user changes to profile data
 			_currentEditor = null;
 
 			if (commit)
