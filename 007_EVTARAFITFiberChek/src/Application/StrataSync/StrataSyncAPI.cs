@@ -259,7 +259,7 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
 
 			request.AddFile("file", metadataJson, "metadata.json", "application/json");
 
-			request.AddFile("file", partData, fileMimeType, null);
+			request.AddFile("file", partData, "file", fileMimeType);
 
 			var response = _Client.Execute(request);
 			return new SSRestResponse<ArtifactMetadata>(response);
