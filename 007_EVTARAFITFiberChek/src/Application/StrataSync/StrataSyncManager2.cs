@@ -102,6 +102,7 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
             if (!loginResult.NetworkError)
             {
                 _accessToken = loginResult.AccessToken;
+                _loggedInUser = null;
                 _accessTokenStore.PutAccessToken(_accessToken);
                 if (string.IsNullOrEmpty(_accessToken))
                 {
@@ -164,6 +165,7 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
             }
 
             _loggedInUser = null;
+            _accessToken = null;
             _accessTokenStore.PutAccessToken(null);
             return true;
         }
@@ -789,7 +791,6 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
             if (!cancel)
             {
                 Logger.Debug("Sync finished for asset {0}", device.UniqueID);
-                device.LastSuccessfulSync = DateTimeOffset.Now;
             }
 
             // Only write device info to the device's sub-directory if there were files to sync for that
