@@ -894,7 +894,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                         if (cir != null || idm != null)
                         {
                             LastInspectionResult = cir;
-                            if (this.InspectionDocumentModel == null && idm != null)
+                            if ((this.InspectionDocumentModel == null || cir == null) && idm != null)
                             {
                                 this.InspectionDocumentModel = idm;
                             }
