@@ -31,10 +31,10 @@ namespace XmlObjectMapping.TreeSettings
 
         public override void FromXElement(XElement xelement)
         {
-            _collection.Clear();
+            _reporting.Clear();
             foreach (KeyValuePair<TKey, TValue> entry in (IDictionary<TKey, TValue>)ValueFromXElement(xelement, typeof(IDictionary<TKey, TValue>)))
             {
-                _collection.Add(entry.Key, entry.Value);
+                _reporting.Add(entry.Key, entry.Value);
             }
         }
     }
