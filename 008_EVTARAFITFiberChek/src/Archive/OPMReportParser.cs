@@ -22,7 +22,7 @@ namespace EVTARA.FIT.FiberChek.Archive
                 while ((fileContents = reader.ReadLine()) != null)
                 {
                     fileContents = fileContents.Trim();
-                    if (fileContents.Contains("<JsonData>"))
+                    if (fileContents.IndexOf("<JsonData>", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         SSTUtils.ReadJSONString(fileContents.Trim().Substring(fileContents.IndexOf('{'), fileContents.LastIndexOf('}') - fileContents.IndexOf('{') + 1), parsedProperty);
                         break;
