@@ -172,7 +172,7 @@ namespace EVTARA.FIT.FiberChek.BT
 
         private static void ParseLine(WOFData wofData, string line)
         {
-            string[] keyValue = line.Split(',');
+            string[] keyValue = line.Split(new[] { ',' }, 2);
             if (keyValue.Length == 2)
             {
                 string key = keyValue[0].ToUpper();
