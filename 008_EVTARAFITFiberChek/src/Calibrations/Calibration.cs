@@ -369,6 +369,22 @@ namespace EVTARA.FIT.FiberChek.Calibrations
         elm.Value = Math.Round(MinRawFocus, 6).ToString(CultureInfo.InvariantCulture);
       }
 
+      elm = XSource.Element("Gain");
+      if (Gain != 0)
+      {
+        if (elm == null)
+        {
+          elm = new XElement("Gain");
+          XSource.Add(elm);
+        }
+
+        elm.Value = Math.Round(Gain, 6).ToString(CultureInfo.InvariantCulture);
+      }
+      else if (elm != null)
+      {
+        elm.Remove();
+      }
+
       elm = XSource.Element("DynamicMPP");
       if (DynamicMPP)
       {
