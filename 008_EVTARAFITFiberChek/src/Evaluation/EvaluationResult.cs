@@ -105,6 +105,12 @@ namespace EVTARA.FIT.FiberChek.Evaluation
 					case "Passes":
 						PassesAll = bool.Parse(resultChildNode.InnerText);
 						break;
+					case "PassesEpoxyRingGap":
+						PassesEpoxyRingGap = bool.Parse(resultChildNode.InnerText);
+						break;
+					case "PassesCoreSaturation":
+						PassesCoreSaturation = bool.Parse(resultChildNode.InnerText);
+						break;
 					case "InspectionZones":
 						foreach (XmlNode zoneNode in resultChildNode.ChildNodes)
 							Zones.Add(new ZoneEvaluationResult(zoneNode));
