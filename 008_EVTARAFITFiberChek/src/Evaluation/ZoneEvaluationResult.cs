@@ -88,7 +88,7 @@ namespace EVTARA.FIT.FiberChek.Evaluation
             PassesDefects = (zoneResult.IsFail & 0x7000) == 0;      // max defect area, area sum and # defects
             PassesScratches = (zoneResult.IsFail & 0x18000) == 0;   // Max scratch width and # scratches
             PassesDirt = (zoneResult.IsFail & 0x1F) == 0;           // max dirt area, diameter, and sums, and #'s
-            PassesChips = (zoneResult.IsFail & 0xEC0) == 0;         // max chip area, diameter, and sums and #'s
+            PassesChips = (zoneResult.IsFail & 0xFE0) == 0;         // max chip area, diameter, and sums and #'s
 
             //stuff from the zone result
             TotalDefectCount = zoneResult.NumDefect;
@@ -175,6 +175,12 @@ namespace EVTARA.FIT.FiberChek.Evaluation
                         break;
                     case "DirtParticleAreaUM2":
                         DirtAreaSum = curNode.InnerText.TryParseDouble();
+                        break;
+                    case "ChipParticleAreaUM2":
+                        ChipAreaSum = curNode.InnerText.TryParseDouble();
+                        break;
+                    case "DefectParticleAreaUM2":
+                        DefectAreaSum = curNode.InnerText.TryParseDouble();
                         break;
                     case "ChipParticleCount":
                         TotalChipCount = curNode.InnerText.TryParseInt();
