@@ -94,7 +94,9 @@ namespace EVTARA.FIT.FiberChek
 
                 BuildProperties = new EVTARA.FIT.DotNetCommons.Collections.ReadOnlyDictionary<string, string>(File.Exists(@"BuildProperties.ini") ? MiscUtils.ReadKVPFile(@"BuildProperties.ini") : new Dictionary<string, string>());
                 BuildType = FCProAppInfo.GetBuildType(BuildProperties);
-                if (AppVersion == null)
+                if (AppVersion == null && _varTypeMap.ContainsKey(KnownVariables.AppVersion))
+                    _appVersion = new Version(Environment.GetEnvironmentVariable(KnownVariables.AppVersion));
+                else if (AppVersion == null)
                     AppVersion = new Version(BuildProperties["Version"]);
                 BuildVersionName = FCProAppInfo.GetBuildVersionName(BuildProperties, AppVersion);
                 
@@ -122,6 +124,7 @@ namespace EVTARA.FIT.FiberChek
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex);
+                IsLoaded = false;
             }
             return IsLoaded;
         }
