@@ -608,7 +608,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
                         {
                             filename = Path.GetFileNameWithoutExtension(tfname);
 
-                            if (filename.Contains(group))
+                            if (filename.StartsWith(group, StringComparison.Ordinal) && (filename.LastIndexOf('[') == group.Length))
                             {
                                 if (filename.EndsWith("[lowmag]"))
                                 {
@@ -677,6 +677,8 @@ namespace EVTARA.FIT.FiberChek.Inspection
                     retVal.InspectionCode = lowMagResult.InspectionCode;
                     retVal.InspectionTimeStamp = lowMagResult.InspectionTimeStamp;
                     retVal.CombinedEvaluation = lowMagResult.CombinedEvaluation;
+                    retVal.Comments = lowMagResult.Comments;
+                    retVal.LinkedOPMReadings = lowMagResult.LinkedOPMReadings;
                 }
 
                 if (highMagResult != null)
@@ -685,6 +687,8 @@ namespace EVTARA.FIT.FiberChek.Inspection
                     retVal.InspectionCode = highMagResult.InspectionCode;
                     retVal.InspectionTimeStamp = highMagResult.InspectionTimeStamp;
                     retVal.CombinedEvaluation = highMagResult.CombinedEvaluation;
+                    retVal.Comments = highMagResult.Comments;
+                    retVal.LinkedOPMReadings = highMagResult.LinkedOPMReadings;
                 }
 
                 if (highMagSvResult != null)
