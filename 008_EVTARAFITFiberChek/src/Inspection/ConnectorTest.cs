@@ -20,7 +20,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
         {
             this._fibers = new List<IFiberImage>(fibers);
             this._fiberCount = fibers.Count;
-            if (fibers.Any(f => f.PassFailResult == false))
+            if (fibers.Any(f => f != null && f.PassFailResult == false))
             {
                 this.PassFailResult = false;
             }
@@ -51,8 +51,8 @@ namespace EVTARA.FIT.FiberChek.Inspection
                     {
                         state = RibbonConnectorCellState.Captured;
                     }
-                    states.Add(state);
                 }
+                states.Add(state);
             }
             this.FiberStates = new ReadOnlyCollection<RibbonConnectorCellState>(states);
         }
