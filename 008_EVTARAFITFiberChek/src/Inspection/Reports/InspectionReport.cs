@@ -722,9 +722,6 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
             // thread and write to the primary cache directory.
             try
             {
-                SingleFiberXMLGenerator xmlGenerator = new SingleFiberXMLGenerator(UserInfo, ReportFormat.HTML);
-                xmlGenerator.ReportManager = this;                
-
                 int curCount = 0;
                 // Assumption all assets are from one report file
                 if (reports.Count > 0)
@@ -745,7 +742,8 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
                                 try
                                 {
                                     SingleFiberInfo info = o as SingleFiberInfo;
-                                    xmlGenerator.Format = info.Format;
+                                    SingleFiberXMLGenerator itemXmlGenerator = new SingleFiberXMLGenerator(UserInfo, info.Format);
+                                    itemXmlGenerator.ReportManager = this;
 
                                     CombinedInspectionResult cachedResult = TryGetCachedResult(info.CacheIndex);
 
@@ -764,8 +762,8 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
                                     if (cachedResult != null)
                                     {
                                         XSLTReportGenerator singleReportGenerator = new XSLTReportGenerator();
-                                        xmlGenerator.FiberName = reportInfo.FiberName;
-                                        using (Stream memStream = singleReportGenerator.CreateXSLTReport(cachedResult, xmlGenerator, GetSingleFiberTemplate(), Path.GetFileName(info.File), info.SaveSupportFiles, info.Folder))
+                                        itemXmlGenerator.FiberName = info.FiberName;
+                                        using (Stream memStream = singleReportGenerator.CreateXSLTReport(cachedResult, itemXmlGenerator, GetSingleFiberTemplate(), Path.GetFileName(info.File), info.SaveSupportFiles, info.Folder))
                                         {
                                             SaveHtml(info.File, info.Format, memStream);
                                         }
@@ -776,7 +774,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
                                     // If consolidated, update and provide update to UI.
                                     if (ReportLayout == ReportLayout.Consolidated)
                                     {
-                                        RaiseConsolidatedReportStatusUpdate(ConsolidatedReportStatus.SecondaryReportsGenerating, (countOffset + curCount++), totalCount, info.File, ReportFormat.HTML);
+                                        RaiseConsolidatedReportStatusUpdate(ConsolidatedReportStatus.SecondaryReportsGenerating, (countOffset + Interlocked.Increment(ref curCount) - 1), totalCount, info.File, ReportFormat.HTML);
                                     }
                                 }
                                 finally
