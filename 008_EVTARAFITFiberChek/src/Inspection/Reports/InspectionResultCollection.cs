@@ -386,11 +386,11 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 				// serialize only if the item is dirty
 				if (!_currentItem.IsCached) {
 					// serialize
-					if (SerializeOnThread) {
+					if (SerializeOnThread && !discardInspResult) {
 						Serialize(_currentItem.Item, Path.Combine(_cacheDir, _currentItem.FilePath));
 					}
-					else {
-						SerializeNow(_currentItem.Item, Path.Combine(_cacheDir, _currentItem.FilePath));
+					else if (!TrySerializeNow(_currentItem.Item, Path.Combine(_cacheDir, _currentItem.FilePath))) {
+						return;
 					}
 					_currentItem.IsCached = true;
 				}
@@ -445,6 +445,14 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 		/// <param name="item">the object to serialize</param>
 		/// <param name="filePath">the file to store the object in</param>
 		private static void SerializeNow(CombinedInspectionResult item, string filePath) {
+			TrySerializeNow(item, filePath);
+		}
+
+		/// <summary>Serializes an object to a file on the current thread</summary>
+		/// <param name="item">the object to serialize</param>
+		/// <param name="filePath">the file to store the object in</param>
+		/// <returns>Returns true if the file was written</returns>
+		private static bool TrySerializeNow(CombinedInspectionResult item, string filePath) {
 			if (item.AuxInfo.HasProperty("SerializeImagesWaitHandle")) {
 				// there is a wait handle attached so wait until it says its okay to serialize
 				((EventWaitHandle)item.AuxInfo.Get("SerializeImagesWaitHandle")).WaitOne(10000);
@@ -455,11 +463,13 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 				using (FileStream fs = File.Create(filePath)) {
 					new BinaryFormatter().Serialize(fs, item);
 				}
+				return true;
 			}
 			catch (Exception ex) {
 				ThreadMarshallerService.GetThreadMarshaller().InvokeAsync(new Action(() => {
 					throw new ThreadException(ex);
 				}));
+				return false;
 			}
 		}
 
