@@ -75,7 +75,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
 					{
 						highFeatures = null;
 					}
-					RawInspectionResult highRes = new RawInspectionResult(document, MagnificationType.Low, highFeatures);
+					RawInspectionResult highRes = new RawInspectionResult(document, MagnificationType.High, highFeatures);
 
 					foreach (Feature feature in lowRes.Features)
 					{
@@ -151,6 +151,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
                         else
                         {
                             // ANDROID does not suuport IMAGE METADATA so the data has to be obtained in another way
+                            combinedResult.InspectionTimeStamp = selectTime;
                             focusValue = focusVal;							
                             focusRegion = focusReg;                            						
                         }
