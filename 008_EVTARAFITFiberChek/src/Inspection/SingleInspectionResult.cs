@@ -44,7 +44,10 @@ namespace EVTARA.FIT.FiberChek.Inspection
 		{
 			xmlWriter.WriteStartElement("RawInspectionResult");
 			xmlWriter.WriteAttributeString("Version", "1.1");
-			xmlWriter.WriteAttributeString("Magnification", Image.Metadata.Magnification.ToString());
+			if (Image != null && Image.Metadata != null)
+			{
+				xmlWriter.WriteAttributeString("Magnification", Image.Metadata.Magnification.ToString());
+			}
 
 			if (RawResult != null && Image != null && Image.Metadata != null && Profile != null)
 			{
