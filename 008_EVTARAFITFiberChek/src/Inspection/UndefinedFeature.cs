@@ -388,9 +388,11 @@ namespace EVTARA.FIT.FiberChek.Inspection
                         this.MaxRadialExtent = child.InnerText.TryParseDouble(0.0d);
                         break;
                     case "LengthUM":
+                    case "Length":
                         this.Length = child.InnerText.TryParseDouble(0.0d);
                         break;
                     case "WidthUM":
+                    case "Width":
                         this.Width = child.InnerText.TryParseDouble(0.0d);
                         break;
                     case "Quality":
