@@ -125,7 +125,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
   {
     public static string GetFCProShortName(this MicroscopeType type)
     {
-      if (MicroscopeNames != null)
+      if (MicroscopeNames != null && m_micTypeToFCPShortMap.ContainsKey(type))
         return m_micTypeToFCPShortMap[type];
       else
         switch (type)
@@ -146,6 +146,8 @@ namespace EVTARA.FIT.FiberChek.Microscopes
 
     public static string GetFC2ShortName(this MicroscopeType type)
     {
+      if (type == MicroscopeType.FBPi)
+        return "FBPi";
       return type.ToString();
     }
 
