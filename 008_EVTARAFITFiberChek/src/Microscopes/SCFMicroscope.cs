@@ -1235,7 +1235,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         {
             get
             {
-                return (NewFirmware >= CurrentFirmware);
+                return (NewFirmware > CurrentFirmware);
             }
         }
 
@@ -1477,9 +1477,12 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                         }
                     }
                     OnConnectionTypeChanged();
+                    NeedsInitialization = false;
                 }
-
-                NeedsInitialization = false;
+                else
+                {
+                    retval = false;
+                }
             }
             return retval;
         }
@@ -1559,7 +1562,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                 MicroscopeFrameData frame = m_CurrentGrabInfo.Frame;
                 if (findHole)
                 {
-                    frame.Metadata.FiberCircle = (_deviceHost.FindCenterOnCapture && _micOptions.DeviceAutoCenter && !_micOptions.UsePInvokeHoleFinder) ?
+                    frame.Metadata.FiberCircle = (_deviceHost.FindCenterOnCapture && _micOptions.DeviceAutoCenter && !_micOptions.UsePInvokeHoleFinder && frame.Metadata.FiberCircle != null) ?
                         new FiberCircle(frame.Metadata.FiberCircle.XCenter / 10.0, frame.Metadata.FiberCircle.YCenter / 10.0, frame.Metadata.FiberCircle.Radius) :
                                         _fiberCenter.Track(frame, Profile);
                 }
@@ -1686,9 +1689,12 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                     MicroscopeFrameData lowMagFrame = CaptureInspectionImage();
                     if (lowMagFrame != null)
                     {
-                        lowMagFrame.Metadata.FocusQuality = liveFrame.Metadata.FocusQuality;
-                        lowMagFrame.Metadata.FocusHighWaterMark = liveFrame.Metadata.FocusHighWaterMark;
-                        lowMagFrame.Metadata.FocusRegion = liveFrame.Metadata.FocusRegion;
+                        if (liveFrame != null)
+                        {
+                            lowMagFrame.Metadata.FocusQuality = liveFrame.Metadata.FocusQuality;
+                            lowMagFrame.Metadata.FocusHighWaterMark = liveFrame.Metadata.FocusHighWaterMark;
+                            lowMagFrame.Metadata.FocusRegion = liveFrame.Metadata.FocusRegion;
+                        }
                         var circle = lowMagFrame.Metadata.FiberCircle;
 
                         if (circle != null)
@@ -1697,9 +1703,16 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                             SetViewCenter(circle);
                             SetupHighMagInspection();
                             highMagImage = CaptureInspectionImage();
-                            highMagImage.Metadata.FocusQuality = liveFrame.Metadata.FocusQuality;
-                            highMagImage.Metadata.FocusHighWaterMark = liveFrame.Metadata.FocusHighWaterMark;
-                            highMagImage.Metadata.FocusRegion = liveFrame.Metadata.FocusRegion;
+                            if (highMagImage == null)
+                            {
+                                error = ErrorCode.Inspection_NoImages;
+                            }
+                            else if (liveFrame != null)
+                            {
+                                highMagImage.Metadata.FocusQuality = liveFrame.Metadata.FocusQuality;
+                                highMagImage.Metadata.FocusHighWaterMark = liveFrame.Metadata.FocusHighWaterMark;
+                                highMagImage.Metadata.FocusRegion = liveFrame.Metadata.FocusRegion;
+                            }
                         }
                         else
                         {
@@ -1792,6 +1805,10 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                         }
 
                         m_InspectionImages.Clear();
+                    }
+                    else
+                    {
+                        error = ErrorCode.Inspection_NoImages;
                     }
                     _deviceHost.FiberTracking = FiberTracking.LIVE;
                     Standby();
@@ -2503,7 +2520,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         void deviceHost_TestFinished(object sender, ImportedImagePackage package)
         {
             _testRunningOnDevice = false;
-            if (package != null && TestFinshed != null)
+            if (package != null)
             {
                 _lastInspectionResult = BuildInspectionResult(package);
                 if (_testFinishedWaitEvent != null)
