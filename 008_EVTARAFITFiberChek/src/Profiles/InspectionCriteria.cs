@@ -373,7 +373,7 @@ namespace EVTARA.FIT.FiberChek.Profiles
 
         public void FromXElement( XElement criteria )
         {
-            this.version = MiscUtils.TryParseVersion(MiscUtils.GetAttributeValue(criteria, "Version"));
+            this.version = MiscUtils.TryParseVersion(MiscUtils.GetAttributeValue(criteria, "Version")) ?? InspectionCriteria.CurVersion;
             if (this.version != null && this.version > InspectionCriteria.CurVersion )
             {
                 throw new IncompatibleFormatVersionException( typeof( InspectionCriteria ), InspectionCriteria.CurVersion, this.version );
