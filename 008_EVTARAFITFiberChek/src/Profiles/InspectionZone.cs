@@ -735,7 +735,7 @@ namespace EVTARA.FIT.FiberChek.Profiles
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand, SerializationFormatter = true)]
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            info.AddValue("Version", version);
+            info.AddValue("Version", CurVersion);
             info.AddValue("Name", this.Name);
             info.AddValue("InnerDiameter", this.InnerDiameter);
             info.AddValue("OuterDiameter", this.OuterDiameter);
@@ -785,7 +785,7 @@ namespace EVTARA.FIT.FiberChek.Profiles
         {
             XElement zone = new XElement("InspectionZone");
 
-            zone.Add(new XAttribute("Version", version.ToString()));
+            zone.Add(new XAttribute("Version", CurVersion.ToString()));
 
             zone.Add(new XElement("Name", Name));
             zone.Add(new XElement("InnerDiameter", InnerDiameter.ToInvariantString()));
