@@ -67,7 +67,7 @@ namespace EVTARA.FIT.FiberChek.Reports
 				}
 				// Subsequent lines are content
 				for ( ; i < csvFileLines.Length; i++ ) {
-					table.Rows.Add ( csvFileLines [i].Split ( fieldDelims ) );
+					table.Rows.Add ( SplitFields ( csvFileLines [i], fieldDelims ) );
 				}
 			}
 			return table;
@@ -135,7 +135,7 @@ namespace EVTARA.FIT.FiberChek.Reports
 			foreach ( DataRow thisRow in table.Rows ) {
 				output.Add ( String.Join (
 					fieldSeparator,
-					(from Object o in thisRow.ItemArray select o.ToString ()).ToArray ()
+					(from Object o in thisRow.ItemArray select QuoteField ( o.ToString (), fieldSeparator )).ToArray ()
 				) );
 			}
 			#endregion
@@ -179,6 +179,45 @@ namespace EVTARA.FIT.FiberChek.Reports
 		public static String GetCurrentFieldSepartor ()
 		{
 			return NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "." ? "," : ";";
+		}
+
+		private static String QuoteField ( String value, String fieldSeparator )
+		{
+			if ( value.IndexOfAny ( fieldSeparator.ToCharArray () ) >= 0 || value.Contains ( "\"" ) ) {
+				return "\"" + value.Replace ( "\"", "\"\"" ) + "\"";
+			}
+			return value;
+		}
+
+		private static String[] SplitFields ( String line, char[] fieldDelims )
+		{
+			List<String> fields = new List<String> ();
+			StringBuilder field = new StringBuilder ();
+			bool inQuotes = false;
+			for ( int k = 0; k < line.Length; k++ ) {
+				char c = line [k];
+				if ( inQuotes ) {
+					if ( c == '"' ) {
+						if ( k + 1 < line.Length && line [k + 1] == '"' ) {
+							field.Append ( '"' );
+							k++;
+						} else {
+							inQuotes = false;
+						}
+					} else {
+						field.Append ( c );
+					}
+				} else if ( c == '"' && field.Length == 0 ) {
+					inQuotes = true;
+				} else if ( Array.IndexOf ( fieldDelims, c ) >= 0 ) {
+					fields.Add ( field.ToString () );
+					field.Length = 0;
+				} else {
+					field.Append ( c );
+				}
+			}
+			fields.Add ( field.ToString () );
+			return fields.ToArray ();
 		}
 	}
 }
