@@ -26,7 +26,7 @@ namespace EVTARA.FIT.FiberChek.Reports
 
 		public void GenerateHtml(string outputFile, IOpmReportInfo info)
 		{
-			using(var stream = File.OpenWrite(outputFile))
+			using(var stream = File.Create(outputFile))
 			{
 				GenerateHtml(stream, info);
 			}
