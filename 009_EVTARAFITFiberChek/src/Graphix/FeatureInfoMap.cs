@@ -280,7 +280,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             {
                 this.PrimaryMap = Decompress(this.CompressedPrimaryMap, this.PrimaryMapWidth, this.PrimaryMapHeight);
             }
-            else
+            else if (this.primaryMap == null)
             {
                 this.PrimaryMap = null;
             }
@@ -289,7 +289,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             {
                 this.SecondaryMap = Decompress(this.CompressedSecondaryMap, this.SecondaryMapWidth, this.SecondaryMapHeight);
             }
-            else
+            else if (this.secondaryMap == null)
             {
                 this.SecondaryMap = null;
             }
@@ -618,8 +618,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             int byteCnt = reader.ReadInt32();
             if (byteCnt < 0)
                 return null;
-            byte[] bytes = new byte[byteCnt];
-            reader.BaseStream.Read(bytes, 0, byteCnt);
+            byte[] bytes = reader.ReadBytes(byteCnt);
             return GraphicsEngine.Current.FromStream(new MemoryStream(bytes));
         }
         public static void Write(this BinaryWriter writer, Image image)
