@@ -134,7 +134,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             bool isNormalized = info.GetBoolean("IsNormalized");
             if (isNormalized)
             {
-                this.Normalize();
+                this.IsNormalized = true;
             }
             if (version >= new Version("1.1"))   // ok with Java because version will be added
             {
