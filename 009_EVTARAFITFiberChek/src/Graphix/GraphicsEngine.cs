@@ -60,7 +60,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
 		/// </remarks>
 		public void Save(Graphix.Image image, string path, ImageFormat format)
 		{
-			using (FileStream stream = File.OpenWrite(path))
+			using (FileStream stream = File.Create(path))
 			{
 				Save(image, stream, format, image.Width, image.Height);
 			}
@@ -79,7 +79,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
 		/// </remarks>
 		public void Save(Graphix.Image image, string path, ImageFormat format, int width, int height)
 		{
-			using (FileStream stream = File.OpenWrite(path))
+			using (FileStream stream = File.Create(path))
 			{
 				Save(image, stream, format, width, height);
 			}
@@ -245,7 +245,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
 			byte[] data = new byte[ colorImage.Width * colorImage.Height ];
 			for ( int index = 0; index < data.Length; index++ )
 			{
-				var greenPixel = colorImage.Data[index * 4 + 1];
+				var greenPixel = colorImage.Data[index * 4 + 2];
 				data[ index ] = greenPixel;   
 			}
 
