@@ -125,7 +125,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
         {
             Dispose();
 
-            using (var pngStream = File.Open(filePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            using (var pngStream = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 // Load the main image
                 this.Image = GraphicsEngine.Current.FromStream(pngStream);
