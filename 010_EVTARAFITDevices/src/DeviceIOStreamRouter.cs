@@ -101,8 +101,10 @@ namespace EVTARA.FIT.Devices
 
 			lock (_syncLock)
 			{
-				_inputs.Add(name);
-				OnInputAdded(name);
+				if (_inputs.Add(name))
+				{
+					OnInputAdded(name);
+				}
 			}
 		}
 
