@@ -166,11 +166,13 @@ namespace EVTARA.FIT.Devices
 		public bool Send(WaitTimeOut timeOut, InterfaceMessage msg)
 		{
 			bool result = false;
+			bool acquired = false;
 			
 			try
 			{
 				// Lock-free thread-safety attempt here (compare/exchange)
-				if (Interlocked.Exchange(ref _isExecuting, 1) == 0)
+				acquired = (Interlocked.Exchange(ref _isExecuting, 1) == 0);
+				if (acquired)
 				{
 					int timeOutVal = 0;
 					bool responseRequired = true;
@@ -208,7 +210,10 @@ namespace EVTARA.FIT.Devices
 			}
 			finally
 			{
-				Interlocked.Exchange(ref _isExecuting, 0);				
+				if (acquired)
+				{
+					Interlocked.Exchange(ref _isExecuting, 0);
+				}
 			}
 			return result;
 		}
