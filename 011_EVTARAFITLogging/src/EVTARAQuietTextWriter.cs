@@ -49,12 +49,13 @@ namespace EVTARA.FIT.Logging
             {
                 try
                 {
-                    for (int i = 0; i < buffer.Length; i++)
+                    char[] inverted = new char[count];
+                    for (int i = 0; i < count; i++)
                     {
-                        buffer[i] = InvertChar(buffer[i]);
+                        inverted[i] = InvertChar(buffer[index + i]);
                     }
 
-                    base.Write(buffer, index, count);
+                    base.Write(inverted, 0, count);
                 }
                 catch (Exception ex)
                 {
