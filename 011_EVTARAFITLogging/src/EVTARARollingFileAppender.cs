@@ -97,7 +97,7 @@ namespace EVTARA.FIT.Logging
                 }
             }
 
-            matches = new Regex(@"%.+%").Matches(expandedPath);
+            matches = new Regex(@"%[^%]+%").Matches(expandedPath);
 
             foreach (Match match in matches)
             {
@@ -107,6 +107,7 @@ namespace EVTARA.FIT.Logging
                 _expandedFolderPath = expandedPath;
             }
 
+            _expandedFolderPath = expandedPath;
             File = Path.Combine(expandedPath, FileName);
 
             if (FixFlagsString != null)
