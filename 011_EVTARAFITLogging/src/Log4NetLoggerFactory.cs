@@ -81,7 +81,7 @@ namespace EVTARA.FIT.Logging
                 logWrapper = new Log4NetLogWrapper(log4netLogger);
 
                 //Add to cache
-                _loggers.Add(name, new WeakReference(logWrapper));
+                _loggers[name] = new WeakReference(logWrapper);
             }
 
             return logWrapper;
