@@ -102,6 +102,7 @@ namespace EVTARA.FIT.SmartClassFiber
         private static byte[] _SidewinderEVTARAConfig;
 
         private static List<CultureInfo> _OrcaLanuages;
+        private static OrcaDeviceType? _OrcaLanguagesDeviceType;
         #endregion
 
         #region Constructor
@@ -567,7 +568,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
         public static CultureInfo[] GetAvailableOrcaLanguages(OrcaDeviceType deviceType)
         {
-            if (_OrcaLanuages == null)
+            if (_OrcaLanuages == null || _OrcaLanguagesDeviceType != deviceType)
             {
                 List<CultureInfo> result = new List<CultureInfo>();
                 result.Add(new CultureInfo("en-US"));
@@ -611,13 +612,14 @@ namespace EVTARA.FIT.SmartClassFiber
                     }
                 }
                 _OrcaLanuages = result;
+                _OrcaLanguagesDeviceType = deviceType;
             }
             return _OrcaLanuages.ToArray();
         }
 
         public static OrcaLanguagePack GetOrcaLanguagePack(CultureInfo language, OrcaDeviceType deviceType)
         {
-            if (_OrcaLanuages == null)
+            if (_OrcaLanuages == null || _OrcaLanguagesDeviceType != deviceType)
             {
                 GetAvailableOrcaLanguages(deviceType);
             }
