@@ -854,7 +854,11 @@ public class OrcaHandsetDevHost : SCFDeviceHostBase, IDiscoverable
 		
 		if(firmwareData != null && firmwareData.Data != null) 
 		{
-			result = UpdateFirmware(firmwareData.Data);
+			FirmwareResult uploadResult = UpdateFirmware(firmwareData.Data);
+			if (result != FirmwareResult.BootFileFailure)
+			{
+				result = uploadResult;
+			}
 		}
 
 	    _isUpdatingFirmware = false;
