@@ -131,7 +131,7 @@ namespace EVTARA.FIT.SmartClassFiber
 		public static byte[] UnparseProfileData(Dictionary<String, Object> profileDict)
 		{
 			byte[] ret = null;
-			using (StringWriter sw = new StringWriter())
+			using (StringWriter sw = new StringWriter(CultureInfo.InvariantCulture))
 			{
 				if (profileDict.ContainsKey(ProfileKeys.schema))
 					sw.WriteLine("{0} {1}", ProfileKeys.schema, profileDict[ProfileKeys.schema]);
@@ -270,7 +270,7 @@ namespace EVTARA.FIT.SmartClassFiber
 					{
 						case ProfileKeys.profilesort:
                             Dictionary<int, int> d = null;
-                            if (ret.ContainsKey(ProfileKeys.profilesort))
+                            if (ret.ContainsKey(splits[0].Value))
                                 d = ret[splits[0].Value] as Dictionary<int, int>;
                             else
                             {
@@ -307,7 +307,7 @@ namespace EVTARA.FIT.SmartClassFiber
 						case ProfileKeys.claddingdiam:
 						case ProfileKeys.maxcoresaturationpercent:
 							Double dval;
-							if (!Double.TryParse(splits[1].Value, out dval)) continue;
+							if (!Double.TryParse(splits[1].Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dval)) continue;
 							ret[splits[0].Value] = dval;
 							break;
 						case ProfileKeys.maximumscratches:
