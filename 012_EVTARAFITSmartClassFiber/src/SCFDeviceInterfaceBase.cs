@@ -17,6 +17,11 @@ namespace EVTARA.FIT.SmartClassFiber
         private ThreadProcQueue<InterfaceMessage> _inputQueue;
         private bool _processVideoFrames = true;
         private string _modelInfo;
+        private CancelEventHandler _lostHeartbeat;
+        private EventHandler _regainedHeartbeat;
+        private EventHandler _connectionTypeChanged;
+        private EventHandler<ExceptionEventArgs> _inputProcException;
+        private EventHandler<ExceptionEventArgs> _outputProcException;
 
         /// <summary>
         /// Constructor dependent on commands to be sent as binary arrays.
@@ -79,32 +84,32 @@ namespace EVTARA.FIT.SmartClassFiber
 
         public event CancelEventHandler LostHeartbeat
         {
-            add { MsgStream.LostHeartbeat += value; }
-            remove { MsgStream.LostHeartbeat -= value; }
+            add { _lostHeartbeat += value; MsgStream.LostHeartbeat += value; }
+            remove { _lostHeartbeat -= value; MsgStream.LostHeartbeat -= value; }
         }
 
         public event EventHandler RegainedHeartbeat
         {
-            add { MsgStream.RegainedHeartbeat += value; }
-            remove { MsgStream.RegainedHeartbeat -= value; }
+            add { _regainedHeartbeat += value; MsgStream.RegainedHeartbeat += value; }
+            remove { _regainedHeartbeat -= value; MsgStream.RegainedHeartbeat -= value; }
         }
 
         public event EventHandler ConnectionTypeChanged
         {
-            add { MsgStream.ConnectionTypeChanged += value; }
-            remove { MsgStream.ConnectionTypeChanged -= value; }
+            add { _connectionTypeChanged += value; MsgStream.ConnectionTypeChanged += value; }
+            remove { _connectionTypeChanged -= value; MsgStream.ConnectionTypeChanged -= value; }
         }
 
         public event EventHandler<ExceptionEventArgs> InputProcException
         {
-            add { MsgStream.InputProcException += value; }
-            remove { MsgStream.InputProcException -= value; }
+            add { _inputProcException += value; MsgStream.InputProcException += value; }
+            remove { _inputProcException -= value; MsgStream.InputProcException -= value; }
         }
 
         public event EventHandler<ExceptionEventArgs> OutputProcException
         {
-            add { MsgStream.OutputProcException += value; }
-            remove { MsgStream.OutputProcException -= value; }
+            add { _outputProcException += value; MsgStream.OutputProcException += value; }
+            remove { _outputProcException -= value; MsgStream.OutputProcException -= value; }
         }
 
         /// <summary>
@@ -214,7 +219,20 @@ namespace EVTARA.FIT.SmartClassFiber
         /// </summary>
         private void Attach(ISCFBinaryMsgStream msgStream)
         {
+            if (MsgStream != null)
+            {
+                MsgStream.LostHeartbeat -= _lostHeartbeat;
+                MsgStream.RegainedHeartbeat -= _regainedHeartbeat;
+                MsgStream.ConnectionTypeChanged -= _connectionTypeChanged;
+                MsgStream.InputProcException -= _inputProcException;
+                MsgStream.OutputProcException -= _outputProcException;
+            }
             MsgStream = msgStream;
+            MsgStream.LostHeartbeat += _lostHeartbeat;
+            MsgStream.RegainedHeartbeat += _regainedHeartbeat;
+            MsgStream.ConnectionTypeChanged += _connectionTypeChanged;
+            MsgStream.InputProcException += _inputProcException;
+            MsgStream.OutputProcException += _outputProcException;
             MsgStream.Disposed += (sender, e) => Disconnect();
             _processor = new SCFMessageProcessor(msgStream);
             _processor.ProcessVideoFrames = _processVideoFrames;
