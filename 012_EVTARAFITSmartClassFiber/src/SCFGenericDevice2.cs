@@ -487,7 +487,7 @@ namespace EVTARA.FIT.SmartClassFiber
             int expectedTimeMS = 0;
 
             ratedTimeMS = (int)(0.0012 * bufferSize);
-            expectedTimeMS = (int)(1.0 * bufferSize);
+            expectedTimeMS = (int)(1.0 * ratedTimeMS);
 
             Logger.Debug("Upload: expectedTimeMS={0} (std={1})", expectedTimeMS, ratedTimeMS);
 
