@@ -691,6 +691,9 @@ namespace EVTARA.FIT.SmartClassFiber
                     catch (System.FormatException)
                     {
                     }
+                    catch (System.ArgumentException)
+                    {
+                    }
                     return new InterfaceMessage("Language", ci);
                 case "RBG":
                     LEDNormalizeResult res = new LEDNormalizeResult();
@@ -1246,10 +1249,16 @@ namespace EVTARA.FIT.SmartClassFiber
                         syncDateTime = new DateTime(syncDateTime.Year, syncDateTime.Month, syncDateTime.Day, MiscUtils.TryParseInt(parts[3], 0), syncDateTime.Minute, syncDateTime.Second);
                         break;
                     case "YEAR":
-                        syncDateTime = new DateTime(MiscUtils.TryParseInt(parts[3], 0), syncDateTime.Month, syncDateTime.Day, syncDateTime.Hour, syncDateTime.Minute, syncDateTime.Second);
+                        {
+                            int year = MiscUtils.TryParseInt(parts[3], 0);
+                            syncDateTime = new DateTime(year, syncDateTime.Month, Math.Min(syncDateTime.Day, DateTime.DaysInMonth(year, syncDateTime.Month)), syncDateTime.Hour, syncDateTime.Minute, syncDateTime.Second);
+                        }
                         break;
                     case "MONTH":
-                        syncDateTime = new DateTime(syncDateTime.Year, MiscUtils.TryParseInt(parts[3], 0), syncDateTime.Day, syncDateTime.Hour, syncDateTime.Minute, syncDateTime.Second);
+                        {
+                            int month = MiscUtils.TryParseInt(parts[3], 0);
+                            syncDateTime = new DateTime(syncDateTime.Year, month, Math.Min(syncDateTime.Day, DateTime.DaysInMonth(syncDateTime.Year, month)), syncDateTime.Hour, syncDateTime.Minute, syncDateTime.Second);
+                        }
                         break;
                     case "DAY":
                         syncDateTime = new DateTime(syncDateTime.Year, syncDateTime.Month, MiscUtils.TryParseInt(parts[3], 0), syncDateTime.Hour, syncDateTime.Minute, syncDateTime.Second);
@@ -1276,7 +1285,7 @@ namespace EVTARA.FIT.SmartClassFiber
             RaiseInterfaceMessageReceived(res);
 
             SCFDeviceType deviceType = ((ISCFDeviceInfo)_binaryMsgStream).DeviceType;
-            if (deviceType == SCFDeviceType.Bufeo || deviceType == SCFDeviceType.Boto || deviceType == SCFDeviceType.Chum || deviceType == SCFDeviceType.Humuhumu)
+            if (_curImportPackage != null && (deviceType == SCFDeviceType.Bufeo || deviceType == SCFDeviceType.Boto || deviceType == SCFDeviceType.Chum || deviceType == SCFDeviceType.Humuhumu))
             {
                 PopulateImportPackageWithImages();
 
@@ -2337,6 +2346,7 @@ namespace EVTARA.FIT.SmartClassFiber
                         break;
                     }
 
+                case "RUN_INSPECTION_COMPLETE":
                 case "IMPORT_FILE_COMPLETE": // bi-die
                     {
                         if (_curImportPackage != null)
