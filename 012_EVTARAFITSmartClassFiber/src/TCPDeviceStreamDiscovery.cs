@@ -76,6 +76,10 @@ namespace EVTARA.FIT.SmartClassFiber
 
                 var stream = new TCPDeviceStream(ipAddress, _port, HardwareID, StreamFormat, UseDedicatedReadThread);
                 stream.ReceiveBufferSize = ReceiveBufferSize;
+                var dropped = false;
+                EventHandler onDropped = (s, e) => { lock (_lock) { dropped = true; } };
+                stream.Disposed += onDropped;
+                stream.Disposed += stream_Disposed;
                 try
                 {
                     stream.Start();
@@ -90,16 +94,24 @@ namespace EVTARA.FIT.SmartClassFiber
 
                 lock (_lock)
                 {
-                    if (_isDisposed || _ipAddress != ipAddress || _stream != null)
+                    stream.Disposed -= onDropped;
+                    if (_isDisposed || _ipAddress != ipAddress || _stream != null || dropped)
                     {
                         stream.Dispose();
+                        if (dropped)
+                            ThreadPool.QueueUserWorkItem(o => Connect(ipAddress, RestartDelayMS));
                         return;
                     }
                     _stream = stream;
                 }
 
-                stream.Disposed += stream_Disposed;
                 AddItem(stream);
+                lock (_lock)
+                {
+                    if (_stream == stream)
+                        return;
+                }
+                RemoveItem(stream);
                 return;
             }
         }
