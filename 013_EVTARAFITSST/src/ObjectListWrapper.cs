@@ -33,7 +33,7 @@ namespace EVTARA.FIT.SST
         {
             for (int i = 0; i < _list.Count; i++)
             {
-                if (AreEqual(item, _list[i]))
+                if (AreEqual(item, this[i]))
                     return i;
             }
 
