@@ -170,7 +170,10 @@ namespace EVTARA.FIT.SST {
         /// <param name="src">The source PropertyMap.</param>
         /// <param name="destFilePath">The destination file pathname.</param>
         public static void WriteJSON(IPropertyMap src, String destFilePath) {
-            Directory.CreateDirectory(Path.GetDirectoryName(destFilePath));
+            string destDir = Path.GetDirectoryName(destFilePath);
+            if(!String.IsNullOrEmpty(destDir)) {
+                Directory.CreateDirectory(destDir);
+            }
             using(FileStream fs = new FileStream(destFilePath, FileMode.Create)) {
                 fs.SetLength(0);
                 using(StreamWriter dest = new StreamWriter(fs, Encoding.UTF8)) {
@@ -436,6 +439,10 @@ namespace EVTARA.FIT.SST {
             foreach(PropertyListEntry entry in src) {
                 Object value = entry.Value;
                 switch(entry.Type) {
+                    case SSTType.Null:
+                        dest.AddString("");
+                        dest.SetNull(dest.Count - 1);
+                        break;
                     case SSTType.Boolean:
                         dest.AddBool((bool)value);
                         break;
