@@ -258,7 +258,7 @@ namespace EVTARA.FIT.USBPowerMeter
                 {
                     short wavelength = (short)(reading.Wavelength);
 
-                    if (_storedWavelengths.ContainsKey(wavelength))
+                    if (_storedWavelengths != null && _storedWavelengths.ContainsKey(wavelength))
                     {
                         // create a new ReadingValues
                         var modifiedValue = new ReadingValues();
@@ -596,7 +596,7 @@ namespace EVTARA.FIT.USBPowerMeter
             if (b && _storedWavelengths != null)
             {
                 int currentWave = Wavelength;
-                b = _addStoredWavelength.ExecuteAndWait(2000, out b, wavelength);
+                b = _addStoredWavelength.ExecuteAndWait(2000, out b, wavelength) && b;
                 if (b && _storedWavelengths != null)
                 {
                     Wavelength = currentWave;   // Put the device back to the active wavelength. 
@@ -759,7 +759,7 @@ namespace EVTARA.FIT.USBPowerMeter
                 case DeviceType.ORCA:
                 case DeviceType.OLP87:
                     IsInRefMode = on;
-                    if (_readingValueProp != null)
+                    if (_readingValueProp != null && _readingValueProp.Value != null && _storedWavelengths != null)
                     {
                         short waveLength = (short) (_readingValueProp.Value.Wavelength);
                         if (!_storedWavelengths.ContainsKey(waveLength))
@@ -810,9 +810,11 @@ namespace EVTARA.FIT.USBPowerMeter
                 case DeviceType.MP_80:
                 case DeviceType.ORCA:
                     // Using reading offset method to set the reference:
-                    if (_readingValueProp != null && _readingValueProp.Value != null)
+                    if (_readingValueProp != null && _readingValueProp.Value != null && _storedWavelengths != null)
                     {
                         short waveLength = (short)_readingValueProp.Value.Wavelength;
+                        if (!_storedWavelengths.ContainsKey(waveLength))
+                            _storedWavelengths[waveLength] = new StoredWavelength(waveLength);
                         _storedWavelengths[waveLength].Reference = _readingValueProp.Value.Reading;
                         b = true;
                     }
