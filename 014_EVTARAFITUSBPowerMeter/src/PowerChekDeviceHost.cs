@@ -410,7 +410,7 @@ namespace EVTARA.FIT.USBPowerMeter
         {
             bool retval = true;
 
-            _getLowLimit.ExecuteAndWait(2000, out val, wave);
+            retval = _getLowLimit.ExecuteAndWait(2000, out val, wave);
 
             return retval;
         }
@@ -428,7 +428,7 @@ namespace EVTARA.FIT.USBPowerMeter
         {
             bool retval = true;
 
-            _getWaveRef.ExecuteAndWait(2000, out val, wave);
+            retval = _getWaveRef.ExecuteAndWait(2000, out val, wave);
 
             return retval;
         }
