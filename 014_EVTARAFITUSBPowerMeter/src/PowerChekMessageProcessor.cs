@@ -69,10 +69,10 @@ namespace EVTARA.FIT.USBPowerMeter {
                         if(intMsg.Data!=null)
                         {
                             data = new byte[3];
-                            data[0] = 0x47;
+                            data[0] = 0x46;
                             byte[] waveData = BitConverter.GetBytes(System.Convert.ToInt16(intMsg.Data));
                             Array.Copy(waveData, 0, data, 1, waveData.Length);
-                            devMsg = new DeviceMessage((byte)0x48, data);
+                            devMsg = new DeviceMessage((byte)0x46, data);
                         }
                         break;
                     // GetLowLimit
@@ -80,7 +80,7 @@ namespace EVTARA.FIT.USBPowerMeter {
                         if(intMsg.Data!=null)
                         {
                             data = new byte[3];
-                            data[0] = 0x47; 
+                            data[0] = 0x48; 
                             byte[] waveData = BitConverter.GetBytes(System.Convert.ToInt16(intMsg.Data));
                             Array.Copy(waveData, 0, data, 1, waveData.Length);
                             devMsg = new DeviceMessage((byte)0x48, data);
@@ -91,7 +91,7 @@ namespace EVTARA.FIT.USBPowerMeter {
                         if(intMsg.Data!=null)
                         {
                             data = new byte[7];
-                            data[0] = 0x47;
+                            data[0] = 0x45;
                             WavelengthProperties wavRef = intMsg.Data as WavelengthProperties;
                             if(wavRef==null)
                                 break;
@@ -736,7 +736,7 @@ namespace EVTARA.FIT.USBPowerMeter {
 					// GetLowLimit
 					case 0x48:
 						if(OPMMessageUtils.ReadBool(msg.Data[2]))
-						  interfaceMessage = new InterfaceMessage("GetLowLimit",System.Convert.ToDouble(System.Convert.ToSingle(msg.Data[3])));
+						  interfaceMessage = new InterfaceMessage("GetLowLimit",System.Convert.ToDouble(BitConverter.ToSingle(msg.Data,3)));
 						break;
 					// BluetoothEnableModule
 					case 0xAB:
@@ -808,7 +808,7 @@ namespace EVTARA.FIT.USBPowerMeter {
 					// CalibrationValues
 					case 0x90:
 						CalibrationValues cv=new CalibrationValues();
-						for(int i=1;i<msg.Data.Length;i+=6)
+						for(int i=1;i+5<msg.Data.Length;i+=6)
 						{
 							double value = msg.Data[i]+(msg.Data[i+1]/100.0)+(msg.Data[i+2]/10000.0);
 							double wavelength = msg.Data[i+3]+(msg.Data[i+4]/100.0)+(msg.Data[i+5]/10000.0);
