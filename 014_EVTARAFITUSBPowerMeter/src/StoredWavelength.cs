@@ -50,5 +50,25 @@ namespace EVTARA.FIT.USBPowerMeter
                 && Reference.Equals(other.Reference) && LowLimit.Equals(other.LowLimit) && LowLimitUnit == other.LowLimitUnit
                 && HighLimit.Equals(other.HighLimit) && WarningLimit.Equals(other.WarningLimit);
         }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as StoredWavelength);
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = Wavelength;
+                hash = hash * 31 + IsEnabled.GetHashCode();
+                hash = hash * 31 + Reference.GetHashCode();
+                hash = hash * 31 + LowLimit.GetHashCode();
+                hash = hash * 31 + (LowLimitUnit != null ? LowLimitUnit.GetHashCode() : 0);
+                hash = hash * 31 + HighLimit.GetHashCode();
+                hash = hash * 31 + WarningLimit.GetHashCode();
+                return hash;
+            }
+        }
     }
 }
