@@ -58,6 +58,10 @@ namespace EVTARA.FIT.Applications.Events
             if( _ownerType != null )
             {
                 Type callingType = new StackTrace().GetFrame( 2 ).GetMethod().DeclaringType;
+                while( callingType != null && callingType.IsNested && callingType.IsDefined( typeof( System.Runtime.CompilerServices.CompilerGeneratedAttribute ), false ) )
+                {
+                    callingType = callingType.DeclaringType;
+                }
 
                 // We access raise events from Foo.EventRaiser (for CAT) and Foo (in CAT.Droid),
                 // so we can't require the types to match
