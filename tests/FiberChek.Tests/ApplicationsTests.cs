@@ -37,6 +37,17 @@ namespace FiberChek.Tests
             Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, thread);
         }
 
+        // Device arrivals are queued on a worker marshaller; one that throws must not stop the ones after it.
+        [Fact]
+        public void WorkerMarshallerKeepsRunningAfterAQueuedDelegateThrows()
+        {
+            var marshaller = new ThreadProcQueueThreadMarshaller("Arrivals");
+            bool ran = false;
+            marshaller.InvokeAsync((Action)(() => { throw new InvalidOperationException("broken"); }));
+            marshaller.Invoke((Action)(() => ran = true), TimeSpan.FromSeconds(5));
+            Assert.True(ran);
+        }
+
         // Higher precedences hear an event first; a handler that marks it handled stops the lower ones.
         [Fact]
         public void EventGoesByPrecedenceUntilHandled()
