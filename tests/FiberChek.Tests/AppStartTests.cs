@@ -101,6 +101,14 @@ namespace FiberChek.Tests
             Assert.Equal("1.6.1200.2300: success, 1.6.1300.2400 = 1.6.1300.2400", _app.UpdateFirmware("FBP-P5000i"));
         }
 
+        // Job 20: the P5000i's setup, Optical Settings page: with one active setting left, the Add dialog cancelled leaves
+        // Remove off (the last setting stays) and Add on.
+        [Fact]
+        public void CancelledAddKeepsTheLastOpticalSetting()
+        {
+            Assert.Equal("Remove off, Add on", _app.CancelAddOpticalSetting("FBP-P5000i"));
+        }
+
         // Jobs 21 and 2: a Sidewinder handset plugged in with its power meter module is found by the app's own discoveries:
         // the device list shows it with its microscope and meter, its setup's information page reads the handset, and with
         // its licences set by the simulator's own call, picked in the drawer, it opens its microscope (whichever of the two
@@ -255,6 +263,35 @@ namespace FiberChek.Tests
                 _touches.Add("tap android:Button1");
                 WaitFor(() => Showing<DevicesActivity>() && Row(device) >= 0 && microscope() != flashed);
                 return before + ": " + said + ", " + microscope().CurrentFirmware + " = " + FirmwareResources.Dolphin.Version;
+            }
+
+            // Opens the microscope's setup from the drawer, its Optical Settings page, removes the second of its two active
+            // settings, then taps Add and the dialog's Cancel; says whether Remove and Add are on, adds the setting back and goes back.
+            public string CancelAddOpticalSetting(string device)
+            {
+                _touches.Add("tap toolbar");
+                _touches.Add("tap settingsBtn " + Row(device));
+                WaitFor(Showing<MicDeviceSetupActivity>);
+                _touches.Add("item masterList 2");
+                Func<ListView> active = () => (ListView)Find(Resource.Id.activeListView);
+                WaitFor(() => active().ChildCount == 2);
+                _touches.Add("item activeListView 1");
+                _touches.Add("tap removeBtn");
+                WaitFor(() => active().ChildCount == 1);
+                _touches.Add("tap addBtn");
+                WaitFor(() => ActivityThread.ShowingDialogs.Any());
+                _touches.Add("tap android:Button2");
+                WaitFor(() => !ActivityThread.ShowingDialogs.Any());
+                string said = null;
+                UIApp.InvokeOnUIThread(() => said = "Remove " + (Find(Resource.Id.removeBtn).Enabled ? "on" : "off") + ", Add " + (Find(Resource.Id.addBtn).Enabled ? "on" : "off"));
+                _touches.Add("tap addBtn");
+                WaitFor(() => ActivityThread.ShowingDialogs.Any());
+                _touches.Add("item android:List 0");
+                WaitFor(() => active().ChildCount == 2);
+                _touches.Add("back");
+                _touches.Add("back");
+                WaitFor(Showing<DevicesActivity>);
+                return said;
             }
 
             // Tests the fiber in the microscope view and saves the report as fiber1; says the profile store's profile and the
