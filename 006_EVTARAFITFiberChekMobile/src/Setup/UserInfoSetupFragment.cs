@@ -101,7 +101,8 @@ namespace EVTARA.FIT.FiberChek.Mobile.Setup
                 UIApp.InvokeOnUIThread(() =>
                 {
                     _busyOverlay.Hide();
-                    Toast.MakeText(Activity, "Failed to get address for current location", ToastLength.Short).Show();
+                    if (Activity != null)
+                        Toast.MakeText(Activity, "Failed to get address for current location", ToastLength.Short).Show();
                 });
                 return;
             }
