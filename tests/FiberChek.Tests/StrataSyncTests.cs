@@ -10,6 +10,7 @@ using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Stubs.Servers;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -112,7 +113,7 @@ namespace FiberChek.Tests
         }
 
         // Sync: an inspection report archived in a device's folder is uploaded to that device's new asset after
-        // the login; a second sync finds nothing newer to upload.
+        // the login; one archived while that upload runs goes with the next sync; a further sync finds nothing newer.
         [Fact]
         public void SyncAllUploadsAnArchivedReport()
         {
@@ -139,13 +140,21 @@ namespace FiberChek.Tests
                 Assert.True(manager.GetNeedsLogin());
                 Assert.False(string.IsNullOrEmpty(manager.PerformLogin().AccessToken));
 
-                Assert.Equal(SyncResult2.Success, manager.SyncAll(null));
+                string laterReport = Path.Combine(deviceFolder, "Fiber 2.html");
+                Assert.Equal(SyncResult2.Success, manager.SyncAll(e =>
+                {
+                    if (e.CurrentFileName != null && !File.Exists(laterReport))
+                        File.WriteAllBytes(laterReport, File.ReadAllBytes(Path.Combine(deviceFolder, "Fiber 1.html")));
+                }));
                 var asset = StrataSyncAPI.GetAsset(login.Token, "P5000i_1234").SingleResult;
                 Assert.Equal(File.ReadAllBytes(Path.Combine(deviceFolder, "Fiber 1.html")),
                     File.ReadAllBytes(Path.Combine(root, "Server", asset.Id.ToString(), "Fiber 1.html")));
-                int uploads = 0;
-                Assert.Equal(SyncResult2.Success, manager.SyncAll(e => uploads += e.CurrentFileName != null ? 1 : 0));
-                Assert.Equal(0, uploads);
+                var uploaded = new List<string>();
+                Assert.Equal(SyncResult2.Success, manager.SyncAll(e => { if (e.CurrentFileName != null) uploaded.Add(e.CurrentFileName); }));
+                Assert.Equal(new[] { "Fiber 2.html" }, uploaded);
+                uploaded.Clear();
+                Assert.Equal(SyncResult2.Success, manager.SyncAll(e => { if (e.CurrentFileName != null) uploaded.Add(e.CurrentFileName); }));
+                Assert.Empty(uploaded);
             }
         }
     }
