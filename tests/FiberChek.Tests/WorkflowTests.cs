@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Communication;
@@ -13,6 +14,7 @@ using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 using EVTARA.FIT.FiberChek.Application.LocationService;
 using EVTARA.FIT.FiberChek.Application.Workflow;
+using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Microscopes;
@@ -127,6 +129,30 @@ namespace FiberChek.Tests
             }
         }
 
+        // Device setup > tips: a file holding two tips of the same name for this microscope imports both, the second renamed.
+        [Fact]
+        public void ImportedTipsOfTheSameNameAreBothAdded()
+        {
+            using (var rig = new Rig())
+            {
+                Assert.True(Rig.WaitFor(() => rig.Selector.SelectedCalibration != null));
+                var mic = (MicroscopeBase)rig.Selector.SelectedMicroscope;
+                var tip = rig.Selector.SelectedCalibration.Clone();
+                tip.Name = "Site Tip";
+                var path = Path.Combine(rig.Dir, "tips.xml");
+                Directory.CreateDirectory(rig.Dir);
+                new XElement("Calibrations", new XElement("Microscope", tip.ToXElement(), tip.ToXElement())).Save(path);
+                rig.Container.RegisterInstance<IFileDialogService>(new OpenFileDialog(path));
+                rig.Container.RegisterInstance<IItemsChooserView<Calibration>>(new ChooseAll());
+                var setup = new CalibrationsSetup(mic, new CalibrationChooser(), new LocalizedString("Tips"), rig.Container, null,
+                    new RuntimePropertyScope(), new Notes(), rig.Container.Resolve<IEventScope>(), new NullLoggerFactory());
+
+                setup.ImportCalibrations.ExecuteNow();
+                Assert.Equal(new[] { "Site Tip", "Site Tip (2)" },
+                    setup.Chooser.LeftItems.Concat(setup.Chooser.RightItems).Select(c => c.Name).Where(n => n.StartsWith("Site Tip")).OrderBy(n => n));
+            }
+        }
+
         // A tip picked is in the settings the app writes back on each change, and read back from them at the next start.
         [Fact]
         public void PickedTipSurvivesTheSettingsSaveAndLoad()
@@ -229,6 +255,28 @@ namespace FiberChek.Tests
             protected override void OnIsBusyChanged() { }
             protected override void OnTopErrorMessageChanged() { }
             protected override void OnTopErrorTypeCodeChanged() { }
+        }
+
+        class OpenFileDialog : IFileDialogService
+        {
+            private readonly string _path;
+            public OpenFileDialog(string path) { _path = path; }
+            public string GetOpenFilePath() { return _path; }
+            public string GetOpenFilePath(FileDialogParams @params) { return _path; }
+            public string GetSaveFilePath() { return null; }
+            public string GetSaveFilePath(FileDialogParams @params) { return null; }
+            public string[] GetOpenFilePaths() { return new[] { _path }; }
+            public string[] GetOpenFilePaths(FileDialogParams @params) { return new[] { _path }; }
+            public string ChooseFolder() { return null; }
+        }
+
+        class ChooseAll : IItemsChooserView<Calibration>
+        {
+            public bool Show(string caption, bool initiallySelectAll, IEnumerable<Calibration> itemsToSelect, out IEnumerable<Calibration> selectedItems)
+            {
+                selectedItems = itemsToSelect;
+                return true;
+            }
         }
     }
 }
