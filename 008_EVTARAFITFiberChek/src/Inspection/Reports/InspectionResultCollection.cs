@@ -485,8 +485,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 		/// <summary>Clears the current item result</summary>
 		internal void ClearCurrentItemResult()
 		{
-			CacheCurrentItem();
-			if (_currentItem != null && _currentItem.Item != null)	_currentItem.Item = null;
+			CacheCurrentItem(true);
 		}
 	}
 }
