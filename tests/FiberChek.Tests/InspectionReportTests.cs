@@ -6,10 +6,12 @@ using EVTARA.FIT.FiberChek.Archive;
 using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Evaluation;
+using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
+using EVTARA.FIT.FiberChek.Reports;
 using Xunit;
 
 namespace FiberChek.Tests
@@ -53,6 +55,29 @@ namespace FiberChek.Tests
             Assert.Equal("fail", metadata.GetString("OverallResult"));
             Assert.Equal("SM UPC", metadata.GetString("ProfileName"));
             Directory.Delete(folder, true);
+        }
+
+        // Support images saved beside reports open as their own fiber's result with its comments, even when another
+        // fiber's name in the folder starts with the same name.
+        [Fact]
+        public void SupportImagesOpenAsTheirOwnFiber()
+        {
+            var fiber1 = new CombinedInspectionResult { InspectionCode = ErrorCode.Inspection_LowMag_CoreSaturated, Comments = "cleaned twice" };
+            fiber1.LowMagResult = new SingleInspectionResult { Image = new FCProImage(new Image8BitGrayscale(8, 8)) };
+            var fiber10 = new CombinedInspectionResult { InspectionCode = ErrorCode.Inspection_Fail_Unacceptable_Scratch };
+            fiber10.HighMagResult = new SingleInspectionResult { Image = new FCProImage(new Image8BitGrayscale(8, 8)) };
+            string folder = Path.Combine(Path.GetTempPath(), "FiberChekReport" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            ReportUtils.SaveSupportFiles(fiber1, "<Report/>", folder, "Fiber 1");
+            ReportUtils.SaveSupportFiles(fiber10, "<Report/>", folder, "Fiber 10");
+
+            var type = CombinedInspectionResult.SerializationType.LowMag;
+            var read = CombinedInspectionResult.LoadFromPngFile(Path.Combine(folder, "Fiber 1[lowmag].png"), ref type);
+            Directory.Delete(folder, true);
+
+            Assert.Null(read.HighMagResult);
+            Assert.Equal(ErrorCode.Inspection_LowMag_CoreSaturated, read.InspectionCode);
+            Assert.Equal("cleaned twice", read.Comments);
         }
 
         // A calibration and its password are stored and read back by a new store.
