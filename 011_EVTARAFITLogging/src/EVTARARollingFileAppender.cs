@@ -79,7 +79,7 @@ namespace EVTARA.FIT.Logging
         {
             string expandedPath = FileFolder;
 
-            var matches = new Regex(@"%Environment\.SpecialFolder\..+%").Matches(expandedPath);
+            var matches = new Regex(@"%Environment\.SpecialFolder\.[^%]+%").Matches(expandedPath);
             if (matches.Count == 1)
             {
                 var enumTypeString = matches[0].Value.Trim(new[] { '%' }).Replace("Environment.SpecialFolder.", "");
