@@ -58,6 +58,27 @@ namespace FiberChek.Tests
             Assert.Equal(new[] { "Wavelength" }, changes);
         }
 
+        // While one read waits for the device, further reads of the property are turned away and send nothing.
+        [Fact]
+        public void ReadsWhileOneIsWaitingAreRejected()
+        {
+            var device = new FakeDevice();
+            var host = new TestHost(device);
+            var threshold = new DeviceProperty<double>("Threshold", "Threshold", device);
+            host.Register(threshold);
+
+            double value;
+            var first = new System.Threading.Thread(() => threshold.GetValue(1000, out value));
+            first.Start();
+            while (device.Sent.Count == 0)
+                System.Threading.Thread.Sleep(1);
+
+            Assert.False(threshold.GetValue(50, out value));
+            Assert.False(threshold.GetValue(50, out value));
+            Assert.Single(device.Sent);
+            first.Join();
+        }
+
         private class TestHost : DeviceHostBase
         {
             public TestHost(IDeviceInterface deviceInterface)
