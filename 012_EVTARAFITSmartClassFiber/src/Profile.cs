@@ -99,7 +99,7 @@ namespace EVTARA.FIT.SmartClassFiber
 		public static byte[] UnparseConnectorData(SCFConnectorDefinition connector)
 		{
 			byte[] ret = null;
-			using (StringWriter sw = new StringWriter())
+			using (StringWriter sw = new StringWriter(CultureInfo.InvariantCulture))
 			{
 				sw.WriteLine("connectorname \"{0}\"", connector.Name);
 				sw.WriteLine("schema 0");
