@@ -97,6 +97,12 @@ namespace EVTARA.FIT.SST
 
             try
             {
+                if (value is string && targetType == typeof(byte[]))
+                {
+                    Convert.FromBase64String((string)value);
+                    return true;
+                }
+
                 Convert.ChangeType(value, targetType, CultureInfo.InvariantCulture);
 
                 return true;
