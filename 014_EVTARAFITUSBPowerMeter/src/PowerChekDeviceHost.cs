@@ -401,7 +401,7 @@ namespace EVTARA.FIT.USBPowerMeter
         {
             bool retval = true;
 
-            _setLowLimit.ExecuteAndWait(2000, out retval, data);
+            retval = _setLowLimit.ExecuteAndWait(2000, out retval, data) && retval;
 
             return retval;
         }
@@ -419,7 +419,7 @@ namespace EVTARA.FIT.USBPowerMeter
         {
             bool retval = true;
 
-            _setWaveRef.ExecuteAndWait(2000, out retval, data);
+            retval = _setWaveRef.ExecuteAndWait(2000, out retval, data) && retval;
 
             return retval;
         }
