@@ -1,6 +1,10 @@
+using System.Globalization;
 using System.IO;
+using System.Text;
+using System.Threading;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
+using EVTARA.FIT.SmartClassFiber;
 using Xunit;
 
 namespace FiberChek.Tests
@@ -37,6 +41,25 @@ namespace FiberChek.Tests
             Assert.True(read.Metadata.IsAssociated[MicroscopeType.FVi]);
             Assert.Equal(4, read.Metadata.SortIndex[MicroscopeType.FVi]);
             Assert.Equal(profile.ComputeChecksum(), read.ComputeChecksum());
+        }
+
+        // A handset's profile file is read alike on a phone whose locale writes a decimal comma.
+        [Fact]
+        public void HandsetProfileIsReadAlikeUnderACommaDecimalLocale()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var read = SmartFiberFile.ParseProfileData(Encoding.UTF8.GetBytes("profilename \"MM\"\rcorediam 62.5\rcladdingdiam 125\r"));
+
+                Assert.Equal(62.5, read[ProfileKeys.corediam]);
+                Assert.Equal(125.0, read[ProfileKeys.claddingdiam]);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
