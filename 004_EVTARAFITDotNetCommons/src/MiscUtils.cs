@@ -290,7 +290,7 @@ namespace EVTARA.FIT.DotNetCommons
         /// </summary>
         public static void InvokeAsync(this Threading.IThreadMarshaller marshaller, Action action)
         {
-            marshaller.InvokeAsync((Delegate)action);
+            marshaller.InvokeAsync(action);
         }
 
         #endregion

@@ -151,10 +151,10 @@ namespace EVTARA.FIT.FiberChek.Mobile
 
         private bool IsSourceDevice(object device)
         {
-            return ((System.Collections.IEnumerable)_pacuDeviceMgr.AvailableDevices).Cast<object>().Contains(device)
-                || ((System.Collections.IEnumerable)_micSelector.AvailableMicroscopes).Cast<object>().Contains(device)
-                || ((System.Collections.IEnumerable)_opmDeviceMgr.AvailableOPMs).Cast<object>().Contains(device)
-                || ((System.Collections.IEnumerable)_orcaDeviceMgr.AvailableDevices).Cast<object>().Contains(device);
+            return _pacuDeviceMgr.AvailableDevices.Cast<object>().Contains(device)
+                || _micSelector.AvailableMicroscopes.Cast<object>().Contains(device)
+                || _opmDeviceMgr.AvailableOPMs.Cast<object>().Contains(device)
+                || _orcaDeviceMgr.AvailableDevices.Cast<object>().Contains(device);
         }
 
         private void OnDeviceArrived(object device)

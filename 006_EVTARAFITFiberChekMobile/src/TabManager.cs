@@ -31,7 +31,7 @@ namespace EVTARA.FIT.FiberChek.Mobile
             _selectedTabChanged = eventScope.Register<TabView>(typeof(TabManager), EventIDs.Window.SelectedTabChanged);
             ((INotifyCollectionChanged)_micSelector.AvailableMicroscopes).CollectionChanged += (s, e) => Update();
             ((INotifyCollectionChanged)_opmManager.AvailableOPMs).CollectionChanged += (s, e) => Update();
-            ((INotifyPropertyChanged)_opmManager).PropertyChanged += (s, e) => { if (e.PropertyName == "SelectedOPM") _tabs[1].NotifyTitleChanged(); };
+            _opmManager.PropertyChanged += (s, e) => { if (e.PropertyName == "SelectedOPM") _tabs[1].NotifyTitleChanged(); };
             Update();
         }
 

@@ -254,7 +254,7 @@ namespace EVTARA.FIT.SmartClassFiber
         /// </summary>
         public bool UploadPayload(SmartFiberFile file, uint retries)
         {
-            int checksum = file.Data.Sum(b => (int)b);
+            int checksum = file.Data.Sum(b => b);
             for (uint attempt = 0; attempt < retries; attempt++)
             {
                 UploadInfo info;

@@ -44,7 +44,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.OPM
             var logBtn = view.FindViewById<Button>(Resource.Id.OPM_logBtn);
             logBtn.Text = "Log Reading".Localize();
             _logBinding = new CommandBinding(_opmManager, "ReadingsLogger.LogCurrentReading", logBtn, true);
-            ((INotifyPropertyChanged)_opmManager).PropertyChanged += opmManager_PropertyChanged;
+            _opmManager.PropertyChanged += opmManager_PropertyChanged;
             SetDevice(_opmManager.SelectedOPM);
             return view;
         }
@@ -52,7 +52,7 @@ namespace EVTARA.FIT.FiberChek.Mobile.UI.OPM
         public override void OnDestroyView()
         {
             base.OnDestroyView();
-            ((INotifyPropertyChanged)_opmManager).PropertyChanged -= opmManager_PropertyChanged;
+            _opmManager.PropertyChanged -= opmManager_PropertyChanged;
             SetDevice(null);
             _wavelengthBtn.Click -= wavelengthBtn_Click;
             _logBinding.Dispose();

@@ -20,7 +20,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
     {
         public DeviceSetup(IOrcaDevice device, IOrcaDeviceManager deviceMgr, IMessageBoxService msgBoxSvc, IUnityContainer container,
             IEventScope eventScope, ILoggerFactory loggerFactory)
-            : base(device, device.DisplayName, (INotifyCollectionChanged)deviceMgr.AvailableDevices, msgBoxSvc, eventScope, loggerFactory)
+            : base(device, device.DisplayName, deviceMgr.AvailableDevices, msgBoxSvc, eventScope, loggerFactory)
         {
             AddChild(container.Resolve<DeviceInfoSetup>(new DependencyOverride<object>(device)));
             AddChild(container.Resolve<DeviceSettingsSetup>(new DependencyOverride<IOrcaDevice>(device)));

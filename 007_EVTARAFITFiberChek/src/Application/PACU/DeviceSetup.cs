@@ -19,7 +19,7 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
     {
         public DeviceSetup(IPacuDevice device, IPacuDeviceManager deviceMgr, IMessageBoxService msgBoxSvc, IUnityContainer container,
             IEventScope eventScope, ILoggerFactory loggerFactory)
-            : base(device, device.DisplayName, (INotifyCollectionChanged)deviceMgr.AvailableDevices, msgBoxSvc, eventScope, loggerFactory)
+            : base(device, device.DisplayName, deviceMgr.AvailableDevices, msgBoxSvc, eventScope, loggerFactory)
         {
             AddChild(container.Resolve<ORCA.DeviceInfoSetup>(new DependencyOverride<object>(device)));
             AddChild(container.Resolve<PowerSettingsSetup>(new DependencyOverride<IPacuDevice>(device)));

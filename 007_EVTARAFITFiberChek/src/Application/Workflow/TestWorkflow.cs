@@ -588,7 +588,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                 metaDataMap.SetString("OverallResult", (LastInspectionResult.CombinedEvaluation.PassesAll) ? "pass" : "fail");
                 metaDataMap.SetString("ResultDetails", (LastInspectionResult.CombinedEvaluation.PassesAll) ? "1 passed" : "1 failed");
                 metaDataMap.SetString("ProfileName", this.MPCSelector.SelectedProfile.Name);
-                LastInspectionResult.AuxInfoPersistent.Set("JSONData", SSTUtils.ToJSONString((PropertyMap)metaDataMap, false));
+                LastInspectionResult.AuxInfoPersistent.Set("JSONData", SSTUtils.ToJSONString(metaDataMap, false));
             }
 
             bool withSupportFiles = _reportingSettings.SaveSupportFiles;
