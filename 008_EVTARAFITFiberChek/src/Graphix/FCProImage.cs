@@ -245,7 +245,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
 
                     if (inspectionResult.Image != null && inspectionResult.Image.Metadata != null)
                     {
-                        if ((int)(inspectionResult.Image.Metadata.MicroscopeType) == 0 ||
+                        if (inspectionResult.Image.Metadata.MicroscopeType == MicroscopeType.FBP ||
                             inspectionResult.Image.Metadata.MicroscopeType == MicroscopeType.FV ||
                             inspectionResult.Image.Metadata.MicroscopeType == MicroscopeType.FV200X ||
                             inspectionResult.Image.Metadata.MicroscopeType == MicroscopeType.FV400XL ||
