@@ -176,28 +176,28 @@ namespace EVTARA.FIT.FiberChek.Diagnostics
                     Logger.Error("Error getting displayMetrics.HeightPixels", e);
             }
 
-            try { info.Add("Density", ((object) metrics.Density).ToInvariantString()); }
+            try { info.Add("Density", metrics.Density.ToInvariantString()); }
             catch (Exception e)
             {
                 if (Logger != null)
                     Logger.Error("Error getting displayMetrics.Density", e);
             }
 
-            try { info.Add("Density DPI", ((object) metrics.DensityDpi).ToInvariantString()); }
+            try { info.Add("Density DPI", metrics.DensityDpi.ToInvariantString()); }
             catch (Exception e)
             {
                 if (Logger != null)
                     Logger.Error("Error getting displayMetrics.DensityDpi", e);
             }
 
-            try { info.Add("Actual DPI X", ((object) metrics.Xdpi).ToInvariantString()); }
+            try { info.Add("Actual DPI X", metrics.Xdpi.ToInvariantString()); }
             catch (Exception e)
             {
                 if (Logger != null)
                     Logger.Error("Error getting displayMetrics.Xdpi", e);
             }
 
-            try { info.Add("Actual DPI Y", ((object) metrics.Ydpi).ToInvariantString()); }
+            try { info.Add("Actual DPI Y", metrics.Ydpi.ToInvariantString()); }
             catch (Exception e)
             {
                 if (Logger != null)

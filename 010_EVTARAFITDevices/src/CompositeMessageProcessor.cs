@@ -30,7 +30,7 @@ namespace EVTARA.FIT.Devices
 		{
 			foreach (IMessageProcessor child in _children)
 			{
-				((IInterfaceMessageProcessor)child).ProcessMessage(interfaceMsg);
+				child.ProcessMessage(interfaceMsg);
 			}
 		}
 
@@ -41,7 +41,7 @@ namespace EVTARA.FIT.Devices
 		{
 			foreach (IMessageProcessor child in _children)
 			{
-				((IDeviceMessageProcessor)child).ProcessMessage(deviceMsg);
+				child.ProcessMessage(deviceMsg);
 			}
 		}
 

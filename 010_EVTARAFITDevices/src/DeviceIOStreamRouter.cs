@@ -58,7 +58,7 @@ namespace EVTARA.FIT.Devices
 				_inputs.Clear();
 				foreach (var stream in StreamMap.Values)
 				{
-					((IDeviceInputStream)stream).DataRead -= stream_DataRead;
+					stream.DataRead -= stream_DataRead;
 				}
 
 				if (name != null)
@@ -228,12 +228,12 @@ namespace EVTARA.FIT.Devices
 
 		private void OnInputAdded(string name)
 		{
-			((IDeviceInputStream)StreamMap[name]).DataRead += stream_DataRead;
+			StreamMap[name].DataRead += stream_DataRead;
 		}
 
 		private void OnInputRemoved(string name)
 		{
-			((IDeviceInputStream)StreamMap[name]).DataRead -= stream_DataRead;
+			StreamMap[name].DataRead -= stream_DataRead;
 		}
 
 		private void stream_DataRead(object sender, DataEventArgs e)
@@ -327,7 +327,7 @@ namespace EVTARA.FIT.Devices
 			{
 				foreach (string name in _outputs.ToList()) // Make shallow copy in case _outputs is modified
 				{
-					((IDeviceOutputStream)StreamMap[name]).Write(bytes, startIndex, length);
+					StreamMap[name].Write(bytes, startIndex, length);
 				}
 			}
 		}
@@ -343,7 +343,7 @@ namespace EVTARA.FIT.Devices
 			{
 				foreach (string name in _outputs)
 				{
-					((IDeviceOutputStream)StreamMap[name]).FlushBuffers();
+					StreamMap[name].FlushBuffers();
 				}
 			}
 		}

@@ -570,7 +570,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 }
                 else
                 {
-                    return (int)_lastUploadStatus;
+                    return _lastUploadStatus;
                 }
             }
         }

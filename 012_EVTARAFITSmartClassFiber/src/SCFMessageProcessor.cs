@@ -1284,7 +1284,7 @@ namespace EVTARA.FIT.SmartClassFiber
             InterfaceMessage res = new InterfaceMessage("InspectionResult", insp);
             RaiseInterfaceMessageReceived(res);
 
-            SCFDeviceType deviceType = ((ISCFDeviceInfo)_binaryMsgStream).DeviceType;
+            SCFDeviceType deviceType = _binaryMsgStream.DeviceType;
             if (_curImportPackage != null && (deviceType == SCFDeviceType.Bufeo || deviceType == SCFDeviceType.Boto || deviceType == SCFDeviceType.Chum || deviceType == SCFDeviceType.Humuhumu))
             {
                 PopulateImportPackageWithImages();
@@ -2147,17 +2147,17 @@ namespace EVTARA.FIT.SmartClassFiber
 
         private bool SupportsZoneColorParam()
         {
-            if (((IDeviceInfo)_binaryMsgStream).FirmwareVersion == null) return false;
-            switch (((ISCFDeviceInfo)_binaryMsgStream).DeviceType)
+            if (_binaryMsgStream.FirmwareVersion == null) return false;
+            switch (_binaryMsgStream.DeviceType)
             {
                 case SCFDeviceType.Dolphin:
                     {
-                        return ((IDeviceInfo)_binaryMsgStream).FirmwareVersion >= new Version(1, 6, 1179, 2263);
+                        return _binaryMsgStream.FirmwareVersion >= new Version(1, 6, 1179, 2263);
                     }
                 case SCFDeviceType.Bufeo:
                 case SCFDeviceType.Boto:
                     {
-                        return ((IDeviceInfo)_binaryMsgStream).FirmwareVersion >= new Version(1, 6, 222, 2665);
+                        return _binaryMsgStream.FirmwareVersion >= new Version(1, 6, 222, 2665);
                     }
                 case SCFDeviceType.Chum:
                     {

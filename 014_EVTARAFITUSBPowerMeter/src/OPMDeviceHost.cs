@@ -895,7 +895,7 @@ namespace EVTARA.FIT.USBPowerMeter
 
         public void Dispose()
         {
-            ((IDisposable)_deviceInterface).Dispose();
+            _deviceInterface.Dispose();
         }
 
         public bool PerformUnlock

@@ -657,7 +657,7 @@ namespace EVTARA.FIT.USBPowerMeter
             base.OnReconnected(disconnectedStream, connectedStream);
             MessageStreamAdapter adapter = connectedStream as MessageStreamAdapter;
             if (adapter != null)
-                _byteStream = adapter.InnerStream as IMessageStream<byte[]>;
+                _byteStream = adapter.InnerStream;
         }
 
         #region IOPMDeviceInterface Implementation

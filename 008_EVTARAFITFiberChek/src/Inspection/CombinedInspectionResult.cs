@@ -106,7 +106,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
         /// </summary>
         public string SerializeAsFC2XML(IUserInfo userInfo)
         {
-            return SerializeAsFC2XML(userInfo, ((object)FCProEnvironment.AppVersion).ToString());
+            return SerializeAsFC2XML(userInfo, FCProEnvironment.AppVersion.ToString());
         }
 
         public string SerializeAsFC2XML(IUserInfo userInfo, string fcproVersion)

@@ -115,29 +115,29 @@ namespace EVTARA.FIT.FiberChek.Graphix
                 throw new IncompatibleFormatVersionException(typeof(LineOverlay), LineOverlay.CurVersion, this.version);
             }
 
-            this.X1 = ((IPropertyMap)data).GetDouble("X1");
-            this.Y1 = ((IPropertyMap)data).GetDouble("Y1");
-            this.X2 = ((IPropertyMap)data).GetDouble("X2");
-            this.Y2 = ((IPropertyMap)data).GetDouble("Y2");
-            this.PenWidthPx = ((IPropertyMap)data).GetInt("PenWidthPx");
+            this.X1 = data.GetDouble("X1");
+            this.Y1 = data.GetDouble("Y1");
+            this.X2 = data.GetDouble("X2");
+            this.Y2 = data.GetDouble("Y2");
+            this.PenWidthPx = data.GetInt("PenWidthPx");
 
             this.PenColor = data.GetObject<Color>("PenColor");
-            this.Description = ((IPropertyMap)data).GetString("Description");
+            this.Description = data.GetString("Description");
             this.version = LineOverlay.CurVersion;
         }
 
         public void MapTo(IObjectMap data)
         {
             data.SetObject("Version", this.version);
-            ((IPropertyMap)data).SetDouble("X1", this.X1);
-            ((IPropertyMap)data).SetDouble("Y1", this.Y1);
-            ((IPropertyMap)data).SetDouble("X2", this.X2);
-            ((IPropertyMap)data).SetDouble("Y2", this.Y2);
+            data.SetDouble("X1", this.X1);
+            data.SetDouble("Y1", this.Y1);
+            data.SetDouble("X2", this.X2);
+            data.SetDouble("Y2", this.Y2);
 
-            ((IPropertyMap)data).SetInt("PenWidthPx", this.PenWidthPx);
+            data.SetInt("PenWidthPx", this.PenWidthPx);
 
             data.SetObject("PenColor", this.PenColor);
-            ((IPropertyMap)data).SetString("Description", this.Description);
+            data.SetString("Description", this.Description);
         }
 
         public LineOverlay(BinaryReaderEx reader)

@@ -20,22 +20,22 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
 
 		protected override void AddChildren()
 		{
-			base.AddChild((ISetupGroup) (_rootContainer.Resolve<LanguageSetup>()));
-			base.AddChild((ISetupGroup) (_rootContainer.Resolve<BluetoothSetup>()));
-			base.AddChild((ISetupGroup) (_rootContainer.Resolve<MicroscopeSetup>()));
-			base.AddChild((ISetupGroup)_rootContainer.Resolve<PCProfilesSetup>(new DependencyOverride<IProfileStore>(FCProCore.DB)));
-			base.AddChild((ISetupGroup) (_rootContainer.Resolve<ReportOptionsSetup>()));
-			base.AddChild((ISetupGroup) (_rootContainer.Resolve<OPMSoftwareSetup>(new ParameterOverride("availableVoices", new string[0]))));
+			base.AddChild(_rootContainer.Resolve<LanguageSetup>());
+			base.AddChild(_rootContainer.Resolve<BluetoothSetup>());
+			base.AddChild(_rootContainer.Resolve<MicroscopeSetup>());
+			base.AddChild(_rootContainer.Resolve<PCProfilesSetup>(new DependencyOverride<IProfileStore>(FCProCore.DB)));
+			base.AddChild(_rootContainer.Resolve<ReportOptionsSetup>());
+			base.AddChild(_rootContainer.Resolve<OPMSoftwareSetup>(new ParameterOverride("availableVoices", new string[0])));
 			UserInfoSetup userInfoSetup = _rootContainer.Resolve<UserInfoSetup>();
 			userInfoSetup.SetName(new LocalizedString("User Info"));
-			base.AddChild((ISetupGroup) (userInfoSetup));
+			base.AddChild(userInfoSetup);
 			userInfoSetup = _rootContainer.Resolve<UserInfoSetup>();
 			userInfoSetup.SetName(new LocalizedString("Job Info"));
-			base.AddChild((ISetupGroup)userInfoSetup);
+			base.AddChild(userInfoSetup);
 			JobInfoSetup jobInfoSetup = _rootContainer.Resolve<JobInfoSetup>();
 			jobInfoSetup.SetName(new LocalizedString("Test Info"));
-			base.AddChild((ISetupGroup) (jobInfoSetup));
-			base.AddChild((ISetupGroup) (_rootContainer.Resolve<StrataSyncSetup2>()));
+			base.AddChild(jobInfoSetup);
+			base.AddChild(_rootContainer.Resolve<StrataSyncSetup2>());
 		}
 	}
 }

@@ -885,37 +885,37 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
             var jInfo = new JObject();
             String strInfo = null;
 
-            strInfo = parsedMetadata.GetString("ResultDetails") as string;
+            strInfo = parsedMetadata.GetString("ResultDetails");
             if (!strInfo.IsNullOrWhiteSpace())
             {
                 jInfo["details"] = strInfo;
             }
 
-            strInfo = parsedMetadata.GetString("Customer") as string;
+            strInfo = parsedMetadata.GetString("Customer");
             if (!strInfo.IsNullOrWhiteSpace())
             {
                 jInfo["cust"] = strInfo;
             }
 
-            strInfo = parsedMetadata.GetString("CompanyName") as string;
+            strInfo = parsedMetadata.GetString("CompanyName");
             if (!strInfo.IsNullOrWhiteSpace())
             {
                 jInfo["co"] = strInfo;
             }
 
-            strInfo = parsedMetadata.GetString("ProjectName") as string;
+            strInfo = parsedMetadata.GetString("ProjectName");
             if (!strInfo.IsNullOrWhiteSpace())
             {
                 jInfo["proj"] = strInfo;
             }
 
-            strInfo = parsedMetadata.GetString("JobID") as string;
+            strInfo = parsedMetadata.GetString("JobID");
             if (!strInfo.IsNullOrWhiteSpace())
             {
                 jInfo["wo"] = strInfo;
             }
 
-            strInfo = parsedMetadata.GetString("JobStatus") as string;
+            strInfo = parsedMetadata.GetString("JobStatus");
             if (!strInfo.IsNullOrWhiteSpace())
             {
                 jInfo["jobStatus"] = strInfo;
