@@ -47,7 +47,7 @@ namespace FiberChek.Tests
             Assert.Equal("DevicesActivity", _app.Started);
         }
 
-        // Jobs 3-6 on a fresh install: the store starts from the default profile, and the microscope view's Test and Save
+        // On a fresh install, the store starts from the default profile, and the microscope view's Test and Save
         // archive the report in the archive folder, shown by ReportViewerActivity.
         [Fact]
         public void AFreshInstallTestsAndArchivesAReport()
@@ -55,7 +55,7 @@ namespace FiberChek.Tests
             Assert.Equal("Default read-only active; EVTARA/FiberChekMOBILE/Archives/P5000i_FBP-P5000i/fiber1.html", _app.TestAndSave());
         }
 
-        // Job 7: the archive as the drawer opens it: two rows ticked, Delete asked and answered Yes, take two rows and two
+        // The archive as the drawer opens it: two rows ticked, Delete asked and answered Yes, take two rows and two
         // files away.
         [Fact]
         public void ArchiveDeletesTheSelectedFiles()
@@ -63,21 +63,21 @@ namespace FiberChek.Tests
             Assert.Equal("2 rows, 2 files deleted", _app.DeleteTwoFromArchive());
         }
 
-        // Job 11: Settings > Language: Deutsch picked and confirmed turns the screens German (the drawer's title).
+        // Settings > Language: Deutsch picked and confirmed turns the screens German (the drawer's title).
         [Fact]
         public void DeutschTranslatesTheScreens()
         {
             Assert.Equal("Geräte", _app.PickDeutsch());
         }
 
-        // Job 16: Settings > User Info: the last field typed, left with back, is in the stored user info.
+        // Settings > User Info: the last field typed, left with back, is in the stored user info.
         [Fact]
         public void UserInfoKeepsTheLastFieldTyped()
         {
             Assert.Equal("OP-7", _app.TypeLastUserInfoField());
         }
 
-        // Job 1: with the P5000i (licensed) and the MP-60 plugged in, the device picked in the drawer shows its tab and title.
+        // With the P5000i (licensed) and the MP-60 plugged in, the device picked in the drawer shows its tab and title.
         [Fact]
         public void PickingADeviceShowsItsTab()
         {
@@ -85,14 +85,14 @@ namespace FiberChek.Tests
             Assert.Equal("Microscope FiberChekMOBILE", _app.Pick("FBP-P5000i", "Microscope"));
         }
 
-        // Jobs 20 and 23: a device row's settings button opens that device's setup.
+        // A device row's settings button opens that device's setup.
         [Fact]
         public void SettingsButtonOpensTheDeviceSetup()
         {
             Assert.Equal("MicDeviceSetupActivity", _app.OpenSetup("FBP-P5000i"));
         }
 
-        // Job 20: the P5000i's setup, Firmware page: Update uploads the firmware image the app carries (the stand-in) and the
+        // The P5000i's setup, Firmware page: Update uploads the firmware image the app carries (the stand-in) and the
         // microscope flashes it; after the status dialog's OK the setup closes, the microscope restarts and reports the
         // image's version, above its own.
         [Fact]
@@ -101,7 +101,7 @@ namespace FiberChek.Tests
             Assert.Equal("1.6.1200.2300: success, 1.6.1300.2400 = 1.6.1300.2400", _app.UpdateFirmware("FBP-P5000i"));
         }
 
-        // Job 20: the P5000i's setup, Optical Settings page: with one active setting left, the Add dialog cancelled leaves
+        // The P5000i's setup, Optical Settings page: with one active setting left, the Add dialog cancelled leaves
         // Remove off (the last setting stays) and Add on.
         [Fact]
         public void CancelledAddKeepsTheLastOpticalSetting()
@@ -109,7 +109,7 @@ namespace FiberChek.Tests
             Assert.Equal("Remove off, Add on", _app.CancelAddOpticalSetting("FBP-P5000i"));
         }
 
-        // Jobs 21 and 2: a Sidewinder handset plugged in with its power meter module is found by the app's own discoveries:
+        // A Sidewinder handset plugged in with its power meter module is found by the app's own discoveries:
         // the device list shows it with its microscope and meter, its setup's information page reads the handset, and with
         // its licences set by the simulator's own call, picked in the drawer, it opens its microscope (whichever of the two
         // came first), whose live view pans to the next fiber and focuses; its meter reads; its meter's own row opens the
@@ -121,7 +121,7 @@ namespace FiberChek.Tests
                 _app.Handset());
         }
 
-        // Job 21: the handset holding a company name (sent by the app's own device), its setup's User Info page shows it once
+        // The handset holding a company name (sent by the app's own device), its setup's User Info page shows it once
         // its load has read it from the handset.
         [Fact]
         public void HandsetUserInfoPageShowsTheHandsetsValues()
@@ -129,7 +129,7 @@ namespace FiberChek.Tests
             Assert.Equal("Acme", _app.HandsetUserInfo("Acme"));
         }
 
-        // Job 22: a microscope (licensed by the test) plugged into the Wi-Fi adapter's port A is reached over TCP at the address
+        // A microscope (licensed by the test) plugged into the Wi-Fi adapter's port A is reached over TCP at the address
         // the preference names and listed in the drawer.
         [Fact]
         public void MicroscopeBehindTheAdapterIsReachedOverTcp()

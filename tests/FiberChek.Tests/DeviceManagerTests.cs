@@ -76,7 +76,7 @@ namespace FiberChek.Tests
             return condition();
         }
 
-        // Job 22: a Pacu Wi-Fi adapter plugged into USB is found as the app finds it (USB CDC streams of SCF bytes, the
+        // A Pacu Wi-Fi adapter plugged into USB is found as the app finds it (USB CDC streams of SCF bytes, the
         // adapter hosts, the Pacu manager), and the toolbar's indicator shows it, over USB, with its battery in bars;
         // it is hidden again once the adapter is unplugged.
         [Fact]
@@ -107,7 +107,7 @@ namespace FiberChek.Tests
             Assert.True(WaitFor(() => !indicator.IsConnected));
         }
 
-        // Job 21: the handset restarting after its firmware update is back while its removal still waits on its lost
+        // The handset restarting after its firmware update is back while its removal still waits on its lost
         // connection (the app's removal of its microscope waits there): it arrives on a stream of its own, not on the old
         // one that its removal then disposes (the app sent the new handset nothing and did not list it again).
         [Fact]
