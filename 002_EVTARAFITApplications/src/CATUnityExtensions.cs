@@ -206,7 +206,6 @@ namespace EVTARA.FIT.Applications
             where THub : IInterfaceHub<TInterface>, TInterface
         {
             container.RegisterType<IInterfaceHub<TInterface>, THub>((ITypeLifetimeManager)lifetime);
-            lifetime = lifetime.GetType().GetConstructor(new Type[] { }).Invoke(new object[] { }) as LifetimeManager;
             container.RegisterFactory<TInterface>(c => c.Resolve<IInterfaceHub<TInterface>>());
         }
 

@@ -104,7 +104,6 @@ namespace EVTARA.FIT.Logging
                 var prefix = match.Value.Trim(new[] { '%' });
 
                 expandedPath = expandedPath.Replace(match.Value, Environment.GetEnvironmentVariable(prefix));
-                _expandedFolderPath = expandedPath;
             }
 
             _expandedFolderPath = expandedPath;

@@ -751,7 +751,6 @@ namespace EVTARA.FIT.FiberChek.Application
                 {
                     // Launch in new thread to avoid deadlock with SQLite
                     EVTARA.FIT.DotNetCommons.Threading.ThreadPoolHelper.Enqueue(OnSetSelectedMicroscopeComplete);
-                    _inSoftwareSetup = false;
                 }
             }
         }
