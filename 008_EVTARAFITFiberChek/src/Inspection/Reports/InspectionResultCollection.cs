@@ -389,7 +389,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 					if (SerializeOnThread && !discardInspResult) {
 						Serialize(_currentItem.Item, Path.Combine(_cacheDir, _currentItem.FilePath));
 					}
-					else if (!TrySerializeNow(_currentItem.Item, Path.Combine(_cacheDir, _currentItem.FilePath))) {
+					else if (!SerializeNow(_currentItem.Item, Path.Combine(_cacheDir, _currentItem.FilePath))) {
 						return;
 					}
 					_currentItem.IsCached = true;
@@ -444,15 +444,8 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 		/// <summary>Serializes an object to a file on the current thread</summary>
 		/// <param name="item">the object to serialize</param>
 		/// <param name="filePath">the file to store the object in</param>
-		private static void SerializeNow(CombinedInspectionResult item, string filePath) {
-			TrySerializeNow(item, filePath);
-		}
-
-		/// <summary>Serializes an object to a file on the current thread</summary>
-		/// <param name="item">the object to serialize</param>
-		/// <param name="filePath">the file to store the object in</param>
 		/// <returns>Returns true if the file was written</returns>
-		private static bool TrySerializeNow(CombinedInspectionResult item, string filePath) {
+		private static bool SerializeNow(CombinedInspectionResult item, string filePath) {
 			if (item.AuxInfo.HasProperty("SerializeImagesWaitHandle")) {
 				// there is a wait handle attached so wait until it says its okay to serialize
 				((EventWaitHandle)item.AuxInfo.Get("SerializeImagesWaitHandle")).WaitOne(10000);
