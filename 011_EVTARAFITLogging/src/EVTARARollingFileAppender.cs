@@ -8,6 +8,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using EVTARA.FIT.DotNetCommons;
 using log4net.Appender;
 using log4net.Core;
 using log4net.Util;
@@ -335,7 +336,10 @@ namespace EVTARA.FIT.Logging
             {
                 if (System.IO.File.Exists(filePath))
                 {
-                    var formatter = new BinaryFormatter();
+                    var binder = new MappedSerializationBinder();
+                    foreach (var eventType in new[] { typeof(LoggingEvent), typeof(Level), typeof(LocationInfo), typeof(StackFrameItem), typeof(MethodItem), typeof(PropertiesDictionary) })
+                        binder.MapToType("^log4net,", "^" + Regex.Escape(eventType.FullName) + "$", eventType);
+                    var formatter = new BinaryFormatter() { Binder = binder };
 
                     IList<object> events = new List<object>();
 

@@ -249,7 +249,7 @@ namespace EVTARA.FIT.USBPowerMeter
 
             if (!isNull)
             {
-                AuxInfo = (PropertyBag)new BinaryFormatter().Deserialize(reader.BaseStream);
+                AuxInfo = (PropertyBag)new BinaryFormatter() { Binder = new MappedSerializationBinder() }.Deserialize(reader.BaseStream);
             }
             else
                 AuxInfo = new PropertyBag();

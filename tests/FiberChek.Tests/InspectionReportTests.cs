@@ -57,6 +57,26 @@ namespace FiberChek.Tests
             Directory.Delete(folder, true);
         }
 
+        // A support image whose saved result holds a type that results are not made of is not opened.
+        [Fact]
+        public void SupportImageHoldingAForeignTypeIsNotOpened()
+        {
+            var fiber = new CombinedInspectionResult();
+            fiber.LowMagResult = new SingleInspectionResult { Image = new FCProImage(new Image8BitGrayscale(8, 8)) };
+            var reading = new EVTARA.FIT.USBPowerMeter.OPMRecord();
+            reading.AuxInfo.Set("Link", new Uri("http://example.com/"));
+            fiber.LinkedOPMReadings.Add(reading);
+            string folder = Path.Combine(Path.GetTempPath(), "FiberChekReport" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            ReportUtils.SaveSupportFiles(fiber, "<Report/>", folder, "Fiber 2");
+
+            var type = CombinedInspectionResult.SerializationType.LowMag;
+            var read = CombinedInspectionResult.LoadFromPngFile(Path.Combine(folder, "Fiber 2[lowmag].png"), ref type);
+            Directory.Delete(folder, true);
+
+            Assert.Null(read);
+        }
+
         // Support images saved beside reports open as their own fiber's result with its comments, even when another
         // fiber's name in the folder starts with the same name.
         [Fact]

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Linq;
+using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
@@ -330,7 +331,7 @@ namespace EVTARA.FIT.FiberChek.Database
 			{
 				using (FileStream stream = File.OpenRead(file))
 				{
-					_passwords = (List<CalibrationSecurityEntry>)new BinaryFormatter().Deserialize(stream);
+					_passwords = (List<CalibrationSecurityEntry>)new BinaryFormatter() { Binder = new MappedSerializationBinder() }.Deserialize(stream);
 				}
 			}
 			else

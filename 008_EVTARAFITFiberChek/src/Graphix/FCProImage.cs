@@ -525,6 +525,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             using (FileStream fs = File.Open(filePath, FileMode.Open, FileAccess.Read))
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new MappedSerializationBinder();
                 inspectionResult = bf.Deserialize(fs) as FCProImage;
             }
             return inspectionResult;

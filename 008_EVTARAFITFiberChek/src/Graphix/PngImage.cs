@@ -12,7 +12,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
 		#region Fields and Properties
 
 		IDictionary<string,object> _objectData;
-		SerializationBinder _serializationBinder;
+		SerializationBinder _serializationBinder = new MappedSerializationBinder();
 
 		public IDictionary<string, object> EmbeddedObjects
 		{

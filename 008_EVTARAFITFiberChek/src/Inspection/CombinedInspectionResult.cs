@@ -759,6 +759,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
                                 new MemoryStream(Convert.FromBase64String(raw.Metadata)))
                             {
                                 BinaryFormatter formatter = new BinaryFormatter();
+                                formatter.Binder = _DeserializationBinder;
                                 img.Metadata =
                                     formatter.Deserialize(memStream) as ImageMetadata;
                             }
@@ -782,6 +783,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
                                 new MemoryStream(Convert.FromBase64String(raw.Overlay)))
                             {
                                 BinaryFormatter formatter = new BinaryFormatter();
+                                formatter.Binder = _DeserializationBinder;
                                 img.Overlay =
                                     formatter.Deserialize(memStream) as GraphicOverlay;
                             }

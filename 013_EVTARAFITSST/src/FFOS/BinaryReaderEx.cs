@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Drawing;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using EVTARA.FIT.DotNetCommons;
 
 namespace EVTARA.FIT.SST.FFOS
 {
@@ -65,7 +67,12 @@ namespace EVTARA.FIT.SST.FFOS
             if (ReadBoolean())
             {
                 if(ReadBoolean())
-                    return Activator.CreateInstance(System.Type.GetType(ReadString()),this);
+                {
+                    Type type = System.Type.GetType(ReadString());
+                    if (type == null || !typeof(IFASTSerializable).IsAssignableFrom(type))
+                        throw new SerializationException(String.Format("The type {0} does not read itself from the stream.", type.FullName));
+                    return Activator.CreateInstance(type,this);
+                }
                 return BinSer.Deserialize(this.BaseStream);
             }
             return null;
@@ -75,7 +82,7 @@ namespace EVTARA.FIT.SST.FFOS
             get
             {
                 if (_binSer == null)
-                    _binSer = new BinaryFormatter();
+                    _binSer = new BinaryFormatter() { Binder = new MappedSerializationBinder() };
                 return _binSer;
             }
         }

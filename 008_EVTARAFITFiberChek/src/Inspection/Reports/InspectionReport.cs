@@ -485,6 +485,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
             GraphicOverlay overlay = null;
             MemoryStream memStream = MiscUtils.Decompress(new MemoryStream(Convert.FromBase64String(base64)));
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            formatter.Binder = new MappedSerializationBinder();
             overlay = formatter.Deserialize(memStream) as GraphicOverlay;
             return overlay;
         }
@@ -598,6 +599,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
         internal static CombinedInspectionResult DeserializeFromCache(string fileName)
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            formatter.Binder = new MappedSerializationBinder();
             CombinedInspectionResult result = null;
             using (FileStream fsSource = File.Open(fileName, FileMode.Open))
             {
