@@ -10,7 +10,6 @@ namespace EVTARA.FIT.FiberChek
 	{
 		Low = 0,
 		High = 1,
-		Default,
 		HighScratchView = 2,
 		Undefined = 3,
 	}
