@@ -1,4 +1,6 @@
+using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.SST;
+using EVTARA.FIT.SST.MCOSST;
 using System.Linq;
 using System.Text;
 using Xunit;
@@ -30,6 +32,16 @@ namespace FiberChek.Tests
             Assert.Equal(-12.5, read.GetDouble("Threshold"));
             Assert.Equal(new[] { "Core", "Cladding" }, read.GetPropertyList("Zones").AsStringList().ToArray());
             Assert.Equal(new[] { 3, 0 }, read.GetPropertyList("Counts").AsIntList().ToArray());
+        }
+
+        // Overlays keep their circles and lines as object-map collections; a null entry reads back as null.
+        [Fact]
+        public void ObjectMapCollectionKeepsNullElement()
+        {
+            var map = new ObjectMap(new PropertyMap());
+            map.SetCollection<CircleOverlay>("Circles", new CircleOverlay[] { null });
+
+            Assert.Null(map.GetCollection<CircleOverlay>("Circles").Single());
         }
     }
 }

@@ -290,6 +290,8 @@ namespace EVTARA.FIT.SST.MCOSST
                 IPropertyMap dat = list.AddNewPropertyMap();
                 bag._data = dat;
                 SetObject(obj, bag);
+                if (obj == null)
+                    list.SetNull(list.Count - 1);
             }
         }
         /// <summary>
