@@ -95,6 +95,7 @@ namespace EVTARA.FIT.SmartClassFiber
         private IDictionary<string, string> _profileCmds;
         private object _profileCmdsLock = new object();
         private ManualResetEvent _profileCmdsEvent = new ManualResetEvent(false);
+        private const int MAX_PROFILE_CMD_RETRIES = 3;
 
         /// <summary>
         /// Construct an SCFMessageProcessor object on top of a binary message stream
@@ -2171,10 +2172,10 @@ namespace EVTARA.FIT.SmartClassFiber
         }
 
         /// <summary>
-        /// Sends the commands and waits until the device has answered each of them; unanswered commands are sent again.
+        /// Sends the commands and waits until the device has answered each of them; unanswered commands are sent again, up to <paramref name="retries"/> times.
         /// </summary>
         /// <param name="cmds"></param>
-        private void SendCommands(IDictionary<string, string> cmds)
+        private void SendCommands(IDictionary<string, string> cmds, int retries = MAX_PROFILE_CMD_RETRIES)
         {
             // Just in case the commands may be iterated twice, due to timeout, lets keep query
             // queue lock open but update cmds in queue
@@ -2228,9 +2229,9 @@ namespace EVTARA.FIT.SmartClassFiber
                 }
             }
             
-            if (!success) // Retry
+            if (!success && retries > 0) // Retry
             {
-                SendCommands(_profileCmds);
+                SendCommands(_profileCmds, retries - 1);
             }
         }
         #endregion

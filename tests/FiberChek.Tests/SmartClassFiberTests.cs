@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace FiberChek.Tests
@@ -124,6 +125,18 @@ namespace FiberChek.Tests
             Assert.False(devInt.IsConnected);
             Assert.False(devInt.SendInterfaceMessage(new InterfaceMessage("FirmwareVersion")));
             devInt.Dispose();
+        }
+
+        [Fact]
+        public void UnacknowledgedProfileIsNotResentForever()
+        {
+            var bytes = new FakeByteStream("profile"); // no command is ever acknowledged
+            var devInt = Connect(bytes);
+            var sending = Task.Run(() => devInt.SendInterfaceMessage(new InterfaceMessage("ProfileSet", new SCFInspectionProfile { FiberType = "SM" })));
+
+            bool returned = sending.Wait(10000);
+            devInt.Dispose();
+            Assert.True(returned);
         }
 
         [Fact]
