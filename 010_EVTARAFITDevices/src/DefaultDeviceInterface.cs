@@ -135,6 +135,7 @@ namespace EVTARA.FIT.Devices
 		public virtual void Dispose()
 		{
 			Disconnect();
+			_ioStream.Close();
 			_inputQueue.Terminate();
 			_outputQueue.Terminate();
 			IsDisposed = true;
@@ -143,12 +144,13 @@ namespace EVTARA.FIT.Devices
 		#endregion
 
 		/// <summary>
-		/// Goes on over another stream to the same device, e.g. after the connection was lost.
+		/// Goes on over another stream to the same device, e.g. after the connection was lost; the stream left is closed.
 		/// </summary>
 		public void Reconnect(IDeviceIOStream ioStream)
 		{
 			IDeviceIOStream disconnectedStream = _ioStream;
 			disconnectedStream.Closed -= ioStream_Closed;
+			disconnectedStream.Close();
 
 			_ioStream = ioStream;
 			Connect();

@@ -26,6 +26,19 @@ namespace FiberChek.Tests
             Assert.True(host.IsUnlocked);
         }
 
+        [Fact]
+        public void DisposingTheHostClosesTheStream()
+        {
+            var minnow = new FakeMinnow();
+            var host = Connect(minnow);
+            bool closed = false;
+            minnow.Disposed += (s, e) => closed = true;
+
+            host.Dispose();
+
+            Assert.True(closed);
+        }
+
         // A reading comes in two reports (11, then 12); the reading is in dBm unless the report says ref (dB) mode.
         [Fact]
         public void ReadingReportsBecomeAReadingWithWavelengthAndUnits()
