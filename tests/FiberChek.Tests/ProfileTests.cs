@@ -43,6 +43,18 @@ namespace FiberChek.Tests
             Assert.Equal(profile.ComputeChecksum(), read.ComputeChecksum());
         }
 
+        // Reverting after a commit goes back to the committed profile, which is neither new nor a copy.
+        [Fact]
+        public void CommittedCopyStaysCommittedOnRevert()
+        {
+            var copy = InspectionProfile.NewDefaultProfile(MicroscopeType.FVi).Duplicate();
+            copy.Metadata.CommitChanges();
+            copy.Metadata.RevertChanges();
+
+            Assert.False(copy.Metadata.IsCopy);
+            Assert.False(copy.Metadata.IsNewProfile);
+        }
+
         // A handset's profile file is read alike on a phone whose locale writes a decimal comma.
         [Fact]
         public void HandsetProfileIsReadAlikeUnderACommaDecimalLocale()

@@ -31,10 +31,10 @@ namespace EVTARA.FIT.FiberChek.Profiles
 
         public override void CommitChanges()
         {
-            _committed = (InspectionProfileMetadata)Clone();
             _parent.OriginalName = _parent.Name;
             IsNewProfile = false;
             IsCopy = false;
+            _committed = (InspectionProfileMetadata)Clone();
         }
 
         public override void RevertChanges()
