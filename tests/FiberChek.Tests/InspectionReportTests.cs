@@ -100,6 +100,24 @@ namespace FiberChek.Tests
             Assert.Equal("cleaned twice", read.Comments);
         }
 
+        // A png loaded and saved again keeps the text tags it was read with.
+        [Fact]
+        public void ResavedPngKeepsItsTextTags()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "FiberChekPng" + Guid.NewGuid().ToString("N"));
+            var png = new PngImageBase { Image = new Image8BitGrayscale(8, 8) };
+            png.SetTextTag("JSONData", "{\"OverallResult\":\"pass\"}");
+            png.Save(Path.Combine(folder, "first.png"));
+            var loaded = new PngImageBase();
+            loaded.Load(Path.Combine(folder, "first.png"));
+            loaded.Save(Path.Combine(folder, "second.png"));
+
+            var read = new PngImageBase();
+            read.Load(Path.Combine(folder, "second.png"));
+            Directory.Delete(folder, true);
+            Assert.Equal("{\"OverallResult\":\"pass\"}", read.GetTextTag("JSONData"));
+        }
+
         // A calibration and its password are stored and read back by a new store.
         [Fact]
         public void CalibrationIsStoredAndReadBack()

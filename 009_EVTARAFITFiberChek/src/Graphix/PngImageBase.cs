@@ -10,6 +10,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
     public class PngImageBase : IDisposable
     {
         private PngMetadata _metadata;
+        private List<PngChunkTextVar> _loadedTexts;
         private IDictionary<string, string> _textTags;
 
         public PngImageBase()
@@ -96,7 +97,14 @@ namespace EVTARA.FIT.FiberChek.Graphix
                     finalWriter.CopyChunksFirst(combinedReader, ChunkCopyBehaviour.COPY_ALL);
                     var m3 = finalWriter.GetMetadata();
 
-                    // Keep texts from original file
+                    // Keep texts from original file; a text tag set with the same key replaces the loaded text
+                    if (_loadedTexts != null)
+                    {
+                        foreach (var text in _loadedTexts)
+                        {
+                            m3.SetText(text.GetKey(), text.GetVal(), false, false);
+                        }
+                    }
                     if (_textTags != null)
                     {
                         foreach (var keyValuePair in _textTags)
@@ -136,6 +144,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
                 reader1.ReadSkippingAllRows();
 
                 _metadata = reader1.GetMetadata();
+                _loadedTexts = reader1.GetChunksList().GetChunks().OfType<PngChunkTextVar>().ToList();
             }
         }
 
@@ -146,6 +155,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
         {
             this.Image = null;
             _metadata = null;
+            _loadedTexts = null;
         }
     }
 }
