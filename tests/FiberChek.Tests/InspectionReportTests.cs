@@ -77,6 +77,21 @@ namespace FiberChek.Tests
             Assert.Null(read);
         }
 
+        // A consolidated PDF report is made by the PDF engine from the report's HTML; the engine's failure reaches
+        // the caller instead of the HTML being left as the report.
+        [Fact]
+        public void ConsolidatedPdfReportIsMadeByThePdfEngine()
+        {
+            File.WriteAllText(Path.Combine(FCProCore.App.InstallDirectory, "MultiFiberReport.xslt"),
+                "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:template match=\"/\"><html/></xsl:template></xsl:stylesheet>");
+            string folder = Path.Combine(Path.GetTempPath(), "FiberChekReport" + Guid.NewGuid().ToString("N"));
+            var report = new InspectionReport(Path.Combine(folder, "cache")) { ReportLayout = ReportLayout.Consolidated };
+            report.InspectionResults.Add(new CombinedInspectionResult { FiberName = "Fiber 1" });
+
+            Assert.Throws<NotSupportedException>(() => FCProCore.App.SaveInspectionReport(report, Path.Combine(folder, "Job 3.pdf"), ReportFormat.PDF, false));
+            Directory.Delete(folder, true);
+        }
+
         // Support images saved beside reports open as their own fiber's result with its comments, even when another
         // fiber's name in the folder starts with the same name.
         [Fact]

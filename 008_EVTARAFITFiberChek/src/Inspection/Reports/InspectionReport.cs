@@ -651,7 +651,15 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 
                 using (Stream memStream = reportGenerator.CreateXSLTReport(cir, xmlGenerator, multiReportTemplate, Path.GetFileName(fileFullPath), saveSupportFiles, reportFolder))
                 {
-                    htmlReportPath = SaveHtml(fileFullPath, format, memStream);
+                    if (format == ReportFormat.PDF)
+                    {
+                        SaveFile(fileFullPath, format, memStream, this.ConsolidatedJSONData);
+                        RaiseConsolidatedReportStatusUpdate(ConsolidatedReportStatus.PrimaryReportCompleted, 0, 0, fileFullPath, format);
+                    }
+                    else
+                    {
+                        htmlReportPath = SaveHtml(fileFullPath, format, memStream);
+                    }
                 }
 
                 if (format == ReportFormat.HTML)
