@@ -68,9 +68,10 @@ namespace EVTARA.FIT.SST.FFOS
             {
                 if(ReadBoolean())
                 {
-                    Type type = System.Type.GetType(ReadString());
+                    string typeName = ReadString();
+                    Type type = System.Type.GetType(typeName);
                     if (type == null || !typeof(IFASTSerializable).IsAssignableFrom(type))
-                        throw new SerializationException(String.Format("The type {0} does not read itself from the stream.", type.FullName));
+                        throw new SerializationException(String.Format("The type {0} does not read itself from the stream.", typeName));
                     return Activator.CreateInstance(type,this);
                 }
                 return BinSer.Deserialize(this.BaseStream);
